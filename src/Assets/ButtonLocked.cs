@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class ButtonLocked : MonoBehaviour
+{
+    public string UnlockId;
+    public GameObject Lock;
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class ScreenECAMVTOL : MonoBehaviour
+{
+	void Start()
+	{
+		
+	}
+	
+	void Update()
+	{
+		
+	}
+}

@@ -1,0 +1,8 @@
+#region Using Statements
+using UnityEngine;
+#endregion
+
+// ========================================================////
+
+public class ScreenPLAN : ScreenCockpit {
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class MenuEmpty : MenuBaseMain
+{
+    public UICheckbox MenuCheckbox;
+
+    public override UICheckbox GetMenuCheckbox()
+    {
+        return this.MenuCheckbox;
+    }
+}

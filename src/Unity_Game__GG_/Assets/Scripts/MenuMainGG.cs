@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public sealed class MenuMainGG: MenuMain
+{
+	public override void OneTimeInit(UIManager manager)
+	{
+	}
+}
