@@ -1,4 +1,5 @@
 using UnityEngine;
+using static Useful;
 
 
 public class AircraftSoundsPlus : AircraftSounds

@@ -316,8 +316,8 @@ public class AircraftTanker : FuelSupplier, IDamageReceiver
             FillHoseSections(proceduralHose, vertices, normals);
 
             Vector2[] uv = new Vector2[numSections * NumVertsPerSection];
-            for (int idxVert = uv.Length - 1; idxVert >= 0; idxVert--)
-                uv[idxVert] = UVProceduralHose;
+            for (int idxUV = uv.Length - 1; idxUV >= 0; idxUV--)
+                uv[idxUV] = UVProceduralHose;
 
             int numTris = (numSections - 1) * NumVertsPerSection * 6;
             int[] triangles = new int[numTris];

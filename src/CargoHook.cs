@@ -519,7 +519,7 @@ public class CargoHook : ExplicitInitBehaviour {
 				if(itemHookDistSq < bestDist) {
 					//5. it must not have a parachute still attached or deployed
 					Parachute pch = cg.GetComponent<Parachute>();
-					if((pch == null) || (pch.CrtState == Parachute.State.Inop)) {
+					if((pch == null) || (pch.CrtState == Parachute.State.Idle)) {
 						//6. it shouldn't be passengers hand baggage
 						Controllable ctr = cg.GetComponent<Controllable>();
 						if((ctr == null) || (((byte)ctr.Limited & 0xE0) == 0)) {

@@ -498,6 +498,8 @@ public class Damageable : MonoBehaviour
 
     public enum DamageType
     {
+        RemovePilotDoor = -20,  // + index of the door operation: removal of that door only
+
         None = 0,
         Full = 1,
         Partial = 2,
@@ -516,6 +518,9 @@ public class Damageable : MonoBehaviour
         Engine4 = 17,
         AllEngines = 22,
         OutOfFuel = 23,
+        LeftSpoiler = 24,
+        RightSpoiler = 25,
+        BodyJet = 26,
 
         Back = 30,
         Tail = 31,

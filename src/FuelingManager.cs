@@ -31,7 +31,7 @@ public class FuelingManager : MonoBehaviour
 			this.Assigned = true;
 			if (addMarker) {
 				var markDisp = Useful.UseMarkDisplay;
-				this.MarkerUniqueId = markDisp.AddMarker(this.AirTanker, (int)MarkersDisplay.Purpose.TankerAssigned);
+				this.MarkerUniqueId = markDisp.AddMarker(this.AirTanker, 1);
 				var marker = markDisp.GetMarker(this.MarkerUniqueId);
 				marker.Label.text = "TANKER";
 			}

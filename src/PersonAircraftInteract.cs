@@ -42,8 +42,8 @@ public class PersonAircraftInteract: PersonMechanicalInteract {
 			if( hook != null ) {
 				bool hookableState;
 				switch( hook.RopeExtendedState ) {
-				case CargoHook.State.Inactive: hookableState = false; break;
-				case CargoHook.State.Extended: hookableState = true; break;
+				case 0: hookableState = false; break;
+				case 2: hookableState = true; break;
 				default: hookableState = Useful.FlickerOn; break;
 				}
 

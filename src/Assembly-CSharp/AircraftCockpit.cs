@@ -135,7 +135,7 @@ public class AircraftCockpit : Cockpit {
                 } else {
                     leverAngleX = ThrustIdleAngleX;
                 }
-                if ((ThrustLeversMotion == Cockpit.LeverMotion.Rotation)) {
+                if ((ThrustLeversMotion == Cockpit.LeverMotion.AngularX)) {
                     Useful.ChangeTransformLocalEulers(ThrustLevers[k], Useful.ElemName.X, Mathf.MoveTowardsAngle(ThrustLevers[k].localEulerAngles.x, leverAngleX, motionAngRange));
                 } else {
                     Useful.ChangeTransformLocalPos(ThrustLevers[k], Useful.ElemName.Z, Mathf.MoveTowards(ThrustLevers[k].localPosition.z, leverAngleX, motionLinRange));
@@ -168,7 +168,7 @@ public class AircraftCockpit : Cockpit {
             } else {
                 leverAngle = Mathf.LerpAngle(ThrustIdleAngleX, ThrustReverseAngleX, (1f - aircraft.Throttle));
             }
-            if ((ThrustLeversMotion == Cockpit.LeverMotion.Rotation)) {
+            if ((ThrustLeversMotion == Cockpit.LeverMotion.AngularX)) {
                 Useful.ChangeTransformLocalEulers(ThrustLevers[0], Useful.ElemName.X, leverAngle);
             } else {
                 Useful.ChangeTransformLocalPos(ThrustLevers[0], Useful.ElemName.Z, leverAngle);
@@ -203,7 +203,7 @@ public class AircraftCockpit : Cockpit {
     }
     public override void SwitchHUDAndScreens(Cockpit.HUDPivot pivotType) {
         if ((HUD != null)) {
-            if (((pivotType == Cockpit.HUDPivot.Exterior) || (pivotType == Cockpit.HUDPivot.OtherInterior))) {
+            if (((pivotType == Cockpit.HUDPivot.None) || (pivotType == Cockpit.HUDPivot.OtherInterior))) {
                 HUD.HUDContainer.SetActive(false);
                 if ((hudContainer != null)) {
                     hudContainer.parent = CockpitTransform;
@@ -233,7 +233,7 @@ public class AircraftCockpit : Cockpit {
             for (int i = (aircraft.Engines.Length - 1); (i >= 0); i = (i - 1)) {
                 AircraftPhysics.EnginePropFan engine = aircraft.Engines[i];
                 if ((engine.IsShutDown && !singleThrustLever)) {
-                    if ((ThrustLeversMotion == Cockpit.LeverMotion.Rotation)) {
+                    if ((ThrustLeversMotion == Cockpit.LeverMotion.AngularX)) {
                         Useful.ChangeTransformLocalEulers(ThrustLevers[i], Useful.ElemName.X, ThrustIdleAngleX);
                     } else {
                         Useful.ChangeTransformLocalPos(ThrustLevers[i], Useful.ElemName.Z, ThrustIdleAngleX);

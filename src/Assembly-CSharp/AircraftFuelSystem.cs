@@ -38,7 +38,7 @@ public class AircraftFuelSystem : FuelSystem {
     }
     protected override void Update() {
         base.Update();
-        if ((this.refuelStatus >= FuelSystem.RefuelState.AirApproaching)) {
+        if ((this.refuelStatus >= FuelSystem.RefuelState.AirPreparing)) {
             if ((this.refuelStatus == FuelSystem.RefuelState.AirFinishing)) {
                 finishTimer += Time.deltaTime;
                 if ((finishTimer > 1.5f)) {
@@ -91,7 +91,7 @@ public class AircraftFuelSystem : FuelSystem {
         refuelStatus = FuelSystem.RefuelState.AirPreparing;
     }
     public override void StopRefuel(bool immediate = false) {
-        if ((this.refuelStatus >= FuelSystem.RefuelState.AirApproaching)) {
+        if ((this.refuelStatus >= FuelSystem.RefuelState.AirPreparing)) {
             if ((fuelSupplier != null)) {
                 fuelSupplier.StopFuelTransfer(false);
                 Useful.UseFuelingManager.UnAssignAirTanker(fuelSupplier);

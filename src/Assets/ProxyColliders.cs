@@ -166,11 +166,11 @@ public class ProxyColliders : MonoBehaviour
             proxyLink.Init(source);
         }
 
-        evReceiver = Useful.UseFollowCams.AddEventReceiver(CatchFloatingOriginFollowCams.EvNumParams.OneVector3Param, gameObject, "OnWorldRepositioned");
+        evReceiver = Useful.UseFollowCams.AddEventReceiver(2, gameObject, "OnWorldRepositioned");
     }
     private void OnDestroy()
     {
-        Useful.UseFollowCams.RemoveEventReceiver(CatchFloatingOriginFollowCams.EvNumParams.OneVector3Param, evReceiver);
+        Useful.UseFollowCams.RemoveEventReceiver(2, evReceiver);
     }
     public void ParentUnparentToAnotherProxy(ProxyColliders otherProxy)
     {

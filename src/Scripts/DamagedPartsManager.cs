@@ -19,7 +19,7 @@ public class DamagedPartsManager : MonoBehaviour {
 
 	private void Awake() {
 		Useful.UseDamagedPartsMng = this;
-		parts = new ArrayR<DamagedPart>();
+		parts = new ArrayR<DamagedPart>(0);
 	}
 
 	private void Start() {

@@ -116,7 +116,7 @@ public class FollowCams : MonoBehaviour
     public CamPivot CrtCamPivot => crtPivot;
     public CamPivot.Category CrtCamGategory => crtPivot != null ? crtPivot.Categ : CamPivot.Category.Undefined;
     public CamPivot.Grouping CrtCamGroup => crtPivot != null ? crtPivot.Group : CamPivot.Grouping.Any;
-    public bool IsCrtPivotSpecial => crtPivot != null ? crtPivot.Categ >= CamPivot.Category.WorldCameras : false;
+    public bool IsCrtPivotSpecial => crtPivot != null ? crtPivot.Categ >= CamPivot.Category.Cinematic : false;
     public bool IsCrtPivotInside => crtPivot != null ? crtPivot.Categ == CamPivot.Category.Interior : false;
     public bool IsCrtPivotPerson => crtPivot != null ? crtPivot.Flavo == CamPivot.Flavour.Person_Attached : false;
     public bool IsCrtPivotHorizontal => crtPivot == null ? false : crtPivot.IsFloating || crtPivot.Categ == CamPivot.Category.Cinematic;

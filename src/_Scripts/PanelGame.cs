@@ -464,7 +464,7 @@ public abstract class PanelGame : MenuBase
 	}
 
 
-	public void SetInteraction (PersonInteraction interaction, float sliderVal, params string[] labelsAndFunctions)
+	public void SetInteraction (PersonInteraction interaction, float sliderVal = -1f, params string[] labelsAndFunctions)
 	{
 		if (modulePerson != null) {
 			modulePerson.SetInteraction(interaction, sliderVal, labelsAndFunctions);

@@ -783,8 +783,8 @@ public class MissionsManager : MonoBehaviour
             panelGame.MsgDisplay.ShowMessage(msgVictory, msg, float.MaxValue);
 
             if (playSound)
-                panelGame.WarnDisplay.OnDisplayWarning((success ? WarningsDisplay.WarnType.MissionSuccess 
-                                                        : WarningsDisplay.WarnType.MissionFailure));
+                panelGame.WarnDisplay.OnDisplayWarning((success ? WarningsDisplay.WarnType.Success 
+                                                        : WarningsDisplay.WarnType.Failure));
         }
         else
             UIMng.OnPause();

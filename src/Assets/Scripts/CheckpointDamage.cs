@@ -24,7 +24,7 @@ public class CheckpointDamage : CheckpointNormal {
                 var damageable = physSys.GetComponent<Damageable>();
                 if (damageable != null)
                     damageable.SendDamageEventMessage(DamageType, Damageable.DamageMsgParam.______,
-                        IsSilent ? Damageable.DamageMsgParam.______tUtCe : Damageable.DamageMsgParam.______tUt);
+                        IsSilent ? Damageable.DamageMsgParam._silent_ : Damageable.DamageMsgParam.______);
                 break;
             }
         }

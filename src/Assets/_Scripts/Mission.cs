@@ -718,7 +718,7 @@ public class Mission : MonoBehaviour, IDamageReceiver
 	// Unlike other resources ans asset items, missions can be loaded/unloaded from memory as needed.
 	public void CleanupAfterMission()
 	{
-		cams.ResetCamViews();
+		cams.ResetCamViews(null);
 		cams.ReducedDistFactor = cams.ReducedHeightFactor = 1f;
 
 		UnloadCheckpoints();
@@ -1457,7 +1457,7 @@ public class Mission : MonoBehaviour, IDamageReceiver
 		idCP += 1;
 		Checkpoint previous = idxCP > 0 ? checkpoints[idxCP - 1] : null;
 
-		CheckpointFree cp = CheckpointFree.Create(idCP, pos, Quaternion.identity, previous, this);
+		CheckpointFree cp = CheckpointFree.Create(idCP, pos, Quaternion.identity, previous, this, 1f);
 		checkpoints.Insert(cp, idxCP);
 		if (idxCP < checkpoints.Count - 1)
 			checkpoints[idxCP + 1].Previous = cp;
@@ -1772,7 +1772,7 @@ public class Mission : MonoBehaviour, IDamageReceiver
 	void GoToNextFlagCheckpoint(Checkpoint checkpoint)
     {
 		checkpoint.SetNextState(false);
-		crtCheckpoints.RemByValue(checkpoint);
+		crtCheckpoints.RemByValue(checkpoint, ArrayR<Checkpoint>.Occurence.FirstOnly);
 
 		manager.OnCheckpoint(checkpoint, crtCheckpoints, false, true);
 	}

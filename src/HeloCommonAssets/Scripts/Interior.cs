@@ -131,7 +131,7 @@ public class Interior : ExplicitInitBehaviour, IDamageReceiver
             }
 
             var buttonObj = buttons[idxStart];
-            buttonObj.SetNewPosAndHeight(x, y);
+            buttonObj.SetNewPosAndHeight(x, y, -1f);
             buttonObj.BttnMessage.target = gameObject;
             buttonObj.BttnMessage.functionName = "OnDoorOperation";
 
@@ -353,7 +353,7 @@ public class Interior : ExplicitInitBehaviour, IDamageReceiver
     public void OnApplyDamageEffect(Damageable.DamageData dmgData)
     {
         var dmgTyp = dmgData.DamageType;
-        if (dmgTyp >= Damageable.DamageType.RemovePilotDoor && dmgTyp < Damageable.DamageType.Full)
+        if (dmgTyp >= Damageable.DamageType.RemovePilotDoor && dmgTyp < Damageable.DamageType.None)
         {
             var idxOper = (int)dmgTyp - (int)Damageable.DamageType.RemovePilotDoor;
             DoorsOperations[idxOper].RemoveEject(false, true);
@@ -455,7 +455,7 @@ public class Interior : ExplicitInitBehaviour, IDamageReceiver
                 crtDoorState = DoorState.Closed;
             }
             crtAnimTimeLimit = AnimTimeFullyOpen;
-            SpeedLimit *= Useful.SpeedConversionKmToMs;
+            SpeedLimit *= Useful.KMHtoMS;
         }
 
         public void AssignButton(ButtonGeneric button, int temporary = 0)
@@ -511,7 +511,7 @@ public class Interior : ExplicitInitBehaviour, IDamageReceiver
 
         private void SendOverSpeedWarning()
         {
-            interior.physSystem.SendWarningEventMessage(IsRamp ? WarningsDisplay.WarnType.RampOverSpeed : WarningsDisplay.WarnType.HookOverSpeed);
+            interior.physSystem.SendWarningEventMessage(IsRamp ? WarningsDisplay.WarnType.RampOverSpeed : WarningsDisplay.WarnType.DoorOverSpeed);
         }
 
         private void EnableDisableButtonSprites(bool enable)

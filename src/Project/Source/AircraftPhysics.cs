@@ -363,10 +363,10 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver {
 		get {
 			float cancelFactorByRoll;
 			float rollAngleAbs = Mathf.Abs(RollAngle);
-			if (rollAngleAbs < Useful.PiHalf) // lower hemisphere
-				cancelFactorByRoll = -Mathf.InverseLerp(Useful.PiHalf, 0f, rollAngleAbs); // -1 at lowest
+			if (rollAngleAbs < Useful.PIp2) // lower hemisphere
+				cancelFactorByRoll = -Mathf.InverseLerp(Useful.PIp2, 0f, rollAngleAbs); // -1 at lowest
 			else
-				cancelFactorByRoll =  Mathf.InverseLerp(Useful.PiHalf, Useful.Pi, rollAngleAbs);
+				cancelFactorByRoll =  Mathf.InverseLerp(Useful.PIp2, Mathf.PI, rollAngleAbs);
 			return AngleOfAttackInFlight * cancelFactorByRoll;
 		}
 	}
@@ -722,7 +722,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver {
 			if (GroundDist > 2f)
 				trgtSpeed = GearDown ? LandingSpeed : ApproachSpeed;
 			else
-				trgtSpeed = Mathf.Lerp(80f * Useful.KmphTOms, MinTurnAutoSpeed, YawInput * YawInput); // in [ 80 km/h, MinTurnAutoSpeed ]
+				trgtSpeed = Mathf.Lerp(80f * Useful.KMHtoMS, MinTurnAutoSpeed, YawInput * YawInput); // in [ 80 km/h, MinTurnAutoSpeed ]
 		}
 
 		if (trgtSpeed < 0f) {
@@ -1709,7 +1709,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver {
 	public float SetInFlight(float speedKmph, float throttle = -1) {
 		IsGrounded = false;
 
-		setInFlightSpeed = speedKmph * Useful.KmphTOms;
+		setInFlightSpeed = speedKmph * Useful.KMHtoMS;
 		if (throttle < 0)
 			throttle = ComputeThrottleForSpeed(setInFlightSpeed);
 		
@@ -1750,8 +1750,8 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver {
 	}
 
 	public void SetWantedSpeed(float wantedSpeed, float speedThreshold = 2e-2f, bool kmph = true) {		
-		this.wantedSpeed = kmph ? wantedSpeed * Useful.KmphTOms : wantedSpeed;
-		wantedSpeedThreshold = kmph ? speedThreshold * Useful.KmphTOms : speedThreshold;
+		this.wantedSpeed = kmph ? wantedSpeed * Useful.KMHtoMS : wantedSpeed;
+		wantedSpeedThreshold = kmph ? speedThreshold * Useful.KMHtoMS : speedThreshold;
 		wantedSpeedRateSign = wantedSpeed < 0 ? 0 : 1;
 	}
 
@@ -1921,7 +1921,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver {
 		AnimationState gearClip = gearAnimation[GearAnimClipName];
 		if (gearAnimation.IsPlaying(GearAnimClipName)) {
 			if (canIssueWarning) // while transitioning
-				SendWarningEventMessage(gearClip.speed > 0 ? WarningsDisplay.WarnType.GearRetracting : WarningsDisplay.WarnType.GearExpanding);
+				SendWarningEventMessage(gearClip.speed > 0 ? WarningsDisplay.WarnType.GearRetracting : WarningsDisplay.WarnType.GearDeploying);
 			return false;
 		}
 		if (GearDown) {
@@ -2063,7 +2063,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver {
 
 			DisableProxyColliders();
 
-			if (!wasDestoyed && warnType != WarningsDisplay.WarnType.NoError)
+			if (!wasDestoyed && warnType != WarningsDisplay.WarnType.None)
 				SendWarningEventMessage(warnType);
 			
 		} else if (damage != Damageable.DamageType.None && damage != Damageable.DamageType.OutRunway) { // for the moment no out runway damage
@@ -2111,7 +2111,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver {
 				YawInputEffect *= 2;
 				PitchInput = -0.5f;
 				engDmgLoc = EnginePropFan.Location.Tail;
-			} else if (damage >= Damageable.DamageType.NoseGear && damage <= Damageable.DamageType.RightRearGear) { // all gear types
+			} else if (damage >= Damageable.DamageType.NoseGear && damage <= Damageable.DamageType.AllLandingGear) { // all gear types
 				GearDamagedShortcut = true;
 				if (damage == Damageable.DamageType.AllLandingGear) {
 					const int MaxGearIdx = 8;
@@ -2123,7 +2123,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver {
 			} else if (damage == Damageable.DamageType.AllEngines) {
 				engDmgLoc = EnginePropFan.Location.All;
 			}
-			if (!wasDestoyed && warnType != WarningsDisplay.WarnType.NoError)
+			if (!wasDestoyed && warnType != WarningsDisplay.WarnType.None)
 				SendWarningEventMessage(warnType);
 		}
 

@@ -348,7 +348,7 @@ public class ModuleAircraftCtrlsUI : ModuleGameUI
 
 			// Brakes (manual and auto) state.
 			AircraftPhysics.ModeAutoBrakes autoMode = aircraft.AutoBrakesMode;
-			if (autoMode == AircraftPhysics.ModeAutoBrakes.Off)
+			if (autoMode == AircraftPhysics.ModeAutoBrakes.None)
 			{
 				AutoBrakesLight.enabled = false;
 			}

@@ -43,7 +43,7 @@ public class ModuleAircraftScreensUI : ModuleGameUI
 	// Event coming from supporting classes.
 	private void OnViewDamageEffect(Damageable.DamageData dmgData)
 	{
-		if (dmgData.DamageType != Damageable.DamageType.Invalid && dmgData.DamageType != Damageable.DamageType.OutRunway)
+		if (dmgData.DamageType != Damageable.DamageType.None && dmgData.DamageType != Damageable.DamageType.OutRunway)
 		{
 			ScreenDMG scrDMG = ScreensDisplay.FindScreen<ScreenDMG>();
 			if (scrDMG != null)
@@ -51,7 +51,7 @@ public class ModuleAircraftScreensUI : ModuleGameUI
 				scrDMG.SetViewOfDamage(dmgData);
 
 				// Make the pilot aware of the consequences of the damage to an important system.
-				if (dmgData.WarnType != Damageable.DamageWarn.None)
+				if (dmgData.WarnType != WarningsDisplay.WarnType.None)
 					ScreensDisplay.SwitchToScreen<ScreenDMG>(3.0f);
 			}
 		}

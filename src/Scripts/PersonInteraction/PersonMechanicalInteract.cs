@@ -175,7 +175,7 @@ public abstract class PersonMechanicalInteract : PersonInteraction {
         if (Cockpit.IsInside == show) return;
         Cockpit.PrepareForInsideView(show);
 
-        Cockpit.HUDPivot state = show ? Cockpit.HUDPivot.FixedInsideCockpit : Cockpit.HUDPivot.OutsideMark;
+        Cockpit.HUDPivot state = show ? Cockpit.HUDPivot.OtherInterior : Cockpit.HUDPivot.None;
         Cockpit.SwitchHUDAndScreens(state);
     }
     protected virtual void LeaveSeat (bool resetPersonPosNearSeat) {

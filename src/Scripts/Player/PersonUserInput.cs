@@ -86,13 +86,13 @@ public class PersonUserInput : Controllable
 
 	private void Start()
 	{
-		evReceiverCamMove = Useful.UseFollowCams.AddEventReceiver(FollowCams.EventMethod.OnMainCamMoved,
+		evReceiverCamMove = Useful.UseFollowCams.AddEventReceiver(1,
 			gameObject, "OnMainCamMoved");
 	}
 
 	private void OnDestroy()
 	{
-		Useful.UseFollowCams.RemoveEventReceiver(FollowCams.EventMethod.OnMainCamMoved, evReceiverCamMove);
+		Useful.UseFollowCams.RemoveEventReceiver(1, evReceiverCamMove);
 		if (tempCamPivotParent != null) {
 			if (camPivot.parent == tempCamPivotParent.transform) {
 				camPivot.parent = transform;
@@ -182,7 +182,7 @@ public class PersonUserInput : Controllable
 			tilt = Mathf.Clamp(Mathf.Lerp(tilt, idleTilt + rawValues.w, 0.1f), -1.2f, 1.2f);
 			if (subState == SubState.Parachute) {
 				// Limit camera rotation within a cone while in parachute
-				if (Parachute.CrtState >= Parachute.State.Flight) {
+				if (Parachute.CrtState >= Parachute.State.Gliding) {
 					camRightPara.AddDataPoint(transform.right, 5); // average out to stabilize
 					Vector3 avrRight = camRightPara.CrtAverage;
 					Vector3 wantedPlaneUp = Vector3.Cross(avrRight, Vector3.up).normalized;

@@ -34,7 +34,7 @@ public class ModInPersonTraining : ModTraining
 
             if (modeInPerson == 2) { //advance tutorial steps automatically due to unlock saves
                 MissionsManager missionMng = mission.MissionsMng;
-                if (missionMng.CheckSavedUnlockStatus(missionMng.InPersonUnlockId) == ActionUnlock.Unlocked) {
+                if (missionMng.CheckSavedUnlockStatus(missionMng.InPersonUnlockId, false) == ActionUnlock.Unlocked) {
                     for (int i = 2; i < prms.Length; i++) {
                         int idxSeqBox = prms[i];
                         tutorial.SequenceBoxes[idxSeqBox].ForceExitConditions();

@@ -62,7 +62,7 @@ public class SubModuleFuelUI : SubModuleUI
 				FuelRateArrow.enabled = false;
 				RefuelRateArrow.enabled = false;
 				RefuelingStatusLabel.alpha = TransferringStatusLabel.alpha = 0f;
-				prevTransferStatus = prevRefuelStatus = FuelSystem.RefuelState.InnerFlag_First;
+				prevTransferStatus = prevRefuelStatus = FuelSystem.RefuelState.Unknown;
 				if (physSystem.TypeSystem == PhysTypeSystem.Aircraft)
 				{
 					EstimatedRangeTitle.text = "ESTIMATED* FLIGHT RANGE";
@@ -150,7 +150,7 @@ public class SubModuleFuelUI : SubModuleUI
 			FuelSystem.RefuelState refuelStatus = fuelSystem.RefuelStatus;
 			if (refuelStatus != prevRefuelStatus)
 			{
-				if (refuelStatus <= FuelSystem.RefuelState.InnerFlag_NotReady)
+				if (refuelStatus <= FuelSystem.RefuelState.Destroyed)
 				{
 					RefuelingBttnLabel.text = "REQUEST REFUEL";
 					RefuelingStatusLabel.alpha = 0f;
@@ -158,7 +158,7 @@ public class SubModuleFuelUI : SubModuleUI
 				else
 				{
 					RefuelingBttnLabel.text = "REFUELING\nSTATUS";
-					if (refuelStatus >= FuelSystem.RefuelState.InnerFlag_AirSupplier)
+					if (refuelStatus >= FuelSystem.RefuelState.AirPreparing)
 					{
 						if (refuelStatus == FuelSystem.RefuelState.AirPreparing || refuelStatus == FuelSystem.RefuelState.AirDisconnected)
 							RefuelingStatusLabel.text = "Tanker Available";
@@ -188,7 +188,7 @@ public class SubModuleFuelUI : SubModuleUI
 				refuelStatus = fuelSupplier.RefuelStatus;
 				if (refuelStatus != prevTransferStatus)
 				{
-					if (refuelStatus <= FuelSystem.RefuelState.InnerFlag_NotReady)
+					if (refuelStatus <= FuelSystem.RefuelState.Destroyed)
 					{
 						TransferringBttnLabel.text = "TRANSFER FUEL";
 						TransferringStatusLabel.alpha = 0f;
@@ -196,7 +196,7 @@ public class SubModuleFuelUI : SubModuleUI
 					else
 					{
 						TransferringBttnLabel.text = "FUEL TRANSFER\nSTATUS";
-						if (refuelStatus >= FuelSystem.RefuelState.InnerFlag_AirSupplier)
+						if (refuelStatus >= FuelSystem.RefuelState.AirPreparing)
 						{
 							if (refuelStatus == FuelSystem.RefuelState.AirPreparing)
 								TransferringStatusLabel.text = "Preparing";

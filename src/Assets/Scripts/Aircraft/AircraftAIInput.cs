@@ -153,7 +153,7 @@ public class AircraftAIInput : ExplicitInitBehaviour {
     bool toRemovePath;
 
     protected float FlatPitchRadians {
-        get { return aircraftPhys.PitchAngleInFlightOffset * Useful.Deg2Rad; }
+        get { return aircraftPhys.PitchAngleInFlightOffset * Mathf.Deg2Rad; }
     }
 
     override public void ExplicitInit() {
@@ -163,22 +163,22 @@ public class AircraftAIInput : ExplicitInitBehaviour {
         aircraftPhys = GetComponent<AircraftPhysics>();
         for (int i = SpeedDecel.Length - 1; i >= 0; --i) {
             var node = SpeedDecel[i];
-            node.x *= Useful.Kmh2Ms;
+            node.x *= Useful.KMHtoMS;
             SpeedDecel[i] = node;
         }
-        SpeedGroundCentrifugalAccLimit *= Useful.Kmh2Ms;
-        SpeedFlightCentrifugalAccLimit *= Useful.Kmh2Ms;
+        SpeedGroundCentrifugalAccLimit *= Useful.KMHtoMS;
+        SpeedFlightCentrifugalAccLimit *= Useful.KMHtoMS;
         float centripetalAcc = 3f;
         float glimitSqr = centripetalAcc * 2f;
         float glimitFSqr = Useful.Gravity * FlightCentrifugalGLimit;
         var firstPt = TurnRadSpeedDist[0];
-        firstPt.y *= Useful.Kmh2Ms;
+        firstPt.y *= Useful.KMHtoMS;
         float minSpeed = firstPt.y;
         minDistAhead = firstPt.z;
         TurnRadSpeedDist[0] = firstPt;
         for (int i = TurnRadSpeedDist.Length - 1; i > 0; --i) {
             float rad = TurnRadSpeedDist[i].x;
-            float speed = TurnRadSpeedDist[i].y * Useful.Kmh2Ms;
+            float speed = TurnRadSpeedDist[i].y * Useful.KMHtoMS;
             if (speed < minSpeed) {
                 speed = Mathf.Sqrt(rad * glimitFSqr);
                 if (speed < SpeedFlightCentrifugalAccLimit) {
@@ -194,10 +194,10 @@ public class AircraftAIInput : ExplicitInitBehaviour {
             }
             TurnRadSpeedDist[i] = new Vector3(rad, speed, dist);
         }
-        FlatRollMinAngle *= Useful.Deg2Rad;
-        FlatRollMaxAngle *= Useful.Deg2Rad;
-        RollThresholdMaxAngle *= Useful.Deg2Rad;
-        RollAngleHighGManeuver *= Useful.Deg2Rad;
+        FlatRollMinAngle *= Mathf.Deg2Rad;
+        FlatRollMaxAngle *= Mathf.Deg2Rad;
+        RollThresholdMaxAngle *= Mathf.Deg2Rad;
+        RollAngleHighGManeuver *= Mathf.Deg2Rad;
 
         crtIntention = Intention.Undefined;
         APTempSpeed = 1e5f;
@@ -319,7 +319,7 @@ public class AircraftAIInput : ExplicitInitBehaviour {
     }
 
     void DestroyTransitPath(bool keepTransitDest = false) {
-        int pathId = PathsManager.AIDynamicPathStartIndex + MissionObjectUniqueId;
+        int pathId = PathsManager.TransitPathsBaseId + MissionObjectUniqueId;
         Useful.UsePathsManager.DestroyAndRemovePath(null, pathId);
         if (!keepTransitDest) {
             destTransitPath = null;
@@ -339,7 +339,7 @@ public class AircraftAIInput : ExplicitInitBehaviour {
     }
 
     void AddResumePathExtension(Path newPath, bool addNewSegment = true) {
-        var seg = addNewSegment ? newPath.AddSegment(null, APExtensionLen) : newPath.LastSegment;
+        var seg = addNewSegment ? newPath.AddSegment(null, APExtensionLen, true) : newPath.LastSegment;
         seg.AppendModifyParams(new PathSegment.Param(PathSegment.ParamKind.ResumePath));
         seg.AppendModifyParams(new PathSegment.Param(PathSegment.ParamKind.NoCollisionCheck));
     }
@@ -391,7 +391,7 @@ public class AircraftAIInput : ExplicitInitBehaviour {
             endDir = Vector3.zero;
             sideSign = spiralSide;
         }
-        int pathId = PathsManager.AIDynamicPathStartIndex + MissionObjectUniqueId;
+        int pathId = PathsManager.TransitPathsBaseId + MissionObjectUniqueId;
         Path newPath;
         Vector3 startPos = PathPivot.position;
         Vector3 startDir = aircraftPhys.VeloNorm;
@@ -440,7 +440,7 @@ public class AircraftAIInput : ExplicitInitBehaviour {
         if (turnRadius < 0f) {
             turnRadius = APTurnRadius;
         }
-        int pathId = PathsManager.AIDynamicPathStartIndex + MissionObjectUniqueId;
+        int pathId = PathsManager.TransitPathsBaseId + MissionObjectUniqueId;
         var newPath = Useful.UsePathsManager.GenerateGoToPath(pathId, PathPivot.position, aircraftPhys.VeloNorm, endPos, endDir, turnRadius, speedSign, slopeCoef, !isDeviation && canTransition);
         if (isDeviation) {
             AddResumePathExtension(newPath);
@@ -458,7 +458,7 @@ public class AircraftAIInput : ExplicitInitBehaviour {
             float dist = startToEndOffset.magnitude;
             float angleToTurn = Vector3.Angle(startToEndOffset, aircraftPhys.VeloNorm);
             if (angleToTurn > 20f) {
-                dist = Mathf.Max(dist, APTurnRadius * angleToTurn * Useful.Deg2Rad);
+                dist = Mathf.Max(dist, APTurnRadius * angleToTurn * Mathf.Deg2Rad);
             }
             float safeAltitudeAboveGround = GetSafeAltitude(endPos);
             float safeAltitude = Mathf.Max(APAltitude, safeAltitudeAboveGround);
@@ -499,7 +499,7 @@ public class AircraftAIInput : ExplicitInitBehaviour {
                                         if (closestSqrDistApproach > sqrDist) {
                                             float approachAngle = Vector3.Angle(offsetToApproach, approach.Direction);
                                             if (approachAngle > 20f) {
-                                                float approachDist = APTurnRadius * approachAngle * Useful.Deg2Rad + Mathf.Sqrt(sqrDist);
+                                                float approachDist = APTurnRadius * approachAngle * Mathf.Deg2Rad + Mathf.Sqrt(sqrDist);
                                                 sqrDist = approachDist * approachDist;
                                                 if (closestSqrDistApproach < sqrDist) {
                                                     continue;
@@ -570,7 +570,7 @@ public class AircraftAIInput : ExplicitInitBehaviour {
                     if (closestSqrDistApproach > sqrDist) {
                         float approachAngle = Vector3.Angle(offsetToApproach, approach.Direction);
                         if (approachAngle > 10f) {
-                            float approachDist = APTurnRadius * approachAngle * Useful.Deg2Rad + Mathf.Sqrt(sqrDist);
+                            float approachDist = APTurnRadius * approachAngle * Mathf.Deg2Rad + Mathf.Sqrt(sqrDist);
                             sqrDist = approachDist * approachDist;
                             if (closestSqrDistApproach < sqrDist) {
                                 continue;
@@ -634,7 +634,7 @@ public class AircraftAIInput : ExplicitInitBehaviour {
             centerPivot = Useful.UseWorldContainer.ConvertToWorldSpace(destTransitPath.Location);
             sideSign = -destTransitPath.Data2;
         }
-        float slopeDist = APTurnRadius * 270f * Useful.Deg2Rad;
+        float slopeDist = APTurnRadius * 270f * Mathf.Deg2Rad;
         float safeAltitudeAboveGround = GetSafeAltitude();
         float minPivotY = startPos.y - slopeDist * PathsManager.SafeMaxSlopeDown;
         float maxPivotY = startPos.y + slopeDist * PathsManager.SafeMaxSlopeUp;
@@ -651,7 +651,7 @@ public class AircraftAIInput : ExplicitInitBehaviour {
         Vector3 newPivotPos = new Vector3(orbitPivotOnGnd.x,
             Mathf.Clamp(crtPos.y, orbitPivotOnGnd.y + orbitPrms.GndDistMin, orbitPivotOnGnd.y + orbitPrms.GndDistMax),
             orbitPivotOnGnd.z);
-        int pathId = PathsManager.AIDynamicPathStartIndex + MissionObjectUniqueId;
+        int pathId = PathsManager.TransitPathsBaseId + MissionObjectUniqueId;
         var newPath = Useful.UsePathsManager.GenerateOrbitPathEx(pathId, crtPos, transform.forward,
             newPivotPos, orbitPrms.InnerRadius, orbitPrms.OuterRadius, orbitPrms.GndDistMin, orbitPrms.SpeedLimit);
         SetTransitPath(newPath);
@@ -691,7 +691,7 @@ public class AircraftAIInput : ExplicitInitBehaviour {
         float crtSpeed = aircraftPhys.ForwardSpeed;
         float predDeceleration = Useful.GetOutputFromGraph(crtSpeed, SpeedDecel);
         float prevDeviation = chasePoint.ProjSegmentAgent.ApproxDeviation;
-        var posTarget = chasePoint.Update(dt, crtSpeed, predDeceleration);
+        var posTarget = chasePoint.Update(dt, crtSpeed, predDeceleration, 1f);
         ComputeAimDirection(posTarget, prevDeviation, dt);
         float signSteerMotion, magnitudeSteer, directionAngle;
         ComputeSteerParams(out signSteerMotion, out magnitudeSteer, out directionAngle);
@@ -829,9 +829,9 @@ public class AircraftAIInput : ExplicitInitBehaviour {
             if (crtSpeed < aircraftPhys.StallSpeed) {
                 pitch = 0f;
             } else if (crtSpeed < aircraftPhys.TakeOffSpeed || altitudeAboveGnd < aircraftPhys.GroundClearance) {
-                pitch = -(aircraftPhys.AngleOfAttackTakeOff + aircraftPhys.AngleOfAttackOptimal) * 0.5f * Useful.Deg2Rad;
+                pitch = -(aircraftPhys.AngleOfAttackTakeOff + aircraftPhys.AngleOfAttackOptimal) * 0.5f * Mathf.Deg2Rad;
             } else {
-                pitch = -aircraftPhys.AngleOfAttackOptimal * Useful.Deg2Rad;
+                pitch = -aircraftPhys.AngleOfAttackOptimal * Mathf.Deg2Rad;
             }
             pitchAbsolute = 1;
             yaw = directionSteer * magnitudeSteer;
@@ -871,14 +871,14 @@ public class AircraftAIInput : ExplicitInitBehaviour {
             Vector3 rotDir = aimDirNormalized - crtFwdAxis * dotFwdAxis;
             float sideExtent = Vector3.Dot(crtRight, rotDir);
             float sideExtentAbsolute = Mathf.Abs(sideExtent);
-            float angleRotDir = Vector3.Angle(crtUpdirFwdAxis, rotDir) * Useful.Deg2Rad;
+            float angleRotDir = Vector3.Angle(crtUpdirFwdAxis, rotDir) * Mathf.Deg2Rad;
             float crtRollAngle = aircraftPhys.RollAngle;
             float crtRollAngleAbsolute = Mathf.Abs(crtRollAngle);
             float flatDotLimit = (crtIntention == Intention.Landing ? FlatDotLimitLanding : FlatDotLimit);
             bool needUpdirFlat = crtRollAngleAbsolute < FlatRollMinAngle && (angleRotDir < FlatRollMinAngle || sideExtentAbsolute < flatDotLimit)
                 || angleRotDir > FlatRollMaxAngle && angleRotDir - crtRollAngleAbsolute > RollThresholdMaxAngle;
             if (crtIntention == Intention.Landing && needUpdirFlat) {
-                pitch = -(aircraftPhys.AngleOfAttack - (Vector3.Angle(aimDirNormalized, Vector3.up) - 90f)) * Useful.Deg2Rad;
+                pitch = -(aircraftPhys.AngleOfAttack - (Vector3.Angle(aimDirNormalized, Vector3.up) - 90f)) * Mathf.Deg2Rad;
                 pitchAbsolute = 1;
                 yaw = sideExtent * FlatYawFactor;
                 roll = 0f;
@@ -890,9 +890,9 @@ public class AircraftAIInput : ExplicitInitBehaviour {
                 }
                 if (ForceRollAngle == 0f) {
                     float rollZone = Mathf.InverseLerp(0.04f, 0.35f, sideExtentAbsolute);
-                    roll = Mathf.Sign(sideExtent) * rollZone * Mathf.Lerp(40f, 80f, Aggressivity) * Useful.Deg2Rad;
+                    roll = Mathf.Sign(sideExtent) * rollZone * Mathf.Lerp(40f, 80f, Aggressivity) * Mathf.Deg2Rad;
                 } else {
-                    roll = ForceRollAngle * Useful.Deg2Rad;
+                    roll = ForceRollAngle * Mathf.Deg2Rad;
                 }
                 float vertSign = Vector3.Dot(rotDir, transform.up);
                 float sideSign = Vector3.Dot(rotDir, transform.right);
@@ -957,7 +957,7 @@ public class AircraftAIInput : ExplicitInitBehaviour {
                 if (chasePoint.VerifyAgentOnFinalApproachSegment()) {
                     commandedSpeed = optimalLandingSpeedNow;
                 } else {
-                    commandedSpeed = chasePoint.HasSpeedLimitOnSegment ? chasePoint.CurrentSpeedLimitOnSegment : 80f * Useful.Kmh2Ms;
+                    commandedSpeed = chasePoint.HasSpeedLimitOnSegment ? chasePoint.CurrentSpeedLimitOnSegment : 80f * Useful.KMHtoMS;
                 }
             } else {
                 commandedSpeed = (highGManeuver ? aircraftPhys.FullLiftSpeed : optimalLandingSpeedNow);
@@ -1009,7 +1009,7 @@ public class AircraftAIInput : ExplicitInitBehaviour {
     }
 
     void AvoidCollisionsAndStalls(float dt) {
-        if (chasePoint.PathById < PathsManager.AIDynamicPathStartIndex) {
+        if (chasePoint.PathById < PathsManager.TransitPathsBaseId) {
             return;
         }
         distCheckedForCollisions -= aircraftPhys.Velo * dt;
@@ -1208,7 +1208,7 @@ public class AircraftAIInput : ExplicitInitBehaviour {
                 averageDecels[i] = new Useful.Averager();
             }
         }
-        float speedKmh = aircraftPhys.ForwardSpeed * Useful.Ms2Kmh;
+        float speedKmh = aircraftPhys.ForwardSpeed * Useful.MStoKMH;
         float acc = Vector3.Dot(aircraftPhys.Acceleration, aircraftPhys.Forward);
         if (speedKmh > 0.1f) {
             for (int i = 0; i < TestSpeedDecel.Length; i++) {

@@ -13,7 +13,7 @@ public class ScreenDMG : ScreenCockpit
 	{
 		Damageable.DamageType dmgType = (Damageable.DamageType) dmgData.DamageType;
 		if(
-			(dmgType != Damageable.DamageType.Unknown) &&
+			(dmgType != Damageable.DamageType.None) &&
 			(dmgType != Damageable.DamageType.OutRunway))
 		{
 			RefreshViewOfDamagedParts();

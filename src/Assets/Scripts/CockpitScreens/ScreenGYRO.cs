@@ -51,8 +51,8 @@ public class ScreenGYRO : ScreenCockpit
 	
 	void Update()
 	{
-		float pitch = -aircraft.PitchAngle * Useful.ConvertRadToDeg;
-		float roll = aircraft.RollAngle * Useful.ConvertRadToDeg;
+		float pitch = -aircraft.PitchAngle * Mathf.Rad2Deg;
+		float roll = aircraft.RollAngle * Mathf.Rad2Deg;
 		
 		float tapeSign = Mathf.Sign(pitch);
 		float pitch2 = tapeSign * (tapeSign * pitch % maxValGyroTape);

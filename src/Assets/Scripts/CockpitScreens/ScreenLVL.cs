@@ -11,7 +11,7 @@ public class ScreenLVL : ScreenCockpit
 		missionsMng = Useful.UseMissionsMng;
 
 		string[] missionInfo = missionsMng.GetMissionProgressInfo(1);
-		for(int ii = 0, imax = (int) MissionsManager.InfoEntry.Max; ii < imax; ii++)
+		for(int ii = 0, imax = missionInfo.Length; ii < imax; ii++)
 		{
 			ProgressDescrLabels[ii].text = missionInfo[ii];
 		}
@@ -19,8 +19,8 @@ public class ScreenLVL : ScreenCockpit
 	
 	void Update()
 	{
-		string[] missionInfo = missionsMng.GetMissionProgressInfo();
-		for(int ii = 0, imax = (int) MissionsManager.InfoEntry.Max; ii < imax; ii++)
+		string[] missionInfo = missionsMng.GetMissionProgressInfo(3);
+		for(int ii = 0, imax = missionInfo.Length; ii < imax; ii++)
 		{
 			ProgressValLabels[ii].text = missionInfo[ii];
 		}

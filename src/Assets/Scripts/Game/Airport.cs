@@ -116,6 +116,25 @@ public class Airport : MonoBehaviour
 		useIdxLocAircraftStands = 0;
 	}
 
+	// Aircraft get the stands in turn (until ResetSpecialLocationsIndices); vehicles share one location
+	public void GetSpecialLocation(SpecialLoc loc, out Vector3 pos, out Vector3 eulers)
+	{
+		Vector3 xzRotY;
+		if (loc < SpecialLoc.VehiclesStands)
+		{
+			xzRotY = LocAircraftStandsXZRotY[useIdxLocAircraftStands % LocAircraftStandsXZRotY.Length];
+			useIdxLocAircraftStands++;
+		}
+		else
+		{
+			xzRotY = LocVehiclesStandsXZRotY;
+		}
+
+		pos = transform.TransformPoint(new Vector3(xzRotY.x, 0f, xzRotY.z));
+		pos.y = TarmacHeight;
+		eulers = new Vector3(0f, transform.eulerAngles.y + xzRotY.y, 0f);
+	}
+
 	public int IsOwnRunway(Path runwayPath)
 	{
 		for (int i = 0; i != Runways.Length; i++)

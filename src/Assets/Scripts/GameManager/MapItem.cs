@@ -161,7 +161,7 @@ public sealed class MapItemCheckpoint : MapItem
 
     private bool UpdateVisibility()
     {
-        if (Checkpoint.IsCollected == false)
+        if (Checkpoint.IsCollected != Checkpoint.Collected.Yes)
         {
             if (SetVisible == 0)
             {

@@ -139,7 +139,7 @@ public class AircraftUserInput : Controllable
 						{
 							// Roll is to be detected as tilt.
 							float rollAngle = isZZeroed? calTilt.z:
-								Mathf.Asin(Mathf.Clamp(calTilt.x, -1.0f, 1.0f)) * Useful.ConvertRadToDeg;
+								Mathf.Asin(Mathf.Clamp(calTilt.x, -1.0f, 1.0f)) * Mathf.Rad2Deg;
 							roll = Useful.GetRollOutput(rollAngle);
 						}
 						else
@@ -186,7 +186,7 @@ public class AircraftUserInput : Controllable
 				}
 				if(Useful.RollOutputType == Useful.MobileControlMethod.Circular)
 				{
-					roll *= Useful.ConvertDegToRad;
+					roll *= Mathf.Deg2Rad;
 				}
 				else
 				{
@@ -195,12 +195,12 @@ public class AircraftUserInput : Controllable
 				if(Useful.PitchOutputType == Useful.MobileControlMethod.Elevation)
 				{
 					pitchTranslationType = 2;
-					pitch = Useful.GetAverageElevationInput((pitch + autoStab) * Useful.ConvertDegToRad, LerpElevationInput);
+					pitch = Useful.GetAverageElevationInput((pitch + autoStab) * Mathf.Deg2Rad, LerpElevationInput);
 					elevationUsed = true;
 				}
 				else if(Useful.PitchOutputType == Useful.MobileControlMethod.Circular)
 				{
-					pitch = (pitch + autoStab) * Useful.ConvertDegToRad;
+					pitch = (pitch + autoStab) * Mathf.Deg2Rad;
 				}
 				else
 				{
@@ -233,7 +233,7 @@ public class AircraftUserInput : Controllable
 			rollRightTurn = true;
 			pitchTranslationType = 1;
 
-			pitch = autoStab * Useful.ConvertDegToRad;
+			pitch = autoStab * Mathf.Deg2Rad;
 			if(Useful.UseTouchControls)
 				throttle = throttleReceived;
 			else
@@ -254,7 +254,7 @@ public class AircraftUserInput : Controllable
 				// No input for yaw, pitch will be taken care later.
 				yaw = 0.0f;
 				// Assume full pitch up.
-				pitch = autoStab * Useful.ConvertDegToRad;
+				pitch = autoStab * Mathf.Deg2Rad;
 				pitchTranslationType = 2;
 			}
 			else
@@ -266,19 +266,19 @@ public class AircraftUserInput : Controllable
 				}
 				if((Limited & LimitedControl.NoPitch) != 0)
 				{
-					pitch = autoStab * Useful.ConvertDegToRad;
+					pitch = autoStab * Mathf.Deg2Rad;
 					pitchTranslationType = 1;
 				}
 				else if((Limited & LimitedControl.StraightUpOrFullPitchDown) != 0)
 				{
 					pitch = (aircraftPhys.Velo > aircraftPhys.FullLiftSpeed)
-								? -40.0f * Useful.ConvertDegToRad
-								: -20.0f * Useful.ConvertDegToRad;
+								? -40.0f * Mathf.Deg2Rad
+								: -20.0f * Mathf.Deg2Rad;
 					pitchTranslationType = 1;
 				}
 				else if((Limited & LimitedControl.StraightUpOrHoldPitchDown) != 0)
 				{
-					pitch = 45.0f * Useful.ConvertDegToRad;
+					pitch = 45.0f * Mathf.Deg2Rad;
 					pitchTranslationType = 1;
 				}
 				

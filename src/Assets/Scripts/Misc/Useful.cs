@@ -30,6 +30,7 @@ public static class Useful
 
 	// Constants
 	public const float PIp2		= 1.570796327f;
+	public const float PiTimes126	= 2.199114858f;	// 126 degrees in radians
 
 	// SFX Constants
 	public const float Not2DSound = -99f;

@@ -65,9 +65,9 @@ public class Parachute : ExplicitInitBehaviour
 		if (initialized)
 			return;
 
-		TerminalVelocity *= Useful.KmphToMps;
-		VelocityMaxDecel *= Useful.KmphToMps;
-		MinFallSpeedForDeploy *= Useful.KmphToMps;
+		TerminalVelocity *= Useful.KMHtoMS;
+		VelocityMaxDecel *= Useful.KMHtoMS;
+		MinFallSpeedForDeploy *= Useful.KMHtoMS;
 		defaultLocalPosParaContainer = ParaContainer.localPosition;
 
 		initialized = true;
@@ -249,7 +249,7 @@ public class Parachute : ExplicitInitBehaviour
 		}
 
 		// In km/h
-		DebugSpeed = ownRigid.velocity * Useful.MpsToKmph;
+		DebugSpeed = ownRigid.velocity * Useful.MStoKMH;
 	
 		// Keep gliding
 		return true;

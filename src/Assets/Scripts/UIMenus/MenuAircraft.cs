@@ -394,7 +394,7 @@ public class MenuAircraft : MenuBaseMain {
       Aircraft = crtMission.GetComponentOfMissionObject<AircraftPhysics>(id);
       AircraftCamViews = Aircraft.GetComponent<CamViews>();
       AircraftInterior = AircraftCamViews.Interior;
-      AircraftInterior.ChangeInnerObjectsVisibility(true, Interior.InnerObjectLights | Interior.InnerObjectPilots);
+      AircraftInterior.ChangeInnerObjectsVisibility(true, 3);  // kept shown (lights and pilots), as for a person inside
       AircraftMat = Aircraft.GetComponent<MatIllumOcc>();
       Aircraft.ShowcasedInViewer = true;
 

@@ -131,7 +131,7 @@ public class MenuCoins : MenuBase {
     MissionsManager mm = manager.MissionsMng;
     Mission m = mm.FindMission("T-03", true); // aerial, includes essentials
     m.CheckRewardsWon(1f, 1);
-    mm.ChangeMissionLockStatus(m, Mission.UnlockStatus.Unlocked);
+    mm.ChangeMissionLockStatus(m, 1);  // as passed
     mm.CheckSavedUnlockStatus(mm.InPersonUnlockId, true);  // refreshMenu
 
     Useful.PlayClickButtonSound();

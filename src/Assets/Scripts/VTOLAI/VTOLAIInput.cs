@@ -239,7 +239,7 @@ public class VTOLAIInput : AircraftAIInput {
 
 		}
 
-		vtolPhys.Move(dt, 0f, FlatPitchRadians, yawFactor, 1f, 0f, true);
+		vtolPhys.Move(dt, 0f, FlatPitchRadians, yawFactor, 1f, 0f, true, 1, -2);
 	}
 
 

@@ -113,7 +113,7 @@ public class VehiclePhysics : PhysSystem, IDamageReceiver
 	private Vector3 forwardProxyLocal;
 	private Vector3 upProxyLocal; // pos and rot
 
-	public float MaxSpeedMS { get { return MaxSpeed * Useful.KMH_TO_MS; } }
+	public float MaxSpeedMS { get { return MaxSpeed * Useful.KMHtoMS; } }
 	public override Vector3 Dimensions { get { return SizeVehicle; } }
 	
 	public override bool IsFullyDestroyed
@@ -200,14 +200,14 @@ public class VehiclePhysics : PhysSystem, IDamageReceiver
 		
 		ownRigid = GetComponent<Rigidbody>();
 		
-		highSpeedSqMS = Mathf.Pow(0.85f * MaxSpeed * Useful.KMH_TO_MS, 2f); // huge speed, lose some torque
-		maxSpeedSqMS = Mathf.Pow(1.15f * MaxSpeed * Useful.KMH_TO_MS, 2f); // max speed
+		highSpeedSqMS = Mathf.Pow(0.85f * MaxSpeed * Useful.KMHtoMS, 2f); // huge speed, lose some torque
+		maxSpeedSqMS = Mathf.Pow(1.15f * MaxSpeed * Useful.KMHtoMS, 2f); // max speed
 		halfNumWheels = Wheels.Length / 2;
 		
 		// Converts to m/s
-		AutoSpeedMin *= Useful.KMH_TO_MS;
-		AutoSpeedMax *= Useful.KMH_TO_MS;
-		TerminalVelocity *= Useful.KMH_TO_MS;
+		AutoSpeedMin *= Useful.KMHtoMS;
+		AutoSpeedMax *= Useful.KMHtoMS;
+		TerminalVelocity *= Useful.KMHtoMS;
 		
 		dragTerminalVelo = Useful.Gravity / Mathf.Pow(TerminalVelocity, 3f);
 		
@@ -320,7 +320,7 @@ public class VehiclePhysics : PhysSystem, IDamageReceiver
 	{
 		if (crtEngineState == EngineState.ON)
 		{
-			float crtSpeedKMH = CrtAbsSpeedFromWheels * Useful.KMH_PER_MS;
+			float crtSpeedKMH = CrtAbsSpeedFromWheels * Useful.MStoKMH;
 			float spdPerMax = Mathf.InverseLerp(0f, MaxSpeed, crtSpeedKMH);
 			float absThrottleInput = Mathf.Abs(ThrottleInput);
 			float leverPos = absThrottleInput * (1f + spdPerMax) * 0.5f;
@@ -484,7 +484,7 @@ public class VehiclePhysics : PhysSystem, IDamageReceiver
 
 		Vector3 turnOrigin; // Pivot reference for the wheels
 
-		float absMaxWheelAngle = Mathf.Tan(crtSteerAngle * Useful.DEG_TO_RAD);
+		float absMaxWheelAngle = Mathf.Tan(crtSteerAngle * Mathf.Deg2Rad);
 		float sIN = Mathf.Sign(crtSteerAngle);
 		if (absMaxWheelAngle * sIN < 0.000001f) // float epsilon
 		{
@@ -615,7 +615,7 @@ public class VehiclePhysics : PhysSystem, IDamageReceiver
 			return MaxSpeedMS;
 		}
 
-		float opposite = 1.5707964f - Mathf.Min(steerAngleRadians, MaxSteerAngle * Useful.DEG_TO_RAD);
+		float opposite = 1.5707964f - Mathf.Min(steerAngleRadians, MaxSteerAngle * Mathf.Deg2Rad);
 		if (opposite > 1.5707954f)
 		{
 			return MaxSpeedMS;
@@ -861,8 +861,8 @@ public class VehiclePhysics : PhysSystem, IDamageReceiver
 		}
 		else if (dmgType != Damageable.DamageType.None)
 		{
-			if (dmgData.HPRemaining <= 0f || (dmgType >= Damageable.DamageType.Pow &&
-			    dmgType < Damageable.DamageType.PowDirect))
+			if (dmgData.HPRemaining <= 0f || (dmgType >= Damageable.DamageType.Engine1 &&
+			    dmgType <= Damageable.DamageType.AllEngines))
 			{
 				IsMostlyDestroyed = true;
 				CrtEngineState = EngineState.DEFECTIVE;

@@ -69,14 +69,14 @@ public class PersonPhysics : PhysSystem
 		if (ownRigid == null) {
 			ownRigid = GetComponent<Rigidbody>();
 		}
-		evReceiverCamMove = Useful.UseFollowCams.AddEventReceiver(FollowCams.EventMethod.OnMainCamMoved,
+		evReceiverCamMove = Useful.UseFollowCams.AddEventReceiver(1,
 			gameObject, "MaintainPosOnMainCamMoved");
 		IntersectProxyColliders(transform.up);
 	}
 
 	private void OnDestroy()
 	{
-		Useful.UseFollowCams.RemoveEventReceiver(FollowCams.EventMethod.OnMainCamMoved, evReceiverCamMove);
+		Useful.UseFollowCams.RemoveEventReceiver(1, evReceiverCamMove);
 	}
 
 	// Move method

@@ -15,7 +15,7 @@ public class VehicleUserInput : Controllable {
     public override ControlStatus State {
         set {
             state = value;
-            if (value == Controllable.ControlStatus.Active) {
+            if (value == ControlStatus.Active) {
                 vehiclePhys.LimitSteerAngleWithSpeed = Useful.SteerDependsOnSpeed;
                 vehiclePhys.EnableDisableMovement(true);
             }
@@ -64,7 +64,7 @@ public class VehicleUserInput : Controllable {
                                               0.005f);
         }
         else if (camRabbitSet == -1) { //just got turned off - revert to cam following the car
-            Useful.UseFollowCams.SetTrackOther();
+            Useful.UseFollowCams.SetTrackOther(null);
             camRabbitSet = -2;
         }
     }
@@ -119,13 +119,13 @@ public class VehicleUserInput : Controllable {
                 tBrakes = Mathf.Max(Input.GetAxis("Brakes"), brakesReceived, tBrakes);
             }
 
-            if ((Limited & (LimitedFlags.NoAccelerate | LimitedFlags.NoReverse)) != 0) { tBrakes = 1; }
+            if ((Limited & (LimitedControl.Brakes | LimitedControl.Wheels | LimitedControl.ForceHalt)) != 0) { tBrakes = 1; }
 
             vehiclePhys.Move(dt, xSteer, yAccel, tBrakes);
         }
         else { //not controlled - check if still in control context (eg one might explode, while still being under direct control)
             float speed = vehiclePhys.CrtAbsSpeedFromWheels;
-            if (speed > 2 && vehiclePhys.Mobility == VehiclePhysics.MobilityType.Wheels) {
+            if (speed > 2 && vehiclePhys.Mobility == PhysSystem.MobilityState.Mobile) {
                 vehiclePhys.Move(dt, 0f, 0f, Mathf.InverseLerp(10f, 2f, speed) /*bring it to a stop*/);
             }
             else { //give up on trying to control (eg continuous accel might make one flip, so given up and notify VehiclePhysics)

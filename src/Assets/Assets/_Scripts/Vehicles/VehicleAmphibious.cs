@@ -90,7 +90,7 @@ public class VehicleAmphibious : VehicleFloatable
         crtRudderAngle = Mathf.Lerp(crtRudderAngle, -RudderMaxAngle * vehicle.SteerInput, dt * 5.0f);
         for (int i = WaterDevices.Length - 1; i >= 0; --i) {
             Floatable.WaterDevice currDevice = WaterDevices[i];
-            if (currDevice.DeviceType > Floatable.WaterDeviceType.ControlRudder) break;
+            if (currDevice.DeviceType > Floatable.WaterDeviceType.Rudder) break;
             if (!currDevice.Deactivated) currDevice.Trans.localEulerAngles = new Vector3(0.0f, crtRudderAngle, 0.0f);
         }
 

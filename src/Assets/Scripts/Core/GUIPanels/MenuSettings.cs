@@ -128,7 +128,7 @@ public class MenuSettings : MenuBase
 		
 		manager.GamePanel.SetStoredCamFlavour((CamPivot.Flavour)
 		                                      PlayerPrefs.GetInt(CamUsedLastKey,
-		                                                         (int) CamPivot.Flavour.Cockpit),
+		                                                         (int) CamPivot.Flavour.Cockpit_Captain),
 		                                      PhysTypeSystem.Aircraft);
 	}
 	

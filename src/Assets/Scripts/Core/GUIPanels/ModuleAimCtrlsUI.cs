@@ -61,7 +61,7 @@ public class ModuleAimCtrlsUI : ModuleGameUI
 				uiCont.SetActive(true);
 			}
 			
-			aimCtrl.SetCurrentAimMode(aimCtrl is GunshipFireCtrl?CamPivot.Grouping.Gunship:CamPivot.Grouping.AttackAircraft,
+			aimCtrl.SetCurrentAimMode(aimCtrl is GunshipFireCtrl?CamPivot.Grouping.AirGunship:CamPivot.Grouping.AirWeapon,
 			                          gamePanel.MarkDisplay);
 			ZoomCamJoystick.CalculateAndSetThumbPos(0f,aimCtrl.NextZoomLevel,false);
 

@@ -62,7 +62,7 @@ public class ModuleAimUI : ModuleAutoPilotUI
 				if(refreshParametricPathTimer<=RefreshParametricPathTime
 						&& refreshParametricPathTimer<=0f)
 				{
-					if(refreshImportance<=SetWPVariable.ValueType.OtherVariable)
+					if(refreshImportance<=1)
 					{
 						aircraftAI.SetParametricPath();
 					}
@@ -70,7 +70,7 @@ public class ModuleAimUI : ModuleAutoPilotUI
 					{
 						aircraftAI.RefreshPathAltitude();
 					}
-					refreshImportance=SetWPVariable.ValueType.NoType;
+					refreshImportance=0;
 				}
 			}
 			

@@ -181,7 +181,7 @@ public class ModuleVehicleUI : ModuleGameUI
 			cargoBay = coupling.Trailer.GetComponent<CargoBay>();
 		}
 		
-		bool linkedCargoCanTransfer = (cargoBay != null && (cargoBay.HandleTransfer < CargoBay.TransferHandlingType.WholeTransferWhereNear || 
+		bool linkedCargoCanTransfer = (cargoBay != null && (cargoBay.HandleTransfer < CargoBay.TransferMode.CargoDirector || 
 		                                                     activateForCargoDirector));
 		CargoTransferButton.gameObject.SetActive(linkedCargoCanTransfer);
 		CargoTransferButton.target = (cargoBay != null) ? cargoBay.gameObject : null;

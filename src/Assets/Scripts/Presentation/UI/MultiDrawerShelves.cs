@@ -141,7 +141,7 @@ public class MultiDrawerShelves : MonoBehaviour
 			BackShadow.gameObject.SetActive(true);
 	}
 	
-	public void Step2PopulateShelf(ShelfType shelfType, GameObject eventReceiver, ArrayR<ButtonGeneric> buttons)
+	public void Step2PopulateShelf(ShelfType shelfType, GameObject eventReceiver, ArrayR<ButtonGeneric> buttons = null)
 	{
 		ShelfData crtShelf = FindDrawerShelf(shelfType);
 

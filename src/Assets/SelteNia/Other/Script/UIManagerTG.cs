@@ -162,7 +162,7 @@ public sealed class UIManagerTG : UIManager
 
         if (IsMissionOfType(Mission.TypeGameplay.FreeFlight))
         {
-            if (MissionsMng.MissionOver == MissionManager.eMissionState.Normal)
+            if (MissionsMng.MissionOver == 0)
             {
                 bool res = ! GoToGroup(PauseFreeFlightBttns);
                 if (res)

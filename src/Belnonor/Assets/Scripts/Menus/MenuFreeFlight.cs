@@ -299,9 +299,9 @@ public class MenuFreeFlight : MenuBaseMain {
                 pos = startLocAp.transform.position;
                 pos.y = startLocAp.TarmacHeight + HighAboveDistGnd;
 
-                var planarVector = -startLocAp.transform.localPosition.GetPlanarVector(true);
+                var planarVector = -Useful.GetPlanarVector(startLocAp.transform.localPosition, true);
                 float angleBetween = Vector3.Angle(Vector3.forward, planarVector);
-                angleBetween = ((planarVector.x >= 0f) ? angleBetween : 360f - angleBetween).ClampAngle180();
+                angleBetween = Useful.ClampAngle180((planarVector.x >= 0f) ? angleBetween : 360f - angleBetween);
 
                 rot = new Vector3(0f, angleBetween + Random.Range(-90, 90), 0f);
             }
@@ -791,7 +791,7 @@ public class MenuFreeFlight : MenuBaseMain {
                 int crtPrice;
                 UnlockAcquisition unlockAcquisition = missionsMng.FindUnlock(item.UnlockId, out crtPrice);
                 string otherUnlockId = unlockAcquisition.DependOnId;
-                if (string.IsNullOrEmpty(otherUnlockId) || missionsMng.FindUnlock(otherUnlockId).LockStatus >= ActionUnlock.UnlockedNow) {
+                if (string.IsNullOrEmpty(otherUnlockId) || missionsMng.FindUnlock(otherUnlockId).LockStatus >= LockState.Unlocked) {
                     uiManager.ShowMessageUnlock("START LOCATION", item.Name, crtPrice);
                     crtItemForUnlock = item;
                     ShowConfigurableParams(null);

@@ -283,7 +283,7 @@ public class ModCargoDirector : ModMission
 		}
 		else if (phase == Phase.WaitStartTransfer)
 		{
-			GameObject panelCargoTransferVeh = gamePanel.UIBlocks[(int) PanelGame.PlayerInfoPanel.CargoTransferVeh];
+			GameObject panelCargoTransferVeh = gamePanel.UIBlocks[(int) PanelGame.UIBlock.TransferCargo];
 			if (!panelCargoTransferVeh.activeSelf)
 			{
 				gamePanel.ModuleVehicle.RefreshCargoTransferButton(true);
@@ -423,7 +423,7 @@ public class ModCargoDirector : ModMission
 						}
 
 						aiInput.Route.Clear();
-						aiInput.OnForwardReverse(ForwardReverse.Forward);
+						aiInput.OnForwardReverse(1);
 						aiInput.SetNewPath(LeavePath);
 					}
 

@@ -5,8 +5,8 @@ public sealed partial class PathSegment : PathItem
     private void Awake()
     {
         ComputeGeometry();
-        Vector3 fwdStart = Useful.GetPlanarVector(Forward, align: true);
-        Vector3 fwdPointStart = Useful.GetPlanarVector(PointStart.Forward, align: true);
+        Vector3 fwdStart = Useful.GetPlanarVector(Forward, true);
+        Vector3 fwdPointStart = Useful.GetPlanarVector(PointStart.Forward, true);
         float angleStart = Mathf.Acos(Mathf.Clamp(Vector3.Dot(fwdStart, -fwdPointStart), -1f, 1f));
         if (angleStart < AngleRad179Deg)
         {
@@ -17,7 +17,7 @@ public sealed partial class PathSegment : PathItem
         }
         else TurnRadStart = TurnRadiusLarge;
 
-        fwdPointStart = Useful.GetPlanarVector(PointEnd.Forward, align: true);
+        fwdPointStart = Useful.GetPlanarVector(PointEnd.Forward, true);
         float angleEnd = Mathf.Acos(Mathf.Clamp(Vector3.Dot(-fwdStart, fwdPointStart), -1f, 1f));
         if (angleEnd < AngleRad179Deg)
         {

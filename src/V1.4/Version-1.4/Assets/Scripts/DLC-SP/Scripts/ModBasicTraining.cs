@@ -85,7 +85,7 @@ public class ModBasicTraining : ModTraining
         }
         this.gamePanel.SetStoredCamFlavour(CamPivot.Flavour.Forward_Floating, PhysTypeSystem.Aircraft);
         this.gamePanel.WarnDisplay.CustomYOffset = this.WarningMessagesYOffset;
-        this.gamePanel.GetModule<ModuleCommonUI>().ScreensDisplay.PrepSwitchToScreen(ModuleCommonUI.ScreenCodes.Tutorial);
+        this.gamePanel.GetModule<ModuleCommonUI>().ScreensDisplay.PrepSwitchToScreen(1);
         UISlider[] componentsInChildren = this.tutorial.GetComponentsInChildren<UISlider>(true);
         if (componentsInChildren.Length > 0)
         {

@@ -1,0 +1,27 @@
+// Stand-in for UnityEngine.Vector4 (engine 4D vector).
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public partial struct Vector4 : IEquatable<Vector4>
+    {
+        public float x, y, z, w;
+
+        public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+        public Vector4(float x, float y, float z) { this.x = x; this.y = y; this.z = z; w = 0f; }
+
+        public static Vector4 zero { get { return new Vector4(0f, 0f, 0f, 0f); } }
+
+        public static bool operator ==(Vector4 a, Vector4 b) { float dx = a.x - b.x, dy = a.y - b.y, dz = a.z - b.z, dw = a.w - b.w; return dx * dx + dy * dy + dz * dz + dw * dw < 1e-5f * 1e-5f; }
+        public static bool operator !=(Vector4 a, Vector4 b) { return !(a == b); }
+        public static implicit operator Vector4(Vector3 v) { return new Vector4(v.x, v.y, v.z, 0f); }
+        public static implicit operator Vector3(Vector4 v) { return new Vector3(v.x, v.y, v.z); }
+
+        public bool Equals(Vector4 o) { return x.Equals(o.x) && y.Equals(o.y) && z.Equals(o.z) && w.Equals(o.w); }
+        public override bool Equals(object o) { return o is Vector4 v && Equals(v); }
+        public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1); }
+        public override string ToString() { var c = CultureInfo.InvariantCulture; return "(" + x.ToString("F1", c) + ", " + y.ToString("F1", c) + ", " + z.ToString("F1", c) + ", " + w.ToString("F1", c) + ")"; }
+    }
+}
