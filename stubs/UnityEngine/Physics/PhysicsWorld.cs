@@ -1,5 +1,4 @@
-// Stand-in for the engine's physics step (UnityEngine.Physics.Simulate): forces, wheels, joints, integration,
-// contacts against static and dynamic colliders, trigger and collision messages.
+// Stand-in for the engine's physics step (Physics.Simulate): forces, wheels, joints, integration, contacts, trigger and collision messages.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;

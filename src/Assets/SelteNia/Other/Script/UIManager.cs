@@ -412,7 +412,8 @@ public class UIManager : MonoBehaviour
         MenuBaseMain menuMain = crtMenu as MenuBaseMain;
         bool ownFunction = menuMain != null && !string.IsNullOrEmpty(menuMain.BackFunction);
 
-        BackBttn.gameObject.SetActive(crtMenu != null && (ownFunction || crtMenu != RelatedMenu));
+        MenuBase related = RelatedMenu;
+        BackBttn.gameObject.SetActive(crtMenu != null && (ownFunction || (related != null && crtMenu != related)));
         BackBttn.functionName = ownFunction ? menuMain.BackFunction : DefaultBackFunction;
 
         BackLabelLarge.text = (menuMain != null && !string.IsNullOrEmpty(menuMain.BackButtonTextLarge)) ?
@@ -541,10 +542,15 @@ public class UIManager : MonoBehaviour
         PlayClickButtonSound();
     }
 
+    ///<summary>
+    ///The rewarded ad block: its button works if an ad is ready; the latest error, or the missing consent warning.
+    ///</summary>
     public void RefreshRewardedAdsMode()
     {
         RewardedAdBttn.isEnabled = AdsSystem.HasMobRewardedAd || AdsSystem.IsAnyUnityAdReady;
-        SetAdsNetworkError(AdsSystem.GDPRWarning);
+
+        string error = AdsSystem.ErrorText;
+        SetAdsNetworkError((error != null) ? error : AdsSystem.GDPRWarning);
     }
 
     public void AfterAdShown(AdsSystem.AdType adType, int wings)
