@@ -62,7 +62,7 @@ public sealed class Runner
 					Drag(Find(Rest(w, 1, 2)), Num(w[w.Length - 2]), Num(w[w.Length - 1]));
 					return Settle(State);
 				case "axis":
-					Input.SetAxis(w[1], Num(w[2]));
+					Input.SetAxis(Rest(w, 1, 1), Num(w[w.Length - 1]));
 					return Settle(State);
 				case "key":
 					if (Enum.TryParse(w[1], true, out KeyCode key)) Input.PressKey(key);
@@ -112,11 +112,12 @@ public sealed class Runner
 		if (x == 0f && y == 0f) joystick.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
 	}
 
-	// A press, a move of DX, DY pixels and a release on a drag area.
+	// A press at the screen's centre, a move of DX, DY pixels (none: a tap) and a release on a drag area.
 	static void Drag(GameObject area, float dx, float dy)
 	{
+		Input.SetMousePosition(new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f));
 		area.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
-		area.SendMessage("OnDrag", new Vector2(dx, dy), SendMessageOptions.DontRequireReceiver);
+		if (dx != 0f || dy != 0f) area.SendMessage("OnDrag", new Vector2(dx, dy), SendMessageOptions.DontRequireReceiver);
 		area.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
 	}
 

@@ -14,9 +14,15 @@ public static partial class Scene
 		GameObject world = World();
 		GameObject plane = Plane("MenuAircraft", new Vector3(0f, 1.8f, 0f), 0f);
 		MissionsManager missions = Missions();
+		if (!tg) GunshipMission(missions);
+		MessagesMission(missions);
 		UIManager ui = tg ? (UIManager)UITG(missions) : UIGG(missions);
 		missions.UIMng = ui;
 		missions.Cams = world.transform.Find("Main Camera").GetComponent<FollowCams>();
+		if (tg) FreeFlight((UIManagerTG)ui, world);
+		MissionHud(ui.GamePanel, missions.Cams, world);
+		if (!tg) GunshipPanel(ui.GamePanel);
+		CockpitPanel(ui.GamePanel, missions.Cams, missions, tg);
 
 		world.SetActive(true);
 		plane.SetActive(true);
@@ -60,19 +66,20 @@ public static partial class Scene
 	}
 
 	// Blank widgets for the UI fields a component only writes to: every null field of an NGUI widget type,
-	// GameObject or Transform gets a child object of that name holding that component.
-	public static void Blanks(Component c)
+	// GameObject or Transform gets a child object of that name (under parent, if given) holding that component.
+	public static void Blanks(Component c, Transform parent = null)
 	{
+		Transform under = parent ?? c.transform;
 		foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
 		{
 			if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) continue;
 			Type t = f.FieldType;
 			if (f.GetValue(c) is UnityEngine.Object o && o != null) continue;
-			if (t == typeof(GameObject)) f.SetValue(c, Obj(f.Name, c.transform));
-			else if (t == typeof(Transform)) f.SetValue(c, Obj(f.Name, c.transform).transform);
+			if (t == typeof(GameObject)) f.SetValue(c, Obj(f.Name, under));
+			else if (t == typeof(Transform)) f.SetValue(c, Obj(f.Name, under).transform);
 			else if (t == typeof(UILabel) || t == typeof(UISprite) || t == typeof(UIWidget) || t == typeof(UICheckbox) || t == typeof(UISlider)
 				|| t == typeof(UIButton) || t == typeof(UIButtonMessage) || t == typeof(UIPanel))
-				f.SetValue(c, Obj(f.Name, c.transform).AddComponent(t));
+				f.SetValue(c, Obj(f.Name, under).AddComponent(t));
 		}
 	}
 

@@ -17,7 +17,7 @@ public static partial class Scene
 			new UnlockAcquisition { Description = "In person", UniqueId = mng.InPersonUnlockId, Cost = 500 } };
 		mng.Prefabs = new[] { new MissionsManager.PrefabData { Name = "Glider", AssetName = "Aircraft/Glider", TypePrefab = MissionsManager.PrefabType.Aircraft } };
 		Prefab("Aircraft/Glider", Plane("Glider", Vector3.zero, 0f));
-		mng.VehiclesPrep = new[] { new MissionsManager.VehiclePrepPrms { NamePrefabData = "Glider", Liveries = new string[0] } };
+		mng.VehiclesPrep = new[] { new MissionsManager.VehiclePrepPrms { NamePrefabData = "Glider", PivotAboveGnd = 1.8f, SetInMotionParams = "150", Liveries = new string[0] } };
 		mng.Missions = new[] {
 			NewMission(t, Mission.UniqueIdMenuMission, "Menu", LockState.Unlocked),
 			NewMission(t, Mission.UniqueIdViewer, "Aircraft viewer", LockState.Unlocked),
@@ -33,6 +33,11 @@ public static partial class Scene
 				NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "200; " + Mission.UniqueIdFreeFlight)) };
 		mng.Missions[0].MissionObjects.Add(MsObject(0, "MenuAircraft", 0, "0; 1.8; 0 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0"));
 		mng.Missions[1].MissionObjects.Add(MsObject(0, "Glider", 0, "0; 1.8; 0 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0"));
+		for (int i = 3; i < 6; i++) mng.Missions[i].MissionObjects.Add(MsObject(0, "Glider", 0, "0; 1.8; 0 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0"));
+		mng.Missions = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(mng.Missions, CheckpointMissions(mng)));
+		mng.Missions = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(mng.Missions, FlightMissions(mng)));
+		mng.Missions = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(mng.Missions, WorldMissions(mng)));
+		mng.Missions = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(mng.Missions, GroundMissions(mng)));
 		return mng;
 	}
 

@@ -23,6 +23,7 @@ public static partial class Scene
 			Generic("OnInterior", viewer), Generic("OnLivery", viewer) };
 		ButtonGeneric select = Generic("OnSelectAircraft Glider", viewer, "OnSelectAircraft");
 		m.AircraftViewerMenu.Data = new[] { new MenuAircraft.AircraftData { Name = "Glider", Description = "A light glider.", Button = select } };
+		Viewer(m.AircraftViewerMenu, missions);
 		m.AircraftViewerBttns = Group("AircraftViewerBttns", p, "OnActivateViewer", m.AircraftViewerMenu, r, "OnActivateSettings");
 		m.AircraftViewerMenu.MenuCheckbox = m.AircraftViewerBttns.StartCheckbox;
 		Button("OnExitMission", m.AircraftViewerBttns.transform, r);
@@ -47,7 +48,6 @@ public static partial class Scene
 
 		Blanks(m.MainMenuTG);
 		Blanks(m.AircraftViewerMenu);
-		Blanks(m.FreeFlightMenu);
 		return m;
 	}
 
@@ -58,6 +58,7 @@ public static partial class Scene
 		m.MainMenuGG.MenuCheckbox = m.MainBttns.StartCheckbox;
 		m.MainBttns.RelatedMenu = m.MainMenuGG;
 		Blanks(m.MainMenuGG);
+		m.BriefingMenu.MenuCheckboxes = new[] { Checkbox("OnActivateBriefing", m.MainBttns.transform, m.gameObject, m.MainBttns.transform) };
 		return m;
 	}
 
@@ -129,6 +130,7 @@ public static partial class Scene
 		Button("OnCloseMessage", m.MessageCantUnlock.transform, r);
 		m.FadeScreen = Add<UISprite>("FadeScreen", p, false);
 
+		Menus(m);
 		foreach (MenuBase menu in new MenuBase[] { m.SettingsMenu, m.ControlsMenu, m.CoinsMenu, m.MissionsMenu, m.BriefingMenu, info, privacy, m.PauseMenu, end })
 			Blanks(menu);
 		return m;
@@ -219,6 +221,7 @@ public static partial class Scene
 		c.MenuCheckbox = Find(m.MainBttns, "OnActivateCoins");
 		c.DevContainer = Obj("DevContainer", c.transform, false);
 		c.NotEnoughFunds = Obj("NotEnoughFunds", c.transform, false);
+		Label("Text", c.NotEnoughFunds.transform, "NOT ENOUGH WINGS");
 		GameObject ads = m.AdsSystem.gameObject;
 		Button("OnWatchStaticAd", c.transform, ads);
 		Button("OnWatchVideoAd", c.transform, ads);
@@ -244,6 +247,7 @@ public static partial class Scene
 			x += l.ChartXSpace;
 			var level = b.gameObject.AddComponent<ButtonLevel>();
 			level.Mission = mission;
+			level.Lock = Lock(b.transform, out level.CostUnlockLabel, out level.WingsUnlock);
 			Blanks(level);
 		}
 		l.StartLevelBttn = Button("OnStartMission", t, receiver).GetComponent<UIButton>();
@@ -273,9 +277,11 @@ public static partial class Scene
 			y -= 80f;
 			var bm = b.gameObject.AddComponent<ButtonMission>();
 			bm.Mission = mission;
+			bm.Lock = Lock(b.transform, out bm.CostUnlockLabel, out bm.WingUnlock);
 			Blanks(bm);
 		}
 		l.StartMissionBttn = Button("OnStartMission", t, receiver).GetComponent<UIButton>();
+		Button("OnUnlockSkipMission", t, receiver);
 		l.BarSelectedItems = new[] { Obj("BarSelected", t, false) };
 		return l;
 	}
@@ -299,10 +305,12 @@ public static partial class Scene
 		Button("OnPause", g.SubPanel.transform, receiver);
 		g.EndContainer = Obj("EndContainer", t, false);
 		g.FinishLabel = Label("FinishLabel", g.EndContainer.transform);
+		Button("OnPause", g.EndContainer.transform, receiver);
 		string[] modes = { "One", "Two", "Three" };
 		g.ModeButtons = new PanelMainGame.ModeButton[3];
 		for (int i = 0; i < 3; i++)
 			g.ModeButtons[i] = new PanelMainGame.ModeButton { Checkbox = Checkbox("OnModeButton" + modes[i], t, g.gameObject, t), Label = Label("Mode" + modes[i], t) };
+		GroundModules(g);
 		Blanks(g);
 		return g;
 	}

@@ -75,7 +75,10 @@ namespace GoogleMobileAds.Api
 
 	public partial class RewardBasedVideoAd : AdBase
 	{
-		public static RewardBasedVideoAd Instance { get; } = new RewardBasedVideoAd();
+		public static RewardBasedVideoAd Instance { get; private set; } = new RewardBasedVideoAd();
+
+		// A new start of the game (Engine.Reset) is a new app: the SDK's singleton starts afresh.
+		internal static void Reset() { Instance = new RewardBasedVideoAd(); }
 
 		public event EventHandler<Reward> OnAdRewarded;
 

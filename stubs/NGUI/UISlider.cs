@@ -1,4 +1,5 @@
-// Stand-in for the game's NGUI UISlider: each set of sliderValue (by code or the user's slide) sends functionName(float) once to eventReceiver.
+// Stand-in for the game's NGUI UISlider: sends functionName(float) to eventReceiver once when it starts (first shown), then on each set
+// of sliderValue (by code or the user's slide).
 using UnityEngine;
 
 public partial class UISlider : MonoBehaviour
@@ -9,6 +10,8 @@ public partial class UISlider : MonoBehaviour
 
 	float value = 1f;
 	bool sending;
+
+	void Start() { sliderValue = value; }
 
 	public float sliderValue
 	{

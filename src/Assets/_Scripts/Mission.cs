@@ -389,7 +389,7 @@ public class Mission : MonoBehaviour, IDamageReceiver
 						{
 							float maximumTime = ParseFloatParam(false, idxCondParam++);
 							if (maximumTime > 0f)
-								curConditionText = String.Format("{0} {1} or Less", curConditionText, Useful.TimeString(maximumTime));
+								curConditionText = String.Format("{0} {1} or Less", curConditionText, Useful.TimeStringSec(maximumTime));
 						}
 					}
 					else

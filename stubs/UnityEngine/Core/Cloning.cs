@@ -156,7 +156,8 @@ namespace UnityEngine
                         else v = New(ft);
                         f.SetValue(obj, v);
                     }
-                    if (!ft.IsValueType && !(v is Object) && !(v is string) && !(v is IList)) ApplyDefaults(v, depth + 1);
+                    if (v is IList items) { foreach (var e in items) if (e != null && !e.GetType().IsValueType && !(e is Object) && !(e is string)) ApplyDefaults(e, depth + 1); }
+                    else if (!ft.IsValueType && !(v is Object) && !(v is string)) ApplyDefaults(v, depth + 1);
                 }
         }
 

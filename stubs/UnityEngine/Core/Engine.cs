@@ -56,8 +56,8 @@ namespace UnityEngine
                 if (!cam.enabled) continue;
                 foreach (var c in cam.go.components.ToArray())
                     if (c is MonoBehaviour b && b.active) Invoke(b, b.msgs.OnPreCull, null);
-                foreach (var c in cam.go.components.ToArray())
-                    if (c is MonoBehaviour b && b.active) Invoke(b, b.msgs.OnRenderObject, null);
+                foreach (var b in behaviours.ToArray())
+                    if (b.active) Invoke(b, b.msgs.OnRenderObject, null);
             }
             var due = pendingDestroy.FindAll(p => p.time <= Time.timeD + 1e-9);
             pendingDestroy.RemoveAll(p => p.time <= Time.timeD + 1e-9);
@@ -80,6 +80,8 @@ namespace UnityEngine
             reported.Clear();
             frame = 0;
             Time.Reset();
+            Input.Reset();
+            GoogleMobileAds.Api.RewardBasedVideoAd.Reset();
         }
 
         static bool Alive(Coroutine c)

@@ -5,12 +5,14 @@ using System.IO;
 
 namespace UnityEngine
 {
-	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, OSXWebPlayer = 3, WindowsWebPlayer = 5, WindowsEditor = 7 }
+	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, OSXWebPlayer = 3, WindowsWebPlayer = 5, WindowsEditor = 7, Android = 11 }
 
 	public static partial class Application
 	{
 		public static bool isPlaying { get; set; } = true;
-		public static RuntimePlatform platform { get; set; } = RuntimePlatform.WindowsPlayer;
+		// The device the game runs on: a desktop, unless FLIGHTGAME_PLATFORM names another (e.g. Android, a touch device).
+		public static RuntimePlatform platform { get; set; } =
+			Enum.TryParse(Environment.GetEnvironmentVariable("FLIGHTGAME_PLATFORM"), true, out RuntimePlatform p) ? p : RuntimePlatform.WindowsPlayer;
 		public static int targetFrameRate { get; set; } = -1;
 
 		public static void CaptureScreenshot(string filename, int superSize = 1)

@@ -25,5 +25,6 @@ namespace UnityEngine
 		public static void SetAcceleration(Vector3 value) { acceleration = value; }
 
 		internal static void EndFrame() { buttonsDown.Clear(); keysDown.Clear(); }
+		internal static void Reset() { axes.Clear(); EndFrame(); }
 	}
 }

@@ -722,4 +722,33 @@ public class UIManager : MonoBehaviour
         AdsSystem.SetGDPRConsent(1);
         PlayClickButtonSound();
     }
+
+    ///<summary>
+    ///Ads packs: the wings are credited now, then owed as videos (as many as the wings at the regular video reward).
+    ///</summary>
+    private void OnAdsPackSmall()
+    {
+        SelectAdsPack(AdsSystem.PackSmallNumWings);
+    }
+    private void OnAdsPackMedium()
+    {
+        SelectAdsPack(AdsSystem.PackMediumNumWings);
+    }
+    private void OnAdsPackLarge()
+    {
+        SelectAdsPack(AdsSystem.PackLargeNumWings);
+    }
+
+    private void SelectAdsPack(int numWings)
+    {
+        if (AdsSystem.PrepareAdsPack(numWings, Mathf.CeilToInt((float)numWings / AdsSystem.RegularNumWings)))
+        {
+            CoinsMenu.EnableDisableAdsPacksAndRegulars();
+            PlayClickButtonSound();
+        }
+        else
+        {
+            SetAdsNetworkError(AdsSystem.ErrorText);
+        }
+    }
 }

@@ -1,0 +1,262 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+public class GroundTests
+{
+	static Runner Start(string variant = "tg")
+	{
+		PlayerPrefs.Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "flightgame-test-" + Guid.NewGuid().ToString("N"));
+		var r = new Runner(variant);
+		r.Execute("click OnActivateMissions");
+		r.Execute("click OnMissionSelect V-01");
+		r.Execute("click OnStartMission");
+		r.Execute("run 1");
+		return r;
+	}
+
+	static T Obj<T>(Runner r, string name) where T : Component
+	{
+		foreach (Mission.MsObj o in r.Manager.MissionsMng.CrtMission.MissionObjects)
+			if (o.Description == name) return o.GameObjReference.GetComponent<T>();
+		return null;
+	}
+
+	// A number the screen printed after a word, e.g. Num(state, "speed").
+	static float Num(string text, string word)
+	{
+		var m = System.Text.RegularExpressions.Regex.Match(text, word + @" (-?\d+)");
+		Assert.True(m.Success, word + " not in: " + text);
+		return float.Parse(m.Groups[1].Value);
+	}
+
+	[Fact]
+	public void V1_DrivesTheTruckWithAxesAndScreenControls()
+	{
+		Runner r = Start();
+		Assert.Contains("craft Truck", r.Execute("click OnModeButtonTwo") + r.Execute("state"));
+		Assert.Equal(VehiclePhysics.EngineState.ON, Obj<VehiclePhysics>(r, "Truck").CrtEngineState);   // parked, then handed over
+		r.Execute("axis Pitch 1");
+		string s = r.Execute("run 3");
+		Assert.InRange(Num(s, "speed"), 60, 90);
+		Assert.InRange(Num(s, "fuel"), 80, 97);
+		Assert.Equal(0, Num(s, "heading") % 360);
+		r.Execute("stick ReceiveSteerInput 0.6 0");
+		s = r.Execute("run 2");
+		Assert.InRange(Num(s, "heading"), 10, 90);
+		r.Execute("stick ReceiveSteerInput 0 0");
+		r.Execute("axis Pitch 0");
+		r.Execute("axis Brakes 1");
+		Assert.InRange(Num(r.Execute("run 4"), "speed"), 0, 5);
+		r.Execute("axis Brakes 0");
+		r.Execute("click ReceiveReverseInput");
+		r.Execute("axis Pitch 1");
+		r.Execute("run 2");
+		Assert.True(Obj<VehiclePhysics>(r, "Truck").FwdAndBackSpeed < -3f);
+	}
+
+	[Fact]
+	public void V2_PickupFollowsTheRoadSlowsInTheBendStopsAtItsStopAndTheEnd()
+	{
+		Runner r = Start();
+		var pickup = Obj<VehiclePhysics>(r, "Pickup");
+		float kmh() { r.Execute("run 1"); return pickup.FwdAndBackSpeed * 3.6f; }
+		float straight = 0f, bend = 99f;
+		for (int i = 0; i < 12; i++)
+		{
+			float v = kmh(), z = pickup.transform.position.z;
+			if (z < 30f) straight = Mathf.Max(straight, v);
+			else if (pickup.transform.eulerAngles.y > 20f && pickup.transform.eulerAngles.y < 70f) bend = Mathf.Min(bend, v);
+		}
+		Assert.InRange(straight, 37f, 42f);   // the street's 40 km/h
+		Assert.InRange(bend, 15f, 30f);
+		int stopped = 0;
+		for (int i = 0; i < 10; i++) if (kmh() < 0.5f) stopped++;
+		Assert.InRange(stopped, 3, 8);        // the stop point's wait
+		Assert.InRange(pickup.transform.position.x, 125f, 137f);
+		r.Execute("run 15");
+		Assert.InRange(pickup.transform.position.x, 155f, 160f);   // the road's end
+		Assert.True(Mathf.Abs(pickup.FwdAndBackSpeed) < 0.1f);
+	}
+
+	[Fact]
+	public void V3_PersonTurnsWalksJumpsAndRidesTheMovingDeck()
+	{
+		Runner r = Start();
+		Assert.Equal(59, Num(r.Execute("state"), "heading"));
+		string s = r.Execute("stick ReceiveRotateInput -0.2 0");
+		Assert.Equal(25, Num(s, "heading"));
+		r.Execute("stick ReceiveRotateInput 0 0");
+		Vector3 from = Obj<Transform>(r, "Pilot").position;
+		s = r.Execute("axis Pitch 1");
+		Assert.Equal(20, Num(s, "speed"));
+		r.Execute("axis Pitch 0");
+		Vector3 walked = Obj<Transform>(r, "Pilot").position - from;
+		Assert.InRange(walked.magnitude, 2f, 4f);
+		Assert.InRange(Vector3.Angle(walked, new Vector3(Mathf.Sin(25f * Mathf.Deg2Rad), 0f, Mathf.Cos(25f * Mathf.Deg2Rad))), 0f, 3f);
+		r.Execute("click ReceiveJumpInput");
+		Assert.InRange(Obj<Transform>(r, "Pilot").position.y, 1.2f, 2f);
+		r.Execute("run 2");
+		Assert.InRange(Obj<Transform>(r, "Pilot").position.y, 0.1f, 0.3f);
+
+		Transform deck = Obj<VehiclePhysics>(r, "Pickup").ProxyColl.transform, passenger = Obj<Transform>(r, "Passenger");
+		s = r.Execute("click OnModeButtonThree") + r.Execute("run 1");
+		Assert.Contains("craft Passenger", s);
+		Assert.InRange(Num(s, "speed") - Obj<VehiclePhysics>(r, "Pickup").FwdAndBackSpeed * 3.6f, -1f, 1f);   // carried at the pickup's speed
+		Vector3 onDeck = deck.InverseTransformPoint(passenger.position);
+		r.Execute("axis Pitch 1");
+		r.Execute("axis Pitch 0");
+		r.Execute("run 3");
+		Vector3 moved = deck.InverseTransformPoint(passenger.position) - onDeck;
+		Assert.InRange(moved.z, 2f, 3f);             // walked forward on the deck while it drove 40 m
+		Assert.InRange(passenger.position.y, 1.3f, 1.5f);
+		Assert.Equal(Obj<VehiclePhysics>(r, "Pickup").ProxyColl, Obj<PersonPhysics>(r, "Passenger").IsOnProxyCollider);
+	}
+
+	[Fact]
+	public void V4_PersonLooksAtTheTruckDrivesItAndGetsOut()
+	{
+		Runner r = Start();
+		string s = r.Execute("show");
+		Assert.Contains("TRUCK", s);
+		Assert.Contains("<Interact1>\n  DRIVE", s.Replace("\r", ""));
+		s = r.Execute("click Interact1");
+		Assert.Contains("<OnSwitchVehicleToInPerson>", s);
+		Assert.Contains("craft Truck", r.Execute("state"));
+		r.Execute("axis Pitch 1");
+		r.Execute("run 2");
+		r.Execute("axis Pitch 0");
+		r.Execute("axis Brakes 1");
+		r.Execute("run 4");
+		r.Execute("axis Brakes 0");
+		Transform truck = Obj<Transform>(r, "Truck");
+		Assert.True(truck.position.z > 15f);
+		s = r.Execute("click OnSwitchVehicleToInPerson") + r.Execute("state");
+		Assert.Contains("craft Pilot", s);
+		Assert.Contains("<ReceiveJumpInput>", s);
+		Vector3 atExit = truck.InverseTransformPoint(Obj<Transform>(r, "Pilot").position);
+		Assert.InRange(atExit.x, -2.4f, -2f);       // by the driver's door, facing out
+		Assert.Equal(Math.Round(truck.eulerAngles.y + 270.0) % 360, Num(s, "heading"));
+	}
+
+	[Fact]
+	public void V5_PersonOpensAndClosesTheTrucksDoor()
+	{
+		Runner r = Start();
+		r.Execute("stick ReceiveRotateInput 0.34 0");
+		string s = r.Execute("stick ReceiveRotateInput 0 0");
+		Assert.Contains("DOOR", r.Execute("show"));
+		Interior.DoorOperation door = Obj<Interior>(r, "Truck").DoorsOperations[0];
+		s = r.Execute("click Interact1");
+		Assert.Equal(Interior.DoorState.Opening, door.CrtDoorState);
+		r.Execute("run 1.5");
+		Assert.Equal(Interior.DoorState.Open, door.CrtDoorState);
+		s = r.Execute("show");
+		Assert.True(s.Contains("OPENED\n  ON"), s);
+		r.Execute("click Interact1");
+		Assert.Equal(Interior.DoorState.Closing, door.CrtDoorState);
+		r.Execute("run 1.5");
+		Assert.Equal(Interior.DoorState.Closed, door.CrtDoorState);
+		Assert.DoesNotContain("ON", r.Execute("show").Replace("OnPause", "").Replace("OnMode", ""));
+	}
+
+	[Fact]
+	public void V1_EngineStopsWithoutFuelAndTheTruckCoasts()
+	{
+		Runner r = Start();
+		r.Execute("click OnModeButtonTwo");
+		var truck = Obj<VehiclePhysics>(r, "Truck");
+		Obj<FuelSystem>(r, "Truck").CrtQuantityNormalized = 0.001f;
+		r.Execute("axis Pitch 1");
+		r.Execute("run 2");
+		Assert.Equal(VehiclePhysics.EngineState.NOFUEL, truck.CrtEngineState);
+		Assert.True(truck.FwdAndBackSpeed < 1f);
+		Obj<FuelSystem>(r, "Truck").CrtQuantityNormalized = 0.5f;
+		r.Execute("run 2");
+		Assert.Equal(VehiclePhysics.EngineState.ON, truck.CrtEngineState);
+		Assert.True(truck.FwdAndBackSpeed > 5f);
+	}
+
+	[Fact]
+	public void V4_SeatedPersonDrivesFromTheControlsOrGetsOutByTheExit()
+	{
+		Runner r = Start();
+		r.Execute("stick ReceiveRotateInput 0.18 0");
+		r.Execute("stick ReceiveRotateInput 0 0");
+		string s = r.Execute("show");
+		Assert.Contains("DRIVER SEAT", s);
+		s = r.Execute("click Interact1");                      // SEATED: the view moves to the seat, the cab's controls are in sight
+		Assert.Contains("CONTROLS", s);
+		Assert.Contains("<Interact3>\n  EXIT", s);
+		Assert.Equal(Obj<Transform>(r, "Truck").Find("CamCockpit"), Useful.UseFollowCams.CrtCamPivot.transform.parent);
+		s = r.Execute("click Interact3") + r.Execute("state");
+		Assert.Contains("craft Pilot", s);
+		Assert.Equal(new Vector3(57.8f, 0.25f, 1f), Obj<Transform>(r, "Pilot").position, new V3Near());
+		Assert.Equal(270, Num(s, "heading"));
+
+		foreach (string x in new[] { "-1", "0", "-0.06", "0" }) r.Execute("stick ReceiveRotateInput " + x + " 0");   // back to the seat
+		Assert.Contains("DRIVER SEAT", r.Execute("show"));
+		r.Execute("click Interact1");
+		s = r.Execute("click Interact2") + r.Execute("state");    // DRIVE from the controls, in the cockpit view
+		Assert.Contains("craft Truck", s);
+		Assert.Equal(CamPivot.Flavour.Cockpit_Captain, Useful.UseFollowCams.CrtCamPivot.Flavo);
+	}
+
+	sealed class V3Near : System.Collections.Generic.IEqualityComparer<Vector3>
+	{
+		public bool Equals(Vector3 a, Vector3 b) => (a - b).magnitude < 0.1f;
+		public int GetHashCode(Vector3 v) => 0;
+	}
+
+	[Fact]
+	public void V5_TwinRampAndFlatInterlockShowTheInteriorAndRefuseSpeed()
+	{
+		Runner r = Start();
+		var interior = Obj<Interior>(r, "Truck");
+		Interior.DoorOperation ramp = interior.DoorsOperations[1], flat = interior.DoorsOperations[2];
+		GameObject inside = Obj<Transform>(r, "Truck").Find("CargoInterior").gameObject;
+		interior.DoorOperationToggle(1);
+		r.Execute("run 3.5");
+		Assert.Equal(Interior.DoorState.Open, ramp.CrtDoorState);
+		Assert.True(inside.activeSelf);
+		interior.DoorOperationToggle(2);                        // the flat waits for its twin ramp to close
+		Assert.Equal(Interior.DoorState.ToOpen, flat.CrtDoorState);
+		Assert.Equal(Interior.DoorState.Closing, ramp.CrtDoorState);
+		r.Execute("run 3.5");
+		Assert.Equal(Interior.DoorState.Closed, ramp.CrtDoorState);
+		Assert.True(flat.IsOpenOrOpening);
+		r.Execute("run 2.5");
+		Assert.Equal(Interior.DoorState.Open, flat.CrtDoorState);
+
+		r.Execute("click OnModeButtonTwo");
+		r.Execute("axis Pitch 1");
+		r.Execute("run 1");                                      // over 10 km/h the open flat closes by itself
+		Assert.Equal(Interior.DoorState.Closing, flat.CrtDoorState);
+		r.Execute("run 2");
+		Assert.False(inside.activeSelf);
+		interior.DoorOperationToggle(1);
+		Assert.Equal(Interior.DoorState.Closed, ramp.CrtDoorState);
+		Assert.Contains("CAN'T DEPLOY RAMP / AT THIS SPEED!", r.Execute("show"));
+	}
+
+	[Fact]
+	public void Probe()
+	{
+		Runner r = Start();
+		var log = new System.Text.StringBuilder();
+		var pick = Obj<VehiclePhysics>(r, "Pickup");
+		var pas = Obj<PersonPhysics>(r, "Passenger");
+		foreach (string cmd in (Environment.GetEnvironmentVariable("V14CMDS") ?? "").Split(';'))
+		{
+			if (cmd.Trim().Length == 0) continue;
+			string o = r.Execute(cmd.Trim());
+			log.AppendLine("> " + cmd + "\n" + (cmd.StartsWith("show") || cmd.StartsWith("click") ? o : ""));
+			log.AppendLine($"  pick {pick.transform.position} eul {pick.transform.eulerAngles.y:F0} v {pick.FwdAndBackSpeed*3.6f:F1} eng {pick.CrtEngineState} thr {pick.ThrottleInput:F2} br {pick.BrakesInput:F2} st {pick.SteerInput:F2}");
+			log.AppendLine($"  pilot {Obj<Transform>(r, "Pilot").position} {Obj<Transform>(r, "Pilot").eulerAngles.y} state {Obj<PersonUserInput>(r, "Pilot").State}");
+			log.AppendLine($"  pas {pas.transform.position} v {pas.Velocity} proxy {pas.IsOnProxyCollider} kin {pas.OwnRigid.isKinematic}");
+			var door = Obj<Interior>(r, "Truck").DoorsOperations[0]; var an = Obj<Animation>(r, "Truck")["Door"];
+			log.AppendLine($"  door {door.CrtDoorState} t {an.time} sp {an.speed} len {an.length} playing {Obj<Animation>(r, "Truck").IsPlaying("Door")} T {Time.time} lim {typeof(Interior.DoorOperation).GetField("crtAnimTimeLimit", System.Reflection.BindingFlags.NonPublic|System.Reflection.BindingFlags.Instance).GetValue(door)} caps {door.AnimLimitCapsules?.Length}");
+		}
+		System.IO.File.WriteAllText("/tmp/v14/probe.txt", log.ToString());
+	}
+}

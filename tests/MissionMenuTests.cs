@@ -1,0 +1,193 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+// S3-S7: the mission chart, unlock and skip, saved progress, start / restart / return, pause and results.
+public class MissionMenuTests
+{
+	// A start on a fresh PlayerPrefs folder, with what a previous run saved.
+	static Runner Start(string variant, Action saved = null)
+	{
+		PlayerPrefs.Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "flightgame-test-" + Guid.NewGuid().ToString("N"));
+		saved?.Invoke();
+		return new Runner(variant);
+	}
+
+	// A new start on the same folder, its PlayerPrefs read again from the file.
+	static Runner Restart(string variant)
+	{
+		PlayerPrefs.Folder = PlayerPrefs.Folder;
+		return new Runner(variant);
+	}
+
+	// Selects a mission on the missions menu as a user does; in GG the selection opens the briefing, the missions tab comes back to the list.
+	static string Select(Runner r, string variant, string code)
+	{
+		string screen = r.Execute("click OnMissionSelect " + code);
+		return variant == "gg" && screen.Contains("== BriefingMenu") ? r.Execute("click OnActivateMissions") : screen;
+	}
+
+	static string Block(string screen, string head)
+	{
+		int i = screen.IndexOf("== " + head + "\n", StringComparison.Ordinal);
+		Assert.True(i >= 0, head + " not on the screen");
+		int end = screen.IndexOf("\n== ", i + 3, StringComparison.Ordinal);
+		return end < 0 ? screen.Substring(i) : screen.Substring(i, end - i);
+	}
+
+	[Fact]
+	public void S3_TG_ChartShowsTheBriefingRewardsAndCosts()
+	{
+		Runner r = Start("tg");
+		r.Execute("click OnActivateMissions");
+
+		string menu = Block(r.Execute("click OnMissionSelect T-02"), "MissionsMenu");
+		Assert.Contains("Landing: fly as briefed.", menu);
+		Assert.Contains("  Complete in 4 minutes\n", menu);
+		Assert.Contains("  +75\n", menu);
+		Assert.Contains("  UNLOCK\n  -150\n", menu);
+		Assert.Contains("<OnStartMission (disabled)>", menu);
+		Assert.True(((MenuLevelsTG)r.Manager.MissionsMenu).UnlockArrow.activeSelf);
+
+		menu = Block(r.Execute("click OnMissionSelect T-01"), "MissionsMenu");
+		Assert.Contains("First Take-off: fly as briefed.", menu);
+		Assert.Contains("  SKIP\n  -100\n", menu);
+		Assert.Contains("<OnStartMission>", menu);
+	}
+
+	[Fact]
+	public void S3_GG_SelectionOpensTheBriefing()
+	{
+		Runner r = Start("gg");
+		r.Execute("click OnActivateMissions");
+		Assert.Contains("<OnStartMission>\n  <OnUnlockSkipMission>\n  T-02", r.Execute("click OnMissionSelect T-02"));
+
+		string briefing = Block(r.Execute("click OnMissionSelect T-01"), "BriefingMenu");
+		Assert.Contains("TUTORIAL T-01 - First Take-off", briefing);
+		Assert.Contains("Complete In 03:00 or Less", briefing);
+		Assert.Contains("+T-02", briefing);
+		Assert.Contains("Visibility: Optimal, Day / Weather: Clear / Enemy Threat: None", briefing);
+		Assert.Contains("[x] OnActivateBriefing", r.Execute("show"));
+	}
+
+	[Theory]
+	[InlineData("tg")]
+	[InlineData("gg")]
+	public void S4_SkipsWithWingsOrOpensTheShop(string variant)
+	{
+		Runner r = Start(variant);
+		r.Execute("click OnActivateMissions");
+		Select(r, variant, "T-03");
+		string screen = r.Execute("click OnUnlockSkipMission");
+		Assert.Contains("== CoinsMenu", screen);
+		Assert.Contains("NOT ENOUGH WINGS", screen);
+		Assert.StartsWith("mission MENU  wings 200", r.Execute("state"));
+
+		r.Execute("click OnActivateMissions");
+		Select(r, variant, "T-02");
+		Select(r, variant, "T-01");
+		screen = r.Execute("click OnUnlockSkipMission");
+		Assert.StartsWith("mission MENU  wings 100", r.Execute("state"));
+		Assert.Equal(LockState.CanGoNext, r.Manager.MissionsMng.FindMission("T-01").LockStatus);
+		Assert.Equal(LockState.Locked, r.Manager.MissionsMng.FindMission("T-02").LockStatus);   // the next one still has its cost
+		if (variant == "tg") Assert.Contains("  SKIPPED\n", screen);
+		Assert.Equal(100, PlayerPrefs.GetInt("ValCurenta"));
+	}
+
+	// The unlock and the wings are saved as they change, the last started mission when started: a new start finds them.
+	[Fact]
+	public void S5_ProgressAndWingsSurviveARestart()
+	{
+		Runner r = Start("tg");
+		r.Execute("click OnActivateMissions");
+		r.Execute("click OnMissionSelect T-02");
+		r.Execute("click OnUnlockSkipMission");
+		r.Execute("click OnStartMission");
+		Assert.StartsWith("mission T-02  wings 50", r.Execute("state"));
+
+		r = Restart("tg");
+		Assert.StartsWith("mission MENU  wings 50", r.Execute("state"));
+		string menu = Block(r.Execute("click OnActivateMissions"), "MissionsMenu");
+		Assert.Contains("Landing: fly as briefed.", menu);   // the last played one is selected
+		Assert.Contains("  SKIP\n  -100\n", menu);
+		Assert.Contains("<OnMissionSelect T-02>\n  Landing\n  +225\n", menu);
+		Assert.Contains("<OnMissionSelect T-03>\n  -400\n", menu);
+	}
+
+	// Started, restarted from the pause menu, left for the menu mission, whose return shows a video ad that pays its wings.
+	[Theory]
+	[InlineData("gg")]
+	public void S6_StartsRestartsAndReturnsToTheMenu(string variant)
+	{
+		Runner r = Start(variant, () => PlayerPrefs.SetInt("GDPRConsent", 3));     // ads fill once consent is given
+		r.Execute("click OnActivateMissions");
+		Select(r, variant, "T-02");
+		Select(r, variant, "T-01");
+		Assert.Contains("== PanelGame", r.Execute("click OnStartMission"));
+		Assert.StartsWith("mission T-01  wings 200\ncraft Glider", r.Execute("run 10"));
+		Assert.Contains("  LEVEL TIME\n  00:10\n", Block(r.Execute("click OnPause"), "PauseMenu"));
+
+		r.Execute("click OnRestart");
+		r.Execute("run 2");
+		Assert.Contains("  00:02\n", Block(r.Execute("click OnPause"), "PauseMenu"));
+
+		string screen = r.Execute("click OnExitMission");
+		Assert.Contains("[x] OnActivateMain", screen);
+		Assert.DoesNotContain("== PanelGame", screen);
+		Assert.StartsWith("mission MENU  wings 350", r.Execute("run 4"));   // the video ad's 150
+	}
+
+	// A flags mission paused, then flown to its end: the results show the outcome, progress and earnings; the next goes to the chart.
+	[Theory]
+	[InlineData("gg")]
+	public void S7_PauseAndEndOfMissionResults(string variant)
+	{
+		Runner r = Start(variant);
+		r.Execute("click OnActivateMissions");
+		Select(r, variant, "T-02");
+		Select(r, variant, "CP-FLAGS");
+		r.Execute("click OnStartMission");
+		string pause = Block(r.Execute("click OnPause"), "PauseMenu");
+		Assert.Contains("  Flags\n  Flags: fly as briefed.", pause);
+		Assert.Contains("  Complete the mission\n", pause);
+		Assert.Contains("  +80\n", pause);
+		Assert.Contains("  LEVEL TIME\n  FLAGS COLLECTED\n  FLAGS REMAINING\n", pause);
+		Assert.Contains("  0 / 3\n  3\n", pause);
+
+		r.Execute("click OnResume");
+		r.Execute("run 8");
+		string end = Block(r.Execute("click OnPause"), "EndMissionMenu");
+		Assert.Contains("  OUTCOME\n  LEVEL TIME\n  FLAGS COLLECTED\n  FLAGS REMAINING\n  EARNINGS\n  SUCCESS\n", end);
+		Assert.Contains("  3 / 3\n  0\n  +80\n", end);
+		Assert.Contains("LEVEL COMPLETED", end);
+
+		r.Execute("click OnRestart");                 // won again: the rewards claimed pay nothing more
+		r.Execute("run 8");
+		Assert.Contains("  3 / 3\n  0\n  0\n", Block(r.Execute("click OnPause"), "EndMissionMenu"));
+		string chart = Block(r.Execute("click OnNextMission"), "MissionsMenu");
+		Assert.Contains("CP-FLAGS\n  Flags\n  Glider\n  FULL", chart);
+		Assert.StartsWith("mission MENU  wings 280", r.Execute("state"));
+	}
+
+	// Saved: T-01 passed with its rewards 1 and 3 won, T-02 unlocked, 60 wings: the pending reward shows, the skip fee is not affordable.
+	[Fact]
+	public void SavedRewardsDecodeAndTheSkipFeeIsChecked()
+	{
+		Runner r = Start("tg", () =>
+		{
+			PlayerPrefs.SetInt("ValCurenta", 60);
+			PlayerPrefsX.SetByteArray("MissionsStats", new byte[] { 2, 2, 1, 3 + 0b101, 2, 1 });
+		});
+		string menu = Block(r.Execute("click OnActivateMissions"), "MissionsMenu");
+		Assert.Contains("<OnMissionSelect T-01>\n  First Take-off\n  +50\n", menu);
+
+		menu = Block(r.Execute("click OnMissionSelect T-01"), "MissionsMenu");
+		Assert.Contains("  DONE\n  +50\n  DONE\n  PASSED\n", menu);
+		Assert.Contains("<OnUnlockSkipMission (disabled)>", menu);
+
+		Assert.Contains("  SKIP\n  -100\n", r.Execute("click OnMissionSelect T-02"));
+		Assert.Contains("NOT ENOUGH WINGS", r.Execute("click OnUnlockSkipMission"));
+		Assert.Equal(LockState.Unlocked, r.Manager.MissionsMng.FindMission("T-02").LockStatus);
+		Assert.StartsWith("mission MENU  wings 60", r.Execute("state"));
+	}
+}

@@ -1,0 +1,309 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class WorldTests
+{
+	static Runner Start(string variant = "tg")
+	{
+		PlayerPrefs.Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "flightgame-test-" + Guid.NewGuid().ToString("N"));
+		return new Runner(variant);
+	}
+
+	// The night mission, started from the missions chart.
+	static Runner Night(Runner r)
+	{
+		r.Execute("click OnActivateMissions");
+		r.Execute("click OnMissionSelect W-01");
+		r.Execute("click OnStartMission");
+		return r;
+	}
+
+	static GameObject World(string name) => Find(Useful.UseWorldContainer.transform.parent, name);
+
+	static Controllable Craft(Runner r) => r.Manager.MissionsMng.CrtMission.CrtControllable;
+
+	[Fact]
+	public void W7_NightStormMissionSetsSkyFogLightWaterAndWind()
+	{
+		Runner r = Start();
+		TimeWeatherManager tw = Useful.UseTimeWeatherMng;
+		Material dome = tw.DomeMesh.GetComponent<Renderer>().sharedMaterial;
+		Assert.Equal("Day", dome.mainTexture.name);
+		Assert.False(tw.IsNight);
+
+		Night(r);
+		Assert.Equal("Night", dome.mainTexture.name);
+		Assert.True(tw.IsNight && tw.IsFoggy && tw.LowLighting);
+		Assert.Equal(0.001f, RenderSettings.fogDensity);
+		Assert.Equal(new Color(0.06f, 0.06f, 0.09f, 1f).ToString(), RenderSettings.ambientSkyColor.ToString());
+		Assert.Equal(30f, tw.DomeMesh.transform.parent.eulerAngles.y, 2);
+		Assert.Equal(0.5f, tw.WaterMaterial.GetVector("_ReflectSinCosRad").x, 3);   // water reflections turned with the dome
+		Vector3[] sky = tw.DomeMesh.sharedMesh.vertices;
+		Assert.Equal(73, sky.Length);
+		Assert.Equal(28000f * 0.7071f, sky[1].z, 0);             // the first sky ring vertex, 45 degrees up
+		Assert.Equal(28000f * 0.7071f * Mathf.Sin(10f * Mathf.Deg2Rad), sky[2].x, 0);
+		Assert.Equal(28000f, sky[37].z, 0);                      // the horizon ring
+		Assert.Equal(7.49f, tw.WindStrength, 2);
+		Assert.Equal(45f, Useful.GetVectorHeading(tw.WindDirection), 1);
+		Assert.True(tw.Lightning.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void W8_LightningFlashesAndItsThunderPlaysThenGoes()
+	{
+		Runner r = Night(Start());
+		TimeWeatherManager tw = Useful.UseTimeWeatherMng;
+		Assert.Equal(0, tw.LightModificationCount);
+		r.Execute("run 1.1");
+		Assert.True(tw.LightModificationCount >= 1);              // the sun turned toward the strike, then back
+		Thunder thunder = Useful.UseTempMissionObject.GetComponentInChildren<Thunder>();
+		AudioSource sound = thunder.GetComponent<AudioSource>();
+		Assert.StartsWith("Thunder", sound.clip.name);
+		Assert.Equal(Useful.UseSFXManager.InsideMixerGroup, sound.outputAudioMixerGroup);
+		r.Execute("run 5");
+		Assert.True(thunder == null || sound.isPlaying);           // heard after its distance's delay
+		r.Execute("run 5");
+		Assert.True(thunder == null);                               // played once, then gone
+	}
+
+	[Fact]
+	public void W9_NightMissionLightsTurbineMastThenTheNearestAirport()
+	{
+		Runner r = Night(Start());
+		WorldContainer wc = Useful.UseWorldContainer;
+		var lights = new ParticleSystem.Particle[200];
+		Assert.Equal(4, wc.SignalLights.GetParticles(lights));     // turbine rotor and nacelle, the mast's two bulbs
+		Assert.Equal(new Color32(255, 0, 0, 255), lights[0].color);
+		Assert.Equal(6f, lights[3].size);
+		r.Execute("run 1.5");
+		Assert.Equal(4 + 1 + 154, wc.SignalLights.GetParticles(lights)); // + the tower and the 2 km runway's edge, centre and end lights
+		Assert.Equal(4 + 1 + 154, wc.SignalLightsBack.particleCount);
+		Assert.Equal(new Color32(0, 255, 0, 255), lights[158].color);
+	}
+
+	[Fact]
+	public void W10_TurbineFacesTheWindAndSpinsRadarTurns()
+	{
+		Runner r = Night(Start());
+		Transform turbine = World("WindTurbine").transform, rotor = World("Rotor").transform, dish = World("Dish").transform;
+		Assert.Equal(225f, turbine.eulerAngles.y, 1);               // its back to the wind from the south-west
+		float roll = rotor.localEulerAngles.z;
+		float dishYaw = dish.localEulerAngles.y;
+		r.Execute("run 1");
+		float rpm = 2f + 38f * Mathf.InverseLerp(0f, 9f, Useful.UseTimeWeatherMng.WindStrength);
+		Assert.Equal(rpm * Mathf.PI / 30f, rotor.GetComponent<Rigidbody>().angularVelocity.magnitude, 2);
+		Assert.Equal(Mathf.Repeat(rpm * 6f, 360f), Mathf.Repeat(rotor.localEulerAngles.z - roll, 360f), 0);   // turned rpm/60 turns in a second
+		Assert.Equal(36f, Mathf.DeltaAngle(dishYaw, dish.localEulerAngles.y), 1);
+	}
+
+	[Fact]
+	public void W12_NightLightsOnWithSpotFromGroundDistanceAndBeaconFlashes()
+	{
+		Runner r = Night(Start());
+		ObjectLights lights = Craft(r).GetComponent<ObjectLights>();
+		Assert.True(lights.LightSource.enabled);                    // switched on at night
+		Assert.True(lights.AreBulbsOn);
+		r.Execute("run 2");
+		Assert.Equal(0.56f, lights.LightSource.intensity, 1);       // ground 2 m down the beam's edge: dim
+		var bulbs = new ParticleSystem.Particle[4];
+		var beacon = new System.Collections.Generic.HashSet<byte>();
+		for (int i = 0; i < 10; i++)
+		{
+			r.Execute("run 0.1");
+			Assert.Equal(4, lights.BulbsParticles.GetParticles(bulbs));
+			beacon.Add(bulbs[3].color.a);
+		}
+		Assert.Equal(new byte[] { 0, 255 }, beacon.OrderBy(a => a));
+	}
+
+	[Fact]
+	public void W13_HangarShadesThePlaneAndItsShadowLiesOnTheGround()
+	{
+		Runner r = Night(Start());
+		r.Execute("run 0.5");
+		Renderer body = Craft(r).transform.Find("Fuselage").GetComponent<Renderer>();
+		MatIllumOcc.Occluded part = Craft(r).GetComponent<MatIllumOcc>().OccludedParts[0];
+		Assert.Same(part.OccMaterial, body.sharedMaterial);          // its own shaded copy of the livery
+		Assert.NotSame(part.SharedMaterial, body.sharedMaterial);
+		Vector4 occ = body.sharedMaterial.GetVector("_OccVector");
+		Assert.Equal(0.72f, occ.x, 2);                              // level 2 hangar, 8 m in: light cut
+		Assert.Equal(0.95f, occ.y, 2);
+		MeshFilter shadow = Useful.UseTempMissionObject.GetComponentsInChildren<MeshFilter>().First(m => m.name.StartsWith("ShadowSurf"));
+		Vector3[] quad = shadow.sharedMesh.vertices;
+		Assert.Equal(4, quad.Length);
+		Assert.All(quad, v => Assert.InRange(v.y, 0f, 0.2f));
+		Vector3 sun = Useful.UseTimeWeatherMng.LimitedLightDir.forward, plane = Craft(r).transform.position;
+		Vector3 spot = plane + sun * (plane.y / -sun.y);             // where the low night light puts it, 4 m aside
+		Assert.InRange(quad.Average(v => v.x) - spot.x, -0.3f, 0.3f);
+		Assert.InRange(quad.Average(v => v.z) - spot.z, -0.3f, 0.3f);
+	}
+
+	[Fact]
+	public void W14_CubeCapturedAtStartUtilitaryKeyCapturesScreenAndImage()
+	{
+		Runner r = Start();
+		string folder = PlayerPrefs.Folder;
+		foreach (string face in new[] { "_pZ", "_pX", "_nZ", "_nX", "_pY", "_nY" })
+			Assert.True(System.IO.File.Exists(System.IO.Path.Combine(folder, "Cube" + face + ".png")));
+		r.Execute("key Utilitary");
+		Assert.Equal(0f, Time.timeScale);                           // paused while the screenshot is taken
+		byte[] screen = System.IO.File.ReadAllBytes(System.IO.Path.Combine(folder, "Screen00.png"));
+		byte[] image = System.IO.File.ReadAllBytes(System.IO.Path.Combine(folder, "Image.png"));
+		Assert.Equal(new byte[] { 137, 80, 78, 71 }, screen.Take(4));
+		Assert.Equal(1280, screen[16] << 24 | screen[17] << 16 | screen[18] << 8 | screen[19]);
+		Assert.Equal(64, image[19]);
+		r.Execute("run 1");
+		Assert.Equal(1f, Time.timeScale);
+	}
+
+	[Fact]
+	public void W1_NextCameraLabelPanZoomInsideOrbitAndChase()
+	{
+		Runner r = Night(Start("gg"));
+		FollowCams cams = Useful.UseFollowCams;
+		Transform cam = cams.transform;
+		Assert.Contains("3 / 4", r.Execute("show"));                 // the stored cockpit view first
+		Assert.True(cams.IsCrtPivotInside && cams.NearCamera.enabled);
+		Assert.Equal(0f, (cam.position - cams.CrtCamPivot.Position).magnitude, 2);
+		r.Execute("drag OnPaning 100 0");                            // look right: 100 of 720 px, times FOV 60 and 2.5
+		Assert.Equal(20.8f, cam.eulerAngles.y, 1);
+		r.Execute("axis Mouse ScrollWheel 0.02");                    // wheel for 25 frames: 0.4 degrees each
+		r.Execute("axis Mouse ScrollWheel 0");
+		Assert.Equal(50f, cams.MainCamera.fieldOfView, 1);
+		Assert.Equal(50f, cams.NearCamera.fieldOfView, 1);
+
+		r.Execute("key Camera");
+		Assert.Contains("4 / 4", r.Execute("show"));                 // the free orbit around the plane
+		Assert.False(cams.NearCamera.enabled);
+		Assert.Equal(60f, cams.MainCamera.fieldOfView);
+		r.Execute("run 2");
+		Assert.Equal(51.5f, (cam.position - cams.CrtCamPivot.Position).magnitude, 1);
+		r.Execute("axis Mouse ScrollWheel 0.1");                     // wheel in to the nearest 3 m
+		r.Execute("axis Mouse ScrollWheel 0");
+		r.Execute("run 2");
+		Assert.Equal(3f, (cam.position - cams.CrtCamPivot.Position).magnitude, 0);
+
+		r.Execute("key Camera");
+		Assert.Contains("1 / 4", r.Execute("show"));
+		r.Execute("run 2");
+		Vector3 pivot = cams.CrtCamPivot.Position;
+		Assert.Equal(20f, new Vector2(cam.position.x - pivot.x, cam.position.z - pivot.z).magnitude, 1);   // chasing 20 m behind, 5 up
+		Assert.Equal(pivot.y + 5f, cam.position.y, 0);
+		r.Execute("drag OnPaning 0 -36");                            // drag down: 10 m higher
+		r.Execute("run 2");
+		Assert.Equal(pivot.y + 15f, cam.position.y, 0);
+		r.Execute("key Camera");
+		Assert.Contains("2 / 4", r.Execute("show"));
+		Assert.Equal("CamRear", cams.CrtCamPivot.name);
+	}
+
+	[Fact]
+	public void W2_FarStartRecentresTheWorldOnTheCamera()
+	{
+		Runner r = Start("gg");
+		WorldContainer wc = Useful.UseWorldContainer;
+		Assert.Equal(Vector3.zero, wc.Origin);
+		Night(r);                                                    // the hangar is a kilometre from the origin
+		Vector3 origin = wc.Origin;
+		Assert.True(origin.magnitude > 900f);
+		Assert.True(Useful.UseFollowCams.transform.position.magnitude < 1f);
+		Assert.Equal(0f, (Craft(r).transform.position - origin - new Vector3(300f, 1.8f, -992f)).magnitude, 0);
+		Assert.Equal(0f, (World("Tower").transform.position - origin - new Vector3(300f, 0f, -1100f)).magnitude, 3);
+		TimeWeatherManager tw = Useful.UseTimeWeatherMng;
+		Assert.Equal(wc.Origin4, tw.WaterMaterial.GetVector("_ReposOffset"));   // told by message
+		Assert.Equal(0f, tw.transform.position.x, 1);                // the sea follows the camera
+	}
+
+	[Fact]
+	public void W11_DetailByCameraDistanceTerrainQualityFromSettingsAndSeason()
+	{
+		Runner r = Start("gg");
+		GameObject near = World("TowerNear"), far = World("TowerFar");
+		Renderer terrain = Useful.UseWorldContainer.Islands[0].TerrainObjects[0].GetComponent<Renderer>();
+		Assert.True(far.activeSelf && !near.activeSelf);             // 1.1 km from the menu's camera
+		Assert.Equal("Terrain_0_3_Bump", terrain.sharedMaterial.name);
+		r.Execute("click OnActivateSettings");
+		r.Execute("click OnTerrainBumpChecked");                     // bump mapping off
+		Assert.Equal("Terrain_0_3_Diffuse", terrain.sharedMaterial.name);
+		r.Execute("click OnBackToMenu");
+		Night(r);
+		Assert.True(near.activeSelf && !far.activeSelf);             // 100 m from the hangar
+		Assert.True(World("TreesLOD0").GetComponent<Renderer>().enabled);
+		Assert.False(World("TreesLOD1").GetComponent<Renderer>().enabled);
+		Assert.Equal("Terrain_2_3_Diffuse", terrain.sharedMaterial.name);   // the winter mission's
+	}
+
+	[Fact]
+	public void W15_FarPlaneSitsAtTheFarClipAndFollowsTheZoom()
+	{
+		Runner r = Start("gg");
+		Transform plane = World("FarPlane").transform;
+		float aspect = 1280f / 720f, h = 2f * 19900f * Mathf.Tan(30f * Mathf.Deg2Rad);
+		Assert.True(plane.GetComponent<Renderer>().enabled);          // far clip 20 km, under 30 km
+		Assert.True(World("FarIslands").activeSelf);
+		Assert.Equal(19900f, plane.localPosition.z);
+		Assert.Equal(h, plane.localScale.y, 0);
+		Assert.Equal(aspect * h, plane.localScale.x, 0);
+		Assert.Equal(Vector3.one, Useful.UseTimeWeatherMng.DomeMesh.transform.localScale);
+		Night(r);
+		r.Execute("axis Mouse ScrollWheel 0.02");                    // zoomed in to 50 degrees
+		r.Execute("axis Mouse ScrollWheel 0");
+		Assert.Equal(2f * 19900f * Mathf.Tan(25f * Mathf.Deg2Rad), plane.localScale.y, 0);
+	}
+
+	[Fact]
+	public void W16_MasterVolumeFromSettingsScalesTheStormsWindLoop()
+	{
+		Runner r = Start();
+		r.Execute("click OnActivateSettings");
+		Assert.Contains("OnMasterVolumeChanged = 1.00", r.Execute("slide OnMasterVolumeChanged 1"));
+		Assert.Equal(1f, Useful.SoundMasterVolume);
+		r.Execute("click OnBackToMenu");
+		Night(r);
+		AudioSource windy = Useful.UseTimeWeatherMng.GetComponent<AudioSource>();
+		Assert.Equal("Windy", windy.clip.name);
+		Assert.True(windy.loop && windy.isPlaying);
+		Assert.Equal(0.5f * Useful.UseTimeWeatherMng.WindStrengthNormalized, windy.volume, 3);   // strength 7.5 of 9, times 0.5
+	}
+
+	static GameObject Find(Transform t, string name)
+	{
+		if (t.name == name) return t.gameObject;
+		foreach (Transform c in t) { var g = Find(c, name); if (g) return g; }
+		return null;
+	}
+
+	[Fact]
+	public void Probe()
+	{
+		PlayerPrefs.Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "flightgame-test-" + Guid.NewGuid().ToString("N"));
+		if (Environment.GetEnvironmentVariable("W16U") != null) { PlayerPrefsX.SetByteArray("MissionsStats", Enumerable.Repeat((byte)2, 64).ToArray()); PlayerPrefs.Save(); }
+		Runner r = new Runner(Environment.GetEnvironmentVariable("W16V") ?? "tg");
+		var log = new System.Text.StringBuilder();
+		var tw = Useful.UseTimeWeatherMng; var wc = Useful.UseWorldContainer; var cams = Useful.UseFollowCams;
+		Action dump = () => {
+			log.AppendLine($"t={Time.time:F2} origin {wc.Origin} cam {cams.transform.position} fov {cams.MainCamera.fieldOfView:F1} far {cams.MainCamera.farClipPlane} rot {cams.transform.eulerAngles} pivot {(cams.CrtCamPivot ? cams.CrtCamPivot.name + cams.CrtCamPivot.transform.position : "-")} label {cams.CrtCamString}");
+			log.AppendLine($"  night {tw.IsNight} low {tw.LowLighting} light {tw.MainLight.intensity:F2} mods {tw.LightModificationCount} fog {RenderSettings.fogDensity} wind {tw.WindForceVector} lightning {tw.Lightning.gameObject.activeSelf} {tw.Lightning.particleCount}");
+			{ var fp = Find(wc.transform.parent, "FarPlane"); log.AppendLine($"  farplane {fp.GetComponent<Renderer>().enabled} {fp.transform.localPosition} {fp.transform.localScale} near {cams.MainCamera.nearClipPlane} nearcam {cams.NearCamera.enabled}"); }
+			{ var srcs = tw.GetComponents<AudioSource>(); log.AppendLine($"  twm sounds {srcs.Length} " + string.Join(",", srcs.Select(a => a.clip?.name + ":" + a.volume.ToString("F3") + ":" + a.isPlaying)) + $" master {Useful.SoundMasterVolume}"); }
+			log.AppendLine($"  signal {wc.SignalLights.particleCount} back {wc.SignalLightsBack.particleCount} thunders {Useful.UseTempMissionObject.GetComponentsInChildren<Thunder>(true).Length}");
+			foreach (var n in new[]{"TowerNear","TowerFar","TreesLOD0","TreesLOD1","Dish","WindTurbine","Rotor","Occ_2_0"}) { var g = Find(wc.transform.parent, n); log.AppendLine($"  {n}: {(g? g.activeInHierarchy + " " + g.transform.position + " " + g.transform.eulerAngles : "null")} {(g && g.GetComponent<Renderer>() ? g.GetComponent<Renderer>().enabled : false)}"); }
+			var c = Useful.UseMissionsMng.CrtMission.CrtControllable;
+			if (c) {
+				log.AppendLine($"  craft {c.name} {c.transform.position}");
+				var ol = c.GetComponent<ObjectLights>(); if (ol) { var ps = new ParticleSystem.Particle[10]; int n = ol.BulbsParticles.GetParticles(ps); log.AppendLine($"  lights {ol.LightSource.enabled} int {ol.LightSource.intensity:F2} bulbs {n} " + string.Join(",", ps.Take(n).Select(p => p.color.a))); }
+				var fu = c.transform.Find("Fuselage"); var fus = fu ? fu.GetComponent<Renderer>() : null; if (fus) log.AppendLine($"  fus mat {fus.sharedMaterial.name} occ {fus.sharedMaterial.GetVector("_OccVector")}");
+			}
+		};
+		foreach (string cmd in (Environment.GetEnvironmentVariable("W16") ?? "").Split(';'))
+		{
+			if (cmd.Trim().Length == 0) continue;
+			string o = r.Execute(cmd.Trim());
+			log.AppendLine("> " + cmd + "\n" + o);
+			dump();
+		}
+		System.IO.File.WriteAllText("/tmp/w16/probe.txt", log.ToString());
+	}
+}
