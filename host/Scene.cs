@@ -19,10 +19,12 @@ public static partial class Scene
 		UIManager ui = tg ? (UIManager)UITG(missions) : UIGG(missions);
 		missions.UIMng = ui;
 		missions.Cams = world.transform.Find("Main Camera").GetComponent<FollowCams>();
+		missions.Cams.RepositionObjects.Add(missions.transform);   // the missions' checkpoints move with the world
 		if (tg) FreeFlight((UIManagerTG)ui, world);
 		MissionHud(ui.GamePanel, missions.Cams, world);
 		if (!tg) GunshipPanel(ui.GamePanel);
 		CockpitPanel(ui.GamePanel, missions.Cams, missions, tg);
+		AI(ui.GamePanel, world, tg);
 
 		world.SetActive(true);
 		plane.SetActive(true);

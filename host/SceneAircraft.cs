@@ -17,9 +17,14 @@ public static partial class Scene
 		g.AddComponent<BoxCollider>().size = new Vector3(3f, 2f, 12f);
 		var fuselage = Add<MeshFilter>("Fuselage", t);
 		fuselage.sharedMesh = new Mesh { bounds = new Bounds(Vector3.zero, new Vector3(14f, 3f, 12f)) };
-		g.AddComponent<Damageable>().DamageEventReceivers = new[] {
+		var damage = g.AddComponent<Damageable>();
+		damage.DamageEventReceivers = new[] {
 			new Useful.EventReceivers { ReceiverObject = g, CallbackFunction = "OnApplyDamageEffect" },
 			new Useful.EventReceivers { CallbackFunction = "_Reserved_Mission_" } };
+		// destroyed by an impact faster than 15 m/s, unless sliding along the fuselage under 80 m/s
+		damage.WreckTypes = new[] { new Damageable.WreckDetails { DamageType = Damageable.DamageType.Full, Damage = 100f,
+			ImpactMinSpeed = 15f, ImpactSafeVector = Vector3.forward, ImpactUnsafeSpeed = 80f, PartMsgParam = Damageable.DamageMsgParam.the_fuselage } };
+		damage.WreckPartCamTrack = t;
 
 		var ap = g.AddComponent<AircraftPhysics>();
 		ap.MainFuselageMeshes = new[] { fuselage };
@@ -64,6 +69,7 @@ public static partial class Scene
 			Pivot("CamFloating", t, CamPivot.Flavour.Forward_Floating, CamPivot.Category.Floating, new Vector3(0f, 3f, -20f), 60f, 20f, 5f),
 			Pivot("CamRear", t, CamPivot.Flavour.Rearward_Floating, CamPivot.Category.Floating, new Vector3(0f, 3f, 20f), 60f, 20f, 5f),
 			Pivot("CamCockpit", t, CamPivot.Flavour.Cockpit_Captain, CamPivot.Category.Interior, new Vector3(0f, 1f, 4f), 60f) };
+		PlaneSystems(g, ap);
 		return g;
 	}
 

@@ -32,11 +32,12 @@ public static partial class Scene
 
 		Transform t = mng.transform;
 		Mission route = NewMission(t, "CP-ROUTE", "Ring Route", LockState.Unlocked, null,
-			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "120"),
+			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "120; CP-ZONE"),
 			NewReward("Complete in 1 minute", Mission.Reward.TypeCondition.Complete_In, "60", "40"),
 			NewReward("Reach all checkpoints", Mission.Reward.TypeCondition.Reach_All_Checkpoints, "", "60"));
 		route.MissionObjects.Add(MsObject(0, "Glider", 0, "0; 300; -250 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0",
 			Mission.MsTypeParam.SetInFlight, "300"));
+		route.MissionObjects.Add(MsObject(1, "Trainer", 0, "30; 1.85; -950 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "1"));
 		Transform cps = Obj("CP-ROUTE", null).transform;
 		Checkpoint cp1 = Cp(cps, mng.PrefabCheckpointNormal, 1, null, Glide(0f, 0f));
 		Checkpoint cp2 = Cp(cps, mng.PrefabCheckpointNormal, 2, cp1, Glide(0f, 150f));
@@ -50,14 +51,15 @@ public static partial class Scene
 
 		Mission flags = NewMission(t, "CP-FLAGS", "Flags", LockState.Unlocked, null,
 			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "80"));
-		flags.MissionObjects.Add(route.MissionObjects[0]);
+		flags.MissionObjects.Add(MsObject(0, "Glider", 0, "0; 300; -250 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0",
+			Mission.MsTypeParam.SetInFlight, "300"));
 		cps = Obj("CP-FLAGS", null).transform;
 		for (int i = 1; i <= 3; i++) ((CheckpointFlag)Cp(cps, mng.PrefabCheckpointFlag, i, null, Glide(0f, 450f - 150f * i))).SetScale(2f);
 		Prefab("Missions/CP-FLAGS", cps.gameObject);
 
 		Mission land = NewMission(t, "CP-LAND", "Runway Landing", LockState.Unlocked, null,
 			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "100"));
-		land.MissionObjects.Add(MsObject(0, "Glider", 0, "0; 12; -1000 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0",
+		land.MissionObjects.Add(MsObject(0, "Glider", 0, "0; 5; -950 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0",
 			Mission.MsTypeParam.SetInFlight, "200"));
 		cps = Obj("CP-LAND", null).transform;
 		var runway = (CheckpointLanding)Cp(cps, mng.PrefabCheckpointLanding, 1, null, new Vector3(0f, 0f, -200f));
@@ -65,7 +67,7 @@ public static partial class Scene
 		runway.SetWidth(40f);
 		Prefab("Missions/CP-LAND", cps.gameObject);
 
-		Mission zone = NewMission(t, "CP-ZONE", "Restricted Island", LockState.Unlocked, null,
+		Mission zone = NewMission(t, "CP-ZONE", "Restricted Island", LockState.NotSet, null,
 			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "50"));
 		zone.MissionObjects.Add(MsObject(0, "Glider", 0, "0; 300; 3000 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0",
 			Mission.MsTypeParam.SetInFlight, "300"));
@@ -134,13 +136,12 @@ public static partial class Scene
 	}
 
 	// A checkpoint of a mission, made from the manager's prefab as the mission editor places it.
-	static Checkpoint Cp(Transform mission, GameObject prefab, int id, Checkpoint previous, Vector3 position, float heading = 0f)
+	static Checkpoint Cp(Transform mission, GameObject prefab, int id, Checkpoint previous, Vector3 position)
 	{
 		var g = (GameObject)Object.Instantiate(prefab);
 		g.name = "Cp" + id.ToString("00");
 		g.transform.SetParent(mission, false);
 		g.transform.position = position;
-		g.transform.eulerAngles = new Vector3(0f, heading, 0f);
 		Checkpoint cp = g.GetComponent<Checkpoint>();
 		cp.Id = id;
 		cp.Previous = previous;

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 
 // The aircraft's cockpit and HUD (A13-A16): the plane's cockpit (sticks, pedals, levers, its hinged HUD, screen slots), the cockpit
@@ -9,7 +10,7 @@ public static partial class Scene
 	static readonly string[] ScreenNames = { "Screens/PFD", "Screens/PFDTape", "Screens/NAV", "Screens/MAP", "Screens/LVL",
 		"Screens/GYRO", "Screens/HSI", "Screens/ECAM" };
 
-	// The plane's cockpit: its HUD folds on a hinge above the captain's view; two screen slots take the presets of "Glider".
+	// An aircraft prefab's cockpit (the menu's own aircraft has none): its HUD folds on a hinge above the captain's view; two screen slots take the presets of "Glider".
 	static AircraftCockpit PlaneCockpit(GameObject g)
 	{
 		var c = g.AddComponent<AircraftCockpit>();
@@ -67,6 +68,21 @@ public static partial class Scene
 		GameObject p = panel.gameObject;
 		ModuleAircraftCtrlsUI ctrls = tg ? AircraftCtrls<ModuleAircraftCtrlsUI>(t) : panel.GetModule<ModuleAircraftCtrlsUI>();
 		if (tg) Blanks(ctrls);
+		// a throttle for each count of engines (a thumb for each engine), the VTOL's thrust ones with an engine bar each
+		Transform fc = ctrls.UIContainers[0].transform;
+		ctrls.ThrustJoysticks = new AxJoystick[4];
+		ctrls.EngineBars = new Transform[4];
+		ctrls.ThrottleJoysticks = new[] { ctrls.ThrottleJoysticks[0], null, null, null };
+		for (int i = 0; i < 4; i++)
+		{
+			if (i > 0)
+			{
+				AxJoystick j = ctrls.ThrottleJoysticks[i] = Joystick<AxJoystick>("ReceiveThrottleInput", Obj("Throttle" + (i + 1), fc).transform);
+				j.drivenThumbs = Enumerable.Range(0, i + 1).Select(e => new AxJoystick.DrivenThumb { Thumb = Obj("Engine" + e, j.transform).transform }).ToArray();
+			}
+			ctrls.ThrustJoysticks[i] = Joystick<AxJoystick>("ReceiveThrottleInput", Obj("Thrust" + (i + 1), fc).transform);
+			ctrls.EngineBars[i] = Obj("EngineBar" + i, ctrls.ThrustJoysticks[i].transform.parent).transform;
+		}
 
 		var common = Add<ModuleAircraftCommonUI>("AircraftCommon", t);
 		Transform cu = Obj("AircraftCommonUI", common.transform).transform;
@@ -124,7 +140,8 @@ public static partial class Scene
 			if (b != PanelGame.UIBlock._Switch_) panel.UIBlocks[(int)b] = Obj("Block" + b, b <= PanelGame.UIBlock.FlapsOrVTOL || b == PanelGame.UIBlock.AuxBrakes ? ctrls.UIContainers[0].transform : t);
 		Block(panel, PanelGame.UIBlock.RollPitch, ctrls.RollPitchJoystick, ctrls.HideShowRollPitchLabel.transform.parent);
 		Block(panel, PanelGame.UIBlock.Yaw, ctrls.YawJoystick);
-		Block(panel, PanelGame.UIBlock.Throttle, ctrls.ThrottleJoysticks[0].transform.parent, ctrls.ThrottleLabel);
+		Block(panel, PanelGame.UIBlock.Throttle, ctrls.ThrottleLabel);
+		foreach (AxJoystick j in ctrls.ThrottleJoysticks.Concat(ctrls.ThrustJoysticks)) Block(panel, PanelGame.UIBlock.Throttle, j.transform.parent);
 		Block(panel, PanelGame.UIBlock.Brakes, ctrls.BrakesButton);
 		Block(panel, PanelGame.UIBlock.AutoBrakes, ctrls.AutoBrakesButton, ctrls.AutoBrakesLight);
 		Block(panel, PanelGame.UIBlock.Reverse, ctrls.ReversersButton, ctrls.ReversersLight);
@@ -134,14 +151,14 @@ public static partial class Scene
 		Block(panel, PanelGame.UIBlock.AuxBrakes, ctrls.AuxBrakesButton);
 		Block(panel, PanelGame.UIBlock.Cams, Button("OnNextCamera", t, p), panel.CamLabel);
 
-		// The misc drawer: engine buttons and the craft's misc buttons go on its panel, hidden while it is retracted.
+		// The misc items: engine buttons and the craft's misc buttons go on their panel, beside the drawer that extends it.
 		Transform misc = panel.UIBlocks[(int)PanelGame.UIBlock.MiscItems].transform;
 		mech.MiscDrawer = Add<TweenPosition>("MiscDrawer", misc);
 		mech.MiscDrawer.enabled = false;
 		mech.MiscDrawer.eventReceiver = p;
 		mech.MiscDrawer.callWhenFinished = "OnDrawerTweenComplete";
 		Button("OnExtendRetractMisc", mech.MiscDrawer.transform, mech.gameObject);
-		mech.MiscItemsPanel = Add<UIDraggablePanel>("MiscItems", Obj("MiscClip", mech.MiscDrawer.transform, false).transform);
+		mech.MiscItemsPanel = Add<UIDraggablePanel>("MiscItems", misc);
 		mech.MiscItemsPanel.gameObject.AddComponent<UIPanel>();
 		Blanks(mech, mu);
 
@@ -158,6 +175,11 @@ public static partial class Scene
 		missions.FindVehiclePrep("Glider").ScreensPresets = new[] {
 			new Cockpit.ScreensPreset { PivotType = Cockpit.HUDPivot.Captain, Indices = new[] { 5, 6 }, InUse = true },
 			new Cockpit.ScreensPreset { PivotType = Cockpit.HUDPivot.Captain, Indices = new[] { 7, 0 } } };
+		foreach (MissionsManager.PrefabData d in missions.Prefabs)
+		{
+			var g = d.TypePrefab == MissionsManager.PrefabType.Aircraft ? Resources.Load<GameObject>(d.AssetName) : null;
+			if (g != null && g.GetComponent<Cockpit>() == null) g.GetComponent<CamViews>().Cockpit = PlaneCockpit(g);
+		}
 		if (missions.MarkerCP == null) MarkerCP(missions);
 		Screens();
 	}

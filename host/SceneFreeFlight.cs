@@ -16,7 +16,7 @@ public static partial class Scene
 		MissionsManager.VehiclePrepPrms trainer = mng.FindVehiclePrep("Trainer");
 		trainer.PivotAboveGnd = 1.8f;
 		trainer.SetInMotionParams = "180";
-		string[] vehicles = { "Truck4x4", "Flatbed", "APC", "Truck8x8", "FuelTruck" };
+		string[] vehicles = { "Truck", "Flatbed", "APC", "Truck8x8", "FuelTruck" }, names = { "4X4", "FLATBED", "APC", "8X8", "FUEL TRUCK" };
 		mng.Unlocks = Append(mng.Unlocks, new UnlockAcquisition { Description = "Trainer", UniqueId = "Trainer", Cost = 400 },
 			new UnlockAcquisition { Description = "Autopilot", UniqueId = "FF-AUTOPILOT", Cost = 150 });
 		foreach (string v in vehicles) mng.Unlocks = Append(mng.Unlocks, new UnlockAcquisition { Description = v, UniqueId = v, Cost = 250 });
@@ -37,7 +37,7 @@ public static partial class Scene
 		f.AircraftItems[1].Stats = "A two-seat trainer. / Cruise 180 km/h";
 		f.MarkerStartAircraft = Label("MarkerStartAircraft", ac, "STARTS").transform;
 		f.VehicleItems = new VehicleItem[5];
-		for (int i = 0; i < 5; i++) f.VehicleItems[i] = FFItem<VehicleItem>("OnSelectVehicle", vehicles[i].ToUpperInvariant(), vehicles[i], vh, r, true, P(FFParamType.LocationDefault));
+		for (int i = 0; i < 5; i++) f.VehicleItems[i] = FFItem<VehicleItem>("OnSelectVehicle", names[i], vehicles[i], vh, r, true, P(FFParamType.LocationDefault));
 		f.InPersonNote = Label("InPersonNote", vh, "PLAY THE IN-PERSON MISSION TO USE VEHICLES").gameObject;
 		f.StartLocItems = new[] { FFItem<StartLocItem>("OnSelectStartLoc", "ISLAND", "ISLAND", loc, r, false, P(FFParamType.LocationInFlight, "999")),
 			FFItem<StartLocItem>("OnSelectStartLoc", "AIRPORT", "AIRPORT", loc, r, false, P(FFParamType.LocationRunway, "1")) };
@@ -112,9 +112,7 @@ public static partial class Scene
 	static void MapEditing(UIManagerTG m)
 	{
 		MissionsManager mng = m.MissionsMng;
-		mng.MarkerCP = Add<CheckpointTrigger>("MarkerCP", mng.transform);
-		mng.MarkerCP.TypeCheckpoint = Checkpoint.CheckType.Trigger;
-		mng.MarkerCP.Trigger = CheckpointTrigger.TriggerType.MapMarker;
+		MarkerCP(mng);
 		var free = Obj("CheckpointFree", null).AddComponent<CheckpointFree>();
 		free.Flag = Obj("Flag", free.transform).transform;
 		free.Ring1 = Obj("Ring1", free.transform).transform;

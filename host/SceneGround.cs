@@ -3,7 +3,7 @@ using UnityEngine;
 
 // The ground (V1-V5): the paths manager and a road path, a truck to drive (doors, ramp and flat, fuel, cockpit, person
 // interaction), an AI pickup whose deck persons ride (proxy colliders), persons; the vehicle and person controls of the
-// game panel; and the mission "V-01" with all of them.
+// game panel; the mission "V-01" with all of them, and "V-02" with a person and a parked glider.
 public static partial class Scene
 {
 	public const int RoadPathId = 4001;
@@ -60,6 +60,7 @@ public static partial class Scene
 			b.gameObject.SetActive(false);
 		}
 		p.InteractSlider = Add<UISlider>("InteractSlider", p.transform, false);
+		p.InteractSliderLabel = Label("InteractSliderLabel", p.InteractSlider.transform);
 		p.InteractLines = Obj("InteractLines", p.transform, false);
 		p.InteractMainLine = Obj("InteractMainLine", p.InteractLines.transform).transform;
 		Blanks(p);
@@ -74,7 +75,7 @@ public static partial class Scene
 		return j;
 	}
 
-	// The mission "V-01" and the prefabs its objects are made of.
+	// The missions "V-01" and "V-02" and the prefabs their objects are made of.
 	static Mission[] GroundMissions(MissionsManager mng)
 	{
 		int first = mng.Prefabs.Length;
@@ -82,12 +83,14 @@ public static partial class Scene
 			new MissionsManager.PrefabData { Name = "Truck", AssetName = "Vehicles/Truck", TypePrefab = MissionsManager.PrefabType.Vehicle },
 			new MissionsManager.PrefabData { Name = "Pickup", AssetName = "Vehicles/Pickup", TypePrefab = MissionsManager.PrefabType.Vehicle },
 			new MissionsManager.PrefabData { Name = "Person", AssetName = "Persons/Person", TypePrefab = MissionsManager.PrefabType.Person },
-			new MissionsManager.PrefabData { Name = "Road", AssetName = "Paths/Road", TypePrefab = MissionsManager.PrefabType.Path } }).ToArray();
+			new MissionsManager.PrefabData { Name = "Road", AssetName = "Paths/Road", TypePrefab = MissionsManager.PrefabType.Path },
+			new MissionsManager.PrefabData { Name = "Glider", AssetName = "Aircraft/ParkedGlider", TypePrefab = MissionsManager.PrefabType.Aircraft } }).ToArray();
 		Prefab("Vehicles/Truck", Truck());
 		Prefab("Vehicles/Pickup", Pickup());
 		Prefab("Persons/Person", Person());
 		Prefab("Paths/Road", Road());
 		Prefab("Proxies/PickupDeck", PickupDeck());
+		Prefab("Aircraft/ParkedGlider", ParkedPlane());
 
 		Mission m = NewMission(mng.transform, "V-01", "Ground Crew", LockState.Unlocked, null,
 			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "50"));
@@ -99,7 +102,33 @@ public static partial class Scene
 		m.MissionObjects.Add(MsObject(3, "Pickup", first + 1, "80; 0; -20 | 0; 0; 0", Mission.MsTypeParam.RoutePoints,
 			RoadPathId + " Start\r\n" + RoadPathId + " Stop 2 0.5 10"));
 		m.MissionObjects.Add(MsObject(4, "Passenger", first + 2, "80; 1.4; -22.2 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "1"));
-		return new[] { m };
+
+		Mission a = NewMission(mng.transform, "V-02", "Preflight", LockState.Unlocked, null,
+			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "50"));
+		a.MissionBriefing = "Preflight: walk to the glider, start its engine, board it.";
+		a.MissionPlan = new[] { new Mission.PlanSteps { Text = "Walk to the glider" }, new Mission.PlanSteps { Text = "Fly it" } };
+		a.MissionObjects.Add(MsObject(0, "Pilot", first + 2, "-65; 0.2; 4 | 0; 90; 0", Mission.MsTypeParam.UserControlled, "0"));
+		a.MissionObjects.Add(MsObject(1, "Glider", first + 4, "-60; 1.85; 0 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "1",
+			Mission.MsTypeParam.EnginesInitialRPM, "0"));
+		return new[] { m, a };
+	}
+
+	// The glider parked for a person: from outside, at eye level, its pilot's seat and flight panel (to pilot it), engine, door.
+	static GameObject ParkedPlane()
+	{
+		GameObject g = Plane("Glider", Vector3.zero, 0f);
+		Transform t = g.transform;
+		var interact = g.AddComponent<PersonAircraftInteract>();
+		interact.Interior = g.GetComponent<Interior>();
+		var views = g.GetComponent<CamViews>();
+		interact.Cockpit = views.Cockpit = PlaneCockpit(g);
+		Transform seat = views.FindCamPivotByFlavour(CamPivot.Flavour.Cockpit_Captain).transform;
+		interact.Items = new[] {
+			Item("PILOT_SEAT 0", PersonInteraction.TypeItem.CaptainSeat, seat, new Vector4(0f, -1.25f, 0f, 0.5f), PersonInteraction.TypeArea.Border),
+			Item("FLIGHT_PANEL", PersonInteraction.TypeItem.FlightPanel, t, new Vector4(-1.6f, -0.25f, 3f, 0.4f), PersonInteraction.TypeArea.Border),
+			Item("ENGINE 0", PersonInteraction.TypeItem.Engine, t, new Vector4(0f, -0.25f, 6.4f, 0.8f)),
+			Item("DOOR 0", PersonInteraction.TypeItem.Door, t, new Vector4(-1.6f, -0.25f, 0f, 0.6f)) };
+		return g;
 	}
 
 	// A road north from (80, 0, -20), a bend to the east at (80, 0, 40) - (110, 0, 70), then east to (160, 0, 70); 40 km/h.
@@ -291,6 +320,7 @@ public static partial class Scene
 		para.ParaContainer = Obj("ParaContainer", t, false).transform;
 		var input = g.AddComponent<PersonUserInput>();
 		input.Parachute = para;
+		Canopy(para);
 		input.AuxiliaryCommands = new[] { new Controllable.AuxCommand { AxisName = "Jump", OnDownOnly = true } };
 		var views = g.AddComponent<CamViews>();
 		views.PhysSystem = pp;

@@ -17,7 +17,7 @@ public static partial class Scene
 			new UnlockAcquisition { Description = "In person", UniqueId = mng.InPersonUnlockId, Cost = 500 } };
 		mng.Prefabs = new[] { new MissionsManager.PrefabData { Name = "Glider", AssetName = "Aircraft/Glider", TypePrefab = MissionsManager.PrefabType.Aircraft } };
 		Prefab("Aircraft/Glider", Plane("Glider", Vector3.zero, 0f));
-		mng.VehiclesPrep = new[] { new MissionsManager.VehiclePrepPrms { NamePrefabData = "Glider", PivotAboveGnd = 1.8f, SetInMotionParams = "150", Liveries = new string[0] } };
+		mng.VehiclesPrep = new[] { new MissionsManager.VehiclePrepPrms { NamePrefabData = "Glider", PivotAboveGnd = 1.8f, SetInMotionParams = "250", Liveries = new string[0] } };
 		mng.Missions = new[] {
 			NewMission(t, Mission.UniqueIdMenuMission, "Menu", LockState.Unlocked),
 			NewMission(t, Mission.UniqueIdViewer, "Aircraft viewer", LockState.Unlocked),
@@ -38,6 +38,9 @@ public static partial class Scene
 		mng.Missions = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(mng.Missions, FlightMissions(mng)));
 		mng.Missions = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(mng.Missions, WorldMissions(mng)));
 		mng.Missions = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(mng.Missions, GroundMissions(mng)));
+		mng.Missions = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(mng.Missions, DamageMissions(mng)));
+		mng.Missions = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(mng.Missions, AIMissions(mng)));
+		mng.Missions = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(mng.Missions, ModMissions(mng)));
 		return mng;
 	}
 

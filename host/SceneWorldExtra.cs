@@ -116,16 +116,17 @@ public static partial class Scene
 			WaterHorizonColor = new Color(0.1f, 0.1f, 0.2f, 1f), WaterShadowIntensity = 0.5f });
 		tw.WeatherPresets.Add(new TimeWeatherManager.WeatherPreset { Description = "Storm", UniqueId = 1, FogDensity = 0.001f, Lightning = 0.8f,
 			WindForce = new Vector3(6f, 0f, 6f) });
+		tw.LgtnMaxRange = 8000f;
 		tw.WindySoundClip = AudioClip.Make("Windy", 6f);
 		tw.WindySoundMaxVolume = 0.5f;
 		tw.ThunderSounds = new[] {
-			new TimeWeatherManager.ThunderSound { Clip = AudioClip.Make("ThunderNear", 3f), Volume = 0.8f, BuildupTime = 0.5f },
-			new TimeWeatherManager.ThunderSound { Clip = AudioClip.Make("ThunderFar", 4f), Volume = 0.6f, DistFactor = 2 } };
+			new TimeWeatherManager.ThunderSound { Clip = AudioClip.Make("ThunderNear", 2f), Volume = 0.8f, BuildupTime = 0.5f },
+			new TimeWeatherManager.ThunderSound { Clip = AudioClip.Make("ThunderFar", 3f), Volume = 0.6f, DistFactor = 2 } };
 		tw.ThunderPrefab = Asset(Obj("Thunder", null));
 		tw.ThunderPrefab.AddComponent<Thunder>();
 	}
 
-	// The night mission: a stormy winter night; the plane (with lights and a blob shadow) starts in the airport's hangar.
+	// The night missions: a stormy winter night, the plane (with lights and a blob shadow) in the airport's hangar; a calm night approach.
 	static Mission[] WorldMissions(MissionsManager mng)
 	{
 		GameObject plane = Plane("NightGlider", Vector3.zero, 0f);
@@ -139,7 +140,12 @@ public static partial class Scene
 		m.WeatherPreset = 1;
 		m.Season = TimeWeatherManager.Season.Winter;
 		m.MissionObjects.Add(MsObject(0, "NightGlider", mng.Prefabs.Length - 1, "300; 1.8; -992 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0"));
-		return new[] { m };
+		Mission approach = NewMission(mng.transform, "W-02", "Night Approach", LockState.Unlocked, null,
+			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "50"));
+		approach.TimeOfDayPreset = 1;
+		approach.MissionObjects.Add(MsObject(0, "NightGlider", mng.Prefabs.Length - 1, "0; 40; -1000 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0",
+			Mission.MsTypeParam.SetInFlight, "220"));
+		return new[] { m, approach };
 	}
 
 	static void NightGliderParts(GameObject plane)
@@ -159,7 +165,7 @@ public static partial class Scene
 		lights.StartEnabledAtNight = true;
 		lights.BulbsParticles = Add<ParticleSystem>("Bulbs", t);
 		lights.Bulbs = new[] {
-			new ObjectLights.BulbLight { Location = new Vector3(0f, -0.5f, 6f), Placement = Damageable.DamageType.NoseGear, Color = Color.white },
+			new ObjectLights.BulbLight { Location = new Vector3(0f, -0.5f, 6f), Placement = Damageable.DamageType.LeftGear, Color = Color.white },
 			new ObjectLights.BulbLight { Location = new Vector3(-7f, 0f, 0f), Placement = Damageable.DamageType.LeftWingTip },
 			new ObjectLights.BulbLight { Location = new Vector3(7f, 0f, 0f), Placement = Damageable.DamageType.RightWingTip, Color = Color.green },
 			new ObjectLights.BulbLight { Location = new Vector3(0f, 1.5f, -5f), Placement = Damageable.DamageType.Tail, IdxFlashSequence = 0 } };

@@ -5,12 +5,16 @@ using Xunit;
 // G1-G4, G14-G16: checkpoint missions started from the missions menu and flown, their failures, the in-mission HUD.
 public class CheckpointTests
 {
-	static Runner Start(string mission)
+	// The mission started from the missions menu on a fresh PlayerPrefs folder, with what a previous run saved.
+	static Runner Start(string mission, Action saved = null, bool unlock = false)
 	{
 		PlayerPrefs.Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "flightgame-test-" + Guid.NewGuid().ToString("N"));
+		saved?.Invoke();
+		PlayerPrefs.Save();
 		var r = new Runner("tg");
 		r.Execute("click OnActivateMissions");
 		r.Execute("click OnMissionSelect " + mission);
+		if (unlock) r.Execute("click OnUnlockSkipMission");
 		r.Execute("click OnStartMission");
 		return r;
 	}
@@ -34,13 +38,15 @@ public class CheckpointTests
 
 		string screen = Run(r, 7f);
 		Assert.Contains("LEVEL COMPLETED", screen);
-		Assert.Equal(new[] { "LEVEL TIME", "CHECKPOINTS REACHED", "CHECKPOINTS MISSED" }, (string[])mm.GetMissionProgressInfo(1).Clone());
+		Assert.Equal(new[] { "LEVEL TIME", "CHECKPOINTS REACHED", "CHECKPOINTS MISSED" }, mm.GetMissionProgressInfo(1));
 		Assert.Equal(new[] { "4 / 6", "1" }, mm.GetMissionProgressInfo(3)[1..]);
 		Assert.Equal(Checkpoint.Collected.TBD, m.GetCheckpoint(3).IsCollected);
 		Assert.Equal(Checkpoint.Collected.No, m.GetCheckpoint(5).IsCollected);
 		Assert.StartsWith("mission CP-ROUTE  wings 360", r.Execute("state"));   // 200 + completed 120 + in time 40, not all reached
 		Assert.Equal(360, PlayerPrefs.GetInt("ValCurenta"));
-		Assert.Equal(3 + 0b011, PlayerPrefsX.GetByteArray("MissionsStats")[mm.FindMissionIdx(m)]);
+		byte[] saved = PlayerPrefsX.GetByteArray("MissionsStats");
+		Assert.Equal(3 + 0b011, saved[mm.FindMissionIdx(m)]);
+		Assert.Equal((byte)LockState.Unlocked, saved[mm.FindMissionIdx(mm.FindMission("CP-ZONE"))]);   // the level the reward unlocks
 	}
 
 	// Flags 1, 2, 3 lie on the way in reverse order: collected as the craft comes by each.
@@ -60,7 +66,7 @@ public class CheckpointTests
 		Assert.StartsWith("mission CP-FLAGS  wings 280", r.Execute("state"));
 	}
 
-	// On final 12 m up: throttle idle, touch down on the runway, brake to a stop inside the landing checkpoint.
+	// On short final 5 m up: throttle idle, touch down on the runway, brake to a stop inside the landing checkpoint.
 	[Fact]
 	public void G3_LandsAndStopsOnTheRunway()
 	{
@@ -91,11 +97,28 @@ public class CheckpointTests
 		Assert.Equal(0f, craft.EnginesActiveRatio);
 	}
 
+	// Stick forward into the ground: the craft is destroyed, the mission fails and the camera floats over the wreck, closing in.
+	[Fact]
+	public void G14_CrashingTheCraftFailsTheMission()
+	{
+		Runner r = Start("CP-ROUTE");
+		MissionsManager mm = r.Manager.MissionsMng;
+		Assert.Equal(CamPivot.Category.Interior, mm.Cams.CrtCamGategory);
+
+		r.Execute("axis Pitch 1");
+		string screen = Run(r, 10f);
+		Assert.Equal(-1, mm.MissionOver);
+		Assert.Contains("LEVEL FAILED\n  CAUSE: Aircraft destroyed", screen);
+		Assert.True(mm.CrtMission.CrtControllable.GetComponent<Damageable>().IsFullyDestroyed);
+		Assert.Equal(CamPivot.Category.Floating, mm.Cams.CrtCamGategory);
+		Assert.True(mm.Cams.ReducedDistFactor < 0.5f);
+	}
+
 	// Set in flight toward the locked northern island: its exclusion zone warns, then ends the mission, straight to its results.
 	[Fact]
 	public void G15_LockedIslandWarnsThenFailsTheMission()
 	{
-		Runner r = Start("CP-ZONE");
+		Runner r = Start("CP-ZONE", null, true);   // a level no reward has unlocked yet: unlocked for 0 wings
 		MissionsManager mm = r.Manager.MissionsMng;
 
 		Assert.Contains("TURN AWAY! RESTRICTED AREA! / (UNLOCK IT IN FREE-FLIGHT MENU)", Run(r, 1f));
@@ -111,16 +134,58 @@ public class CheckpointTests
 	[Fact]
 	public void UnlockedIslandHasNoExclusionZone()
 	{
-		PlayerPrefs.Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "flightgame-test-" + Guid.NewGuid().ToString("N"));
-		PlayerPrefs.SetInt("ISLAND-NORTH", 1);
-		PlayerPrefs.Save();
-		var r = new Runner("tg");
-		r.Execute("click OnActivateMissions");
-		r.Execute("click OnMissionSelect CP-ZONE");
-		r.Execute("click OnStartMission");
+		Runner r = Start("CP-ZONE", () => PlayerPrefs.SetInt("ISLAND-NORTH", 1), true);
 
 		Assert.DoesNotContain("RESTRICTED AREA", Run(r, 5f));
 		Assert.Equal(0, r.Manager.MissionsMng.MissionOver);
+	}
+
+	// In a mission: a warning shows with its sound, the arrow to the ring off the way follows the camera (the ring ahead has
+	// the flight vector instead), the map and progress screens, the next camera, and the other craft taken over.
+	[Fact]
+	public void G16_MissionHud()
+	{
+		Runner r = Start("CP-ROUTE");
+		PanelGame panel = r.Manager.GamePanel;
+		FollowCams cams = r.Manager.MissionsMng.Cams;
+
+		Assert.Contains("CHECKPOINT REACHED!", Run(r, 3f));
+		Assert.Contains(panel.WarnDisplay.GetComponents<AudioSource>(), s => s.clip != null && s.clip.name == "CheckpointCollected" && s.isPlaying);
+		Transform arrows = panel.MarkDisplay.transform;
+		Assert.Equal(2, arrows.childCount);   // rings 2 and 3 branch off ring 1
+		Assert.False(arrows.GetChild(0).gameObject.activeSelf);
+		Vector3 arrow = arrows.GetChild(1).localPosition;
+
+		r.Execute("run 0.5");
+		Assert.NotEqual(arrow, arrows.GetChild(1).localPosition);
+
+		for (int i = 0; i < 3; i++) r.Execute("click OnSwitchToNextScreen");
+		Transform mapItems = panel.GetComponentsInChildren<ScreenMAP>(true)[0].Map.ContainerMove;
+		Assert.True(mapItems.GetChild(0).localPosition.y > mapItems.GetChild(1).localPosition.y + 15f);   // the craft 1 km north of the trainer
+		string screen = r.Execute("click OnSwitchToNextScreen");
+		Assert.Contains("  CHECKPOINTS REACHED\n  CHECKPOINTS MISSED\n  00:05\n  2 / 6\n  0", screen);
+
+		Assert.Equal(CamPivot.Category.Interior, cams.CrtCamGategory);
+		r.Execute("key Camera");
+		Assert.Equal(CamPivot.Category.Floating, cams.CrtCamGategory);
+		Assert.Contains("[x] OnModeButtonTwo", r.Execute("click OnModeButtonTwo"));
+		Assert.Contains("craft Trainer  speed 0 km/h", r.Execute("state"));
+	}
+
+	// A restart: the run's checkpoints are destroyed with it, the new run loads them again from the prefab "Missions/CP-ROUTE".
+	[Fact]
+	public void RestartLoadsTheCheckpointsAgain()
+	{
+		Runner r = Start("CP-ROUTE");
+		MissionsManager mm = r.Manager.MissionsMng;
+		Run(r, 3f);
+		r.Execute("click OnPause");
+		r.Execute("click OnRestart");
+
+		Assert.Equal(6, mm.CrtMission.transform.childCount);
+		Assert.Equal(Checkpoint.Collected.TBD, mm.CrtMission.GetCheckpoint(1).IsCollected);
+		Assert.Contains("CHECKPOINT REACHED!", Run(r, 3f));
+		Assert.Equal("1 / 6", mm.GetMissionProgressInfo(3)[1]);
 	}
 
 	// Rewards: a time limit passed loses its reward; reaching every checkpoint wins its own.
@@ -182,21 +247,5 @@ public class CheckpointTests
 		cargo.AddComponent<BoxCollider>();
 		r.Execute("run 3");
 		Assert.Equal(Checkpoint.Collected.Yes, cargoPad.IsCollected);
-	}
-
-	[Fact]
-	public void ProbeX()
-	{
-		Runner r = Start(Environment.GetEnvironmentVariable("G8M") ?? "CP-ROUTE");
-		Mission m = r.Manager.MissionsMng.CrtMission;
-		Transform mk = r.Manager.GamePanel.MarkDisplay.transform;
-		for (int i = 0; i < 12; i++)
-		{
-			r.Execute("run 0.5");
-			PhysSystem ps = m.CrtControllable.PhysSystem;
-			string s = "";
-			foreach (Transform c in mk) s += c.name + " " + c.gameObject.activeSelf + " " + c.localPosition + " " + c.localEulerAngles + "; ";
-			Console.Error.WriteLine($"G8 {i} pos {ps.Position} cam {Camera.main.transform.position} {s}");
-		}
 	}
 }

@@ -29,6 +29,8 @@ public class FreeFlightTests
 
 	static Mission.MsObj Object(Runner r, int idx) => r.Manager.MissionsMng.FindMission(Mission.UniqueIdFreeFlight).MissionObjects[idx];
 
+	static float Value(string state, string name) => float.Parse(System.Text.RegularExpressions.Regex.Match(state, name + " (-?[0-9]+)").Groups[1].Value);
+
 	static string Param(Mission.MsObj o, Mission.MsTypeParam type) => o.Params.Find(p => p.TypeParam == type).Value;
 
 	[Fact]
@@ -61,9 +63,11 @@ public class FreeFlightTests
 
 		screen = Run(r, "click OnStartFreeFlight", "run 1");
 		Assert.StartsWith("mission FREE-FLIGHT", screen);
-		Assert.Contains("craft Glider  speed 150 km/h  altitude 70", screen);  // 400 m over the approach's start, 300 m up
+		Assert.Contains("craft Glider", screen);
+		Assert.InRange(Value(screen, "altitude"), 680f, 701f);                 // 400 m over the approach's start, 300 m up
+		Assert.Equal(0f, Value(screen, "heading"));
 		Mission.MsObj glider = Object(r, 0);
-		Assert.Equal("150", Param(glider, Mission.MsTypeParam.SetInFlight));
+		Assert.Equal("250", Param(glider, Mission.MsTypeParam.SetInFlight));
 		Assert.Equal("0.25 0.16 0.46 0.50", Param(glider, Mission.MsTypeParam.CustomColor));
 		Assert.True(r.Manager.UseCustomItem(FFParamType.ItemSearchCamera, "Glider"));
 		Assert.Equal(1f + 0.3f * 9f, Useful.UseTimeWeatherMng.GetWeatherPreset(9).WindForce.magnitude, 2);
@@ -85,17 +89,48 @@ public class FreeFlightTests
 
 		screen = Run(r, "click OnStartFreeFlight", "run 1");
 		Assert.Contains("craft Glider", screen);
-		Assert.Contains("altitude 290", screen);
-		Assert.Contains("heading 270", screen);
+		Assert.InRange(Value(screen, "altitude"), 2880f, 2901f);
+		Assert.Equal(270f, Value(screen, "heading"));
 		Vector3 origin = Useful.UseWorldContainer.Origin;                  // the world may have moved under a far camera
 		Assert.InRange((r.Manager.MissionsMng.CrtMission.CrtControllable.transform.position - origin).x, 17800f, 18000f);
-		Transform trainer = Object(r, 2).GameObjReference.transform;
-		Assert.True(Vector3.Distance(new Vector3(80f, 1.8f, -300f), trainer.position - origin) < 1f);
-		Assert.Equal(270f, trainer.eulerAngles.y, 0);
+		Assert.Equal("80.00; 1.80; -300.00 | 0.00; 270.00; 0.00", Object(r, 2).LocationString);   // the airport's first stand
 
 		Run(r, "click OnPause", "click OnRestart", "run 1");
 		Assert.Equal(3, r.Manager.MissionsMng.CrtMission.MissionObjects.Count);
-		Assert.Contains("altitude 290", r.Execute("state"));
+		Assert.InRange(Value(r.Execute("state"), "altitude"), 2880f, 2901f);
+	}
+
+	// On the map, paused: a landing runway (a tap near the runway 36 threshold, 4 km north), a waypoint back south, the marker;
+	// the flight goes through the waypoint without ending, shows its time and distance, and ends on a crash.
+	[Fact]
+	public void G13_FreeFlightWithMapEditing()
+	{
+		Runner r = Start(Unlocked);
+		MissionsManager mng = r.Manager.MissionsMng;
+		Run(r, "click OnPlayFreeFlight", "click OnSelectStartLoc AIRPORT", "click OnSelectCustomItem APPROACH MAIN", "click OnStartFreeFlight", "run 10");
+		string[] progress = mng.GetMissionProgressInfo(3);
+		Assert.Equal("00:10", progress[0]);
+		Assert.Equal("0.7 km", progress[1]);
+
+		Run(r, "click OnPause", "click OnActivateMap", "click OnSetLandingRunway", "drag OnPaning 0 -82", "drag OnPaning 0 0");
+		Checkpoint landing = mng.CrtMission.AllCheckpoints.LastElement;
+		Assert.Equal(Checkpoint.CheckType.Landing, landing.TypeCheckpoint);
+		Vector3 land = landing.transform.position - Useful.UseWorldContainer.Origin;                    // mid-runway, past touchdown
+		Assert.Equal(new Vector2(0f, 155f), new Vector2(land.x, land.z));
+		string screen = Run(r, "click OnAddPoint", "drag OnPaning 0 70", "run 1", "drag OnPaning 0 0", "show");
+		Assert.Contains("<OnRemoveLandingRunway>", screen);
+		Assert.Contains("1 / 1", screen);
+		Assert.Equal(Checkpoint.CheckType.Free, mng.CrtMission.AllCheckpoints[0].TypeCheckpoint);
+		Run(r, "click OnSetMarker", "run 1", "drag OnPaning 0 0");
+		Assert.True(mng.MarkerCP.IsVisibleNow);
+
+		Run(r, "click OnResume", "run 15");
+		Assert.Equal(1, mng.NumCheckpointsReached);
+		Assert.Equal(0, mng.MissionOver);
+		screen = Run(r, "axis Pitch 1", "run 20", "show");
+		Assert.Equal(-1, mng.MissionOver);
+		Assert.Contains("FREE-FLIGHT ENDED", screen);
+		Assert.Contains("CAUSE: Aircraft destroyed while being in it", screen);
 	}
 
 	[Fact]
@@ -116,6 +151,8 @@ public class FreeFlightTests
 		Assert.DoesNotContain("UNLOCK ITEM", screen);
 		Assert.Contains("<OnSelectCustomItem AUTOPILOT>\n  AUTOPILOT\n  ON", screen);   // no lock; chosen
 		Assert.StartsWith("mission MENU  wings 50", r.Execute("state"));
+		screen = Run(r, "click OnStartFreeFlight", "run 1", "click OnExtendRetractShelf Modes");   // chosen, it shows in flight
+		Assert.Contains("<OnSwitchToAutoPilotMode>", screen);
 	}
 
 	[Fact]

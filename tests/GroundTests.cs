@@ -2,14 +2,16 @@ using System;
 using UnityEngine;
 using Xunit;
 
+// V1-V5 from the start: the truck driven, the AI pickup on its road, persons walking and riding, person interaction with
+// the truck and a parked glider, doors, ramp and flat.
 public class GroundTests
 {
-	static Runner Start(string variant = "tg")
+	static Runner Start(string variant = "tg", string mission = "V-01")
 	{
 		PlayerPrefs.Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "flightgame-test-" + Guid.NewGuid().ToString("N"));
 		var r = new Runner(variant);
 		r.Execute("click OnActivateMissions");
-		r.Execute("click OnMissionSelect V-01");
+		r.Execute("click OnMissionSelect " + mission);
 		r.Execute("click OnStartMission");
 		r.Execute("run 1");
 		return r;
@@ -53,6 +55,23 @@ public class GroundTests
 		r.Execute("axis Pitch 1");
 		r.Execute("run 2");
 		Assert.True(Obj<VehiclePhysics>(r, "Truck").FwdAndBackSpeed < -3f);
+	}
+
+	[Fact]
+	public void V1_EngineStopsWithoutFuelAndTheTruckCoasts()
+	{
+		Runner r = Start();
+		r.Execute("click OnModeButtonTwo");
+		var truck = Obj<VehiclePhysics>(r, "Truck");
+		Obj<FuelSystem>(r, "Truck").CrtQuantityNormalized = 0.001f;
+		r.Execute("axis Pitch 1");
+		r.Execute("run 2");
+		Assert.Equal(VehiclePhysics.EngineState.NOFUEL, truck.CrtEngineState);
+		Assert.True(truck.FwdAndBackSpeed < 1f);
+		Obj<FuelSystem>(r, "Truck").CrtQuantityNormalized = 0.5f;
+		r.Execute("run 2");
+		Assert.Equal(VehiclePhysics.EngineState.ON, truck.CrtEngineState);
+		Assert.True(truck.FwdAndBackSpeed > 5f);
 	}
 
 	[Fact]
@@ -140,58 +159,24 @@ public class GroundTests
 	}
 
 	[Fact]
-	public void V5_PersonOpensAndClosesTheTrucksDoor()
-	{
-		Runner r = Start();
-		r.Execute("stick ReceiveRotateInput 0.34 0");
-		string s = r.Execute("stick ReceiveRotateInput 0 0");
-		Assert.Contains("DOOR", r.Execute("show"));
-		Interior.DoorOperation door = Obj<Interior>(r, "Truck").DoorsOperations[0];
-		s = r.Execute("click Interact1");
-		Assert.Equal(Interior.DoorState.Opening, door.CrtDoorState);
-		r.Execute("run 1.5");
-		Assert.Equal(Interior.DoorState.Open, door.CrtDoorState);
-		s = r.Execute("show");
-		Assert.True(s.Contains("OPENED\n  ON"), s);
-		r.Execute("click Interact1");
-		Assert.Equal(Interior.DoorState.Closing, door.CrtDoorState);
-		r.Execute("run 1.5");
-		Assert.Equal(Interior.DoorState.Closed, door.CrtDoorState);
-		Assert.DoesNotContain("ON", r.Execute("show").Replace("OnPause", "").Replace("OnMode", ""));
-	}
-
-	[Fact]
-	public void V1_EngineStopsWithoutFuelAndTheTruckCoasts()
-	{
-		Runner r = Start();
-		r.Execute("click OnModeButtonTwo");
-		var truck = Obj<VehiclePhysics>(r, "Truck");
-		Obj<FuelSystem>(r, "Truck").CrtQuantityNormalized = 0.001f;
-		r.Execute("axis Pitch 1");
-		r.Execute("run 2");
-		Assert.Equal(VehiclePhysics.EngineState.NOFUEL, truck.CrtEngineState);
-		Assert.True(truck.FwdAndBackSpeed < 1f);
-		Obj<FuelSystem>(r, "Truck").CrtQuantityNormalized = 0.5f;
-		r.Execute("run 2");
-		Assert.Equal(VehiclePhysics.EngineState.ON, truck.CrtEngineState);
-		Assert.True(truck.FwdAndBackSpeed > 5f);
-	}
-
-	[Fact]
-	public void V4_SeatedPersonDrivesFromTheControlsOrGetsOutByTheExit()
+	public void V4_PersonDrivesFromTheSeatOrSitsAndDrivesFromTheControlsOrGetsOut()
 	{
 		Runner r = Start();
 		r.Execute("stick ReceiveRotateInput 0.18 0");
 		r.Execute("stick ReceiveRotateInput 0 0");
 		string s = r.Execute("show");
 		Assert.Contains("DRIVER SEAT", s);
+		s = r.Execute("click Interact2") + r.Execute("state");    // DRIVE from the seat, in the cockpit view
+		Assert.Contains("craft Truck", s);
+		Assert.Equal(CamPivot.Flavour.Cockpit_Captain, Useful.UseFollowCams.CrtCamPivot.Flavo);
+		r.Execute("click OnModeButtonOne");
 		s = r.Execute("click Interact1");                      // SEATED: the view moves to the seat, the cab's controls are in sight
 		Assert.Contains("CONTROLS", s);
 		Assert.Contains("<Interact3>\n  EXIT", s);
 		Assert.Equal(Obj<Transform>(r, "Truck").Find("CamCockpit"), Useful.UseFollowCams.CrtCamPivot.transform.parent);
 		s = r.Execute("click Interact3") + r.Execute("state");
 		Assert.Contains("craft Pilot", s);
-		Assert.Equal(new Vector3(57.8f, 0.25f, 1f), Obj<Transform>(r, "Pilot").position, new V3Near());
+		Assert.InRange((Obj<Transform>(r, "Pilot").position - new Vector3(57.8f, 0.25f, 1f)).magnitude, 0f, 0.1f);   // the exit location
 		Assert.Equal(270, Num(s, "heading"));
 
 		foreach (string x in new[] { "-1", "0", "-0.06", "0" }) r.Execute("stick ReceiveRotateInput " + x + " 0");   // back to the seat
@@ -202,61 +187,77 @@ public class GroundTests
 		Assert.Equal(CamPivot.Flavour.Cockpit_Captain, Useful.UseFollowCams.CrtCamPivot.Flavo);
 	}
 
-	sealed class V3Near : System.Collections.Generic.IEqualityComparer<Vector3>
+	[Fact]
+	public void V4_PersonStartsTheGlidersEngineAndPilotsItFromTheSeatOrTheFlightPanel()
 	{
-		public bool Equals(Vector3 a, Vector3 b) => (a - b).magnitude < 0.1f;
-		public int GetHashCode(Vector3 v) => 0;
+		Runner r = Start(mission: "V-02");
+		var glider = Obj<AircraftPhysics>(r, "Glider");
+		Assert.Contains("PILOT SEAT", r.Execute("show"));
+		r.Execute("stick ReceiveRotateInput -0.15 0");
+		r.Execute("stick ReceiveRotateInput 0 0");
+		Assert.Contains("BLADES PITCH", r.Execute("slide InteractSlider 0.5"));
+		Assert.Equal(0.5f * glider.BladeAngleReverse, glider.Engines[0].BladesAngle, 2);   // set while the engine is stopped
+		r.Execute("click Interact1");                             // STARTED
+		r.Execute("run 3");
+		Assert.False(glider.Engines[0].IsStopped);
+		Assert.True(glider.Engines[0].RPM > 0f);
+
+		r.Execute("stick ReceiveRotateInput 0.15 0");
+		r.Execute("stick ReceiveRotateInput 0 0");
+		string s = r.Execute("click Interact2") + r.Execute("state"); // PILOT from the seat, in the captain's view
+		Assert.Contains("craft Glider", s);
+		Assert.Equal(CamPivot.Flavour.Cockpit_Captain, Useful.UseFollowCams.CrtCamPivot.Flavo);
+		Assert.Contains("craft Pilot", r.Execute("click OnSwitchAircraftToInPerson") + r.Execute("state"));
+		r.Execute("stick ReceiveRotateInput 0.1 0");
+		Assert.Contains("FLIGHT PANEL", r.Execute("stick ReceiveRotateInput 0 0") + r.Execute("show"));
+		Assert.Contains("craft Glider", r.Execute("click Interact1") + r.Execute("state"));
 	}
 
 	[Fact]
-	public void V5_TwinRampAndFlatInterlockShowTheInteriorAndRefuseSpeed()
+	public void V5_PersonOpensAndClosesTheTrucksDoor()
 	{
 		Runner r = Start();
-		var interior = Obj<Interior>(r, "Truck");
-		Interior.DoorOperation ramp = interior.DoorsOperations[1], flat = interior.DoorsOperations[2];
+		r.Execute("stick ReceiveRotateInput 0.34 0");
+		r.Execute("stick ReceiveRotateInput 0 0");
+		Assert.Contains("DOOR", r.Execute("show"));
+		Interior.DoorOperation door = Obj<Interior>(r, "Truck").DoorsOperations[0];
+		r.Execute("click Interact1");                             // OPENED
+		Assert.Equal(Interior.DoorState.Opening, door.CrtDoorState);
+		r.Execute("run 1.5");
+		Assert.Equal(Interior.DoorState.Open, door.CrtDoorState);
+		Assert.Contains("OPENED\n  ON", r.Execute("show"));     // its lamp lit
+		r.Execute("click Interact1");
+		Assert.Equal(Interior.DoorState.Closing, door.CrtDoorState);
+		r.Execute("run 1.5");
+		Assert.Equal(Interior.DoorState.Closed, door.CrtDoorState);
+		Assert.DoesNotContain("ON", r.Execute("show").Replace("OnPause", "").Replace("OnMode", ""));
+	}
+
+	[Fact]
+	public void V5_DriversRampAndFlatAreTwinsShowTheInteriorAndRefuseSpeed()
+	{
+		Runner r = Start();
+		Interior.DoorOperation[] doors = Obj<Interior>(r, "Truck").DoorsOperations;
 		GameObject inside = Obj<Transform>(r, "Truck").Find("CargoInterior").gameObject;
-		interior.DoorOperationToggle(1);
-		r.Execute("run 3.5");
-		Assert.Equal(Interior.DoorState.Open, ramp.CrtDoorState);
+		Assert.Contains("<MiscButton1>\n  RAMP", r.Execute("click OnModeButtonTwo"));   // the truck's door buttons
+		r.Execute("click MiscButton1");
+		r.Execute("run 3");
+		Assert.Equal(Interior.DoorState.Open, doors[1].CrtDoorState);
 		Assert.True(inside.activeSelf);
-		interior.DoorOperationToggle(2);                        // the flat waits for its twin ramp to close
-		Assert.Equal(Interior.DoorState.ToOpen, flat.CrtDoorState);
-		Assert.Equal(Interior.DoorState.Closing, ramp.CrtDoorState);
-		r.Execute("run 3.5");
-		Assert.Equal(Interior.DoorState.Closed, ramp.CrtDoorState);
-		Assert.True(flat.IsOpenOrOpening);
-		r.Execute("run 2.5");
-		Assert.Equal(Interior.DoorState.Open, flat.CrtDoorState);
-
-		r.Execute("click OnModeButtonTwo");
-		r.Execute("axis Pitch 1");
-		r.Execute("run 1");                                      // over 10 km/h the open flat closes by itself
-		Assert.Equal(Interior.DoorState.Closing, flat.CrtDoorState);
+		r.Execute("click MiscButton2");                          // the flat waits for its twin ramp to close
+		Assert.Equal(Interior.DoorState.ToOpen, doors[2].CrtDoorState);
+		Assert.Equal(Interior.DoorState.Closing, doors[1].CrtDoorState);
+		r.Execute("run 3");
+		Assert.Equal(Interior.DoorState.Closed, doors[1].CrtDoorState);
 		r.Execute("run 2");
-		Assert.False(inside.activeSelf);
-		interior.DoorOperationToggle(1);
-		Assert.Equal(Interior.DoorState.Closed, ramp.CrtDoorState);
-		Assert.Contains("CAN'T DEPLOY RAMP / AT THIS SPEED!", r.Execute("show"));
-	}
+		Assert.Equal(Interior.DoorState.Open, doors[2].CrtDoorState);
 
-	[Fact]
-	public void Probe()
-	{
-		Runner r = Start();
-		var log = new System.Text.StringBuilder();
-		var pick = Obj<VehiclePhysics>(r, "Pickup");
-		var pas = Obj<PersonPhysics>(r, "Passenger");
-		foreach (string cmd in (Environment.GetEnvironmentVariable("V14CMDS") ?? "").Split(';'))
-		{
-			if (cmd.Trim().Length == 0) continue;
-			string o = r.Execute(cmd.Trim());
-			log.AppendLine("> " + cmd + "\n" + (cmd.StartsWith("show") || cmd.StartsWith("click") ? o : ""));
-			log.AppendLine($"  pick {pick.transform.position} eul {pick.transform.eulerAngles.y:F0} v {pick.FwdAndBackSpeed*3.6f:F1} eng {pick.CrtEngineState} thr {pick.ThrottleInput:F2} br {pick.BrakesInput:F2} st {pick.SteerInput:F2}");
-			log.AppendLine($"  pilot {Obj<Transform>(r, "Pilot").position} {Obj<Transform>(r, "Pilot").eulerAngles.y} state {Obj<PersonUserInput>(r, "Pilot").State}");
-			log.AppendLine($"  pas {pas.transform.position} v {pas.Velocity} proxy {pas.IsOnProxyCollider} kin {pas.OwnRigid.isKinematic}");
-			var door = Obj<Interior>(r, "Truck").DoorsOperations[0]; var an = Obj<Animation>(r, "Truck")["Door"];
-			log.AppendLine($"  door {door.CrtDoorState} t {an.time} sp {an.speed} len {an.length} playing {Obj<Animation>(r, "Truck").IsPlaying("Door")} T {Time.time} lim {typeof(Interior.DoorOperation).GetField("crtAnimTimeLimit", System.Reflection.BindingFlags.NonPublic|System.Reflection.BindingFlags.Instance).GetValue(door)} caps {door.AnimLimitCapsules?.Length}");
-		}
-		System.IO.File.WriteAllText("/tmp/v14/probe.txt", log.ToString());
+		r.Execute("axis Pitch 1");                               // over 10 km/h the open flat closes by itself
+		Assert.Equal(Interior.DoorState.Closing, doors[2].CrtDoorState);
+		r.Execute("run 3");
+		Assert.Equal(Interior.DoorState.Closed, doors[2].CrtDoorState);
+		Assert.False(inside.activeSelf);
+		Assert.Contains("CAN'T DEPLOY RAMP / AT THIS SPEED!", r.Execute("click MiscButton1"));
+		Assert.Equal(Interior.DoorState.Closed, doors[1].CrtDoorState);
 	}
 }

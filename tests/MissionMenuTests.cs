@@ -114,31 +114,50 @@ public class MissionMenuTests
 		Assert.Contains("<OnMissionSelect T-03>\n  -400\n", menu);
 	}
 
-	// Started, restarted from the pause menu, left for the menu mission, whose return shows a video ad that pays its wings.
+	// Started, restarted from the pause menu, left for the menu mission.
 	[Theory]
+	[InlineData("tg")]
 	[InlineData("gg")]
 	public void S6_StartsRestartsAndReturnsToTheMenu(string variant)
 	{
-		Runner r = Start(variant, () => PlayerPrefs.SetInt("GDPRConsent", 3));     // ads fill once consent is given
+		Runner r = Start(variant);
 		r.Execute("click OnActivateMissions");
 		Select(r, variant, "T-02");
 		Select(r, variant, "T-01");
 		Assert.Contains("== PanelGame", r.Execute("click OnStartMission"));
-		Assert.StartsWith("mission T-01  wings 200\ncraft Glider", r.Execute("run 10"));
-		Assert.Contains("  LEVEL TIME\n  00:10\n", Block(r.Execute("click OnPause"), "PauseMenu"));
+		Assert.StartsWith("mission T-01  wings 200\ncraft Glider", r.Execute("run 3"));
+		Assert.Contains("  LEVEL TIME\n  00:03\n", Block(r.Execute("click OnPause"), "PauseMenu"));
 
 		r.Execute("click OnRestart");
-		r.Execute("run 2");
-		Assert.Contains("  00:02\n", Block(r.Execute("click OnPause"), "PauseMenu"));
+		r.Execute("run 1");
+		Assert.Contains("  00:01\n", Block(r.Execute("click OnPause"), "PauseMenu"));
 
 		string screen = r.Execute("click OnExitMission");
 		Assert.Contains("[x] OnActivateMain", screen);
 		Assert.DoesNotContain("== PanelGame", screen);
+		Assert.StartsWith("mission MENU", r.Execute("state"));
+	}
+
+	// Back from free flight to its menu (UIManagerTG's next group), with the video ad owed on a return, which pays its wings.
+	[Fact]
+	public void S6_TG_FreeFlightReturnsToItsMenuWithAnAd()
+	{
+		Runner r = Start("tg", () => PlayerPrefs.SetInt("GDPRConsent", 3));     // ads fill once consent is given
+		r.Execute("click OnPlayFreeFlight");
+		r.Execute("click OnPlayFreeFlightAnyway");
+		r.Execute("click OnStartFreeFlight");
+		Assert.StartsWith("mission FREE-FLIGHT  wings 200", r.Execute("run 10"));
+		Assert.Contains("[x] OnActivatePauseFreeFlight", r.Execute("click OnPause"));
+
+		string screen = r.Execute("click OnGoToFreeFlight");
+		Assert.Contains("[x] OnActivateFreeFlight", screen);
+		Assert.Contains("== FreeFlightMenu", screen);
 		Assert.StartsWith("mission MENU  wings 350", r.Execute("run 4"));   // the video ad's 150
 	}
 
 	// A flags mission paused, then flown to its end: the results show the outcome, progress and earnings; the next goes to the chart.
 	[Theory]
+	[InlineData("tg")]
 	[InlineData("gg")]
 	public void S7_PauseAndEndOfMissionResults(string variant)
 	{
@@ -165,7 +184,7 @@ public class MissionMenuTests
 		r.Execute("run 8");
 		Assert.Contains("  3 / 3\n  0\n  0\n", Block(r.Execute("click OnPause"), "EndMissionMenu"));
 		string chart = Block(r.Execute("click OnNextMission"), "MissionsMenu");
-		Assert.Contains("CP-FLAGS\n  Flags\n  Glider\n  FULL", chart);
+		Assert.Matches("<OnMissionSelect CP-FLAGS>\n(  [^<].*\n)*  FULL\n", chart);   // all its rewards won
 		Assert.StartsWith("mission MENU  wings 280", r.Execute("state"));
 	}
 

@@ -48,6 +48,9 @@ public class WorldTests
 		Assert.Equal(7.49f, tw.WindStrength, 2);
 		Assert.Equal(45f, Useful.GetVectorHeading(tw.WindDirection), 1);
 		Assert.True(tw.Lightning.gameObject.activeSelf);
+		AudioSource windy = tw.GetComponent<AudioSource>();             // the windy loop, at the desktop's master volume 0.2
+		Assert.True(windy.loop && windy.isPlaying);
+		Assert.Equal(0.2f * 0.5f * tw.WindStrengthNormalized, windy.volume, 3);
 	}
 
 	[Fact]
@@ -62,10 +65,14 @@ public class WorldTests
 		AudioSource sound = thunder.GetComponent<AudioSource>();
 		Assert.StartsWith("Thunder", sound.clip.name);
 		Assert.Equal(Useful.UseSFXManager.InsideMixerGroup, sound.outputAudioMixerGroup);
-		r.Execute("run 5");
-		Assert.True(thunder == null || sound.isPlaying);           // heard after its distance's delay
-		r.Execute("run 5");
-		Assert.True(thunder == null);                               // played once, then gone
+		bool heard = false;
+		for (int i = 0; i < 12 && thunder != null; i++)              // heard after its distance's delay, once, then gone
+		{
+			r.Execute("run 0.5");
+			heard |= thunder != null && sound.isPlaying;
+		}
+		Assert.True(heard);
+		Assert.True(thunder == null);
 	}
 
 	[Fact]
@@ -116,6 +123,39 @@ public class WorldTests
 			beacon.Add(bulbs[3].color.a);
 		}
 		Assert.Equal(new byte[] { 0, 255 }, beacon.OrderBy(a => a));
+
+		Assert.Contains("MAIN / LIGHT\n  ON", r.Execute("show"));       // the lights' buttons on the misc panel
+		Assert.DoesNotContain("MAIN / LIGHT\n  ON", r.Execute("click MiscButton0"));
+		Assert.False(lights.LightSource.enabled);
+		lights.BulbsParticles.GetParticles(bulbs);
+		Assert.Equal(0, bulbs[0].color.a);                           // its bulb dark, the others still lit
+		Assert.Equal(255, bulbs[1].color.a);
+		r.Execute("click MiscButton1");
+		Assert.False(lights.AreBulbsOn);
+		lights.BulbsParticles.GetParticles(bulbs);
+		Assert.All(bulbs, b => Assert.Equal(0, b.color.a));
+	}
+
+	[Fact]
+	public void W12_HardTouchdownBreaksTheGearsLandingLightForGood()
+	{
+		Runner r = Start();
+		r.Execute("click OnActivateMissions");
+		r.Execute("click OnMissionSelect W-02");
+		r.Execute("click OnStartMission");
+		ObjectLights lights = Craft(r).GetComponent<ObjectLights>();
+		r.Execute("run 1");
+		r.Execute("click ReceiveGearInput");                          // gear down, engine idle: it drops onto the runway
+		r.Execute("run 1");
+		r.Execute("axis Throttle -1");
+		r.Execute("run 2.5");
+		r.Execute("axis Throttle 0");
+		Assert.True(lights.Bulbs[0].IsBroken);                        // on the left gear leg, broken with it
+		Assert.False(lights.Bulbs[1].IsBroken || lights.Bulbs[3].IsBroken);
+		Assert.False(lights.LightSource.enabled);
+		Assert.True(lights.AreBulbsOn);
+		r.Execute("click MiscButton0");
+		Assert.False(lights.LightSource.enabled);                     // can't be switched back on
 	}
 
 	[Fact]
@@ -133,9 +173,10 @@ public class WorldTests
 		MeshFilter shadow = Useful.UseTempMissionObject.GetComponentsInChildren<MeshFilter>().First(m => m.name.StartsWith("ShadowSurf"));
 		Vector3[] quad = shadow.sharedMesh.vertices;
 		Assert.Equal(4, quad.Length);
-		Assert.All(quad, v => Assert.InRange(v.y, 0f, 0.2f));
+		float ground = Useful.UseOriginY;
+		Assert.All(quad, v => Assert.InRange(v.y - ground, 0f, 0.2f));
 		Vector3 sun = Useful.UseTimeWeatherMng.LimitedLightDir.forward, plane = Craft(r).transform.position;
-		Vector3 spot = plane + sun * (plane.y / -sun.y);             // where the low night light puts it, 4 m aside
+		Vector3 spot = plane + sun * ((plane.y - ground) / -sun.y);  // where the low night light puts it, 4 m aside
 		Assert.InRange(quad.Average(v => v.x) - spot.x, -0.3f, 0.3f);
 		Assert.InRange(quad.Average(v => v.z) - spot.z, -0.3f, 0.3f);
 	}
@@ -161,7 +202,7 @@ public class WorldTests
 	[Fact]
 	public void W1_NextCameraLabelPanZoomInsideOrbitAndChase()
 	{
-		Runner r = Night(Start("gg"));
+		Runner r = Night(Start());
 		FollowCams cams = Useful.UseFollowCams;
 		Transform cam = cams.transform;
 		Assert.Contains("3 / 4", r.Execute("show"));                 // the stored cockpit view first
@@ -202,7 +243,7 @@ public class WorldTests
 	[Fact]
 	public void W2_FarStartRecentresTheWorldOnTheCamera()
 	{
-		Runner r = Start("gg");
+		Runner r = Start();
 		WorldContainer wc = Useful.UseWorldContainer;
 		Assert.Equal(Vector3.zero, wc.Origin);
 		Night(r);                                                    // the hangar is a kilometre from the origin
@@ -219,7 +260,7 @@ public class WorldTests
 	[Fact]
 	public void W11_DetailByCameraDistanceTerrainQualityFromSettingsAndSeason()
 	{
-		Runner r = Start("gg");
+		Runner r = Start();
 		GameObject near = World("TowerNear"), far = World("TowerFar");
 		Renderer terrain = Useful.UseWorldContainer.Islands[0].TerrainObjects[0].GetComponent<Renderer>();
 		Assert.True(far.activeSelf && !near.activeSelf);             // 1.1 km from the menu's camera
@@ -238,7 +279,7 @@ public class WorldTests
 	[Fact]
 	public void W15_FarPlaneSitsAtTheFarClipAndFollowsTheZoom()
 	{
-		Runner r = Start("gg");
+		Runner r = Start();
 		Transform plane = World("FarPlane").transform;
 		float aspect = 1280f / 720f, h = 2f * 19900f * Mathf.Tan(30f * Mathf.Deg2Rad);
 		Assert.True(plane.GetComponent<Renderer>().enabled);          // far clip 20 km, under 30 km
@@ -254,18 +295,29 @@ public class WorldTests
 	}
 
 	[Fact]
-	public void W16_MasterVolumeFromSettingsScalesTheStormsWindLoop()
+	public void W16_SeaCrashSoundsOnceAtMasterVolumeTracksTheWreckAndItsHitColliderExpires()
 	{
 		Runner r = Start();
 		r.Execute("click OnActivateSettings");
-		Assert.Contains("OnMasterVolumeChanged = 1.00", r.Execute("slide OnMasterVolumeChanged 1"));
-		Assert.Equal(1f, Useful.SoundMasterVolume);
+		Assert.Contains("OnMasterVolumeChanged = 0.50", r.Execute("slide OnMasterVolumeChanged 0.5"));
 		r.Execute("click OnBackToMenu");
-		Night(r);
-		AudioSource windy = Useful.UseTimeWeatherMng.GetComponent<AudioSource>();
-		Assert.Equal("Windy", windy.clip.name);
-		Assert.True(windy.loop && windy.isPlaying);
-		Assert.Equal(0.5f * Useful.UseTimeWeatherMng.WindStrengthNormalized, windy.volume, 3);   // strength 7.5 of 9, times 0.5
+		r.Execute("click OnActivateMissions");
+		r.Execute("click OnMissionSelect A-07");
+		r.Execute("click OnStartMission");
+		Controllable seaplane = Craft(r);
+		r.Execute("axis Pitch 1");                                   // dive into the sea
+		r.Execute("run 4");
+		r.Execute("axis Pitch 0");
+		AudioSource[] once = seaplane.GetComponentsInChildren<AudioSource>().Where(a => a.name == "TempSFX").ToArray();
+		Assert.Equal(new[] { "Crash", "WaterImpact" }, once.Select(a => a.clip.name).OrderBy(n => n));
+		Assert.All(once, a => Assert.Equal(0.5f, a.volume));         // the effect's volume 1, times the master's
+		Assert.All(once, a => Assert.Equal(Useful.UseSFXManager.InsideMixerGroup, a.outputAudioMixerGroup));
+		Assert.True(Useful.UseFollowCams.IsTrackOtherThis(seaplane.transform));   // the crash camera follows the wreck
+		WreckHitCollider hit = Useful.UseDamagedPartsMng.WrecksParent.GetComponentInChildren<WreckHitCollider>();
+		Assert.NotNull(hit);
+		r.Execute("run 2.5");
+		Assert.True(once.All(a => a == null));                       // gone once played
+		Assert.True(hit == null);                                    // expired
 	}
 
 	static GameObject Find(Transform t, string name)
@@ -288,11 +340,12 @@ public class WorldTests
 			log.AppendLine($"  night {tw.IsNight} low {tw.LowLighting} light {tw.MainLight.intensity:F2} mods {tw.LightModificationCount} fog {RenderSettings.fogDensity} wind {tw.WindForceVector} lightning {tw.Lightning.gameObject.activeSelf} {tw.Lightning.particleCount}");
 			{ var fp = Find(wc.transform.parent, "FarPlane"); log.AppendLine($"  farplane {fp.GetComponent<Renderer>().enabled} {fp.transform.localPosition} {fp.transform.localScale} near {cams.MainCamera.nearClipPlane} nearcam {cams.NearCamera.enabled}"); }
 			{ var srcs = tw.GetComponents<AudioSource>(); log.AppendLine($"  twm sounds {srcs.Length} " + string.Join(",", srcs.Select(a => a.clip?.name + ":" + a.volume.ToString("F3") + ":" + a.isPlaying)) + $" master {Useful.SoundMasterVolume}"); }
+			{ var dpm = Useful.UseDamagedPartsMng; log.AppendLine($"  wrecks {(dpm.WrecksParent ? dpm.WrecksParent.GetComponentsInChildren<WreckHitCollider>().Length : -1)} sfx {Useful.UseMissionsMng.CrtMission.CrtControllable?.GetComponentsInChildren<AudioSource>().Where(a => a.name.StartsWith("TempSFX")).Count()} track {cams.IsTrackOtherThis(Useful.UseMissionsMng.CrtMission.CrtControllable?.transform)}"); }
 			log.AppendLine($"  signal {wc.SignalLights.particleCount} back {wc.SignalLightsBack.particleCount} thunders {Useful.UseTempMissionObject.GetComponentsInChildren<Thunder>(true).Length}");
 			foreach (var n in new[]{"TowerNear","TowerFar","TreesLOD0","TreesLOD1","Dish","WindTurbine","Rotor","Occ_2_0"}) { var g = Find(wc.transform.parent, n); log.AppendLine($"  {n}: {(g? g.activeInHierarchy + " " + g.transform.position + " " + g.transform.eulerAngles : "null")} {(g && g.GetComponent<Renderer>() ? g.GetComponent<Renderer>().enabled : false)}"); }
 			var c = Useful.UseMissionsMng.CrtMission.CrtControllable;
 			if (c) {
-				log.AppendLine($"  craft {c.name} {c.transform.position}");
+				log.AppendLine($"  craft {c.name} {c.transform.position} v {c.GetComponent<Rigidbody>().velocity} dead {c.GetComponent<Damageable>()?.IsFullyDestroyed} eul {c.transform.eulerAngles}");
 				var ol = c.GetComponent<ObjectLights>(); if (ol) { var ps = new ParticleSystem.Particle[10]; int n = ol.BulbsParticles.GetParticles(ps); log.AppendLine($"  lights {ol.LightSource.enabled} int {ol.LightSource.intensity:F2} bulbs {n} " + string.Join(",", ps.Take(n).Select(p => p.color.a))); }
 				var fu = c.transform.Find("Fuselage"); var fus = fu ? fu.GetComponent<Renderer>() : null; if (fus) log.AppendLine($"  fus mat {fus.sharedMaterial.name} occ {fus.sharedMaterial.GetVector("_OccVector")}");
 			}

@@ -72,6 +72,7 @@ namespace UnityEngine
                     foreach (var f in Serialized(t)) f.SetValue(n, CopySerialized(f.GetValue(o), map, 0));
             }
             ApplyDefaults(n);
+            n.cloned = true;
         }
 
         // Deep copy keeping identity: engine objects remapped into the clone, containers and engine-side plain objects copied.

@@ -6,7 +6,7 @@ namespace UnityEngine
     public partial class Component : Object
     {
         internal GameObject go;
-        internal bool awoken, active, dying;
+        internal bool awoken, active, dying, cloned;
 
         public GameObject gameObject => go;
         public Transform transform => go.transform;

@@ -116,6 +116,7 @@ namespace UnityEngine
             if (g.hierActive && !c.awoken)
             {
                 c.awoken = true;
+                if (!c.cloned) Cloning.ApplyDefaults(c);   // as loaded: serialized data filled in code gets its engine defaults too (a clone got them when made)
                 if (mb != null) Invoke(mb, mb.msgs.Awake, null);
                 if (c.destroyed || c.dying) return;
             }

@@ -130,9 +130,9 @@ public class Airport : MonoBehaviour
 			xzRotY = LocVehiclesStandsXZRotY;
 		}
 
-		pos = transform.TransformPoint(new Vector3(xzRotY.x, 0f, xzRotY.z));
+		pos = transform.TransformPoint(new Vector3(xzRotY.x, 0f, xzRotY.y));
 		pos.y = TarmacHeight;
-		eulers = new Vector3(0f, transform.eulerAngles.y + xzRotY.y, 0f);
+		eulers = new Vector3(0f, transform.eulerAngles.y + xzRotY.z, 0f);
 	}
 
 	public int IsOwnRunway(Path runwayPath)

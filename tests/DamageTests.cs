@@ -1,0 +1,203 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// A6-A9, A17: crashes and broken gear, ditching a seaplane low on fuel off the east coast ("A-07"), the sounds of a touchdown
+// on the runway ("A-09"), a jump with the parachute over the airport ("A-17").
+public class DamageTests
+{
+	static Runner Start(string mission)
+	{
+		PlayerPrefs.Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "flightgame-test-" + Guid.NewGuid().ToString("N"));
+		var r = new Runner("gg");
+		r.Execute("click OnActivateMissions");
+		r.Execute("click OnMissionSelect " + mission);
+		r.Execute("click OnStartMission");
+		return r;
+	}
+
+	static string Run(Runner r, params string[] commands)
+	{
+		string o = "";
+		foreach (string c in commands) o = r.Execute(c);
+		return o;
+	}
+
+	static AircraftPhysics Craft(Runner r) => (AircraftPhysics)r.Manager.MissionsMng.CrtMission.CrtControllable.PhysSystem;
+
+	static bool Broken(AircraftPhysics ap, Damageable.DamageType part) => ap.GetMalfunction(part) < 0f;
+
+	// Runs SECONDS in quarter seconds, gathering the warnings shown meanwhile.
+	static string Watch(Runner r, float seconds)
+	{
+		var seen = new List<string>();
+		for (float t = 0f; t < seconds; t += 0.25f)
+		{
+			r.Execute("run 0.25");
+			seen.AddRange(r.Manager.GamePanel.WarnDisplay.MessageLabels.Select(l => l.text));
+		}
+		return string.Join(" | ", seen.Where(x => x.Length > 0).Distinct());
+	}
+
+	// Stick forward into the ground: the wings and tail come off as debris kept by the damaged parts manager, the engine stops.
+	[Fact]
+	public void A6_CrashTearsOffTheWingsAndTail()
+	{
+		Runner r = Start("A-02");
+		AircraftPhysics ap = Craft(r);
+		Assert.Contains("LEVEL FAILED", Run(r, "axis Pitch 1", "run 14", "show"));
+
+		Transform wrecks = UnityEngine.Object.FindObjectOfType<DamagedPartsManager>().WrecksParent;
+		Assert.Equal(new[] { "LeftWing", "RightWing", "Tail" }, wrecks.Cast<Transform>().Select(p => p.name));
+		Assert.Equal(new[] { 500f, 500f, 500f }, wrecks.Cast<Transform>().Select(p => p.GetComponent<Rigidbody>().mass));
+		foreach (Transform part in wrecks)
+		{
+			Assert.Equal(Useful.WrecksLayer, part.gameObject.layer);
+			Assert.NotNull(part.GetComponent<MeshCollider>());
+			Assert.False(part.GetComponent<Rigidbody>().isKinematic);
+			Assert.True(part.GetComponent<DamagedPart>().TimeAlive > 100f);
+		}
+		Assert.True(ap.IsFullyDestroyed);
+		Assert.Equal(0f, ap.EnginesActiveRatio);
+		Assert.True(Broken(ap, Damageable.DamageType.Engine1) && Broken(ap, Damageable.DamageType.LeftWing));
+	}
+
+	// Gear down, engine at idle: the seaplane ditches, breaks its gear, floats; its door opened, it floods and sinks, drowning the engine.
+	[Fact]
+	public void A7_DitchesFloatsThenSinksWithTheDoorOpen()
+	{
+		Runner r = Start("A-07");
+		AircraftPhysics ap = Craft(r);
+		var hull = ap.GetComponent<AircraftFloatable>();
+		Run(r, "run 1", "click ReceiveGearInput", "axis Throttle -1");
+		Assert.Contains("SYSTEMS DAMAGED!", Watch(r, 20f));
+		Assert.True(hull.InWater);
+		Assert.True(Broken(ap, Damageable.DamageType.NoseGear) && Broken(ap, Damageable.DamageType.RightGear));
+		float afloat = ap.Altitude;
+		Assert.InRange(Run(r, "run 3") is string && ap.Altitude - afloat is float d ? d : 0f, -0.3f, 0.3f);
+		Assert.False(Broken(ap, Damageable.DamageType.Engine1));
+
+		Run(r, "click OnExtendRetractMisc", "click MiscButton0");
+		Assert.Contains("SYSTEMS DAMAGED!", Watch(r, 12f));
+		Assert.True(ap.Altitude < afloat - 3f);
+		Assert.True(Broken(ap, Damageable.DamageType.Engine1));
+		Assert.Equal(0f, ap.EnginesActiveRatio);
+	}
+
+	// Full throttle on the last litre: the tank runs dry, the engine stops and the craft warns.
+	[Fact]
+	public void A8_FuelRunsOutAndStopsTheEngine()
+	{
+		Runner r = Start("A-07");
+		AircraftPhysics ap = Craft(r);
+		Assert.Contains("fuel 1%", r.Execute("state"));
+		r.Execute("axis Throttle 1");
+		Assert.Contains("OUT OF FUEL!", Watch(r, 6f));
+		Assert.Contains("fuel 0%", r.Execute("state"));
+		Assert.Equal(0f, ap.GetComponent<FuelSystem>().CrtQuantityNormalized);
+		Assert.True(Broken(ap, Damageable.DamageType.OutOfFuel));
+		Assert.Equal(0f, ap.EnginesActiveRatio);
+	}
+
+	// The gear motor runs while the gear lowers; the tyres skid at the touchdown, the ground roll follows the speed,
+	// the engine's pitch and volume follow the thrust; all scaled by the master volume the settings set.
+	[Fact]
+	public void A9_GearTyresGroundRollAndEngineSound()
+	{
+		Runner r = Start("A-09");
+		AircraftPhysics ap = Craft(r);
+		AudioSource Source(string clip) => ap.GetComponents<AudioSource>().Single(a => a.clip.name == clip);
+		Run(r, "run 1", "click ReceiveGearInput");
+		Assert.True(Source("GearMotor").isPlaying);
+
+		var skids = new List<string>();
+		for (int i = 0; i < 32 && !skids.Contains("TireSkid"); i++)
+		{
+			r.Execute("run 0.25");
+			skids.AddRange(ap.GetComponentsInChildren<AudioSource>().Where(a => a.name == "TempSFX").Select(a => a.clip.name));
+		}
+		Assert.Contains("TireSkid", skids);
+		Assert.False(Broken(ap, Damageable.DamageType.LeftGear));
+		AudioSource roll = Source("GroundRoll");
+		Assert.True(roll.isPlaying);
+		Assert.InRange(roll.volume, 0.01f, 0.5f * Useful.SoundMasterVolume);
+
+		AudioSource engine = Source("Engine");
+		float pitch = engine.pitch, volume = engine.volume;
+		Run(r, "axis Throttle 1", "run 2");
+		Assert.True(engine.pitch > pitch && engine.volume > volume);
+		Assert.Equal(0.5f * Useful.SoundMasterVolume, engine.volume, 3);
+	}
+
+	// Falling from the sky, the parachute button shows; the canopy deploys, glides down slowly and deflates on landing.
+	[Fact]
+	public void A17_PersonJumpsWithTheParachute()
+	{
+		Runner r = Start("A-17");
+		Controllable person = r.Manager.MissionsMng.CrtMission.CrtControllable;
+		Parachute para = person.GetComponent<PersonUserInput>().Parachute;
+		Assert.Contains("<ReceiveParaInput>", Run(r, "run 1", "show"));
+		Run(r, "click ReceiveParaInput", "run 2");
+		Assert.Equal(Parachute.State.Gliding, para.CrtState);
+		Assert.True(para.ParaContainer.gameObject.activeInHierarchy);
+		Assert.InRange(person.GetComponent<Rigidbody>().velocity.y, -16f, -12f);     // free fall would be near 40 m/s by now
+
+		string screen = Run(r, "run 6", "show");
+		Assert.Equal(Parachute.State.Idle, para.CrtState);
+		Assert.False(para.ParaContainer.gameObject.activeInHierarchy);
+		Assert.Contains("<ReceiveJumpInput>", screen);
+		Assert.Contains("altitude 0 m", r.Execute("state"));
+	}
+
+	[Theory]
+	[InlineData(3)] [InlineData(4)] [InlineData(5)] [InlineData(6)] [InlineData(7)] [InlineData(8)]
+	public void Explore(int alt)
+	{
+		Runner r = Start("A-09");
+		AircraftPhysics ap = Craft(r);
+		Run(r, "run 1", "click ReceiveGearInput", "run 1", "axis Throttle -1");
+		int n = 0;
+		while (!r.Execute("run 0.25").Contains("altitude " + alt + " m") && n++ < 100) { }
+		r.Execute("axis Pitch -1");
+		r.Execute("run 2");
+		Assert.Fail(n + " " + string.Join(",", Enumerable.Range(0, 40).Where(k => ap.GetMalfunction((Damageable.DamageType)k) < 0)) + ap.IsFullyDestroyed);
+	}
+
+	// Engine at idle, flaring late: the main gear hits the runway harder than its legs take and breaks.
+	[Fact]
+	public void HardTouchdownBreaksTheMainGear()
+	{
+		Runner r = Start("A-09");
+		AircraftPhysics ap = Craft(r);
+		Run(r, "run 1", "click ReceiveGearInput", "run 1", "axis Throttle -1");
+		while (!r.Execute("run 0.25").Contains("altitude 3 m")) { }
+		r.Execute("axis Pitch -1");
+		Assert.Contains("SYSTEMS DAMAGED!", Watch(r, 2f));
+		Assert.True(Broken(ap, Damageable.DamageType.LeftGear) && Broken(ap, Damageable.DamageType.RightGear));
+		Assert.False(ap.GetComponentsInChildren<WheelCollider>().Single(w => w.name == "LeftWheel").enabled);
+		Assert.False(ap.IsFullyDestroyed);
+	}
+
+	// Ditching nose first, faster than the hull takes: the seaplane breaks up in the water and the mission fails.
+	[Fact]
+	public void DivingIntoTheSeaDestroysTheSeaplane()
+	{
+		Runner r = Start("A-07");
+		Assert.Contains("LEVEL FAILED", Run(r, "axis Pitch 1", "run 6", "show"));
+		Assert.True(Craft(r).IsFullyDestroyed);
+		Assert.False(Craft(r).GetComponent<AircraftFloatable>().Floaters[0].Trans.gameObject == null);
+	}
+
+	// Below the world's origin by more than 100 m (sunk, or fallen off the map), a craft counts as fully destroyed.
+	[Fact]
+	public void FallingBelowTheMapIsAFullCrash()
+	{
+		Runner r = Start("A-02");
+		AircraftPhysics ap = Craft(r);
+		ap.transform.position = new Vector3(ap.transform.position.x, Useful.UseOriginY - 150f, ap.transform.position.z);
+		Assert.Contains("LEVEL FAILED", Run(r, "run 1", "show"));
+		Assert.True(ap.GetComponent<Damageable>().IsFullyDestroyed);
+	}
+}
