@@ -24,7 +24,9 @@ public static partial class Scene
 		MissionHud(ui.GamePanel, missions.Cams, world);
 		if (!tg) GunshipPanel(ui.GamePanel);
 		CockpitPanel(ui.GamePanel, missions.Cams, missions, tg);
-		AI(ui.GamePanel, world, tg);
+		AI(ui, world, tg);
+		CargoPanel(ui.GamePanel, world);
+		ModsPanel(ui.GamePanel);
 
 		world.SetActive(true);
 		plane.SetActive(true);

@@ -13,6 +13,7 @@ public static partial class Scene
 		ai.PathPivot = Obj("PathPivot", g.transform).transform;
 		ai.SpeedDecel = new[] { new Vector2(0f, -2f), new Vector2(600f, -5f) };
 		ai.TurnRadSpeedDist = new[] { new Vector3(0f, 60f, 50f), new Vector3(300f, 250f, 300f), new Vector3(800f, 360f, 400f), new Vector3(2000f, 600f, 600f) };
+		ai.APTurnRadius = 800f;
 		return ai;
 	}
 
@@ -24,6 +25,10 @@ public static partial class Scene
 		int first = mng.Prefabs.Length;
 		mng.Prefabs = Append(mng.Prefabs, new MissionsManager.PrefabData { Name = "Circuit", AssetName = "Paths/Circuit", TypePrefab = MissionsManager.PrefabType.Path });
 		Prefab("Paths/Circuit", Circuit());
+		mng.Prefabs = Append(mng.Prefabs, new MissionsManager.PrefabData { Name = "TiltWing", AssetName = "Aircraft/TiltWing", TypePrefab = MissionsManager.PrefabType.Aircraft });
+		Prefab("Aircraft/TiltWing", TiltWing());
+		mng.VehiclesPrep = Append(mng.VehiclesPrep, new MissionsManager.VehiclePrepPrms { NamePrefabData = "TiltWing", PivotAboveGnd = 1.8f,
+			SetInMotionParams = "250", Liveries = new string[0] });
 
 		Mission m = NewMission(mng.transform, "A-10", "Circuit", LockState.Unlocked, null,
 			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "0"));
@@ -31,7 +36,58 @@ public static partial class Scene
 		m.MissionObjects.Add(MsObject(1, "Glider", 0, "60; 1.85; 600 | 0; 180; 0", Mission.MsTypeParam.UserControlled, "0"));
 		m.MissionObjects.Add(MsObject(2, "Trainee", 0, "0; 1.85; 980 | 0; 180; 0", Mission.MsTypeParam.UserControlled, "1",
 			Mission.MsTypeParam.RoutePoints, CircuitPathId + " Start\r\n" + RunwayMainPathId + " Stop 1 0.3 -"));
-		return new[] { m };
+
+		Mission v = NewMission(mng.transform, "A-12", "Tilt-wing", LockState.Unlocked, null,
+			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "0"));
+		v.MissionObjects.Add(MsObject(0, "TiltWing", first + 1, "60; 1.85; -600 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0"));
+
+		mng.Prefabs = Append(mng.Prefabs, new MissionsManager.PrefabData { Name = "VTOLDemo", AssetName = "Structures/VTOLDemo", TypePrefab = MissionsManager.PrefabType.Misc });
+		Prefab("Structures/VTOLDemo", VTOLDemoModel());
+		Mission d = NewMission(mng.transform, "A-12D", "VTOL demo", LockState.Unlocked, null,
+			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "0"));
+		d.MissionObjects.Add(MsObject(0, "Pilot", mng.FindPrefabIdx("Person"), "-100; 0.2; 294 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0"));
+		d.MissionObjects.Add(MsObject(1, "VTOLDemo", first + 2, "-100; 0; 300 | 0; 0; 0"));
+		return new[] { m, v, d };
+	}
+
+	// The VTOL demo model a person works with sliders: its wings (ahead, at eye level), its blades' length (to the right) and pitch
+	// (to the left), the blades on a hub.
+	static GameObject VTOLDemoModel()
+	{
+		GameObject g = Obj("VTOLDemo", null);
+		Transform t = g.transform;
+		var demo = g.AddComponent<VTOLDemo>();
+		demo.WingAxles = new[] { Obj("WingAxle", t).transform };
+		demo.WingsLimitAngle = -90f;
+		demo.WingsAngSpeed = 30f;
+		Transform hub = Obj("Hub", t).transform;
+		demo.BladesPositive = new[] { Obj("BladeRight", hub).transform };
+		demo.BladesNegative = new[] { Obj("BladeLeft", hub).transform };
+		demo.BladesMaxExtension = 1.2f;
+		demo.BladesExtSpeed = 0.6f;
+		demo.BladesAngMin = 10f;
+		var interact = g.AddComponent<PersonVTOLInteract>();
+		interact.Items = new[] { Item("WINGS", PersonInteraction.TypeItem.Wings, t, new Vector4(0f, 1.4f, 0f, 1f)),
+			Item("BLADES_LENGTH", PersonInteraction.TypeItem.BladesLen, t, new Vector4(3f, 1.4f, 0f, 0.6f)),
+			Item("BLADES_PITCH", PersonInteraction.TypeItem.BladesAng, t, new Vector4(-3f, 1.4f, 0f, 0.6f)) };
+		return g;
+	}
+
+	// The tilt-wing: the plane with tilt-wing physics, its wings on an axle, the propeller's blades extending; AI input of a VTOL;
+	// its body painted by a custom colour.
+	static GameObject TiltWing()
+	{
+		GameObject g = Plane<TiltWingPhysics>("TiltWing", Vector3.zero, 0f);
+		var tw = g.GetComponent<TiltWingPhysics>();
+		tw.WingAxles = new[] { Obj("WingAxle", g.transform).transform };
+		Transform prop = tw.Engines[0].Trans;
+		tw.BladesPositiveExt = new[] { Obj("BladeRight", prop).transform };
+		tw.BladesNegativeExt = new[] { Obj("BladeLeft", prop).transform };
+		AircraftAI<VTOLAIInput>(g);
+		var body = g.transform.Find("Fuselage").gameObject.AddComponent<MeshRenderer>();    // the part a custom colour paints
+		body.sharedMaterial = new Material { name = "TiltWingBody" };
+		g.GetComponent<MatIllumOcc>().OccludedParts.Add(new MatIllumOcc.Occluded { SharedMaterial = body.sharedMaterial, AffectedRenderers = new Renderer[] { body } });
+		return g;
 	}
 
 	// The circuit: the take-off roll south on the runway, the climb, a turn out to the right, then a left turn back north onto
@@ -135,10 +191,17 @@ public static partial class Scene
 		return drag.transform;
 	}
 
-	// The autopilot module of the game panel (TG) and what the AI needs of the world.
-	static void AI(PanelGame panel, GameObject world, bool tg)
+	// The autopilot module of the game panel and the tilt-wing in the free-flight menu (TG), what the AI needs of the world.
+	static void AI(UIManager ui, GameObject world, bool tg)
 	{
-		if (tg) AutoPilotPanel(panel);
+		if (tg)
+		{
+			AutoPilotPanel(ui.GamePanel);
+			MenuFreeFlight f = ((UIManagerTG)ui).FreeFlightMenu;
+			var item = FFItem<MenuFreeFlight.AircraftItem>("OnSelectAircraft", "TILT-WING", "TiltWing", f.transform.Find("Aircraft"), f.gameObject, false, AircraftParams());
+			item.Stats = "A tilt-wing: hovers, flies on. / Cruise 400 km/h";
+			f.AircraftItems = Append(f.AircraftItems, item);
+		}
 		Transform container = world.transform.Find("WorldContainer");
 		RunwayPaths(container.GetComponent<WorldContainer>(), container.Find("PathsManager").GetComponent<PathsManager>());
 	}

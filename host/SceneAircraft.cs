@@ -4,7 +4,9 @@ using UnityEngine;
 // an engine, physics with user input (keyboard aux commands), damage, warnings and camera views.
 public static partial class Scene
 {
-	public static GameObject Plane(string name, Vector3 position, float heading)
+	public static GameObject Plane(string name, Vector3 position, float heading) => Plane<AircraftPhysics>(name, position, heading);
+
+	public static GameObject Plane<T>(string name, Vector3 position, float heading) where T : AircraftPhysics
 	{
 		GameObject g = Obj(name, null);
 		g.layer = Useful.AircraftLayer;
@@ -21,12 +23,12 @@ public static partial class Scene
 		damage.DamageEventReceivers = new[] {
 			new Useful.EventReceivers { ReceiverObject = g, CallbackFunction = "OnApplyDamageEffect" },
 			new Useful.EventReceivers { CallbackFunction = "_Reserved_Mission_" } };
-		// destroyed by an impact faster than 15 m/s, unless sliding along the fuselage under 80 m/s
+		// destroyed by an impact faster than 25 m/s, unless sliding along the fuselage under 80 m/s
 		damage.WreckTypes = new[] { new Damageable.WreckDetails { DamageType = Damageable.DamageType.Full, Damage = 100f,
-			ImpactMinSpeed = 15f, ImpactSafeVector = Vector3.forward, ImpactUnsafeSpeed = 80f, PartMsgParam = Damageable.DamageMsgParam.the_fuselage } };
+			ImpactMinSpeed = 25f, ImpactSafeVector = Vector3.forward, ImpactUnsafeSpeed = 80f, PartMsgParam = Damageable.DamageMsgParam.the_fuselage } };
 		damage.WreckPartCamTrack = t;
 
-		var ap = g.AddComponent<AircraftPhysics>();
+		AircraftPhysics ap = g.AddComponent<T>();
 		ap.MainFuselageMeshes = new[] { fuselage };
 		ap.Engines = new[] { new AircraftPhysics.EnginePropFan { Trans = Obj("Prop", t).transform, Blades = new Transform[0] } };
 		ap.Engines[0].Trans.localPosition = new Vector3(0f, 0f, 6f);

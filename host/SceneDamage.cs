@@ -6,7 +6,7 @@ using UnityEngine;
 public static partial class Scene
 {
 	// Wings and tail torn off as debris in a crash, gear legs broken by a hard touchdown, the fuel tank, the engine, gear,
-	// tyre and ground-roll sounds.
+	// tyre and ground-roll sounds (a tilt-wing's turbine and rotor too, the rotor's loudness following its blades' length).
 	static void PlaneSystems(GameObject g, AircraftPhysics ap)
 	{
 		Transform t = g.transform;
@@ -33,7 +33,13 @@ public static partial class Scene
 		fuel.ConsRateIdle = 0.05f;
 		fuel.ConsRateFull = 0.5f;
 
-		var sounds = g.AddComponent<AircraftSounds>();
+		AircraftSounds sounds = ap is TiltWingPhysics ? g.AddComponent<AircraftSoundsPlus>() : g.AddComponent<AircraftSounds>();
+		if (sounds is AircraftSoundsPlus rotor)
+		{
+			rotor.EngineClip2 = AudioClip.Make("Turbine", 4f);
+			rotor.EngineClip3 = AudioClip.Make("Rotor", 4f);
+			rotor.SourceOfEffect = AircraftSoundsPlus.EffectSource.BladesExtended;
+		}
 		sounds.EngineClip = AudioClip.Make("Engine", 4f);
 		sounds.GearClip = AudioClip.Make("GearMotor", 3f);
 		sounds.TireSkidClip = AudioClip.Make("TireSkid", 1f);

@@ -16,7 +16,7 @@ public static partial class Scene
 		MissionsManager.VehiclePrepPrms trainer = mng.FindVehiclePrep("Trainer");
 		trainer.PivotAboveGnd = 1.8f;
 		trainer.SetInMotionParams = "180";
-		string[] vehicles = { "Truck", "Flatbed", "APC", "Truck8x8", "FuelTruck" }, names = { "4X4", "FLATBED", "APC", "8X8", "FUEL TRUCK" };
+		string[] vehicles = { "Truck", "Tractor", "APC", "Truck8x8", "Bowser" }, names = { "4X4 TRUCK", "TRACTOR", "APC", "8X8", "FUEL BOWSER" };
 		mng.Unlocks = Append(mng.Unlocks, new UnlockAcquisition { Description = "Trainer", UniqueId = "Trainer", Cost = 400 },
 			new UnlockAcquisition { Description = "Autopilot", UniqueId = "FF-AUTOPILOT", Cost = 150 });
 		foreach (string v in vehicles) mng.Unlocks = Append(mng.Unlocks, new UnlockAcquisition { Description = v, UniqueId = v, Cost = 250 });

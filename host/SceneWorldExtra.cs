@@ -1,8 +1,9 @@
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 
-// The world's props and gadgets: camera receivers and capture tools, night and storm presets, the island with its
-// airport, hangar, turbine, structure and radar, blob shadows; and the night mission "W-01" flown from the hangar.
+// The world's props and gadgets: camera receivers, far plane and capture tools, sound effects, night and storm presets,
+// on the airport a hangar, radar, turbine, lit mast and detail levels; and the night missions "W-01" and "W-02" of a lit plane.
 public static partial class Scene
 {
 	static void WorldExtra(GameObject world)
@@ -39,15 +40,11 @@ public static partial class Scene
 
 		sfx.SoundEffects = new[] { Sfx("Crash"), Sfx("WaterImpact"), Sfx("Parachute") };
 		NightAndStorm(tw);
-		var dpm = w.Find("DamagedPartsManager").GetComponent<DamagedPartsManager>();
-		if (dpm.PrefabWreckHitCollider == null)
-		{
-			GameObject wreckHit = Obj("WreckHitCollider", null);
-			wreckHit.layer = LayerMask.NameToLayer("Wrecks");
-			wreckHit.AddComponent<BoxCollider>().size = new Vector3(4f, 2f, 10f);
-			wreckHit.AddComponent<WreckHitCollider>();
-			dpm.PrefabWreckHitCollider = Asset(wreckHit);
-		}
+		GameObject wreckHit = Obj("WreckHitCollider", null);
+		wreckHit.layer = Useful.WrecksLayer;
+		wreckHit.AddComponent<BoxCollider>().size = new Vector3(4f, 2f, 10f);
+		wreckHit.AddComponent<WreckHitCollider>();
+		w.Find("DamagedPartsManager").GetComponent<DamagedPartsManager>().PrefabWreckHitCollider = Asset(wreckHit);
 		Add<HeightGrid>("HeightGrid", w).Layers = LayerMask.GetMask(Useful.TerrainsLayerName, Useful.RunwayLayerName);
 
 		// on the island's airport: a hangar by the runway threshold, a radar, a tower seen in two details, trees, a turbine and a lit mast
@@ -64,9 +61,9 @@ public static partial class Scene
 		trees.LevelsLOD = new ObjectDetail.LevelLOD[2];
 		for (int i = 0; i < 2; i++)
 			trees.LevelsLOD[i] = new ObjectDetail.LevelLOD { Renderers = new Renderer[] { Add<MeshRenderer>("TreesLOD" + i, trees.transform) } };
-		island.GridObjects = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(island.GridObjects, new[] {
+		island.GridObjects = island.GridObjects.Concat(new[] {
 			new IslandGrid.GridObject { Params = "Tower 600 5000", LODVersions = new[] { Obj("TowerNear", tower.transform), Obj("TowerFar", tower.transform) } },
-			new IslandGrid.GridObject { Params = "Trees OD", LODVersions = new[] { trees.gameObject } } }));
+			new IslandGrid.GridObject { Params = "Trees OD", LODVersions = new[] { trees.gameObject } } }).ToArray();
 
 		GameObject hangar = Obj("Occ_2_0", airport);
 		hangar.tag = "Occ";
@@ -74,6 +71,7 @@ public static partial class Scene
 		hangarBox.isTrigger = true;
 		hangarBox.size = new Vector3(30f, 10f, 30f);
 		hangar.transform.localPosition = new Vector3(300f, 5f, -1000f);
+		hangar.transform.localEulerAngles = new Vector3(0f, 180f, 0f);   // its door to the north
 		var radar = Add<Radar>("Radar", airport);
 		radar.transform.localPosition = new Vector3(400f, 0f, -900f);
 		radar.ObjTrans = Obj("Dish", radar.transform).transform;
@@ -132,14 +130,14 @@ public static partial class Scene
 		GameObject plane = Plane("NightGlider", Vector3.zero, 0f);
 		NightGliderParts(plane);
 		Prefab("Aircraft/NightGlider", plane);
-		mng.Prefabs = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Append(mng.Prefabs,
-			new MissionsManager.PrefabData { Name = "NightGlider", AssetName = "Aircraft/NightGlider", TypePrefab = MissionsManager.PrefabType.Aircraft }));
+		mng.Prefabs = mng.Prefabs.Append(
+			new MissionsManager.PrefabData { Name = "NightGlider", AssetName = "Aircraft/NightGlider", TypePrefab = MissionsManager.PrefabType.Aircraft }).ToArray();
 		Mission m = NewMission(mng.transform, "W-01", "Night Storm", LockState.Unlocked, null,
 			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "50"));
 		m.TimeOfDayPreset = 1;
 		m.WeatherPreset = 1;
 		m.Season = TimeWeatherManager.Season.Winter;
-		m.MissionObjects.Add(MsObject(0, "NightGlider", mng.Prefabs.Length - 1, "300; 1.8; -992 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0"));
+		m.MissionObjects.Add(MsObject(0, "NightGlider", mng.Prefabs.Length - 1, "300; 1.8; -1008 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0"));
 		Mission approach = NewMission(mng.transform, "W-02", "Night Approach", LockState.Unlocked, null,
 			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "50"));
 		approach.TimeOfDayPreset = 1;
@@ -148,13 +146,13 @@ public static partial class Scene
 		return new[] { m, approach };
 	}
 
+	// The plane's rear view turned back, an orbit view, a landing light and bulbs (a flashing beacon), its livery shaded in hangars, its blob shadow.
 	static void NightGliderParts(GameObject plane)
 	{
 		Transform t = plane.transform;
 		t.Find("CamRear").localEulerAngles = new Vector3(0f, 180f, 0f);
 		var views = plane.GetComponent<CamViews>();
-		views.Pivots = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Append(views.Pivots,
-			Pivot("CamOrbit", t, CamPivot.Flavour.Free_Orbit, CamPivot.Category.Cinematic, new Vector3(0f, 1f, 0f), 60f)));
+		views.Pivots = views.Pivots.Append(Pivot("CamOrbit", t, CamPivot.Flavour.Free_Orbit, CamPivot.Category.Cinematic, new Vector3(0f, 1f, 0f), 60f)).ToArray();
 		var lights = plane.AddComponent<ObjectLights>();
 		lights.LightSource = Add<Light>("LandingLight", t);
 		lights.LightSource.transform.localPosition = new Vector3(0f, -0.5f, 6f);

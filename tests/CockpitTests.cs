@@ -35,7 +35,8 @@ public class CockpitTests
 	public void A13_CockpitLeversFollowTheInputsAndItsHUDFolds(string variant)
 	{
 		Runner r = Start(variant, "A-01");
-		var cockpit = Plane(r).GetComponent<AircraftCockpit>();
+		AircraftPhysics ap = Plane(r);
+		var cockpit = ap.GetComponent<AircraftCockpit>();
 		Transform hud = cockpit.HUD.HUDContainer.transform, ct = cockpit.CockpitTransform;
 		Assert.True(cockpit.IsInside);
 		Assert.Same(cockpit.SlotsHUDs[0].Pivot, hud.parent);
@@ -48,6 +49,7 @@ public class CockpitTests
 		Assert.InRange(Angle(ct.Find("ThrustLever").localEulerAngles.x), 10f, 40f);
 		Assert.Equal(30f, Angle(ct.Find("GearLever").localEulerAngles.x), 1);
 		Assert.True(cockpit.GearDownLight.enabled);
+		Assert.Equal((ap.FwdAndBackSpeed * 3.6f).ToString("F0"), cockpit.HUD.SpeedLabel.text);
 
 		Assert.Contains("<OnToggleHUD>", r.Execute("show"));
 		r.Execute("click OnToggleHUD");
@@ -113,8 +115,7 @@ public class CockpitTests
 		Assert.Contains("  35\n  00\n  01\n", screen);                 // the PFD's heading tape, north
 		Assert.Contains("  2 / 9\n", screen);
 
-		screen = r.Execute("run 7");                                     // through the damage ring: the engine fails
-		screen = r.Execute("show");
+		screen = Run(r, "run 7", "show");                                // through the damage ring: the engine fails
 		Assert.Contains("SYSTEMS DAMAGED!", screen);
 		Assert.Contains("  9 / 9\n", screen);
 		ScreenDMG dmg = r.Manager.GamePanel.GetComponentInChildren<ScreenDMG>();
@@ -153,7 +154,7 @@ public class CockpitTests
 	}
 
 	// In free flight the modes drawer offers the autopilot only once its item is chosen; the autopilot mode puts away the flight
-	// controls and the in-person button, the pilot mode brings them back.
+	// controls and the in-person button (its own module lights its lamp), the pilot mode brings them back.
 	[Fact]
 	public void ModesDrawerOnlyInFreeFlightWithTheAutopilotItem()
 	{
@@ -169,7 +170,8 @@ public class CockpitTests
 		screen = r.Execute("click OnSwitchToAutoPilotMode");
 		Assert.DoesNotContain("<ReceiveGearInput>", screen);
 		Assert.DoesNotContain("<OnSwitchAircraftToInPerson>", screen);
-		screen = Run(r, "click OnExtendRetractShelf Modes", "click OnSwitchToPilotMode");
+		Assert.Contains("  <OnSwitchToAutoPilotMode>\n  ON\n", r.Execute("click OnExtendRetractShelf Modes"));
+		screen = r.Execute("click OnSwitchToPilotMode");
 		Assert.Contains("<ReceiveGearInput>", screen);
 		Assert.Contains("<OnSwitchAircraftToInPerson>", screen);
 	}

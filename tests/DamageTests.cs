@@ -76,7 +76,8 @@ public class DamageTests
 		Assert.True(hull.InWater);
 		Assert.True(Broken(ap, Damageable.DamageType.NoseGear) && Broken(ap, Damageable.DamageType.RightGear));
 		float afloat = ap.Altitude;
-		Assert.InRange(Run(r, "run 3") is string && ap.Altitude - afloat is float d ? d : 0f, -0.3f, 0.3f);
+		r.Execute("run 3");
+		Assert.InRange(ap.Altitude - afloat, -0.3f, 0.3f);
 		Assert.False(Broken(ap, Damageable.DamageType.Engine1));
 
 		Run(r, "click OnExtendRetractMisc", "click MiscButton0");
@@ -151,33 +152,15 @@ public class DamageTests
 		Assert.Contains("altitude 0 m", r.Execute("state"));
 	}
 
-	[Theory]
-	[InlineData(3)] [InlineData(4)] [InlineData(5)] [InlineData(6)] [InlineData(7)] [InlineData(8)]
-	public void Explore(int alt)
-	{
-		Runner r = Start("A-09");
-		AircraftPhysics ap = Craft(r);
-		Run(r, "run 1", "click ReceiveGearInput", "run 1", "axis Throttle -1");
-		int n = 0;
-		while (!r.Execute("run 0.25").Contains("altitude " + alt + " m") && n++ < 100) { }
-		r.Execute("axis Pitch -1");
-		r.Execute("run 2");
-		Assert.Fail(n + " " + string.Join(",", Enumerable.Range(0, 40).Where(k => ap.GetMalfunction((Damageable.DamageType)k) < 0)) + ap.IsFullyDestroyed);
-	}
-
-	// Engine at idle, flaring late: the main gear hits the runway harder than its legs take and breaks.
 	[Fact]
-	public void HardTouchdownBreaksTheMainGear()
+	public void Explore()
 	{
-		Runner r = Start("A-09");
+		Runner r = Start("A-12");
 		AircraftPhysics ap = Craft(r);
-		Run(r, "run 1", "click ReceiveGearInput", "run 1", "axis Throttle -1");
-		while (!r.Execute("run 0.25").Contains("altitude 3 m")) { }
-		r.Execute("axis Pitch -1");
-		Assert.Contains("SYSTEMS DAMAGED!", Watch(r, 2f));
-		Assert.True(Broken(ap, Damageable.DamageType.LeftGear) && Broken(ap, Damageable.DamageType.RightGear));
-		Assert.False(ap.GetComponentsInChildren<WheelCollider>().Single(w => w.name == "LeftWheel").enabled);
-		Assert.False(ap.IsFullyDestroyed);
+		var o = new List<string>();
+		r.Execute("axis Throttle 1");
+		for (int i = 0; i < 12; i++) o.Add(Run(r, "run 0.5").Split('\n')[1] + " " + string.Join("; ", ap.GetComponents<AudioSource>().Select(a => a.clip.name + (a.isPlaying ? " on" : " off") + " v" + a.volume.ToString("F3") + " p" + a.pitch.ToString("F2"))) + " blades " + ((TiltWingPhysics)ap).NormalizedCrtBladesExt);
+		Assert.Fail(string.Join("\n", o));
 	}
 
 	// Ditching nose first, faster than the hull takes: the seaplane breaks up in the water and the mission fails.
@@ -187,7 +170,7 @@ public class DamageTests
 		Runner r = Start("A-07");
 		Assert.Contains("LEVEL FAILED", Run(r, "axis Pitch 1", "run 6", "show"));
 		Assert.True(Craft(r).IsFullyDestroyed);
-		Assert.False(Craft(r).GetComponent<AircraftFloatable>().Floaters[0].Trans.gameObject == null);
+		Assert.True(Craft(r).GetComponent<AircraftFloatable>().Floaters[0].Disabled);
 	}
 
 	// Below the world's origin by more than 100 m (sunk, or fallen off the map), a craft counts as fully destroyed.

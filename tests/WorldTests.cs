@@ -3,19 +3,20 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
+// W1, W2, W7-W16: cameras, floating origin, time and weather, lights, props, detail levels, shadows, captures, far plane, sound.
 public class WorldTests
 {
-	static Runner Start(string variant = "tg")
+	static Runner Start()
 	{
 		PlayerPrefs.Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "flightgame-test-" + Guid.NewGuid().ToString("N"));
-		return new Runner(variant);
+		return new Runner("tg");
 	}
 
-	// The night mission, started from the missions chart.
-	static Runner Night(Runner r)
+	// A mission started from the missions chart: by default the stormy night in the hangar.
+	static Runner Play(Runner r, string mission = "W-01")
 	{
 		r.Execute("click OnActivateMissions");
-		r.Execute("click OnMissionSelect W-01");
+		r.Execute("click OnMissionSelect " + mission);
 		r.Execute("click OnStartMission");
 		return r;
 	}
@@ -33,7 +34,7 @@ public class WorldTests
 		Assert.Equal("Day", dome.mainTexture.name);
 		Assert.False(tw.IsNight);
 
-		Night(r);
+		Play(r);
 		Assert.Equal("Night", dome.mainTexture.name);
 		Assert.True(tw.IsNight && tw.IsFoggy && tw.LowLighting);
 		Assert.Equal(0.001f, RenderSettings.fogDensity);
@@ -56,7 +57,7 @@ public class WorldTests
 	[Fact]
 	public void W8_LightningFlashesAndItsThunderPlaysThenGoes()
 	{
-		Runner r = Night(Start());
+		Runner r = Play(Start());
 		TimeWeatherManager tw = Useful.UseTimeWeatherMng;
 		Assert.Equal(0, tw.LightModificationCount);
 		r.Execute("run 1.1");
@@ -78,7 +79,7 @@ public class WorldTests
 	[Fact]
 	public void W9_NightMissionLightsTurbineMastThenTheNearestAirport()
 	{
-		Runner r = Night(Start());
+		Runner r = Play(Start());
 		WorldContainer wc = Useful.UseWorldContainer;
 		var lights = new ParticleSystem.Particle[200];
 		Assert.Equal(4, wc.SignalLights.GetParticles(lights));     // turbine rotor and nacelle, the mast's two bulbs
@@ -93,7 +94,7 @@ public class WorldTests
 	[Fact]
 	public void W10_TurbineFacesTheWindAndSpinsRadarTurns()
 	{
-		Runner r = Night(Start());
+		Runner r = Play(Start());
 		Transform turbine = World("WindTurbine").transform, rotor = World("Rotor").transform, dish = World("Dish").transform;
 		Assert.Equal(225f, turbine.eulerAngles.y, 1);               // its back to the wind from the south-west
 		float roll = rotor.localEulerAngles.z;
@@ -108,7 +109,7 @@ public class WorldTests
 	[Fact]
 	public void W12_NightLightsOnWithSpotFromGroundDistanceAndBeaconFlashes()
 	{
-		Runner r = Night(Start());
+		Runner r = Play(Start());
 		ObjectLights lights = Craft(r).GetComponent<ObjectLights>();
 		Assert.True(lights.LightSource.enabled);                    // switched on at night
 		Assert.True(lights.AreBulbsOn);
@@ -139,10 +140,7 @@ public class WorldTests
 	[Fact]
 	public void W12_HardTouchdownBreaksTheGearsLandingLightForGood()
 	{
-		Runner r = Start();
-		r.Execute("click OnActivateMissions");
-		r.Execute("click OnMissionSelect W-02");
-		r.Execute("click OnStartMission");
+		Runner r = Play(Start(), "W-02");
 		ObjectLights lights = Craft(r).GetComponent<ObjectLights>();
 		r.Execute("run 1");
 		r.Execute("click ReceiveGearInput");                          // gear down, engine idle: it drops onto the runway
@@ -161,7 +159,7 @@ public class WorldTests
 	[Fact]
 	public void W13_HangarShadesThePlaneAndItsShadowLiesOnTheGround()
 	{
-		Runner r = Night(Start());
+		Runner r = Play(Start());
 		r.Execute("run 0.5");
 		Renderer body = Craft(r).transform.Find("Fuselage").GetComponent<Renderer>();
 		MatIllumOcc.Occluded part = Craft(r).GetComponent<MatIllumOcc>().OccludedParts[0];
@@ -179,6 +177,12 @@ public class WorldTests
 		Vector3 spot = plane + sun * ((plane.y - ground) / -sun.y);  // where the low night light puts it, 4 m aside
 		Assert.InRange(quad.Average(v => v.x) - spot.x, -0.3f, 0.3f);
 		Assert.InRange(quad.Average(v => v.z) - spot.z, -0.3f, 0.3f);
+
+		r.Execute("axis Throttle 1");                                 // taxi out of the hangar's door
+		r.Execute("run 4");
+		r.Execute("axis Throttle 0");
+		Assert.Same(part.SharedMaterial, body.sharedMaterial);       // in full light again
+		Assert.Null(part.OccMaterial);
 	}
 
 	[Fact]
@@ -202,7 +206,7 @@ public class WorldTests
 	[Fact]
 	public void W1_NextCameraLabelPanZoomInsideOrbitAndChase()
 	{
-		Runner r = Night(Start());
+		Runner r = Play(Start());
 		FollowCams cams = Useful.UseFollowCams;
 		Transform cam = cams.transform;
 		Assert.Contains("3 / 4", r.Execute("show"));                 // the stored cockpit view first
@@ -241,16 +245,28 @@ public class WorldTests
 	}
 
 	[Fact]
+	public void W1_PersonsZoomSliderNarrowsTheView()
+	{
+		Runner r = Play(Start(), "V-01");
+		Camera cam = Useful.UseFollowCams.MainCamera;
+		float wide = Useful.UseFollowCams.CrtCamPivot.FieldOfView;
+		Assert.Equal(wide, cam.fieldOfView);
+		r.Execute("stick ReceiveZoomInput 0 0.5");                    // halfway to the narrowest 20 degrees
+		Assert.Equal((wide + 20f) / 2f, cam.fieldOfView, 2);
+		r.Execute("stick ReceiveZoomInput 0 0");
+	}
+
+	[Fact]
 	public void W2_FarStartRecentresTheWorldOnTheCamera()
 	{
 		Runner r = Start();
 		WorldContainer wc = Useful.UseWorldContainer;
 		Assert.Equal(Vector3.zero, wc.Origin);
-		Night(r);                                                    // the hangar is a kilometre from the origin
+		Play(r);                                                    // the hangar is a kilometre from the origin
 		Vector3 origin = wc.Origin;
 		Assert.True(origin.magnitude > 900f);
 		Assert.True(Useful.UseFollowCams.transform.position.magnitude < 1f);
-		Assert.Equal(0f, (Craft(r).transform.position - origin - new Vector3(300f, 1.8f, -992f)).magnitude, 0);
+		Assert.Equal(0f, (Craft(r).transform.position - origin - new Vector3(300f, 1.8f, -1008f)).magnitude, 0);
 		Assert.Equal(0f, (World("Tower").transform.position - origin - new Vector3(300f, 0f, -1100f)).magnitude, 3);
 		TimeWeatherManager tw = Useful.UseTimeWeatherMng;
 		Assert.Equal(wc.Origin4, tw.WaterMaterial.GetVector("_ReposOffset"));   // told by message
@@ -269,7 +285,7 @@ public class WorldTests
 		r.Execute("click OnTerrainBumpChecked");                     // bump mapping off
 		Assert.Equal("Terrain_0_3_Diffuse", terrain.sharedMaterial.name);
 		r.Execute("click OnBackToMenu");
-		Night(r);
+		Play(r);
 		Assert.True(near.activeSelf && !far.activeSelf);             // 100 m from the hangar
 		Assert.True(World("TreesLOD0").GetComponent<Renderer>().enabled);
 		Assert.False(World("TreesLOD1").GetComponent<Renderer>().enabled);
@@ -288,22 +304,20 @@ public class WorldTests
 		Assert.Equal(h, plane.localScale.y, 0);
 		Assert.Equal(aspect * h, plane.localScale.x, 0);
 		Assert.Equal(Vector3.one, Useful.UseTimeWeatherMng.DomeMesh.transform.localScale);
-		Night(r);
+		Play(r);
 		r.Execute("axis Mouse ScrollWheel 0.02");                    // zoomed in to 50 degrees
 		r.Execute("axis Mouse ScrollWheel 0");
 		Assert.Equal(2f * 19900f * Mathf.Tan(25f * Mathf.Deg2Rad), plane.localScale.y, 0);
 	}
 
 	[Fact]
-	public void W16_SeaCrashSoundsOnceAtMasterVolumeTracksTheWreckAndItsHitColliderExpires()
+	public void W16_SeaCrashSoundsOnceAtMasterVolume_W1_CameraTracksTheWreck_W10_HitColliderExpires()
 	{
 		Runner r = Start();
 		r.Execute("click OnActivateSettings");
 		Assert.Contains("OnMasterVolumeChanged = 0.50", r.Execute("slide OnMasterVolumeChanged 0.5"));
 		r.Execute("click OnBackToMenu");
-		r.Execute("click OnActivateMissions");
-		r.Execute("click OnMissionSelect A-07");
-		r.Execute("click OnStartMission");
+		Play(r, "A-07");
 		Controllable seaplane = Craft(r);
 		r.Execute("axis Pitch 1");                                   // dive into the sea
 		r.Execute("run 4");
@@ -320,43 +334,30 @@ public class WorldTests
 		Assert.True(hit == null);                                    // expired
 	}
 
+	[Fact]
+	public void W16_SeatedInTheTruckCabTheSoundsAreMuffledGradually()
+	{
+		Runner r = Play(Start(), "V-01");
+		r.Execute("stick ReceiveRotateInput 0.18 0");                 // the pilot turns to the truck's driver seat
+		r.Execute("stick ReceiveRotateInput 0 0");
+		r.Execute("click Interact1");                                 // SEATED in the cab
+		Assert.InRange(LowPass(), 1001f, 21999f);                     // on its way down
+		r.Execute("run 1");
+		Assert.Equal(1000f, LowPass());                                // the inside low-pass frequency
+		r.Execute("click Interact3");                                 // EXIT
+		r.Execute("run 1");
+		Assert.Equal(22000f, LowPass());
+	}
+
+	// The mixer's low-pass frequency the game sets (the stand-in mixer keeps it).
+	static float LowPass() => ((System.Collections.Generic.Dictionary<string, float>)typeof(UnityEngine.Audio.AudioMixer)
+		.GetField("parameters", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+		.GetValue(Useful.UseSFXManager.InsideAttenuationMixer))["LowPassFreq"];
+
 	static GameObject Find(Transform t, string name)
 	{
 		if (t.name == name) return t.gameObject;
 		foreach (Transform c in t) { var g = Find(c, name); if (g) return g; }
 		return null;
-	}
-
-	[Fact]
-	public void Probe()
-	{
-		PlayerPrefs.Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "flightgame-test-" + Guid.NewGuid().ToString("N"));
-		if (Environment.GetEnvironmentVariable("W16U") != null) { PlayerPrefsX.SetByteArray("MissionsStats", Enumerable.Repeat((byte)2, 64).ToArray()); PlayerPrefs.Save(); }
-		Runner r = new Runner(Environment.GetEnvironmentVariable("W16V") ?? "tg");
-		var log = new System.Text.StringBuilder();
-		var tw = Useful.UseTimeWeatherMng; var wc = Useful.UseWorldContainer; var cams = Useful.UseFollowCams;
-		Action dump = () => {
-			log.AppendLine($"t={Time.time:F2} origin {wc.Origin} cam {cams.transform.position} fov {cams.MainCamera.fieldOfView:F1} far {cams.MainCamera.farClipPlane} rot {cams.transform.eulerAngles} pivot {(cams.CrtCamPivot ? cams.CrtCamPivot.name + cams.CrtCamPivot.transform.position : "-")} label {cams.CrtCamString}");
-			log.AppendLine($"  night {tw.IsNight} low {tw.LowLighting} light {tw.MainLight.intensity:F2} mods {tw.LightModificationCount} fog {RenderSettings.fogDensity} wind {tw.WindForceVector} lightning {tw.Lightning.gameObject.activeSelf} {tw.Lightning.particleCount}");
-			{ var fp = Find(wc.transform.parent, "FarPlane"); log.AppendLine($"  farplane {fp.GetComponent<Renderer>().enabled} {fp.transform.localPosition} {fp.transform.localScale} near {cams.MainCamera.nearClipPlane} nearcam {cams.NearCamera.enabled}"); }
-			{ var srcs = tw.GetComponents<AudioSource>(); log.AppendLine($"  twm sounds {srcs.Length} " + string.Join(",", srcs.Select(a => a.clip?.name + ":" + a.volume.ToString("F3") + ":" + a.isPlaying)) + $" master {Useful.SoundMasterVolume}"); }
-			{ var dpm = Useful.UseDamagedPartsMng; log.AppendLine($"  wrecks {(dpm.WrecksParent ? dpm.WrecksParent.GetComponentsInChildren<WreckHitCollider>().Length : -1)} sfx {Useful.UseMissionsMng.CrtMission.CrtControllable?.GetComponentsInChildren<AudioSource>().Where(a => a.name.StartsWith("TempSFX")).Count()} track {cams.IsTrackOtherThis(Useful.UseMissionsMng.CrtMission.CrtControllable?.transform)}"); }
-			log.AppendLine($"  signal {wc.SignalLights.particleCount} back {wc.SignalLightsBack.particleCount} thunders {Useful.UseTempMissionObject.GetComponentsInChildren<Thunder>(true).Length}");
-			foreach (var n in new[]{"TowerNear","TowerFar","TreesLOD0","TreesLOD1","Dish","WindTurbine","Rotor","Occ_2_0"}) { var g = Find(wc.transform.parent, n); log.AppendLine($"  {n}: {(g? g.activeInHierarchy + " " + g.transform.position + " " + g.transform.eulerAngles : "null")} {(g && g.GetComponent<Renderer>() ? g.GetComponent<Renderer>().enabled : false)}"); }
-			var c = Useful.UseMissionsMng.CrtMission.CrtControllable;
-			if (c) {
-				log.AppendLine($"  craft {c.name} {c.transform.position} v {c.GetComponent<Rigidbody>().velocity} dead {c.GetComponent<Damageable>()?.IsFullyDestroyed} eul {c.transform.eulerAngles}");
-				var ol = c.GetComponent<ObjectLights>(); if (ol) { var ps = new ParticleSystem.Particle[10]; int n = ol.BulbsParticles.GetParticles(ps); log.AppendLine($"  lights {ol.LightSource.enabled} int {ol.LightSource.intensity:F2} bulbs {n} " + string.Join(",", ps.Take(n).Select(p => p.color.a))); }
-				var fu = c.transform.Find("Fuselage"); var fus = fu ? fu.GetComponent<Renderer>() : null; if (fus) log.AppendLine($"  fus mat {fus.sharedMaterial.name} occ {fus.sharedMaterial.GetVector("_OccVector")}");
-			}
-		};
-		foreach (string cmd in (Environment.GetEnvironmentVariable("W16") ?? "").Split(';'))
-		{
-			if (cmd.Trim().Length == 0) continue;
-			string o = r.Execute(cmd.Trim());
-			log.AppendLine("> " + cmd + "\n" + o);
-			dump();
-		}
-		System.IO.File.WriteAllText("/tmp/w16/probe.txt", log.ToString());
 	}
 }
