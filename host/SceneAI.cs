@@ -201,6 +201,9 @@ public static partial class Scene
 			var item = FFItem<MenuFreeFlight.AircraftItem>("OnSelectAircraft", "TILT-WING", "TiltWing", f.transform.Find("Aircraft"), f.gameObject, false, AircraftParams());
 			item.Stats = "A tilt-wing: hovers, flies on. / Cruise 400 km/h";
 			f.AircraftItems = Append(f.AircraftItems, item);
+			f.SystemItems[0].Params = Append(f.SystemItems[0].Params, P(FFParamType.ItemAutoReturn));    // an aircraft left in flight lands itself
+			f.CustomItems = Append(f.CustomItems, Custom("AUTO RETURN", "FF-AUTO-RETURN", FFParamType.ItemAutoReturn, f.ParamsContainers[5].Container.transform, f.gameObject, true));
+			ui.MissionsMng.Unlocks = Append(ui.MissionsMng.Unlocks, new UnlockAcquisition { Description = "Auto return", UniqueId = "FF-AUTO-RETURN", Cost = 50 });
 		}
 		Transform container = world.transform.Find("WorldContainer");
 		RunwayPaths(container.GetComponent<WorldContainer>(), container.Find("PathsManager").GetComponent<PathsManager>());

@@ -11,12 +11,23 @@ public static partial class Scene
 		mng.Prefabs = Append(mng.Prefabs,
 			new MissionsManager.PrefabData { Name = "Bowser", AssetName = "Vehicles/Bowser", TypePrefab = MissionsManager.PrefabType.Vehicle },
 			new MissionsManager.PrefabData { Name = "Tractor", AssetName = "Vehicles/Tractor", TypePrefab = MissionsManager.PrefabType.Vehicle },
-			new MissionsManager.PrefabData { Name = "Trailer", AssetName = "Vehicles/Trailer", TypePrefab = MissionsManager.PrefabType.Misc });
+			new MissionsManager.PrefabData { Name = "Trailer", AssetName = "Vehicles/Trailer", TypePrefab = MissionsManager.PrefabType.Misc },
+			new MissionsManager.PrefabData { Name = "CargoPlane", AssetName = "Aircraft/CargoPlane", TypePrefab = MissionsManager.PrefabType.Aircraft },
+			new MissionsManager.PrefabData { Name = "Jeep", AssetName = "Vehicles/Jeep", TypePrefab = MissionsManager.PrefabType.Vehicle },
+			new MissionsManager.PrefabData { Name = "Pallet", AssetName = "Cargo/Pallet", TypePrefab = MissionsManager.PrefabType.CargoItem },
+			new MissionsManager.PrefabData { Name = "CargoTruck", AssetName = "Vehicles/CargoTruck", TypePrefab = MissionsManager.PrefabType.Vehicle });
+		mng.VehiclesPrep = Append(mng.VehiclesPrep, new MissionsManager.VehiclePrepPrms { NamePrefabData = "Aircraft/CargoPlane", PivotAboveGnd = 1.8f,
+			SetInMotionParams = "300", PivotCargoLocal = new Vector3(0f, -1.7f, -2f), Liveries = new string[0] });
 		GameObject truck = Resources.Load<GameObject>("Vehicles/Truck");
 		truck.GetComponent<FuelSystem>().Intake = At("FuelIntake", truck.transform, -1.1f, 1f, -1f);
 		Prefab("Vehicles/Bowser", Bowser());
 		Prefab("Vehicles/Tractor", Tractor());
 		Prefab("Vehicles/Trailer", Trailer());
+		Prefab("Aircraft/CargoPlane", CargoPlane());
+		Prefab("Proxies/CargoHold", CargoHold());
+		Prefab("Vehicles/Jeep", Jeep());
+		Prefab("Cargo/Pallet", Pallet());
+		Prefab("Vehicles/CargoTruck", CargoTruck());
 		int truckIdx = mng.FindPrefabIdx("Truck");
 
 		Mission tow = NewMission(mng.transform, "V-10", "Trailer", LockState.Unlocked, null,
@@ -29,12 +40,46 @@ public static partial class Scene
 		fuel.MissionObjects.Add(MsObject(0, "Truck", truckIdx, "-146; 0; 200 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0",
 			Mission.MsTypeParam.FuelQuantity, "0.2"));
 		fuel.MissionObjects.Add(MsObject(1, "Bowser", first, "-146; 0; 225 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "1"));
-		return new[] { tow, fuel };
+		Mission drop = NewMission(mng.transform, "V-07", "Airdrop", LockState.Unlocked, null,
+			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "0"));
+		drop.MissionObjects.Add(MsObject(0, "CargoPlane", first + 3, "500; 400; -3000 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0",
+			Mission.MsTypeParam.SetInFlight, "300"));
+		drop.MissionObjects.Add(MsObject(1, "Jeep", first + 4, "", Mission.MsTypeParam.SetInTransport, "0; 1.5", Mission.MsTypeParam.EnableParachute, ""));
+		drop.MissionObjects.Add(MsObject(2, "Pallet1", first + 5, "0; 0; 0 | 0; 0; 0", Mission.MsTypeParam.SetInTransport, "0; -1.5"));
+		drop.MissionObjects.Add(MsObject(3, "Pallet2", first + 5, "0; 0; 0 | 0; 0; 0", Mission.MsTypeParam.SetInTransport, "0; -2.5"));
+
+		Mission unload = NewMission(mng.transform, "V-08", "Unload", LockState.Unlocked, null,
+			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "0"));
+		unload.MissionObjects.Add(MsObject(0, "Pilot", mng.FindPrefabIdx("Person"), "-300; 0.2; 590 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0"));
+		unload.MissionObjects.Add(MsObject(1, "CargoPlane", first + 3, "-300; 1.85; 600 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "2",
+			Mission.MsTypeParam.EnginesInitialRPM, "0"));
+		unload.MissionObjects.Add(MsObject(2, "Jeep", first + 4, "", Mission.MsTypeParam.UserControlled, "1", Mission.MsTypeParam.SetInTransport, "1; 0; 0; 1"));
+
+		Mission transfer = NewMission(mng.transform, "V-09", "Transfer", LockState.Unlocked, null,
+			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "0"));
+		transfer.MissionObjects.Add(MsObject(0, "Hauler", first + 6, "-200; 0; 700 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0"));
+		transfer.MissionObjects.Add(MsObject(1, "Loader", first + 6, "-200; 0; 692 | 0; 180; 0", Mission.MsTypeParam.UserControlled, "1"));
+		for (int i = 0; i < 3; i++)
+			transfer.MissionObjects.Add(MsObject(2 + i, "Pallet" + i, first + 5, "0; 0; 0 | 0; 0; 0", Mission.MsTypeParam.SetInTransport, "1; " + (1 - i)));
+		return new[] { drop, unload, transfer, tow, fuel };
 	}
 
-	// The game panel's fuel buttons and the world's fuel station with the hoses the fueling manager lays.
+	// The game panel's fuel buttons, the airdrop submodule on the cargo shelf, and the world's fuel station with the hoses the
+	// fueling manager lays.
 	static void CargoPanel(PanelGame panel, GameObject world)
 	{
+		var common = panel.GetModule<ModuleAircraftCommonUI>();
+		var airdrop = common.gameObject.AddComponent<SubModuleAirdropUI>();
+		MultiDrawerShelves.ShelfData shelf = common.MultipurposeDrawer.FindDrawerShelf(MultiDrawerShelves.ShelfType.Cargo);
+		shelf.FixedBttns = new[] { Generic("OnPrepareAirdrop", common.gameObject, "OnPrepareAirdrop"), Generic("OnAirdrop", common.gameObject, "OnAirdrop") };
+		foreach (ButtonGeneric b in shelf.FixedBttns) b.transform.SetParent(shelf.BttnsContainer, false);
+		airdrop.PrepLightON = Add<UISprite>("PrepLight", shelf.FixedBttns[0].transform);
+		airdrop.DropButton = shelf.FixedBttns[1].gameObject.AddComponent<UIButton>();
+		var drag = Add<AxSimpleDrag>("OnItemsToDrop", shelf.BttnsContainer);
+		drag.Receiver = new Useful.EventReceivers { ReceiverObject = common.gameObject, CallbackFunction = "OnItemsToDrop" };
+		airdrop.ItemsDropLabel = Label("ItemsToDrop", drag.transform);
+		common.SubModules = Append(common.SubModules, (SubModuleUI)airdrop);
+
 		var fuelUI = panel.GetComponentsInChildren<SubModuleFuelUI>(true)[0];
 		Button("OnRequestRefuel", fuelUI.RefuelingBttnLabel.transform.parent, fuelUI.gameObject);
 		Button("OnTransferFuel", fuelUI.TransferringBttnLabel.transform.parent, fuelUI.gameObject);
@@ -48,7 +93,7 @@ public static partial class Scene
 		fm.HoseProceduralSection = Obj("HoseSection", fm.transform).transform;
 		var station = Add<FuelStation>("FuelStation", world.transform.Find("WorldContainer"));
 		station.transform.position = new Vector3(-152f, 0f, 200f);
-		Hoses(station, 100f);
+		Hoses(station, 4f);
 		fm.FuelStations = new[] { station };
 	}
 
@@ -65,6 +110,12 @@ public static partial class Scene
 		At("Connection", s.FuelNozzle, 0f, 0f, -0.2f);
 		s.DistHoseAround = 1f;
 		s.TransferRate = rate;
+	}
+
+	static Interior.DoorOperation Door(string label, string clip, Transform t)
+	{
+		return new Interior.DoorOperation { TextLabel = label, AnimClipName = clip, Door = Obj(label, t).transform, IdxTwinOperation = -1, IdxReparenting = -1,
+			AnimLimitCapsules = new Transform[0] };
 	}
 
 	static Transform At(string name, Transform parent, float x, float y, float z)
@@ -116,12 +167,119 @@ public static partial class Scene
 		tp.SizeTrailer = new Vector3(2f, 1.5f, 7f);
 		tp.Wheels = new[] { VehicleWheel(t, "WheelL", -0.9f, -2.5f), VehicleWheel(t, "WheelR", 0.9f, -2.5f) };
 		tp.Legs = At("Legs", t, 0f, 1f, 3f);
-		var leg = Obj("Leg", tp.Legs).AddComponent<SphereCollider>();
-		leg.center = new Vector3(0f, -0.97f, 0f);
+		var leg = Add<WheelCollider>("Leg", tp.Legs);    // its foot on a spring, braked
+		leg.transform.localPosition = new Vector3(0f, -0.7f, 0f);
 		leg.radius = 0.15f;
+		leg.brakeTorque = 1e5f;
 		tp.SupportColliders = new Collider[] { leg };
 		tp.BulbsParticles = Add<ParticleSystem>("Bulbs", t);
 		tp.Bulbs = new ObjectLights.BulbLight[0];
+		return g;
+	}
+
+	// The cargo plane: a rear ramp and flat over its hold, a cargo bay on the hold's floor, the floor a proxy that carries vehicles;
+	// a person outside sees the ramp.
+	static GameObject CargoPlane()
+	{
+		GameObject g = Plane("CargoPlane", Vector3.zero, 0f);
+		Transform t = g.transform;
+		var anim = g.GetComponent<Animation>();
+		anim.AddClip(new AnimationClip { name = "Ramp", length = 3f }, "Ramp");
+		anim.AddClip(new AnimationClip { name = "Flat", length = 2f }, "Flat");
+		var interior = g.GetComponent<Interior>();
+		interior.DoorsOperations = Append(interior.DoorsOperations, Door("RAMP", "Ramp", t), Door("FLAT", "Flat", t));
+		var ap = g.GetComponent<AircraftPhysics>();
+		ap.ProxyCollidersName = "Proxies/CargoHold";
+		At("Hold", t, 0f, -1.7f, -2f);
+		var bay = g.AddComponent<CargoBay>();
+		bay.InitializationOrder = 200;     // after the aircraft, whose proxy holds the bay's pivot
+		bay.PhysSystem = ap;
+		bay.Interior = interior;
+		bay.DistFront = bay.DistBack = 4f;
+		bay.Width = 2.5f;
+		bay.LengthRamp = 3f;
+		var interact = g.AddComponent<PersonAircraftInteract>();
+		interact.Interior = interior;
+		interact.Cockpit = g.GetComponent<CamViews>().Cockpit = PlaneCockpit(g);
+		interact.Items = new[] { Item("RAMP 1", PersonInteraction.TypeItem.CargoRamp, t, new Vector4(0f, -1f, -6.5f, 1f)) };
+		return g;
+	}
+
+	// The hold's floor, level with the ground under the parked plane, holding the bay's pivot (its cargo rides with it).
+	static GameObject CargoHold()
+	{
+		GameObject g = Obj("CargoHold", null);
+		g.layer = Useful.ProxyCollidersLayer;
+		var body = g.AddComponent<Rigidbody>();
+		body.isKinematic = true;
+		body.useGravity = false;
+		var proxy = g.AddComponent<ProxyColliders>();
+		proxy.NameMainLinkedTrans = "Hold";
+		proxy.ExtraPivots = new[] { new ProxyColliders.ExtraPivot { PivotType = ProxyColliders.ExtraPivotType.CargoBay, Pivot = Obj("BayPivot", g.transform).transform } };
+		GameObject floor = Obj("Floor", g.transform);
+		floor.layer = Useful.ProxyCollidersLayer;
+		var box = floor.AddComponent<BoxCollider>();
+		box.center = new Vector3(0f, -0.1f, 0f);
+		box.size = new Vector3(2.5f, 0.2f, 8f);
+		return g;
+	}
+
+	// A jeep: a small truck that rides in cargo bays (its wheels on the vehicles' layer touch the hold's floor), with a parachute.
+	static GameObject Jeep()
+	{
+		GameObject g = Truck();
+		g.name = "Jeep";
+		foreach (WheelCollider w in g.GetComponentsInChildren<WheelCollider>()) w.gameObject.layer = Useful.VehiclesLayer;
+		g.GetComponent<PersonVehicleInteract>().Items[0].Params = "JEEP";
+		var item = g.AddComponent<CargoItemVehicle>();
+		item.Vehicle = g.GetComponent<VehiclePhysics>();
+		item.HalfLength = 3f;
+		item.HalfWidth = 1f;
+		item.Parachute = g.AddComponent<Parachute>();
+		item.Parachute.ParaContainer = Obj("ParaContainer", g.transform, false).transform;
+		Canopy(item.Parachute);
+		return g;
+	}
+
+	// A pallet of cargo with its parachute.
+	static GameObject Pallet()
+	{
+		GameObject g = Obj("Pallet", null);
+		g.layer = Useful.CargoItemsLayer;
+		var box = g.AddComponent<BoxCollider>();
+		box.center = new Vector3(0f, 0.5f, 0f);
+		box.size = new Vector3(1.2f, 1f, 1f);
+		var item = g.AddComponent<CargoItemParachute>();
+		item.HalfLength = 0.5f;
+		item.HalfWidth = 0.6f;
+		item.CanBeAirdropped = true;
+		item.Parachute = g.AddComponent<Parachute>();
+		item.Parachute.ParaContainer = At("ParaContainer", g.transform, 0f, 1f, 0f);
+		item.Parachute.ParaContainer.gameObject.SetActive(false);
+		Canopy(item.Parachute);
+		return g;
+	}
+
+	// A truck with a cargo bay on its bed, behind the cab.
+	static GameObject CargoTruck()
+	{
+		GameObject g = Truck();
+		g.name = "CargoTruck";
+		var cab = g.GetComponent<BoxCollider>();
+		cab.center = new Vector3(0f, 1.3f, 2f);
+		cab.size = new Vector3(2f, 1.6f, 2f);
+		var bed = g.AddComponent<BoxCollider>();
+		bed.center = new Vector3(0f, 0.7f, -1f);
+		bed.size = new Vector3(2f, 0.4f, 4f);
+		var bay = g.AddComponent<CargoBay>();
+		bay.PhysSystem = g.GetComponent<VehiclePhysics>();
+		bay.Interior = g.GetComponent<Interior>();
+		bay.Pivot = At("BayPivot", g.transform, 0f, 0.9f, -1f);
+		bay.DistFront = bay.DistBack = 2f;
+		bay.Width = 2f;
+		bay.LengthRamp = 2f;
+		bay.LengthFlat = 1f;
+		bay.Entry = CargoBay.Entrance.Back;
 		return g;
 	}
 }

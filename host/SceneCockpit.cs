@@ -10,7 +10,8 @@ public static partial class Scene
 	static readonly string[] ScreenNames = { "Screens/PFD", "Screens/PFDTape", "Screens/NAV", "Screens/MAP", "Screens/LVL",
 		"Screens/GYRO", "Screens/HSI", "Screens/ECAM" };
 
-	// An aircraft prefab's cockpit (the menu's own aircraft has none): its HUD folds on a hinge above the captain's view; two screen slots take the presets of "Glider".
+	// An aircraft prefab's cockpit (the menu's own aircraft has none): its HUD folds on a hinge above the captain's view;
+	// two screen slots take the presets of "Glider".
 	static AircraftCockpit PlaneCockpit(GameObject g)
 	{
 		var c = g.AddComponent<AircraftCockpit>();
@@ -146,8 +147,11 @@ public static partial class Scene
 		Block(panel, PanelGame.UIBlock.AutoBrakes, ctrls.AutoBrakesButton, ctrls.AutoBrakesLight);
 		Block(panel, PanelGame.UIBlock.Reverse, ctrls.ReversersButton, ctrls.ReversersLight);
 		Block(panel, PanelGame.UIBlock.LandingGear, ctrls.GearButton, ctrls.GearDownSprite, ctrls.GearUnlockSprite);
-		Block(panel, PanelGame.UIBlock.FlapsOrVTOL, ctrls.FlapsContainer.transform, ctrls.FlapsLabel, ctrls.FlapsDecreaseLabel, ctrls.FlapsIncreaseLabel,
-			ctrls.VTOLThrustButton, ctrls.VTOLThrustLight, ctrls.ThrustAngleJoystick.transform.parent);
+		Block(panel, PanelGame.UIBlock.FlapsOrVTOL, ctrls.FlapsContainer.transform, ctrls.VTOLThrustButton, ctrls.ThrustAngleJoystick.transform.parent);
+		ctrls.FlapsLabel.transform.SetParent(ctrls.FlapsContainer.transform, false);
+		ctrls.FlapsDecreaseLabel.transform.SetParent(ctrls.FlapsDecreaseButton.transform, false);
+		ctrls.FlapsIncreaseLabel.transform.SetParent(ctrls.FlapsIncreaseButton.transform, false);
+		ctrls.VTOLThrustLight.transform.SetParent(ctrls.VTOLThrustButton.transform, false);
 		Block(panel, PanelGame.UIBlock.AuxBrakes, ctrls.AuxBrakesButton);
 		Block(panel, PanelGame.UIBlock.Cams, Button("OnNextCamera", t, p), panel.CamLabel);
 
@@ -268,10 +272,10 @@ public static partial class Scene
 		Prefab("Screens/HSI", hsi.gameObject);
 
 		var ecam = Obj("ECAM", null).AddComponent<ScreenECAM>();
-		var engine = new ScreenECAM.EngineDisplayParams { PowerNeedle = Obj("PowerNeedle", ecam.transform).transform,
-			PowerLabel = Label("Power", ecam.transform), PowerBackDial = Add<UISprite>("PowerDial", ecam.transform), NPRPMLabel = Label("NPRPM", ecam.transform),
-			TempNeedle = Obj("TempNeedle", ecam.transform).transform, TempLabel = Label("Temperature", ecam.transform) };
-		ecam.EnginesDispPrms = new[] { engine };
+		Transform et = ecam.transform;
+		ecam.EnginesDispPrms = Enumerable.Range(1, 4).Select(e => new ScreenECAM.EngineDisplayParams { PowerNeedle = Obj("PowerNeedle" + e, et).transform,
+			PowerLabel = Label("Power" + e, et), PowerBackDial = Add<UISprite>("PowerDial" + e, et), NPRPMLabel = Label("NPRPM" + e, et),
+			TempNeedle = Obj("TempNeedle" + e, et).transform, TempLabel = Label("Temperature" + e, et) }).ToArray();
 		ecam.PowerNeedleFullAngle = -240f;
 		ecam.TempNeedleMaxAngle = -240f;
 		ecam.ONColor = Color.green;

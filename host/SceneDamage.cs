@@ -2,7 +2,8 @@ using System.Linq;
 using UnityEngine;
 
 // The plane's damage parts, fuel tank and sounds (A6, A8, A9); a seaplane that floats and sinks (A7) in the sea beyond the
-// ground's eastern edge (x 10 km); the person's parachute (A17); the missions "A-07" (ditching, low on fuel) and "A-17" (a jump).
+// ground's eastern edge (x 10 km); the person's parachute (A17); the missions "A-07" (the seaplane low on fuel, ditching),
+// "A-09" (the plane on a short final to the runway) and "A-17" (a person jumping over the airport).
 public static partial class Scene
 {
 	// Wings and tail torn off as debris in a crash, gear legs broken by a hard touchdown, the fuel tank, the engine, gear,
@@ -91,17 +92,18 @@ public static partial class Scene
 		Prefab("Aircraft/Seaplane", Seaplane());
 		mng.Prefabs = mng.Prefabs.Append(new MissionsManager.PrefabData { Name = "Seaplane", AssetName = "Aircraft/Seaplane",
 			TypePrefab = MissionsManager.PrefabType.Aircraft }).ToArray();
-		Mission ditch = NewMission(mng.transform, "A-07", "Ditching", LockState.Unlocked, null,
-			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "0"));
-		ditch.MissionObjects.Add(MsObject(0, "Seaplane", mng.Prefabs.Length - 1, "10500; 60; 0 | 0; 90; 0", Mission.MsTypeParam.UserControlled, "0",
-			Mission.MsTypeParam.SetInFlight, "250", Mission.MsTypeParam.FuelQuantity, "0.01"));
-		Mission land = NewMission(mng.transform, "A-09", "Touchdown", LockState.Unlocked, null,
-			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "0"));
-		land.MissionObjects.Add(MsObject(0, "Glider", 0, "0; 30; -1000 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0",
-			Mission.MsTypeParam.SetInFlight, "250"));
-		Mission jump = NewMission(mng.transform, "A-17", "Jump", LockState.Unlocked, null,
-			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "0"));
-		jump.MissionObjects.Add(MsObject(0, "Jumper", mng.FindPrefabIdx("Person"), "100; 80; -500 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0"));
-		return new[] { ditch, land, jump };
+		Mission With(string code, string title, Mission.MsObj player)
+		{
+			Mission m = NewMission(mng.transform, code, title, LockState.Unlocked, null,
+				NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "0"));
+			m.MissionObjects.Add(player);
+			return m;
+		}
+		const Mission.MsTypeParam player = Mission.MsTypeParam.UserControlled, inFlight = Mission.MsTypeParam.SetInFlight;
+		return new[] {
+			With("A-07", "Ditching", MsObject(0, "Seaplane", mng.Prefabs.Length - 1, "10500; 60; 0 | 0; 90; 0", player, "0", inFlight, "250",
+				Mission.MsTypeParam.FuelQuantity, "0.01")),
+			With("A-09", "Touchdown", MsObject(0, "Glider", 0, "0; 30; -1000 | 0; 0; 0", player, "0", inFlight, "250")),
+			With("A-17", "Jump", MsObject(0, "Jumper", mng.FindPrefabIdx("Person"), "100; 80; -500 | 0; 0; 0", player, "0")) };
 	}
 }

@@ -60,7 +60,7 @@ public static partial class Scene
 		Mission sos = NewMission(t, "M-SOS", "S.O.S.", LockState.Unlocked, null,
 			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "70"));
 		sos.MissionObjects.Add(MsObject(0, "Glider", 0, "0; 1.85; -950 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0"));
-		sos.MissionObjects.Add(MsObject(1, "Beacon", mng.Prefabs.Length - 1, "0; 0; 1500 | 0; 0; 0"));
+		sos.MissionObjects.Add(MsObject(1, "Beacon", mng.Prefabs.Length - 1, "0; 200; 1500 | 0; 0; 0"));
 		sos.MissionObjects.Add(MsObject(2, "Mod", signal, "", Mission.MsTypeParam.ModMissionData, "0; 1"));
 
 		// through the ring on the runway 36 approach, the AI takes over, lands and stops on its route's stop point
@@ -99,18 +99,124 @@ public static partial class Scene
 		int stallIdx = ModPrefab(mng, "StallTraining", Obj("ModStallTraining", null).AddComponent<ModStallTraining>());
 		Mission stall = NewMission(t, "M-STALL", "Stall", LockState.Unlocked, null,
 			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "50"));
-		stall.MissionObjects.Add(MsObject(0, "Glider", 0, "0; 3000; -2000 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0", Mission.MsTypeParam.SetInFlight, "280"));
+		stall.MissionObjects.Add(MsObject(0, "Glider", 0, "0; 4500; -2000 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0", Mission.MsTypeParam.SetInFlight, "280"));
 		stall.MissionObjects.Add(MsObject(1, "Mod", stallIdx, "", Mission.MsTypeParam.ModMissionData, "240; 280\r\n1; 2; 400; 0.5; 1\r\n3; 4; 400; 0.5; 1"));
-		cps = Obj("M-STALL", null).transform;
-		Checkpoint prev = null;
-		for (int i = 1; i <= 5; i++)
-		{
-			prev = Cp(cps, i % 2 == 1 && i < 5 ? mng.PrefabCheckpointNormal : mng.PrefabCheckpointTrigger, i, prev, new Vector3(0f, 1500f, -1600f + i));
-			if (prev is CheckpointTrigger trig) trig.Visible = false;
-		}
-		Prefab("Missions/M-STALL", cps.gameObject);
+		Chain("M-STALL", mng, new Vector3(0f, 4500f, -1600f), 5, 1, 3);
 
-		return new[] { el, moving, glider, sos, handOff, fm, stall };
+		return new[] { el, moving, glider, sos, handOff, fm, stall }.Concat(Trainings(mng)).ToArray();
+	}
+
+	// The trainings: their tutorials' boxes, shown in turn as their conditions are met, send the mods' handlers by name.
+	static Mission[] Trainings(MissionsManager mng)
+	{
+		Transform t = mng.transform;
+		var C = Tutorial.ConditionType.Button;
+		var slow = Tutorial.InteractionType.ContinueAndExit;
+		var taxi = Obj("ModTaxiTakeoffTraining", null).AddComponent<ModTaxiTakeoffTraining>();
+		taxi.PrefabTutorial = TutorialPrefab("TaxiTutorial",
+			Box("Welcome aboard. Take off from the runway.", "OnGoToRouteCheckpoints", slow, new[] { When(C) }, "OnButtonPress01"),
+			Box("Line up on the runway.", "OnAlignedWithRunway", 0, new[] { When(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 1000) }),
+			Box("Full throttle.", "OnStartTakeoff", 0, new[] { When(Tutorial.ConditionType.Throttle_percent, Tutorial.ComparisonType.BiggerEqual, 90) }),
+			Box("Pull up at 200 km/h.", "OnLiftOff", 0, new[] { When(Tutorial.ConditionType.GndDist_m, Tutorial.ComparisonType.Bigger, 3) }),
+			Box("Raise the landing gear.", "OnGearUp", 0, new[] { When(Tutorial.ConditionType.Gear_0_1, Tutorial.ComparisonType.Equal, 0) }),
+			Box("Well done!", null, 0, new[] { When(C) }, "OnButtonPressFinish"));
+		Mission mt = NewMission(t, "TR-TAXI", "Take-off Training", LockState.Unlocked, null,
+			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "30"));
+		mt.MissionObjects.Add(MsObject(0, "Glider", 0, "0; 1.85; -950 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0"));
+		mt.MissionObjects.Add(MsObject(1, "Mod", ModPrefab(mng, "TaxiTakeoffTraining", taxi), "", Mission.MsTypeParam.ModMissionData, "1"));
+		Chain("TR-TAXI", mng, Vector3.zero, 2);
+
+		var landing = Obj("ModLandingTraining", null).AddComponent<ModLandingTraining>();
+		landing.PrefabTutorial = TutorialPrefab("LandingTutorial",
+			Box("Land on the runway ahead.", "OnGoToRouteCheckpoints", 0, new[] { When(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 500) }),
+			Box("Throttle to idle.", null, 0, new[] { When(Tutorial.ConditionType.Throttle_percent, Tutorial.ComparisonType.SmallerEqual, 0) }),
+			Box("Brake to a stop.", null, 0, new[] { When(Tutorial.ConditionType.SpeedFwd_kmh, Tutorial.ComparisonType.Smaller, 1) }));
+		Mission ml = NewMission(t, "TR-LAND", "Landing Training", LockState.Unlocked, null,
+			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "30"));
+		ml.MissionObjects.Add(MsObject(0, "Glider", 0, "0; 5; -950 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0", Mission.MsTypeParam.SetInFlight, "200"));
+		ml.MissionObjects.Add(MsObject(1, "Mod", ModPrefab(mng, "LandingTraining", landing), "", Mission.MsTypeParam.ModMissionData, "1"));
+		Transform cps = Chain("TR-LAND", mng, Vector3.zero, 1);
+		var runway = (CheckpointLanding)Cp(cps, mng.PrefabCheckpointLanding, 2, cps.GetChild(0).GetComponent<Checkpoint>(), new Vector3(0f, 0f, -200f));
+		runway.SetLength(1500f);
+		runway.SetWidth(40f);
+
+		// on foot beside the parked glider: its engine started from outside, then boarded (the player's saved unlock skips the first boxes)
+		var person = Obj("ModInPersonTraining", null).AddComponent<ModInPersonTraining>();
+		person.PrefabTutorial = TutorialPrefab("InPersonTutorial",
+			Box("Walk to the glider, start its engine and board it.", "OnEnableInteraction", slow, new[] { When(C) }, "OnButtonPress"),
+			Box("Start the engine from outside.", null, 0, new[] { When(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 600000) }));
+		Mission mp = NewMission(t, "TR-PERSON", "In Person", LockState.Unlocked, null,
+			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "30"));
+		mp.MissionObjects.Add(MsObject(0, "Pilot", mng.FindPrefabIdx("Person"), "-65; 0.2; 4 | 0; 90; 0", Mission.MsTypeParam.UserControlled, "0"));
+		mp.MissionObjects.Add(MsObject(1, "Glider", mng.FindPrefabIdx("Aircraft/ParkedGlider"), "-60; 1.85; 0 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "1",
+			Mission.MsTypeParam.EnginesInitialRPM, "0"));
+		mp.MissionObjects.Add(MsObject(2, "Mod", ModPrefab(mng, "InPersonTraining", person), "", Mission.MsTypeParam.ModMissionData, "1; 2; 0; 1"));
+		Chain("TR-PERSON", mng, Vector3.zero, 2);
+
+		// units, pitch sensitivity, two series of rings set ahead of the craft, then the finish button
+		var basic = Obj("ModBasicTraining", null).AddComponent<ModBasicTraining>();
+		basic.AutoSpeed = 300f;
+		basic.DistToCheckpoint = 150f;
+		basic.MinAltitude = 300f;
+		basic.MaxAltitude = 2000f;
+		Tutorial.TutorialBox sense = Box("Set the pitch sensitivity.", "OnEnableFullControl", slow, new[] { When(C) }, "OnButtonPress");
+		Add<UISlider>("Sensitivity", sense.MessageBox.transform).functionName = "OnSensitivity";
+		basic.PrefabTutorial = TutorialPrefab("BasicTutorial",
+			Box("Choose the units: metric, mixed or imperial.", "OnEnablePitchControl", slow, new[] { When(C) }, "OnButtonPress01", "OnButtonPress02", "OnButtonPress03"),
+			sense,
+			Box("Rings ahead.", "OnEnableCheckpoints", 0, new[] { When(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 200) }),
+			Box("Fly through the ring.", "OnEnableFinalCheckpoints", 0, new[] { When(Tutorial.ConditionType.Checkpoints_reached, Tutorial.ComparisonType.BiggerEqual, 1) }),
+			Box("One more ring.", null, 0, new[] { When(Tutorial.ConditionType.Checkpoints_reached, Tutorial.ComparisonType.BiggerEqual, 2) }),
+			Box("Training complete.", null, 0, new[] { When(C) }, "OnButtonPressFinish"));
+		Mission mb = NewMission(t, "TR-BASIC", "Basic Controls", LockState.Unlocked, null,
+			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "30"));
+		mb.MissionObjects.Add(MsObject(0, "Glider", 0, "0; 1000; -2000 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0", Mission.MsTypeParam.SetInFlight, "300"));
+		mb.MissionObjects.Add(MsObject(1, "Mod", ModPrefab(mng, "BasicTraining", basic), "", Mission.MsTypeParam.ModMissionData, "1; 2; 3\r\n4; 5; 6"));
+		Chain("TR-BASIC", mng, Vector3.zero, 7, 3, 6);
+
+		return new[] { mt, ml, mp, mb };
+	}
+
+	// Checkpoints one after the other: rings, and silent triggers that only the mod reaches.
+	static Transform Chain(string code, MissionsManager mng, Vector3 at, int count, params int[] rings)
+	{
+		Transform cps = Obj(code, null).transform;
+		Checkpoint prev = null;
+		for (int i = 1; i <= count; i++)
+		{
+			prev = Cp(cps, rings.Contains(i) ? mng.PrefabCheckpointNormal : mng.PrefabCheckpointTrigger, i, prev, at);
+			if (prev is CheckpointTrigger) prev.Visible = false;
+		}
+		Prefab("Missions/" + code, cps.gameObject);
+		return cps;
+	}
+
+	static GameObject TutorialPrefab(string name, params Tutorial.TutorialBox[] boxes)
+	{
+		var tut = Obj(name, null).AddComponent<Tutorial>();
+		tut.ForMobiles = false;
+		foreach (Tutorial.TutorialBox box in boxes)
+		{
+			box.MessageBox.transform.SetParent(tut.transform, false);
+			tut.SequenceBoxes.Add(box);
+		}
+		return Asset(tut.gameObject);
+	}
+
+	// A box: its message, the buttons on it, the handler it sends its mod when it closes, how it slows time, when it closes.
+	static Tutorial.TutorialBox Box(string text, string handler, Tutorial.InteractionType interaction, Tutorial.Condition[] exit, params string[] buttons)
+	{
+		var box = new Tutorial.TutorialBox { MessageBox = Obj("Box", null), Interaction = interaction,
+			EventReceiver = new Useful.EventReceivers { CallbackFunction = handler } };
+		Label(Tutorial.NameInfoTextLabel, box.MessageBox.transform, text);
+		foreach (string b in buttons) Button(b, box.MessageBox.transform, null);
+		box.ExitConditions.AddRange(exit);
+		return box;
+	}
+
+	static Tutorial.Condition When(Tutorial.ConditionType type, Tutorial.ComparisonType comp = Tutorial.ComparisonType.Always, int value = 0)
+	{
+		return new Tutorial.Condition { Type = type, Comp = comp, Value = value };
 	}
 
 	// The game panel's marker of the aircraft to follow, with its label.

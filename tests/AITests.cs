@@ -24,15 +24,18 @@ public class AITests
 
 	static Vector3 Position(Runner r) => r.Manager.MissionsMng.CrtMission.CrtControllable.transform.position - Useful.UseWorldContainer.Origin;
 
-	// A free flight from the runway 36 approach, 700 m up, with the autopilot bought (150 of the 200 wings), in autopilot mode.
-	static Runner AutoPilot()
+	// A free flight in that aircraft from that start on the runway 36 (its approach: 700 m up, heading north), with the autopilot
+	// bought (150 of the 200 wings), in autopilot mode.
+	static Runner AutoPilot(string aircraft = "GLIDER", string start = "APPROACH MAIN")
 	{
 		Runner r = Start();
 		Run(r, "click OnPlayFreeFlight", "click OnPlayFreeFlightAnyway", "click OnSelectAutoSys AUTO SYSTEMS", "click OnSelectCustomItem AUTOPILOT",
-			"click OnUnlockFFItem", "click OnSelectStartLoc AIRPORT", "click OnSelectCustomItem APPROACH MAIN", "click OnStartFreeFlight", "run 1",
-			"click OnExtendRetractShelf Modes", "click OnSwitchToAutoPilotMode");
+			"click OnUnlockFFItem", "click OnSelectAircraft " + aircraft, "click OnSelectStartLoc AIRPORT", "click OnSelectCustomItem " + start,
+			"click OnStartFreeFlight", "run 1", "click OnExtendRetractShelf Modes", "click OnSwitchToAutoPilotMode");
 		return r;
 	}
+
+	static T Craft<T>(Runner r) where T : Component => r.Manager.MissionsMng.CrtMission.CrtControllable.GetComponent<T>();
 
 	[Fact]
 	public void A10_AIFliesItsCircuitFromTheRunwayLandsAndHandsBackControl()
@@ -78,5 +81,137 @@ public class AITests
 		Assert.Contains("altitude 0 m  heading 0", s);
 		Assert.InRange(Position(r).x, -10f, 10f);
 		Assert.InRange(Position(r).z, -1500f, 1000f);
+	}
+
+	[Fact]
+	public void A11_AutopilotIsNotUsableOnTheGround()
+	{
+		Runner r = AutoPilot(start: "RUNWAY MAIN");
+		string screen = Run(r, "drag OnAPAltitude 0 15", "show");
+		Assert.Contains("CAN'T USE WHILE ON THE GROUND!", screen);
+		Assert.DoesNotContain("  800\n  m", screen);
+		Assert.Contains("speed 0 km/h  altitude 0 m", r.Execute("run 3"));
+	}
+
+	[Fact]
+	public void A11_FollowRouteFliesToTheWaypointSetOnTheMapAndCollectsIt()
+	{
+		Runner r = AutoPilot();
+		MissionsManager mng = r.Manager.MissionsMng;
+		Run(r, "click OnPause", "click OnActivateMap", "click OnAddPoint", "drag OnPaning 60 0", "run 1", "drag OnPaning 0 0", "click OnResume");
+		Checkpoint waypoint = mng.CrtMission.AllCheckpoints[0];
+		Assert.Equal(Checkpoint.CheckType.Free, waypoint.TypeCheckpoint);       // 3 km west, off the glider's way north
+		Assert.True((waypoint.transform.position - Useful.UseWorldContainer.Origin).x < -2500f);
+
+		Run(r, "click OnAPFollowRoute", "run 50");
+		Assert.Equal(Checkpoint.Collected.Yes, waypoint.IsCollected);
+		Assert.Equal(1, mng.NumCheckpointsReached);
+		Assert.InRange(Read(r.Execute("state"), "heading"), 235f, 255f);         // then on, straight, as it came
+	}
+
+	[Fact]
+	public void A12_TiltWingHoversHoldsItsAltitudeThenFliesOn()
+	{
+		Runner r = Start();
+		Run(r, "click OnActivateMissions", "click OnMissionSelect A-12", "click OnStartMission", "stick ReceiveThrustAngleInput 0 -1", "run 5");
+		var tw = Craft<TiltWingPhysics>(r);
+		Assert.Equal(270f, tw.WingAxles[0].localEulerAngles.x, 1);           // the wings tilted up, the blades out
+		Assert.Equal(tw.BladesMaxExtension, tw.BladesPositiveExt[0].localPosition.x, 2);
+
+		string s = Run(r, "axis Throttle 1", "run 12");                        // straight up
+		Assert.InRange(Read(s, "altitude"), 50f, 150f);
+		Assert.InRange(Read(s, "speed"), 0f, 40f);
+		Assert.Contains("ALT. / HOLD", Run(r, "click ReceiveVTOLThrustInput", "axis Throttle 0", "show"));
+		float held = Read(r.Execute("run 4"), "altitude");
+		Assert.InRange(Read(r.Execute("run 8"), "altitude"), held - 20f, held + 20f);
+
+		s = Run(r, "stick ReceiveThrustAngleInput 0 -0.5", "run 6", "stick ReceiveThrustAngleInput 0 0", "axis Pitch -0.3", "run 10");
+		Assert.True(Read(s, "speed") > 300f, s);                               // on the wings: the nacelles forward, the blades in
+		Assert.True(Read(s, "altitude") > 30f, s);
+		Assert.Equal(0f, tw.WingAxles[0].localEulerAngles.x, 1);
+		Assert.True(tw.NormalizedCrtBladesExt < 0.65f);
+	}
+
+	[Fact]
+	public void A12_VTOLAutopilotHoversThenTransitionsToForwardFlight()
+	{
+		Runner r = AutoPilot("TILT-WING");
+		string s = Run(r, "click OnAPToggleHover", "run 25");
+		Assert.InRange(Read(s, "speed"), 0f, 5f);                              // hovering at the autopilot's altitude
+		Assert.InRange(Read(s, "altitude"), 650f, 710f);
+		var tw = Craft<TiltWingPhysics>(r);
+		Assert.Equal(1f, tw.NormalizedCrtThrustAng, 2);
+
+		s = Run(r, "click OnAPToggleHover", "run 15");                         // the nacelles come down as the speed builds
+		Assert.True(Read(s, "speed") > 300f, s);
+		Assert.Equal(0f, tw.NormalizedCrtThrustAng, 2);
+		Assert.InRange(Read(s, "altitude"), 650f, 710f);
+	}
+
+	[Fact]
+	public void A12_PersonSetsTheVTOLDemosWingsAndBladesWithTheSliders()
+	{
+		Runner r = Start();
+		string screen = Run(r, "click OnActivateMissions", "click OnMissionSelect A-12D", "click OnStartMission", "run 1", "show");
+		Assert.Contains("WINGS ANGLE", screen);
+		var demo = UnityEngine.Object.FindObjectOfType<VTOLDemo>();
+		Run(r, "slide InteractSlider 0.8", "run 4");
+		Assert.Equal(360f - 72f, demo.WingAxles[0].localEulerAngles.x, 1);
+
+		Assert.Contains("BLADES LENGTH", Run(r, "stick ReceiveRotateInput 0.15 0", "stick ReceiveRotateInput 0 0", "show"));
+		Run(r, "slide InteractSlider 0.5", "run 2");
+		Assert.Equal(0.6f, demo.BladesPositive[0].localPosition.x, 2);
+		Assert.Equal(-0.6f, demo.BladesNegative[0].localPosition.x, 2);
+
+		Assert.Contains("BLADES PITCH", Run(r, "stick ReceiveRotateInput -0.3 0", "stick ReceiveRotateInput 0 0", "show"));
+		Run(r, "slide InteractSlider 1", "run 2");
+		Assert.Equal(90f, demo.BladesPositive[0].parent.localEulerAngles.x, 1);
+	}
+
+	static Path TransitPath() => Useful.UsePathsManager.GetPathById(PathsManager.TransitPathsBaseId);
+
+	[Fact]
+	public void V14_AutopilotPathsTurnCircleAndLeadToTheRunwaysApproach()
+	{
+		Runner r = AutoPilot();
+		Run(r, "drag OnAPHeading 66 0", "run 2");                               // a turn path: east, level, extended on its end
+		PathSegment end = TransitPath().LastSegment;
+		Assert.Equal(90f, Useful.GetVectorHeading(end.PointEnd.Forward), 0);
+		Assert.Equal(0f, end.PointEnd.Forward.y, 2);
+		Assert.Equal(5000f, end.PrmsExtendableDist());
+
+		Vector3 centre = Position(r);
+		Run(r, "click OnAPToggleLoiter", "run 1");                             // a loop around here, resumed at its end
+		Path loiter = TransitPath();
+		Assert.True(loiter.LastSegment.PrmsIsOfKind(PathSegment.ParamKind.ResumePath));
+		r.Execute("run 125");
+		Assert.True(loiter == null && TransitPath() != null);
+		Vector3 offset = Position(r) - centre;
+		Assert.InRange(new Vector2(offset.x, offset.z).magnitude, 0f, 1800f);
+
+		Run(r, "click OnAPLandNear", "run 1");                                 // to the runway's approach, then its path
+		Path landing = TransitPath();
+		Assert.Equal(Scene.RunwayMainPathId, landing.LastSegment.PrmsChangePathId());
+		Vector3 approach = Useful.UseWorldContainer.Airports[0].Runways[0].Approaches[0].Location;
+		PathPoint entry = landing.LastSegment.PointStart.SegmentsIn[0].PointStart.SegmentsIn[0].PointStart;
+		Assert.True((entry.Position - approach).magnitude < 1f);
+	}
+
+	[Fact]
+	public void V14_SpiralAndOrbitPathsCircleTheirCentre()
+	{
+		Runner r = Start();
+		PathsManager pm = Useful.UsePathsManager;
+		Path spiral = pm.GenerateSpiralPath(8101, new Vector3(0f, 500f, 0f), Vector3.forward, 900f, 1f, 400f, 100f, -1f);
+		PathPoint last = spiral.LastSegment.PointEnd;                           // round, up to the end altitude, back over the start
+		Assert.True((last.Position - new Vector3(0f, 900f, 0f)).magnitude < 1f);
+		Assert.True(Vector3.Dot(last.Forward, Vector3.forward) > 0.99f);
+
+		Vector3 centre = new Vector3(3000f, 500f, 0f);
+		Path orbit = pm.GenerateOrbitPathEx(8102, new Vector3(0f, 500f, 0f), Vector3.forward, centre, 1000f, 1500f, 0f, 300f);
+		PathPoint loop = orbit.LastSegment.PointEnd.SegmentsOut[0].PointEnd;     // the last point links back onto the circle
+		Assert.Equal(2, loop.SegmentsIn.Length);
+		Assert.Equal(1000f, (loop.Position - centre).magnitude, 0);
+		Assert.Equal(300f * 0.2777778f, loop.SegmentsOut[0].PrmsSpeedLimitMS(0.5f), 2);
 	}
 }

@@ -29,12 +29,11 @@ public class CargoTests
 	[Fact]
 	public void Explore()
 	{
-		Runner r = Start("V-10");
-		var tr = Obj<Transform>(r, "Tractor"); var tl = Obj<TrailerPhysics>(r, "Trailer");
-		var c = tr.GetComponent<TrailerCoupling>();
-		for (int i = 0; i < 4; i++) { o.WriteLine($"tractor {tr.position.ToString("F3")} trailer {tl.transform.position.ToString("F3")} {tl.transform.eulerAngles.ToString("F2")} pivots {c.PivotCoupling.position.ToString("F3")} {tl.PivotCoupling.position.ToString("F3")}"); foreach (var w in tl.Wheels) { WheelHit h; bool g = w.WCollider.GetGroundHit(out h); o.WriteLine($"  wheel {g} brake {w.WCollider.brakeTorque} motor {w.WCollider.motorTorque} force {h.force} vel {tl.OwnRigid.velocity.ToString("F3")} kin {tl.OwnRigid.isKinematic}"); } r.Execute("run 1"); }
-		for (int i = 0; i < 5; i++) { r.Execute("run 0.02"); var rb = tl.OwnRigid; o.WriteLine($"f rot {tl.transform.rotation.x:F6} {tl.transform.rotation.w:F6} pos {tl.transform.position.ToString("F4")} vel {rb.velocity.ToString("F4")} ang {rb.angularVelocity.ToString("F4")} com {rb.centerOfMass} I {rb.inertiaTensor} m {rb.mass}"); }
-		o.WriteLine(r.Execute("click OnReceiveCouplingOrder"));
-		o.WriteLine($"trailer {c.Trailer}");
+		Runner r = Start("V-08");
+		var bay = Obj<CargoBay>(r, "CargoPlane"); var jeep = Obj<VehiclePhysics>(r, "Jeep");
+		void P(string s) { o.WriteLine($"{s}: items {bay.Items.Count} plane {bay.transform.position.ToString("F1")} jeep {jeep.transform.position.ToString("F1")} {jeep.transform.eulerAngles.ToString("F0")} {jeep.Mobility} inbay {jeep.InsideCargoBay} pilot {Obj<Transform>(r, "Pilot").position.ToString("F1")}"); }
+		P("start"); o.WriteLine(r.Execute("show"));
+		o.WriteLine(r.Execute("click Interact1")); r.Execute("run 3"); P("ramp");
+		o.WriteLine(r.Execute("show"));
 	}
 }

@@ -4,8 +4,8 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// A6-A9, A17: crashes and broken gear, ditching a seaplane low on fuel off the east coast ("A-07"), the sounds of a touchdown
-// on the runway ("A-09"), a jump with the parachute over the airport ("A-17").
+// A6-A9, A17: crashes (into the ground, the sea, below the map), ditching a seaplane low on fuel off the east coast ("A-07"),
+// the sounds of a touchdown on the runway ("A-09") and of a tilt-wing's rotor, a jump with the parachute over the airport ("A-17").
 public class DamageTests
 {
 	static Runner Start(string mission)
@@ -152,15 +152,17 @@ public class DamageTests
 		Assert.Contains("altitude 0 m", r.Execute("state"));
 	}
 
+	// A tilt-wing's rotor sound: silent with its blades retracted, as loud as they are long once they extend on the roll.
 	[Fact]
-	public void Explore()
+	public void TiltWingRotorSoundFollowsItsBladesLength()
 	{
 		Runner r = Start("A-12");
-		AircraftPhysics ap = Craft(r);
-		var o = new List<string>();
-		r.Execute("axis Throttle 1");
-		for (int i = 0; i < 12; i++) o.Add(Run(r, "run 0.5").Split('\n')[1] + " " + string.Join("; ", ap.GetComponents<AudioSource>().Select(a => a.clip.name + (a.isPlaying ? " on" : " off") + " v" + a.volume.ToString("F3") + " p" + a.pitch.ToString("F2"))) + " blades " + ((TiltWingPhysics)ap).NormalizedCrtBladesExt);
-		Assert.Fail(string.Join("\n", o));
+		var tiltWing = (TiltWingPhysics)Craft(r);
+		AudioSource rotor = tiltWing.GetComponents<AudioSource>().Single(a => a.clip.name == "Rotor");
+		Assert.Equal(0f, rotor.volume);
+		Run(r, "axis Throttle 1", "run 3");
+		Assert.True(tiltWing.NormalizedCrtBladesExt > 0.5f);
+		Assert.Equal(tiltWing.NormalizedCrtBladesExt * Useful.SoundMasterVolume, rotor.volume, 3);
 	}
 
 	// Ditching nose first, faster than the hull takes: the seaplane breaks up in the water and the mission fails.

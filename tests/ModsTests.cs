@@ -26,15 +26,15 @@ public class ModsTests
 	[Fact]
 	public void Debug()
 	{
-		Runner r = Start("M-STALL");
+		Runner r = Start("M-SOS");
 		Mission m = r.Manager.MissionsMng.CrtMission;
 		var ap = (AircraftPhysics)m.CrtControllable.PhysSystem;
 		var sb = new System.Text.StringBuilder();
-		string[] cmds = { "axis Throttle -1", "axis Pitch -0.4", "run 11", "axis Pitch 1", "run 18", "axis Pitch -0.6", "run 3", "run 3", "run 3", "run 3", "run 3", "run 3", "run 3", "run 3", "run 3", "run 3" };
+		string[] cmds = { "axis Throttle 1", "run 14", "axis Pitch -1", "run 1.5", "axis Pitch 0", "run 18", "run 1", "run 1", "run 1", "run 1", "run 1", "run 1", "run 1", "run 1", "run 1", "run 1" };
 		foreach (string c in cmds)
 		{
-			r.Execute(c);
-			sb.AppendLine(c + ": " + ap.ForwardSpeed * 3.6f + " aoa " + ap.AngleOfAttack + "/" + ap.AngleOfAttackMax + " defl " + ap.AngleDeflection + "/" + ap.AngleDeflectionMax + " stall " + ap.IsStalling + " pitch " + ap.PitchAngle * Mathf.Rad2Deg + " cp " + m.FirstCrtCheckpoint?.Id);
+			string o = r.Execute(c);
+			sb.AppendLine(c + ": " + (m.CrtControllable.transform.position - Useful.UseWorldContainer.Origin) + " " + m.GetMissionGameObject(1).transform.position + " " + r.Manager.GamePanel.GetComponentsInChildren<UILabel>().FirstOrDefault(l => l.name == "RangeLabel")?.text);
 		}
 		Assert.Fail(sb.ToString());
 	}

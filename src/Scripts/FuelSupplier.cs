@@ -9,7 +9,7 @@ public abstract class FuelSupplier : ExplicitInitBehaviour {
 	protected FuelSystem.RefuelState refuelStatus;
 
 	public float CrtFuelQtyCanTransfer { get { return FuelSystem != null ? FuelSystem.CrtQuantityMinusFiveMinReserve : 1000000f; } }
-	public bool IsOccupied { get { return refuelStatus > FuelSystem.RefuelState.GndDisconnected; } }
+	public bool IsOccupied { get { return refuelStatus > FuelSystem.RefuelState.Destroyed; } }
 	public bool IsStoppingFuelTransfer { get { return refuelStatus == FuelSystem.RefuelState.GndDisconnected; } }
 	public bool HasEnoughFuel { get { return FuelSystem != null ? FuelSystem.HasTenMinReserveFuel : true; } }
 	public bool IsSlowEnoughForFuelOperation { get { return FuelSystem != null ? FuelSystem.IsSlowEnoughForFuelOperation : true; } }

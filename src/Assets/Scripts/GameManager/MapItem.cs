@@ -161,7 +161,7 @@ public sealed class MapItemCheckpoint : MapItem
 
     private bool UpdateVisibility()
     {
-        if (Checkpoint.IsCollected != Checkpoint.Collected.Yes)
+        if (Checkpoint.IsCollected == Checkpoint.Collected.TBD)
         {
             if (SetVisible == 0)
             {
