@@ -1,7 +1,8 @@
 using UnityEngine;
 
 // AI flight (A10-A12, V14): the AI input of the aircraft prefabs, the runway's paths for the agents (ids, kinds, approaches),
-// the circuit path the AI flies, the autopilot module of the game panel, the VTOL and tilt-wing aircraft.
+// the circuit path the AI flies ("A-10"), the tilt-wing ("A-12") and the VTOL demo model ("A-12D"); in TG the autopilot module
+// of the game panel, the tilt-wing and the auto return in the free-flight menu.
 public static partial class Scene
 {
 	public const int CircuitPathId = 4010, RunwayMainPathId = 4100, RunwayBackPathId = 4101;
@@ -199,7 +200,7 @@ public static partial class Scene
 			AutoPilotPanel(ui.GamePanel);
 			MenuFreeFlight f = ((UIManagerTG)ui).FreeFlightMenu;
 			var item = FFItem<MenuFreeFlight.AircraftItem>("OnSelectAircraft", "TILT-WING", "TiltWing", f.transform.Find("Aircraft"), f.gameObject, false, AircraftParams());
-			item.Stats = "A tilt-wing: hovers, flies on. / Cruise 400 km/h";
+			item.Stats = "A tilt-wing. / Hovers, then flies on its wings";
 			f.AircraftItems = Append(f.AircraftItems, item);
 			f.SystemItems[0].Params = Append(f.SystemItems[0].Params, P(FFParamType.ItemAutoReturn));    // an aircraft left in flight lands itself
 			f.CustomItems = Append(f.CustomItems, Custom("AUTO RETURN", "FF-AUTO-RETURN", FFParamType.ItemAutoReturn, f.ParamsContainers[5].Container.transform, f.gameObject, true));

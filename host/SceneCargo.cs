@@ -15,7 +15,9 @@ public static partial class Scene
 			new MissionsManager.PrefabData { Name = "CargoPlane", AssetName = "Aircraft/CargoPlane", TypePrefab = MissionsManager.PrefabType.Aircraft },
 			new MissionsManager.PrefabData { Name = "Jeep", AssetName = "Vehicles/Jeep", TypePrefab = MissionsManager.PrefabType.Vehicle },
 			new MissionsManager.PrefabData { Name = "Pallet", AssetName = "Cargo/Pallet", TypePrefab = MissionsManager.PrefabType.CargoItem },
-			new MissionsManager.PrefabData { Name = "CargoTruck", AssetName = "Vehicles/CargoTruck", TypePrefab = MissionsManager.PrefabType.Vehicle });
+			new MissionsManager.PrefabData { Name = "CargoTruck", AssetName = "Vehicles/CargoTruck", TypePrefab = MissionsManager.PrefabType.Vehicle },
+			new MissionsManager.PrefabData { Name = "Amphibian", AssetName = "Vehicles/Amphibian", TypePrefab = MissionsManager.PrefabType.Vehicle },
+			new MissionsManager.PrefabData { Name = "FloatTruck", AssetName = "Vehicles/FloatTruck", TypePrefab = MissionsManager.PrefabType.Vehicle });
 		mng.VehiclesPrep = Append(mng.VehiclesPrep, new MissionsManager.VehiclePrepPrms { NamePrefabData = "Aircraft/CargoPlane", PivotAboveGnd = 1.8f,
 			SetInMotionParams = "300", PivotCargoLocal = new Vector3(0f, -1.7f, -2f), Liveries = new string[0] });
 		GameObject truck = Resources.Load<GameObject>("Vehicles/Truck");
@@ -28,6 +30,8 @@ public static partial class Scene
 		Prefab("Vehicles/Jeep", Jeep());
 		Prefab("Cargo/Pallet", Pallet());
 		Prefab("Vehicles/CargoTruck", CargoTruck());
+		Prefab("Vehicles/Amphibian", Amphibian());
+		Prefab("Vehicles/FloatTruck", FloatTruck());
 		int truckIdx = mng.FindPrefabIdx("Truck");
 
 		Mission tow = NewMission(mng.transform, "V-10", "Trailer", LockState.Unlocked, null,
@@ -50,7 +54,7 @@ public static partial class Scene
 
 		Mission unload = NewMission(mng.transform, "V-08", "Unload", LockState.Unlocked, null,
 			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "0"));
-		unload.MissionObjects.Add(MsObject(0, "Pilot", mng.FindPrefabIdx("Person"), "-300; 0.2; 590 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0"));
+		unload.MissionObjects.Add(MsObject(0, "Pilot", mng.FindPrefabIdx("Person"), "-302.5; 0.2; 590 | 0; 28; 0", Mission.MsTypeParam.UserControlled, "0"));
 		unload.MissionObjects.Add(MsObject(1, "CargoPlane", first + 3, "-300; 1.85; 600 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "2",
 			Mission.MsTypeParam.EnginesInitialRPM, "0"));
 		unload.MissionObjects.Add(MsObject(2, "Jeep", first + 4, "", Mission.MsTypeParam.UserControlled, "1", Mission.MsTypeParam.SetInTransport, "1; 0; 0; 1"));
@@ -61,7 +65,11 @@ public static partial class Scene
 		transfer.MissionObjects.Add(MsObject(1, "Loader", first + 6, "-200; 0; 692 | 0; 180; 0", Mission.MsTypeParam.UserControlled, "1"));
 		for (int i = 0; i < 3; i++)
 			transfer.MissionObjects.Add(MsObject(2 + i, "Pallet" + i, first + 5, "0; 0; 0 | 0; 0; 0", Mission.MsTypeParam.SetInTransport, "1; " + (1 - i)));
-		return new[] { drop, unload, transfer, tow, fuel };
+		Mission sea = NewMission(mng.transform, "V-13", "Into the Sea", LockState.Unlocked, null,
+			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "0"));
+		sea.MissionObjects.Add(MsObject(0, "Amphibian", first + 7, "9990; 2; 300 | 0; 90; 0", Mission.MsTypeParam.UserControlled, "0"));
+		sea.MissionObjects.Add(MsObject(1, "FloatTruck", first + 8, "9990; 2; 320 | 0; 90; 0", Mission.MsTypeParam.UserControlled, "1"));
+		return new[] { drop, unload, transfer, tow, fuel, sea };
 	}
 
 	// The game panel's fuel buttons, the airdrop submodule on the cargo shelf, and the world's fuel station with the hoses the
@@ -95,6 +103,10 @@ public static partial class Scene
 		station.transform.position = new Vector3(-152f, 0f, 200f);
 		Hoses(station, 4f);
 		fm.FuelStations = new[] { station };
+		GameObject shore = Obj("Shore", world.transform.Find("WorldContainer"));     // a quay 2 m above the sea, at the ground's eastern edge
+		shore.layer = LayerMask.NameToLayer(Useful.TerrainsLayerName);
+		shore.AddComponent<BoxCollider>().size = new Vector3(100f, 4f, 200f);
+		shore.transform.localPosition = new Vector3(9950f, 0f, 300f);
 	}
 
 	// A hose drum, the hose from it and the nozzle (each holding its connection); its transfer rate in litres a second.
@@ -201,7 +213,7 @@ public static partial class Scene
 		var interact = g.AddComponent<PersonAircraftInteract>();
 		interact.Interior = interior;
 		interact.Cockpit = g.GetComponent<CamViews>().Cockpit = PlaneCockpit(g);
-		interact.Items = new[] { Item("RAMP 1", PersonInteraction.TypeItem.CargoRamp, t, new Vector4(0f, -1f, -6.5f, 1f)) };
+		interact.Items = new[] { Item("RAMP 1", PersonInteraction.TypeItem.CargoRamp, t, new Vector4(1.6f, -0.3f, -6.5f, 0.6f)) };
 		return g;
 	}
 
@@ -229,7 +241,7 @@ public static partial class Scene
 	{
 		GameObject g = Truck();
 		g.name = "Jeep";
-		foreach (WheelCollider w in g.GetComponentsInChildren<WheelCollider>()) w.gameObject.layer = Useful.VehiclesLayer;
+		foreach (WheelCollider w in g.GetComponentsInChildren<WheelCollider>(true)) w.gameObject.layer = Useful.VehiclesLayer;
 		g.GetComponent<PersonVehicleInteract>().Items[0].Params = "JEEP";
 		var item = g.AddComponent<CargoItemVehicle>();
 		item.Vehicle = g.GetComponent<VehiclePhysics>();
@@ -281,5 +293,53 @@ public static partial class Scene
 		bay.LengthFlat = 1f;
 		bay.Entry = CargoBay.Entrance.Back;
 		return g;
+	}
+
+	// A truck weighed in tonnes, as the floaters' buoyancy counts it, on springs to match.
+	static GameObject Tonnes(GameObject g, float mass)
+	{
+		g.GetComponent<Rigidbody>().mass = mass;
+		foreach (WheelCollider w in g.GetComponentsInChildren<WheelCollider>(true))
+			w.suspensionSpring = new JointSpring { spring = 25f * mass, damper = 3f * mass, targetPosition = 0.5f };
+		return g;
+	}
+
+	// The amphibious truck: its hull floats; in the water its propeller pushes, its rudder steers, its bow flap lowers; the open
+	// ramp floods it.
+	static GameObject Amphibian()
+	{
+		GameObject g = Tonnes(Truck(), 2.5f);
+		g.name = "Amphibian";
+		Transform t = g.transform;
+		g.GetComponent<Animation>().AddClip(new AnimationClip { name = "EnterWater", length = 1.5f }, "EnterWater");
+		var a = g.AddComponent<VehicleAmphibious>();
+		a.Floaters = new[] { Hull(t, 1.6f) };
+		a.FloodDoors = new[] { new MechanicalFloatable.FloodDoor { IdxDoor = 1, SinkRate = 0.2f } };
+		a.ThrusterLocalPos = new Vector3(0f, 0.5f, -1f);
+		a.AnimEnterWaterClipName = "EnterWater";
+		a.WaterDevices = new[] {
+			new Floatable.WaterDevice { DeviceType = Floatable.WaterDeviceType.Propeller, Trans = At("Propeller", t, 0f, 0.5f, -3f), Fraction = 1f, Param = 1f },
+			new Floatable.WaterDevice { DeviceType = Floatable.WaterDeviceType.BowFlap, Trans = At("BowFlap", t, 0f, 1f, 3f), Fraction = 0.5f },
+			new Floatable.WaterDevice { DeviceType = Floatable.WaterDeviceType.Rudder, Trans = At("Rudder", t, 0f, 0.5f, -3.2f), Fraction = 10f } };
+		return g;
+	}
+
+	// A truck that floats, low: its engine drowns.
+	static GameObject FloatTruck()
+	{
+		GameObject g = Tonnes(Truck(), 3f);
+		g.name = "FloatTruck";
+		var f = g.AddComponent<VehicleFloatable>();
+		f.Floaters = new[] { Hull(g.transform, 0.6f) };
+		f.DepthStopEngine = 0.5f;
+		return g;
+	}
+
+	// A floater the size of the body, its height giving its volume.
+	static Floatable.Floater Hull(Transform t, float height)
+	{
+		Transform hull = At("Hull", t, 0f, 0.5f + height * 0.5f, 0f);
+		hull.localScale = new Vector3(2f, height, 6f);
+		return new Floatable.Floater { Trans = hull };
 	}
 }

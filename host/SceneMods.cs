@@ -11,14 +11,14 @@ public static partial class Scene
 		Transform t = mng.transform;
 		int emergency = ModPrefab(mng, "EmergencyLanding", Obj("ModEmergencyLanding", null).AddComponent<ModEmergencyLanding>());
 
-		Mission el = NewMission(t, "M-EMERG", "Engine Out", LockState.Unlocked, null,
+		Mission el = NewMission(t, "M-EMERG", "Off-field Landing", LockState.Unlocked, null,
 			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "60"),
-			NewReward("Stop within 400 m of the field", Mission.Reward.TypeCondition.Special1, "400", "40"));
+			NewReward("Stop within 500 m of the field", Mission.Reward.TypeCondition.Special1, "500", "40"));
 		el.MissionObjects.Add(MsObject(0, "Glider", 0, "0; 6; -1100 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0",
 			Mission.MsTypeParam.SetInFlight, "200"));
 		el.MissionObjects.Add(MsObject(1, "Mod", emergency, "", Mission.MsTypeParam.ModMissionData, "0; 1"));
 		Transform cps = Obj("M-EMERG", null).transform;
-		((CheckpointTrigger)Cp(cps, mng.PrefabCheckpointTrigger, 1, null, new Vector3(0f, 0f, -600f))).Trigger = CheckpointTrigger.TriggerType.LandedAnywhere;
+		((CheckpointTrigger)Cp(cps, mng.PrefabCheckpointTrigger, 1, null, new Vector3(0f, 0f, -200f))).Trigger = CheckpointTrigger.TriggerType.LandedAnywhere;
 		Prefab("Missions/M-EMERG", cps.gameObject);
 
 		// rings turning about the flight path; rings kept at the craft's height (down to their floor above the ground) until it lands
@@ -159,7 +159,8 @@ public static partial class Scene
 		basic.DistToCheckpoint = 150f;
 		basic.MinAltitude = 300f;
 		basic.MaxAltitude = 2000f;
-		Tutorial.TutorialBox sense = Box("Set the pitch sensitivity.", "OnEnableFullControl", slow, new[] { When(C) }, "OnButtonPress");
+		Tutorial.TutorialBox sense = Box("Set the pitch sensitivity, or choose tilt or mixed controls.", "OnEnableFullControl", slow, new[] { When(C) },
+			"OnButtonPress", "OnButtonPress07", "OnButtonPress08");
 		Add<UISlider>("Sensitivity", sense.MessageBox.transform).functionName = "OnSensitivity";
 		basic.PrefabTutorial = TutorialPrefab("BasicTutorial",
 			Box("Choose the units: metric, mixed or imperial.", "OnEnablePitchControl", slow, new[] { When(C) }, "OnButtonPress01", "OnButtonPress02", "OnButtonPress03"),

@@ -7,10 +7,12 @@ using Xunit;
 // the paths manager generates for them.
 public class AITests
 {
-	static Runner Start(string variant = "tg")
+	static Runner Start(Action saved = null)
 	{
 		PlayerPrefs.Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "flightgame-test-" + Guid.NewGuid().ToString("N"));
-		return new Runner(variant);
+		saved?.Invoke();
+		PlayerPrefs.Save();
+		return new Runner("tg");
 	}
 
 	static string Run(Runner r, params string[] commands)
@@ -109,6 +111,26 @@ public class AITests
 		Assert.InRange(Read(r.Execute("state"), "heading"), 235f, 255f);         // then on, straight, as it came
 	}
 
+	// Free flight unlocked by earlier play (its pilot too); the auto return bought (50 wings): the glider left in flight, when the
+	// player switches to the pilot on the ground, lands itself at the nearest airport.
+	[Fact]
+	public void A11_AutoReturnLandsTheAircraftLeftInFlight()
+	{
+		Runner r = Start(() => PlayerPrefsX.SetByteArray("MissionsStats", System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Repeat((byte)2, 64))));
+		Run(r, "click OnPlayFreeFlight", "click OnSelectAutoSys AUTO SYSTEMS", "click OnSelectCustomItem AUTO RETURN", "click OnUnlockFFItem",
+			"click OnSelectStartLoc AIRPORT", "click OnSelectCustomItem APPROACH MAIN", "click OnStartFreeFlight", "run 1");
+		Assert.StartsWith("mission FREE-FLIGHT  wings 150", r.Execute("state"));
+		Assert.Contains("craft Pilot", Run(r, "click OnModeButtonTwo", "state"));
+
+		r.Execute("run 110");
+		var glider = r.Manager.MissionsMng.CrtMission.Controllables[0].GetComponent<AircraftPhysics>();
+		Vector3 pos = glider.transform.position - Useful.UseWorldContainer.Origin;
+		Assert.True(glider.IsGrounded);                                         // down the runway 36
+		Assert.InRange(pos.x, -10f, 10f);
+		Assert.InRange(pos.z, -1700f, 1000f);
+		Assert.InRange(glider.Heading, 0f, 2f);
+	}
+
 	[Fact]
 	public void A12_TiltWingHoversHoldsItsAltitudeThenFliesOn()
 	{
@@ -200,7 +222,7 @@ public class AITests
 	[Fact]
 	public void V14_SpiralAndOrbitPathsCircleTheirCentre()
 	{
-		Runner r = Start();
+		Start();
 		PathsManager pm = Useful.UsePathsManager;
 		Path spiral = pm.GenerateSpiralPath(8101, new Vector3(0f, 500f, 0f), Vector3.forward, 900f, 1f, 400f, 100f, -1f);
 		PathPoint last = spiral.LastSegment.PointEnd;                           // round, up to the end altitude, back over the start

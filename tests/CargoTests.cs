@@ -1,17 +1,15 @@
 using System;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
+// V6-V13 from the start: airdrop from the cargo plane, the jeep driven out of its hold, cargo moved between two trucks, the
+// trailer towed, refuelling at the station and from the fuel truck, the amphibian and a floating truck in the sea.
 public class CargoTests
 {
-	readonly ITestOutputHelper o;
-	public CargoTests(ITestOutputHelper o) { this.o = o; }
-
-	static Runner Start(string mission, string variant = "tg")
+	static Runner Start(string mission)
 	{
 		PlayerPrefs.Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "flightgame-test-" + Guid.NewGuid().ToString("N"));
-		var r = new Runner(variant);
+		var r = new Runner("tg");
 		r.Execute("click OnActivateMissions");
 		r.Execute("click OnMissionSelect " + mission);
 		r.Execute("click OnStartMission");
@@ -21,19 +19,204 @@ public class CargoTests
 
 	static T Obj<T>(Runner r, string name) where T : Component
 	{
-		foreach (Mission.MsObj m in r.Manager.MissionsMng.CrtMission.MissionObjects)
-			if (m.Description == name) return m.GameObjReference.GetComponent<T>();
+		foreach (Mission.MsObj o in r.Manager.MissionsMng.CrtMission.MissionObjects)
+			if (o.Description == name) return o.GameObjReference.GetComponent<T>();
 		return null;
 	}
 
+	static float Num(string text, string word)
+	{
+		var m = System.Text.RegularExpressions.Regex.Match(text, word + @" (-?\d+)");
+		Assert.True(m.Success, word + " not in: " + text);
+		return float.Parse(m.Groups[1].Value);
+	}
+
+	[Fact]
+	public void V7_AirdropsPalletsThenTheJeepUnderParachutes()
+	{
+		Runner r = Start("V-07");
+		var bay = Obj<CargoBay>(r, "CargoPlane");
+		CargoItem[] pallets = { Obj<CargoItem>(r, "Pallet1"), Obj<CargoItem>(r, "Pallet2") };
+		Assert.Contains("3 / 3", r.Execute("click OnExtendRetractShelf Cargo"));
+		Assert.Contains("(must set cargo door to flat)", r.Execute("click OnAirdrop"));
+		r.Execute("click OnPrepareAirdrop");
+		r.Execute("run 2");
+		Assert.Equal(Interior.DoorState.Open, bay.GetFlatDoorStatus().CrtDoorState);
+		Assert.Contains("2 / 3", r.Execute("drag OnItemsToDrop -30 0"));
+		r.Execute("click OnAirdrop");
+		Assert.Equal(Interior.DoorState.JammedOpen, bay.GetFlatDoorStatus().CrtDoorState);   // while they slide out
+		r.Execute("run 4");
+		Assert.Single(bay.Items);
+		foreach (CargoItem p in pallets)
+		{
+			Assert.Null(p.InsideCargoBay);
+			Assert.False(p.GetComponent<Rigidbody>().isKinematic);
+			Assert.Equal(Parachute.State.Gliding, p.GetComponent<Parachute>().CrtState);
+			Assert.InRange(p.GetComponent<Rigidbody>().velocity.y, -16f, -8f);
+		}
+		r.Execute("drag OnItemsToDrop 30 0");
+		r.Execute("click OnAirdrop");
+		r.Execute("run 3");
+		var jeep = Obj<VehiclePhysics>(r, "Jeep");
+		Assert.Empty(bay.Items);
+		Assert.Equal(PhysSystem.MobilityState.Immobile, jeep.Mobility);          // out of the hold, a free body
+		Assert.False(jeep.OwnRigid.isKinematic);
+		Assert.NotEqual(Parachute.State.Idle, jeep.GetComponent<Parachute>().CrtState);
+	}
+
+	[Fact]
+	public void V8_JeepHeldInTheHoldIsDrivenOutOnceTheRampIsOpen()
+	{
+		Runner r = Start("V-08");
+		var jeep = Obj<VehiclePhysics>(r, "Jeep");
+		Assert.Equal(PhysSystem.MobilityState.Immobilized, jeep.Mobility);
+		Assert.True(jeep.OwnRigid.isKinematic);
+		Assert.Equal(Obj<CargoBay>(r, "CargoPlane"), jeep.InsideCargoBay);
+		string s = r.Execute("show");
+		Assert.Contains("JEEP", s);
+		Assert.Contains("JETTISON", s);
+		Assert.Contains("(must be higher above ground)", r.Execute("click Interact2"));
+		Assert.Contains("CAN'T EXIT CARGO BAY!", r.Execute("click Interact1"));
+		r.Execute("stick ReceiveRotateInput 0.12 0");
+		Assert.Contains("RAMP", r.Execute("stick ReceiveRotateInput 0 0"));
+		r.Execute("click Interact1");
+		r.Execute("run 3");
+		r.Execute("stick ReceiveRotateInput -0.12 0");
+		r.Execute("stick ReceiveRotateInput 0 0");
+		Assert.Contains("craft Jeep", r.Execute("click Interact1") + r.Execute("state"));
+		Assert.Equal(PhysSystem.MobilityState.Mobile, jeep.Mobility);
+		Assert.Null(jeep.InsideCargoBay);
+		r.Execute("axis Pitch 0.5");
+		r.Execute("run 3");
+		Assert.True(jeep.transform.position.z - Useful.UseWorldContainer.Origin.z < 580f);   // down the ramp, behind the plane
+	}
+
+	[Fact]
+	public void V9_TransfersThePalletsBetweenTheTrucksWithBothFlatsDown()
+	{
+		Runner r = Start("V-09");
+		CargoBay hauler = Obj<CargoBay>(r, "Hauler"), loader = Obj<CargoBay>(r, "Loader");
+		Assert.Contains("(must set cargo door to flat)", r.Execute("click OnReceiveCargoTransferOrder"));
+		r.Execute("click MiscButton2");
+		r.Execute("run 2");
+		Assert.Contains("(must set cargo door to flat)", r.Execute("click OnReceiveCargoTransferOrder"));   // the loader's is up
+		r.Execute("click OnModeButtonTwo");
+		r.Execute("click MiscButton2");
+		r.Execute("run 2");
+		r.Execute("click OnModeButtonOne");
+		r.Execute("click OnReceiveCargoTransferOrder");
+		Assert.Equal(LimitedControl.CargoBay, hauler.GetComponent<Controllable>().Limited & LimitedControl.CargoBay);
+		Assert.Equal(Interior.DoorState.JammedOpen, loader.GetFlatDoorStatus().CrtDoorState);
+		r.Execute("run 3");
+		Assert.Equal(3, hauler.Items.Count);
+		Assert.Empty(loader.Items);
+		Assert.Equal(hauler.Pivot, Obj<Transform>(r, "Pallet0").parent);
+		Assert.Equal(-1f, Obj<Transform>(r, "Pallet0").localPosition.z, 2);   // mirrored into the hauler's bay
+		Assert.Equal(LimitedControl.None, hauler.GetComponent<Controllable>().Limited);
+		Assert.Equal(Interior.DoorState.Open, loader.GetFlatDoorStatus().CrtDoorState);
+	}
+
+	[Fact]
+	public void V10_CouplesTowsBrakesAndUncouplesTheTrailer()
+	{
+		Runner r = Start("V-10");
+		var trailer = Obj<TrailerPhysics>(r, "Trailer");
+		var tractor = Obj<TrailerCoupling>(r, "Tractor");
+		r.Execute("click OnReceiveCouplingOrder");
+		Assert.Equal(tractor.Vehicle, trailer.TractorVehicle);
+		Assert.Equal(90f, trailer.Legs.localEulerAngles.x, 1);              // folded
+		Assert.False(trailer.SupportColliders[0].enabled);
+		float z = trailer.transform.position.z;
+		r.Execute("axis Pitch 1");
+		r.Execute("run 3");
+		Assert.InRange(trailer.transform.position.z - z, 15f, 40f);
+		Assert.InRange((trailer.PivotCoupling.position - tractor.PivotCoupling.position).magnitude, 0f, 0.05f);
+		r.Execute("axis Pitch 0");
+		r.Execute("axis Brakes 1");
+		r.Execute("run 4");
+		Assert.InRange(trailer.FwdAndBackSpeed, -0.3f, 0.3f);
+		r.Execute("axis Brakes 0");
+		r.Execute("click OnReceiveCouplingOrder");
+		Assert.Null(trailer.TractorVehicle);
+		Assert.Equal(0f, trailer.Legs.localEulerAngles.x, 1);
+		Assert.True(trailer.SupportColliders[0].enabled);
+		r.Execute("axis Pitch 1");
+		r.Execute("axis Pitch 0");
+		Assert.Contains("NOT PROPERLY ALIGNED / WITH THE COUPLING PIN!", r.Execute("click OnReceiveCouplingOrder"));
+	}
+
+	[Fact]
+	public void V11_RefuelsAtTheStationThenFromTheFuelTruckStoppingEachFromItsButton()
+	{
+		Runner r = Start("V-11");
+		FuelSystem truck = Obj<FuelSystem>(r, "Truck"), bowser = Obj<FuelSystem>(r, "Bowser");
+		r.Execute("click OnExtendRetract");
+		string s = r.Execute("click OnRequestRefuel");
+		Assert.Contains("REFUELING / STATUS", s);
+		Assert.Contains("Preparing", s);
+		Assert.Contains("Receiving Fuel", r.Execute("run 3") + r.Execute("show"));
+		Assert.InRange(Num(r.Execute("state"), "fuel"), 40, 60);
+		Assert.Equal(RigidbodyConstraints.FreezeAll, truck.PhysSystem.OwnRigid.constraints);
+		r.Execute("click OnRequestRefuel");
+		float stopped = truck.CrtQuantityNormalized;
+		Assert.Contains("REQUEST REFUEL", r.Execute("run 3") + r.Execute("show"));
+		Assert.Equal(stopped, truck.CrtQuantityNormalized, 2);
+		Assert.Equal(RigidbodyConstraints.None, truck.PhysSystem.OwnRigid.constraints);
+
+		r.Execute("click OnModeButtonTwo");
+		r.Execute("click OnExtendRetract");
+		Assert.Contains("FUEL TRANSFER / STATUS", r.Execute("click OnTransferFuel"));
+		r.Execute("run 3");
+		Assert.True(truck.CrtQuantityNormalized > stopped + 0.1f);
+		Assert.True(bowser.CrtQuantityNormalized < 0.99f);
+		r.Execute("click OnTransferFuel");
+		float transferred = truck.CrtQuantityNormalized;
+		Assert.Contains("TRANSFER FUEL", r.Execute("run 3") + r.Execute("show"));
+		Assert.Equal(transferred, truck.CrtQuantityNormalized, 2);
+		Assert.Equal(FuelSystem.RefuelState.None, truck.RefuelStatus);
+	}
+
+	[Fact]
+	public void V13_AmphibianSwimsOnItsPropellerAndRudderTheFloatingTrucksEngineDrowns()
+	{
+		Runner r = Start("V-13");
+		var amph = Obj<VehicleAmphibious>(r, "Amphibian");
+		Transform prop = amph.transform.Find("Propeller"), rudder = amph.transform.Find("Rudder");
+		Assert.False(amph.InWater);
+		r.Execute("axis Pitch 1");
+		r.Execute("run 2");
+		Assert.True(amph.InWater);
+		Assert.True(amph.GetComponent<Animation>()["EnterWater"].time > 0f);   // the bow flap lowers
+		float angle = prop.localEulerAngles.z;
+		string s = r.Execute("run 3");
+		Assert.NotEqual(angle, prop.localEulerAngles.z);
+		Assert.InRange(Num(s, "speed"), 50, 110);
+		Assert.InRange(amph.transform.position.y - Useful.UseWorldContainer.Origin.y, -1f, 0f);   // afloat
+		s = r.Execute("stick ReceiveSteerInput 0.3 0") + r.Execute("run 2");
+		Assert.InRange(rudder.localEulerAngles.y, 330f, 355f);
+		Assert.InRange(Num(s, "heading"), 100, 180);
+		r.Execute("stick ReceiveSteerInput 0 0");
+		r.Execute("axis Pitch 0");
+
+		var truck = Obj<VehiclePhysics>(r, "FloatTruck");
+		r.Execute("click OnModeButtonTwo");
+		r.Execute("axis Pitch 1");
+		r.Execute("run 4");
+		Assert.True(truck.InWater);
+		Assert.InRange(truck.transform.position.y - Useful.UseWorldContainer.Origin.y, -1f, -0.5f);   // afloat, low
+		Assert.Equal(VehiclePhysics.EngineState.DEFECTIVE, truck.CrtEngineState);
+	}
+}
+public class CargoExplore
+{
+	readonly Xunit.Abstractions.ITestOutputHelper o;
+	public CargoExplore(Xunit.Abstractions.ITestOutputHelper o) { this.o = o; }
 	[Fact]
 	public void Explore()
 	{
-		Runner r = Start("V-08");
-		var bay = Obj<CargoBay>(r, "CargoPlane"); var jeep = Obj<VehiclePhysics>(r, "Jeep");
-		void P(string s) { o.WriteLine($"{s}: items {bay.Items.Count} plane {bay.transform.position.ToString("F1")} jeep {jeep.transform.position.ToString("F1")} {jeep.transform.eulerAngles.ToString("F0")} {jeep.Mobility} inbay {jeep.InsideCargoBay} pilot {Obj<Transform>(r, "Pilot").position.ToString("F1")}"); }
-		P("start"); o.WriteLine(r.Execute("show"));
-		o.WriteLine(r.Execute("click Interact1")); r.Execute("run 3"); P("ramp");
-		o.WriteLine(r.Execute("show"));
+		PlayerPrefs.Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "flightgame-test-" + Guid.NewGuid().ToString("N"));
+		var r = new Runner("tg");
+		foreach (string c in new[] { "click OnActivateMissions", "click OnMissionSelect V-09", "click OnStartMission", "run 1", "click OnReceiveCargoTransferOrder", "click MiscButton2", "run 2", "click OnReceiveCargoTransferOrder" })
+			o.WriteLine(c + " => " + string.Join(" | ", r.Execute(c).Split('\n')).Substring(0, 0) + string.Join(" | ", Array.FindAll(r.Execute("show").Split('\n'), l => l.Contains("!") || l.Contains("/ ("))));
 	}
 }
