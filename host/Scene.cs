@@ -25,7 +25,7 @@ public static partial class Scene
 		if (!tg) GunshipPanel(ui.GamePanel);
 		CockpitPanel(ui.GamePanel, missions.Cams, missions, tg);
 		AI(ui, world, tg);
-		CargoPanel(ui.GamePanel, world);
+		CargoPanel(ui, world);
 		ModsPanel(ui.GamePanel);
 
 		world.SetActive(true);

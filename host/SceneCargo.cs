@@ -17,9 +17,12 @@ public static partial class Scene
 			new MissionsManager.PrefabData { Name = "Pallet", AssetName = "Cargo/Pallet", TypePrefab = MissionsManager.PrefabType.CargoItem },
 			new MissionsManager.PrefabData { Name = "CargoTruck", AssetName = "Vehicles/CargoTruck", TypePrefab = MissionsManager.PrefabType.Vehicle },
 			new MissionsManager.PrefabData { Name = "Amphibian", AssetName = "Vehicles/Amphibian", TypePrefab = MissionsManager.PrefabType.Vehicle },
-			new MissionsManager.PrefabData { Name = "FloatTruck", AssetName = "Vehicles/FloatTruck", TypePrefab = MissionsManager.PrefabType.Vehicle });
+			new MissionsManager.PrefabData { Name = "FloatTruck", AssetName = "Vehicles/FloatTruck", TypePrefab = MissionsManager.PrefabType.Vehicle },
+			new MissionsManager.PrefabData { Name = "Lifter", AssetName = "Aircraft/Lifter", TypePrefab = MissionsManager.PrefabType.Aircraft });
 		mng.VehiclesPrep = Append(mng.VehiclesPrep, new MissionsManager.VehiclePrepPrms { NamePrefabData = "Aircraft/CargoPlane", PivotAboveGnd = 1.8f,
-			SetInMotionParams = "300", PivotCargoLocal = new Vector3(0f, -1.7f, -2f), Liveries = new string[0] });
+			SetInMotionParams = "300", PivotCargoLocal = new Vector3(0f, -1.7f, -2f), Liveries = new string[0] },
+			new MissionsManager.VehiclePrepPrms { NamePrefabData = "Lifter", PivotAboveGnd = 1.8f, SetInMotionParams = "250", Liveries = new string[0] },
+			new MissionsManager.VehiclePrepPrms { NamePrefabData = "Aircraft/Lifter", PivotCargoLocal = new Vector3(0f, -1.7f, -2f), Liveries = new string[0] });
 		GameObject truck = Resources.Load<GameObject>("Vehicles/Truck");
 		truck.GetComponent<FuelSystem>().Intake = At("FuelIntake", truck.transform, -1.1f, 1f, -1f);
 		Prefab("Vehicles/Bowser", Bowser());
@@ -32,6 +35,7 @@ public static partial class Scene
 		Prefab("Vehicles/CargoTruck", CargoTruck());
 		Prefab("Vehicles/Amphibian", Amphibian());
 		Prefab("Vehicles/FloatTruck", FloatTruck());
+		Prefab("Aircraft/Lifter", Lifter());
 		int truckIdx = mng.FindPrefabIdx("Truck");
 
 		Mission tow = NewMission(mng.transform, "V-10", "Trailer", LockState.Unlocked, null,
@@ -74,8 +78,9 @@ public static partial class Scene
 
 	// The game panel's fuel buttons, the airdrop submodule on the cargo shelf, and the world's fuel station with the hoses the
 	// fueling manager lays.
-	static void CargoPanel(PanelGame panel, GameObject world)
+	static void CargoPanel(UIManager ui, GameObject world)
 	{
+		PanelGame panel = ui.GamePanel;
 		var common = panel.GetModule<ModuleAircraftCommonUI>();
 		var airdrop = common.gameObject.AddComponent<SubModuleAirdropUI>();
 		MultiDrawerShelves.ShelfData shelf = common.MultipurposeDrawer.FindDrawerShelf(MultiDrawerShelves.ShelfType.Cargo);
@@ -86,7 +91,24 @@ public static partial class Scene
 		var drag = Add<AxSimpleDrag>("OnItemsToDrop", shelf.BttnsContainer);
 		drag.Receiver = new Useful.EventReceivers { ReceiverObject = common.gameObject, CallbackFunction = "OnItemsToDrop" };
 		airdrop.ItemsDropLabel = Label("ItemsToDrop", drag.transform);
-		common.SubModules = Append(common.SubModules, (SubModuleUI)airdrop);
+		var hook = common.gameObject.AddComponent<SubModuleHookUI>();
+		shelf = common.MultipurposeDrawer.FindDrawerShelf(MultiDrawerShelves.ShelfType.Hook);
+		shelf.FixedBttns = new[] { Generic("OnPrepareHook", common.gameObject, "OnPrepareHook"), Generic("OnAttachDetachHook", common.gameObject, "OnAttachDetachHook"),
+			Generic("OnSpecialHookView", common.gameObject, "OnSpecialHookView") };
+		foreach (ButtonGeneric b in shelf.FixedBttns) b.transform.SetParent(shelf.BttnsContainer, false);
+		hook.PrepLightON = Add<UISprite>("PrepLight", shelf.FixedBttns[0].transform);
+		hook.AttachedLightON = Add<UISprite>("AttachedLight", shelf.FixedBttns[1].transform);
+		hook.ViewLightON = Add<UISprite>("ViewLight", shelf.FixedBttns[2].transform);
+		common.SubModules = Append(common.SubModules, airdrop, hook);
+		if (ui is UIManagerTG tg)
+		{
+			MenuFreeFlight f = tg.FreeFlightMenu;
+			var lifter = FFItem<MenuFreeFlight.AircraftItem>("OnSelectAircraft", "LIFTER", "Lifter", f.transform.Find("Aircraft"), f.gameObject, false,
+				Append(AircraftParams(), P(FFParamType.ItemPlanePackages)));
+			lifter.Stats = "A tilt-wing with a cargo bay and a hook.";
+			f.AircraftItems = Append(f.AircraftItems, lifter);
+			f.CustomItems = Append(f.CustomItems, Custom("PALLETS", "Pallet", FFParamType.ItemPlanePackages, f.ParamsContainers[0].Container.transform, f.gameObject));
+		}
 
 		var fuelUI = panel.GetComponentsInChildren<SubModuleFuelUI>(true)[0];
 		Button("OnRequestRefuel", fuelUI.RefuelingBttnLabel.transform.parent, fuelUI.gameObject);
@@ -265,6 +287,9 @@ public static partial class Scene
 		item.HalfLength = 0.5f;
 		item.HalfWidth = 0.6f;
 		item.CanBeAirdropped = true;
+		item.HookLocator = At("HookLocator", g.transform, 0f, 1f, 0f);
+		item.RopeLocators = new[] { At("Rope0", g.transform, -0.6f, 1f, -0.5f), At("Rope1", g.transform, 0.6f, 1f, -0.5f),
+			At("Rope2", g.transform, -0.6f, 1f, 0.5f), At("Rope3", g.transform, 0.6f, 1f, 0.5f) };
 		item.Parachute = g.AddComponent<Parachute>();
 		item.Parachute.ParaContainer = At("ParaContainer", g.transform, 0f, 1f, 0f);
 		item.Parachute.ParaContainer.gameObject.SetActive(false);
@@ -341,5 +366,58 @@ public static partial class Scene
 		Transform hull = At("Hull", t, 0f, 0.5f + height * 0.5f, 0f);
 		hull.localScale = new Vector3(2f, height, 6f);
 		return new Floatable.Floater { Trans = hull };
+	}
+
+	// The lifter: the tilt-wing with a hold (a cargo bay behind a flat door) and a cargo hook under its belly, behind the hook door.
+	static GameObject Lifter()
+	{
+		GameObject g = TiltWing();
+		g.name = "Lifter";
+		Transform t = g.transform;
+		var anim = g.GetComponent<Animation>();
+		anim.AddClip(new AnimationClip { name = "Flat", length = 2f }, "Flat");
+		anim.AddClip(new AnimationClip { name = "Hook", length = 1f }, "Hook");
+		var interior = g.GetComponent<Interior>();
+		interior.DoorsOperations = Append(interior.DoorsOperations, Door("FLAT", "Flat", t), Door("HOOK", "Hook", t));
+		var vtol = g.GetComponent<VTOLPhysics>();
+		vtol.ProxyCollidersName = "Proxies/CargoHold";
+		At("Hold", t, 0f, -1.7f, -2f);
+		var bay = g.AddComponent<CargoBay>();
+		bay.InitializationOrder = 200;
+		bay.PhysSystem = vtol;
+		bay.Interior = interior;
+		bay.DistFront = bay.DistBack = 4f;
+		bay.Width = 2.5f;
+
+		var hook = g.AddComponent<CargoHook>();
+		hook.InitializationOrder = 200;
+		hook.VTOLPhys = vtol;
+		hook.CargoBay = bay;
+		hook.CamPivotHook = Pivot("CamHook", t, CamPivot.Flavour.Cargo_Hook_Behind, CamPivot.Category.Floating, new Vector3(0f, 2f, -15f), 60f, 20f, 5f);
+		hook.CamPivotHook.Group = CamPivot.Grouping.AirCargoHook;
+		g.GetComponent<CamViews>().Pivots = Append(g.GetComponent<CamViews>().Pivots, hook.CamPivotHook);
+		hook.HookDrum = At("HookDrum", t, 0f, -1f, 0f);
+		hook.HookDrum.localEulerAngles = new Vector3(0f, 0f, 60f);
+		hook.Hook = At("Hook", t, 0f, -1.2f, 0f);
+		hook.ExtendedHookYLocalPos = -2f;
+		hook.SectionProcRope = Obj("RopeSection", t).transform;
+		hook.ProceduralRope = Add<MeshFilter>("ProceduralRope", t, false);
+		hook.ProcRopesInHook = Add<MeshFilter>("RopesInHookMesh", hook.Hook);
+		hook.RopesInHook = Obj("RopesInHook", hook.Hook, false);
+		hook.LocatorsRopesInHook = new Transform[4];
+		for (int i = 0; i < 4; i++) hook.LocatorsRopesInHook[i] = At("RopeLocator" + i, hook.Hook, i % 2 - 0.5f, 0f, i / 2 - 0.5f);
+		hook.RopePrefab = Asset(Rope());
+		hook.RopeAtachementPos = new Vector3(0f, 0.7f, 2f);
+		hook.InertiaTensorHooked = Vector3.one;
+		return g;
+	}
+
+	// The rope's end under the aircraft, with the hook at its bottom.
+	static GameObject Rope()
+	{
+		GameObject g = Obj("Rope", null);
+		g.AddComponent<Rigidbody>().mass = 20f;
+		At("HookEnd", g.transform, 0f, -0.5f, 0f);
+		return g;
 	}
 }

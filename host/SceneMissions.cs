@@ -40,8 +40,8 @@ public static partial class Scene
 		mng.Missions = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(mng.Missions, GroundMissions(mng)));
 		mng.Missions = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(mng.Missions, DamageMissions(mng)));
 		mng.Missions = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(mng.Missions, AIMissions(mng)));
-		mng.Missions = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(mng.Missions, ModMissions(mng)));
 		mng.Missions = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(mng.Missions, CargoMissions(mng)));
+		mng.Missions = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(mng.Missions, ModMissions(mng)));
 		return mng;
 	}
 

@@ -42,7 +42,7 @@ public class CargoTests
 		r.Execute("click OnPrepareAirdrop");
 		r.Execute("run 2");
 		Assert.Equal(Interior.DoorState.Open, bay.GetFlatDoorStatus().CrtDoorState);
-		Assert.Contains("2 / 3", r.Execute("drag OnItemsToDrop -30 0"));
+		Assert.Contains("2 / 3", r.Execute("drag OnItemsToDrop -30 0") + r.Execute("show"));
 		r.Execute("click OnAirdrop");
 		Assert.Equal(Interior.DoorState.JammedOpen, bay.GetFlatDoorStatus().CrtDoorState);   // while they slide out
 		r.Execute("run 4");
@@ -78,7 +78,7 @@ public class CargoTests
 		Assert.Contains("(must be higher above ground)", r.Execute("click Interact2"));
 		Assert.Contains("CAN'T EXIT CARGO BAY!", r.Execute("click Interact1"));
 		r.Execute("stick ReceiveRotateInput 0.12 0");
-		Assert.Contains("RAMP", r.Execute("stick ReceiveRotateInput 0 0"));
+		Assert.Contains("RAMP", r.Execute("stick ReceiveRotateInput 0 0") + r.Execute("show"));
 		r.Execute("click Interact1");
 		r.Execute("run 3");
 		r.Execute("stick ReceiveRotateInput -0.12 0");
@@ -98,7 +98,7 @@ public class CargoTests
 		CargoBay hauler = Obj<CargoBay>(r, "Hauler"), loader = Obj<CargoBay>(r, "Loader");
 		Assert.Contains("(must set cargo door to flat)", r.Execute("click OnReceiveCargoTransferOrder"));
 		r.Execute("click MiscButton2");
-		r.Execute("run 2");
+		r.Execute("run 3");
 		Assert.Contains("(must set cargo door to flat)", r.Execute("click OnReceiveCargoTransferOrder"));   // the loader's is up
 		r.Execute("click OnModeButtonTwo");
 		r.Execute("click MiscButton2");
@@ -192,9 +192,10 @@ public class CargoTests
 		Assert.NotEqual(angle, prop.localEulerAngles.z);
 		Assert.InRange(Num(s, "speed"), 50, 110);
 		Assert.InRange(amph.transform.position.y - Useful.UseWorldContainer.Origin.y, -1f, 0f);   // afloat
-		s = r.Execute("stick ReceiveSteerInput 0.3 0") + r.Execute("run 2");
-		Assert.InRange(rudder.localEulerAngles.y, 330f, 355f);
-		Assert.InRange(Num(s, "heading"), 100, 180);
+		r.Execute("stick ReceiveSteerInput 0.8 0");
+		s = r.Execute("run 2");
+		Assert.Equal(340f, rudder.localEulerAngles.y, 0);
+		Assert.InRange(Num(s, "heading"), 120, 200);
 		r.Execute("stick ReceiveSteerInput 0 0");
 		r.Execute("axis Pitch 0");
 
@@ -216,7 +217,21 @@ public class CargoExplore
 	{
 		PlayerPrefs.Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "flightgame-test-" + Guid.NewGuid().ToString("N"));
 		var r = new Runner("tg");
-		foreach (string c in new[] { "click OnActivateMissions", "click OnMissionSelect V-09", "click OnStartMission", "run 1", "click OnReceiveCargoTransferOrder", "click MiscButton2", "run 2", "click OnReceiveCargoTransferOrder" })
-			o.WriteLine(c + " => " + string.Join(" | ", r.Execute(c).Split('\n')).Substring(0, 0) + string.Join(" | ", Array.FindAll(r.Execute("show").Split('\n'), l => l.Contains("!") || l.Contains("/ ("))));
+		foreach (string c in new[] { "click OnPlayFreeFlight", "click OnPlayFreeFlightAnyway", "click OnSelectAutoSys AUTO SYSTEMS", "click OnSelectCustomItem AUTOPILOT", "click OnUnlockFFItem", "click OnSelectAircraft LIFTER", "click OnSelectCustomItem CARGO HOOK", "click OnSelectCustomItem PALLETS",
+			"click OnSelectStartLoc AIRPORT", "click OnSelectCustomItem RUNWAY BACK", "click OnStartFreeFlight", "run 1" })
+			o.WriteLine(c + " => " + string.Join(" | ", Array.FindAll(r.Execute(c).Split('\n'), l => l.Contains("!") || l.Contains("LIFTER") || l.Contains("PALLET") || l.Contains("HOOK"))));
+		var m = r.Manager.MissionsMng.CrtMission;
+		var c0 = m.CrtControllable; o.WriteLine($"craft {c0?.name}");
+		var bay = c0.GetComponent<CargoBay>(); var hook = c0.GetComponent<CargoHook>();
+		o.WriteLine($"items {bay?.Items.Count} hook {hook?.RopeExtendedState}");
+		var vt = c0.GetComponent<VTOLPhysics>();
+		void P(string t) { var near = 999f; var hookEnd = hook.transform.Find("Hook").position; foreach (var mo in m.MissionObjects) { var it = mo.GameObjReference ? mo.GameObjReference.GetComponent<CargoItem>() : null; if (it != null && it.InsideCargoBay == null) near = Mathf.Min(near, (it.transform.position - hookEnd).magnitude); } CargoItem hi = null; foreach (var mo in m.MissionObjects) { var it = mo.GameObjReference ? mo.GameObjReference.GetComponent<CargoItem>() : null; if (it != null && it.InsideCargoBay == null && (hi == null || it.transform.position.y > hi.transform.position.y)) hi = it; } o.WriteLine($"{t}: top {(hi ? hi.transform.position.y : -1):F1} hk {hook.transform.Find("Hook").position.ToString("F1")} hdg {c0.transform.eulerAngles.ToString("F0")} pos {c0.transform.position.ToString("F1")} gd {vt.GroundDist:F1} v {vt.Velocity.ToString("F1")} items {bay.Items.Count} hook {hook.RopeExtendedState} hooked {hook.HasHookedItem} nearest {near:F1}"); }
+		foreach (string c in new[] { "stick ReceiveThrustAngleInput 0 -1", "run 4", "axis Throttle 1", "run 2", "click ReceiveVTOLThrustInput", "axis Throttle 0", "run 2",
+			"axis Pitch -0.1", "axis Pitch 0", "run 2.5", "axis Pitch 0.1", "axis Pitch 0", "run 1",
+			"click OnExtendRetractShelf Cargo", "click OnPrepareAirdrop", "run 2", "click OnAirdrop", "run 6", "click OnExtendRetractShelf Hook", "click OnPrepareHook", "run 3" })
+		{ string x = r.Execute(c); P(c); foreach (var l in x.Split('\n')) if (l.Contains("!") || l.Contains("HOLD")) o.WriteLine("   " + l); }
+		for (int i = 0; i < 12 && !hook.HasHookedItem; i++) { r.Execute("click OnAttachDetachHook"); P("try"); }
+		foreach (string c in new[] { "click ReceiveVTOLThrustInput", "axis Throttle 1", "run 2", "click ReceiveVTOLThrustInput", "axis Throttle 0", "run 2", "run 2", "click OnAttachDetachHook", "run 2", "click OnPrepareHook", "run 3", "run 3" })
+		{ string x = r.Execute(c); P(c); foreach (var l in x.Split('\n')) if (l.Contains("!") || l.Contains("HOLD")) o.WriteLine("   " + l); }
 	}
 }

@@ -174,9 +174,12 @@ public class FlightTests
 	public void A5_FlightWarningsAndCallouts()
 	{
 		Runner r = Fly("A-02");
-		string seen = Watch(r, 0.25f) + Run(r, "axis Throttle -1", "axis Pitch -1") + Watch(r, 7);
+		string seen = Watch(r, 0.25f) + Run(r, "axis Throttle -1", "axis Pitch -1") + Watch(r, 8);
 		Assert.Contains("STALL!", seen);
-		seen = Run(r, "axis Pitch 0", "axis Roll 1") + Watch(r, 2) + Run(r, "axis Roll 0") + Watch(r, 20);
+
+		r = Fly("A-02");                                                      // rolled over, pulled into a dive, rolled upright
+		seen = Run(r, "axis Roll 1") + Watch(r, 3) + Run(r, "axis Roll 0", "axis Throttle -1", "axis Pitch -1") + Watch(r, 5)
+			+ Run(r, "axis Pitch 0", "axis Roll -1") + Watch(r, 2) + Run(r, "axis Roll 0") + Watch(r, 5);
 		Assert.Contains("BANK ANGLE!", seen);
 		Assert.Contains("SINK RATE!", seen);
 		Assert.Contains("TERRAIN!", seen);

@@ -247,4 +247,49 @@ public class ModsTests
 		Assert.Contains("== EndMissionMenu", screen);
 		Assert.Contains("  2 / 2\n", screen);
 	}
+
+	// On a touch device (its own start, the platform read once a program), the box's mixed-controls button sets that preset.
+	[Fact]
+	public void BasicTrainingSetsTheMixedPresetOnATouchDevice()
+	{
+		var psi = new System.Diagnostics.ProcessStartInfo("dotnet", "\"" + System.IO.Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\" tg")
+			{ RedirectStandardInput = true, RedirectStandardOutput = true };
+		psi.Environment["FLIGHTGAME_PREFS"] = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "flightgame-test-" + Guid.NewGuid().ToString("N"));
+		psi.Environment["FLIGHTGAME_PLATFORM"] = "Android";
+		using var p = System.Diagnostics.Process.Start(psi);
+		var output = p.StandardOutput.ReadToEndAsync();
+		p.StandardInput.Write("click OnActivateMissions\nclick OnMissionSelect TR-BASIC\nclick OnStartMission\nclick OnButtonPress03\nclick OnButtonPress08\nquit\n");
+		p.StandardInput.Close();
+		p.WaitForExit();
+		string[] screens = output.Result.Split("== PanelGame");
+		Assert.Contains("TILT ON  |  JOYSTICK OFF", screens[^2]);
+		Assert.Contains("Fly through the ring.", screens[^1]);
+		Assert.Contains("ROLL TILT  |  PITCH JOYSTICK", screens[^1]);
+	}
+
+	// The parked cargo plane: the loader truck drives its path round to the tail and waits for the flat door; once it is open,
+	// the loader comes up, the two pallets move from its bay into the plane's, it leaves, and the operation's end completes
+	// the mission.
+	[Fact]
+	public void G10_CargoOperationWithTheAILoader()
+	{
+		Runner r = Start("M-CARGO");
+		Mission m = r.Manager.MissionsMng.CrtMission;
+		CargoBay plane = m.GetComponentOfMissionObject<CargoBay>(0), loader = m.GetComponentOfMissionObject<CargoBay>(1);
+		Assert.Equal(2, loader.Items.Count);
+		Assert.Contains("OPEN CARGO DOOR\n  Open the airplane's cargo door / in the FLAT position.", Screen(r, "run 10"));
+		Vector3 waiting = loader.transform.position;
+		r.Execute("run 2");
+		Assert.True((loader.transform.position - waiting).magnitude < 0.1f);   // at its path's wait point
+
+		Assert.Contains("WAIT\n  Wait until the cargo operation is completed.", Screen(r, "click MiscButton2", "run 2"));
+		Assert.Equal(Interior.DoorState.JammedOpen, plane.GetFlatDoorStatus().CrtDoorState);
+		Assert.Contains("CARGO OPERATION COMPLETED\n  Close the cargo door.", Screen(r, "run 20"));
+		Assert.Equal(2, plane.Items.Count);
+		Assert.Empty(loader.Items);
+		Assert.Equal(plane.Pivot, m.GetMissionGameObject(2).transform.parent);
+		Assert.Equal(Interior.DoorState.Open, plane.GetFlatDoorStatus().CrtDoorState);
+		Assert.Contains("LEVEL COMPLETED", Screen(r, "run 6"));
+		Assert.StartsWith("mission M-CARGO  wings 280", r.Execute("state"));
+	}
 }
