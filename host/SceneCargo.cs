@@ -18,7 +18,9 @@ public static partial class Scene
 			new MissionsManager.PrefabData { Name = "CargoTruck", AssetName = "Vehicles/CargoTruck", TypePrefab = MissionsManager.PrefabType.Vehicle },
 			new MissionsManager.PrefabData { Name = "Amphibian", AssetName = "Vehicles/Amphibian", TypePrefab = MissionsManager.PrefabType.Vehicle },
 			new MissionsManager.PrefabData { Name = "FloatTruck", AssetName = "Vehicles/FloatTruck", TypePrefab = MissionsManager.PrefabType.Vehicle },
-			new MissionsManager.PrefabData { Name = "Lifter", AssetName = "Aircraft/Lifter", TypePrefab = MissionsManager.PrefabType.Aircraft });
+			new MissionsManager.PrefabData { Name = "Lifter", AssetName = "Aircraft/Lifter", TypePrefab = MissionsManager.PrefabType.Aircraft },
+			new MissionsManager.PrefabData { Name = "Refueler", AssetName = "Aircraft/Refueler", TypePrefab = MissionsManager.PrefabType.Aircraft },
+			new MissionsManager.PrefabData { Name = "AI-KC-400", AssetName = "Aircraft/Tanker", TypePrefab = MissionsManager.PrefabType.Aircraft });
 		mng.VehiclesPrep = Append(mng.VehiclesPrep, new MissionsManager.VehiclePrepPrms { NamePrefabData = "Aircraft/CargoPlane", PivotAboveGnd = 1.8f,
 			SetInMotionParams = "300", PivotCargoLocal = new Vector3(0f, -1.7f, -2f), Liveries = new string[0] },
 			new MissionsManager.VehiclePrepPrms { NamePrefabData = "Lifter", PivotAboveGnd = 1.8f, SetInMotionParams = "250", Liveries = new string[0] },
@@ -36,6 +38,8 @@ public static partial class Scene
 		Prefab("Vehicles/Amphibian", Amphibian());
 		Prefab("Vehicles/FloatTruck", FloatTruck());
 		Prefab("Aircraft/Lifter", Lifter());
+		Prefab("Aircraft/Refueler", Refueler());
+		Prefab("Aircraft/Tanker", Tanker());
 		int truckIdx = mng.FindPrefabIdx("Truck");
 
 		Mission tow = NewMission(mng.transform, "V-10", "Trailer", LockState.Unlocked, null,
@@ -47,7 +51,8 @@ public static partial class Scene
 			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "0"));
 		fuel.MissionObjects.Add(MsObject(0, "Truck", truckIdx, "-146; 0; 200 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0",
 			Mission.MsTypeParam.FuelQuantity, "0.2"));
-		fuel.MissionObjects.Add(MsObject(1, "Bowser", first, "-146; 0; 225 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "1"));
+		fuel.MissionObjects.Add(MsObject(1, "Bowser", first, "-146; 0; 225 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "1",
+			Mission.MsTypeParam.FuelQuantity, "0.5"));
 		Mission drop = NewMission(mng.transform, "V-07", "Airdrop", LockState.Unlocked, null,
 			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "0"));
 		drop.MissionObjects.Add(MsObject(0, "CargoPlane", first + 3, "500; 400; -3000 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0",
@@ -73,7 +78,13 @@ public static partial class Scene
 			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "0"));
 		sea.MissionObjects.Add(MsObject(0, "Amphibian", first + 7, "9990; 2; 300 | 0; 90; 0", Mission.MsTypeParam.UserControlled, "0"));
 		sea.MissionObjects.Add(MsObject(1, "FloatTruck", first + 8, "9990; 2; 320 | 0; 90; 0", Mission.MsTypeParam.UserControlled, "1"));
-		return new[] { drop, unload, transfer, tow, fuel, sea };
+		Mission air = NewMission(mng.transform, "V-12", "Tanker", LockState.Unlocked, null,
+			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "0"));
+		air.MissionObjects.Add(MsObject(0, "Refueler", first + 10, "0; 2300; -3000 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0",
+			Mission.MsTypeParam.SetInFlight, "350", Mission.MsTypeParam.FuelQuantity, "0.3", Mission.MsTypeParam.RefuelableInFlight, "1"));
+		air.MissionObjects.Add(MsObject(1, "NoProbe", first + 10, "300; 2300; -3000 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "1",
+			Mission.MsTypeParam.SetInFlight, "350", Mission.MsTypeParam.FuelQuantity, "0.3"));
+		return new[] { drop, unload, transfer, tow, fuel, sea, air };
 	}
 
 	// The game panel's fuel buttons, the airdrop submodule on the cargo shelf, and the world's fuel station with the hoses the
@@ -99,7 +110,7 @@ public static partial class Scene
 		hook.PrepLightON = Add<UISprite>("PrepLight", shelf.FixedBttns[0].transform);
 		hook.AttachedLightON = Add<UISprite>("AttachedLight", shelf.FixedBttns[1].transform);
 		hook.ViewLightON = Add<UISprite>("ViewLight", shelf.FixedBttns[2].transform);
-		common.SubModules = Append(common.SubModules, airdrop, hook);
+		common.SubModules = Append(common.SubModules, airdrop, hook, FuelDrawer(common.UIContainers[0].transform));
 		if (ui is UIManagerTG tg)
 		{
 			MenuFreeFlight f = tg.FreeFlightMenu;
@@ -110,9 +121,6 @@ public static partial class Scene
 			f.CustomItems = Append(f.CustomItems, Custom("PALLETS", "Pallet", FFParamType.ItemPlanePackages, f.ParamsContainers[0].Container.transform, f.gameObject));
 		}
 
-		var fuelUI = panel.GetComponentsInChildren<SubModuleFuelUI>(true)[0];
-		Button("OnRequestRefuel", fuelUI.RefuelingBttnLabel.transform.parent, fuelUI.gameObject);
-		Button("OnTransferFuel", fuelUI.TransferringBttnLabel.transform.parent, fuelUI.gameObject);
 
 		var fm = world.transform.Find("FuelingManager").GetComponent<FuelingManager>();
 		GameObject hose = Asset(Obj("Hose", null));
@@ -125,6 +133,11 @@ public static partial class Scene
 		station.transform.position = new Vector3(-152f, 0f, 200f);
 		Hoses(station, 4f);
 		fm.FuelStations = new[] { station };
+		fm.AirTankers = new[] { new FuelingManager.AirTankerData() };
+		MarkersDisplay markers = panel.MarkDisplay;                  // the tanker's marker, with its label
+		while (markers.PrefabsTargetTypes.Length <= 7) markers.PrefabsTargetTypes = Append(markers.PrefabsTargetTypes, (GameObject)null);
+		if (markers.PrefabsTargetTypes[7] == null) markers.PrefabsTargetTypes[7] = Asset(Add<UISprite>("MarkerAircraft", null).gameObject);
+		if (markers.PrefabsTargetTypes[7].GetComponentsInChildren<UILabel>(true).Length == 0) Label("Label", markers.PrefabsTargetTypes[7].transform);
 		GameObject shore = Obj("Shore", world.transform.Find("WorldContainer"));     // a quay 2 m above the sea, at the ground's eastern edge
 		shore.layer = LayerMask.NameToLayer(Useful.TerrainsLayerName);
 		shore.AddComponent<BoxCollider>().size = new Vector3(100f, 4f, 200f);
@@ -165,7 +178,8 @@ public static partial class Scene
 		GameObject g = Truck();
 		g.name = "Bowser";
 		var fuel = g.GetComponent<FuelSystem>();
-		fuel.Capacity = 400f;
+		fuel.Capacity = 4000f;
+		fuel.Intake = At("FuelIntake", g.transform, -1.1f, 1f, -1f);
 		var tanker = g.AddComponent<VehicleTanker>();
 		tanker.FuelSystem = fuel;
 		Hoses(tanker, 4f);
@@ -418,6 +432,46 @@ public static partial class Scene
 		GameObject g = Obj("Rope", null);
 		g.AddComponent<Rigidbody>().mass = 20f;
 		At("HookEnd", g.transform, 0f, -0.5f, 0f);
+		return g;
+	}
+
+	// A plane refuelled in flight: its fuel system holds the probe, which a clip deploys.
+	static GameObject Refueler()
+	{
+		GameObject g = Plane("Refueler", Vector3.zero, 0f);
+		FuelSystem old = g.GetComponent<FuelSystem>();
+		var fuel = g.AddComponent<AircraftFuelSystem>();
+		fuel.PhysSystem = old.PhysSystem;
+		fuel.Capacity = old.Capacity;
+		fuel.ConsRateIdle = old.ConsRateIdle;
+		fuel.ConsRateFull = old.ConsRateFull;
+		Object.DestroyImmediate(old);
+		fuel.ProbeTip = At("ProbeTip", g.transform, 0.8f, 0.8f, 6.5f);
+		fuel.Animation = g.GetComponent<Animation>();
+		fuel.Animation.AddClip(new AnimationClip { name = "Probe", length = 1.5f }, "Probe");
+		fuel.ProbeAnimClipName = "Probe";
+		fuel.ProbeAnimLayer = 2;
+		return g;
+	}
+
+	// The AI tanker the fueling manager spawns: one drogue pod under its tail, on a hose.
+	static GameObject Tanker()
+	{
+		GameObject g = Plane("AI-KC-400", Vector3.zero, 0f);
+		Transform t = g.transform;
+		AircraftAI<AircraftAIInput>(g);
+		FuelSystem fuel = g.GetComponent<FuelSystem>();
+		fuel.Capacity = 20000f;
+		var tanker = g.AddComponent<AircraftTanker>();
+		tanker.FuelSystem = fuel;
+		tanker.TransferRate = 20f;
+		tanker.PodsParent = At("Pods", t, 0f, -1f, -6f);
+		tanker.Pods = new System.Collections.Generic.List<AircraftTanker.RefuelingPod> { new AircraftTanker.RefuelingPod {
+			Drogue = At("Drogue", tanker.PodsParent, 0f, 0f, -1f), ProceduralHose = Add<MeshFilter>("Hose", tanker.PodsParent) } };
+		tanker.StowedDroguesPos = new Vector3(0f, 0f, -1f);
+		tanker.DeployedDroguesPos = new Vector3(0f, -3f, -25f);
+		tanker.SectionProcHose = Obj("HoseSection", t).transform;
+		tanker.LocatorsSectionsProcHose = new[] { At("HoseLocator0", tanker.PodsParent, 0f, 0f, -2f), At("HoseLocator1", tanker.PodsParent, 0f, 0f, -10f) };
 		return g;
 	}
 }

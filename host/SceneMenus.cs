@@ -235,7 +235,13 @@ public static partial class Scene
 		ModuleVehicleUI[] modules = panel.GetComponentsInChildren<ModuleVehicleUI>(true);
 		if (modules.Length == 0) return;
 		ModuleVehicleUI module = modules[0];
-		var fuel = Add<SubModuleFuelUI>("FuelUI", module.UIContainers[0].transform);
+		module.SubModules = Append(module.SubModules, FuelDrawer(module.UIContainers[0].transform));
+	}
+
+	// A fuel submodule under that parent, its refuel and transfer buttons beside their labels.
+	static SubModuleFuelUI FuelDrawer(Transform parent)
+	{
+		var fuel = Add<SubModuleFuelUI>("FuelUI", parent);
 		DrawerShelf d = fuel.FuelDrawer = Add<DrawerShelf>("FuelDrawer", fuel.transform);
 		var tween = d.gameObject.AddComponent<TweenPosition>();
 		tween.to = new Vector3(-220f, 0f, 0f);
@@ -249,9 +255,11 @@ public static partial class Scene
 		fuel.RefuelingBttnLabel = Label("RefuelingBttn", refuel);
 		fuel.TransferringStatusLabel = Label("TransferringStatus", transfer);
 		fuel.TransferringBttnLabel = Label("TransferringBttn", transfer);
+		Button("OnRequestRefuel", refuel, fuel.gameObject);
+		Button("OnTransferFuel", transfer, fuel.gameObject);
 		foreach (string l in new[] { "EstimatedRangeTitle", "EstimatedTimeTitle", "EstimatedRangeLabel", "EstimatedTimeLabel", "InfoEstimationLabel" })
 			typeof(SubModuleFuelUI).GetField(l).SetValue(fuel, Label(l, details));
 		Blanks(fuel);
-		module.SubModules = Append(module.SubModules, fuel);
+		return fuel;
 	}
 }

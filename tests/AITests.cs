@@ -1,30 +1,12 @@
-using System;
-using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
+using static Play;
 
 // A10-A12, V14: the AI flies a route from the runway and lands; the free flight's autopilot panel; VTOL and tilt-wing; the paths
 // the paths manager generates for them.
 public class AITests
 {
-	static Runner Start(Action saved = null)
-	{
-		PlayerPrefs.Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "flightgame-test-" + Guid.NewGuid().ToString("N"));
-		saved?.Invoke();
-		PlayerPrefs.Save();
-		return new Runner("tg");
-	}
-
-	static string Run(Runner r, params string[] commands)
-	{
-		string o = "";
-		foreach (string c in commands) o = r.Execute(c);
-		return o;
-	}
-
-	static float Read(string state, string key) => float.Parse(Regex.Match(state, key + " (-?\\d+)").Groups[1].Value);
-
-	static Vector3 Position(Runner r) => r.Manager.MissionsMng.CrtMission.CrtControllable.transform.position - Useful.UseWorldContainer.Origin;
+	static Vector3 Position(Runner r) => Craft(r).transform.position - Useful.UseWorldContainer.Origin;
 
 	// A free flight in that aircraft from that start on the runway 36 (its approach: 700 m up, heading north), with the autopilot
 	// bought (150 of the 200 wings), in autopilot mode.
@@ -37,22 +19,19 @@ public class AITests
 		return r;
 	}
 
-	static T Craft<T>(Runner r) where T : Component => r.Manager.MissionsMng.CrtMission.CrtControllable.GetComponent<T>();
-
 	[Fact]
 	public void A10_AIFliesItsCircuitFromTheRunwayLandsAndHandsBackControl()
 	{
-		Runner r = Start();
-		Run(r, "click OnActivateMissions", "click OnMissionSelect A-10", "click OnStartMission");
+		Runner r = StartMission(Start(), "A-10");
 		string screen = r.Execute("click OnModeButtonTwo");
 		Assert.Contains("AUTOPILOT FLYING", screen);
 		Assert.Contains("craft Trainee", r.Execute("state"));
 
 		string s = r.Execute("run 45");                                         // took off south, climbing into its turn
-		Assert.InRange(Read(s, "altitude"), 120f, 260f);
-		Assert.InRange(Read(s, "heading"), 190f, 240f);
+		Assert.InRange(Value(s, "altitude"), 120f, 260f);
+		Assert.InRange(Value(s, "heading"), 190f, 240f);
 		s = r.Execute("run 55");                                                // back north, on the runway's final approach
-		Assert.InRange(Read(s, "heading"), 0f, 20f);
+		Assert.InRange(Value(s, "heading"), 0f, 20f);
 		Assert.InRange(Position(r).z, -3800f, -2500f);
 
 		screen = Run(r, "run 65", "show");                                      // landed, stopped at its route's stop point
@@ -61,7 +40,7 @@ public class AITests
 		Assert.InRange(Position(r).z, -200f, -170f);
 		Assert.InRange(Position(r).x, -10f, 10f);
 		Assert.DoesNotContain("AUTOPILOT FLYING", screen);                      // the control is the player's again
-		Assert.Equal(ControlStatus.Active, r.Manager.MissionsMng.CrtMission.CrtControllable.State);
+		Assert.Equal(ControlStatus.Active, Craft(r).State);
 	}
 
 	[Fact]
@@ -74,9 +53,9 @@ public class AITests
 		screen = Run(r, "drag OnAPAltitude 0 15", "drag OnAPHeading 66 0", "drag OnAPSpeed 0 8", "show");
 		Assert.Contains("  370\n  km/h\n  800\n  m\n  90\n  E\n", screen);
 		string s = r.Execute("run 40");
-		Assert.InRange(Read(s, "altitude"), 770f, 830f);
-		Assert.InRange(Read(s, "heading"), 85f, 95f);
-		Assert.InRange(Read(s, "speed"), 360f, 380f);
+		Assert.InRange(Value(s, "altitude"), 770f, 830f);
+		Assert.InRange(Value(s, "heading"), 85f, 95f);
+		Assert.InRange(Value(s, "speed"), 360f, 380f);
 
 		Run(r, "click OnAPLandNear", "run 130");                               // back to the runway 36 approach, down it
 		s = r.Execute("state");
@@ -108,7 +87,7 @@ public class AITests
 		Run(r, "click OnAPFollowRoute", "run 50");
 		Assert.Equal(Checkpoint.Collected.Yes, waypoint.IsCollected);
 		Assert.Equal(1, mng.NumCheckpointsReached);
-		Assert.InRange(Read(r.Execute("state"), "heading"), 235f, 255f);         // then on, straight, as it came
+		Assert.InRange(Value(r.Execute("state"), "heading"), 235f, 255f);         // then on, straight, as it came
 	}
 
 	// Free flight unlocked by earlier play (its pilot too); the auto return bought (50 wings): the glider left in flight, when the
@@ -116,7 +95,7 @@ public class AITests
 	[Fact]
 	public void A11_AutoReturnLandsTheAircraftLeftInFlight()
 	{
-		Runner r = Start(() => PlayerPrefsX.SetByteArray("MissionsStats", System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Repeat((byte)2, 64))));
+		Runner r = Start(saved: Unlocked);
 		Run(r, "click OnPlayFreeFlight", "click OnSelectAutoSys AUTO SYSTEMS", "click OnSelectCustomItem AUTO RETURN", "click OnUnlockFFItem",
 			"click OnSelectStartLoc AIRPORT", "click OnSelectCustomItem APPROACH MAIN", "click OnStartFreeFlight", "run 1");
 		Assert.StartsWith("mission FREE-FLIGHT  wings 150", r.Execute("state"));
@@ -134,22 +113,22 @@ public class AITests
 	[Fact]
 	public void A12_TiltWingHoversHoldsItsAltitudeThenFliesOn()
 	{
-		Runner r = Start();
-		Run(r, "click OnActivateMissions", "click OnMissionSelect A-12", "click OnStartMission", "stick ReceiveThrustAngleInput 0 -1", "run 5");
+		Runner r = StartMission(Start(), "A-12");
+		Run(r, "stick ReceiveThrustAngleInput 0 -1", "run 5");
 		var tw = Craft<TiltWingPhysics>(r);
 		Assert.Equal(270f, tw.WingAxles[0].localEulerAngles.x, 1);           // the wings tilted up, the blades out
 		Assert.Equal(tw.BladesMaxExtension, tw.BladesPositiveExt[0].localPosition.x, 2);
 
 		string s = Run(r, "axis Throttle 1", "run 12");                        // straight up
-		Assert.InRange(Read(s, "altitude"), 50f, 150f);
-		Assert.InRange(Read(s, "speed"), 0f, 40f);
+		Assert.InRange(Value(s, "altitude"), 50f, 150f);
+		Assert.InRange(Value(s, "speed"), 0f, 40f);
 		Assert.Contains("ALT. / HOLD", Run(r, "click ReceiveVTOLThrustInput", "axis Throttle 0", "show"));
-		float held = Read(r.Execute("run 4"), "altitude");
-		Assert.InRange(Read(r.Execute("run 8"), "altitude"), held - 20f, held + 20f);
+		float held = Value(r.Execute("run 4"), "altitude");
+		Assert.InRange(Value(r.Execute("run 8"), "altitude"), held - 20f, held + 20f);
 
 		s = Run(r, "stick ReceiveThrustAngleInput 0 -0.5", "run 6", "stick ReceiveThrustAngleInput 0 0", "axis Pitch -0.3", "run 10");
-		Assert.True(Read(s, "speed") > 300f, s);                               // on the wings: the nacelles forward, the blades in
-		Assert.True(Read(s, "altitude") > 30f, s);
+		Assert.True(Value(s, "speed") > 300f, s);                               // on the wings: the nacelles forward, the blades in
+		Assert.True(Value(s, "altitude") > 30f, s);
 		Assert.Equal(0f, tw.WingAxles[0].localEulerAngles.x, 1);
 		Assert.True(tw.NormalizedCrtBladesExt < 0.65f);
 	}
@@ -159,33 +138,35 @@ public class AITests
 	{
 		Runner r = AutoPilot("TILT-WING");
 		string s = Run(r, "click OnAPToggleHover", "run 25");
-		Assert.InRange(Read(s, "speed"), 0f, 5f);                              // hovering at the autopilot's altitude
-		Assert.InRange(Read(s, "altitude"), 650f, 710f);
+		Assert.InRange(Value(s, "speed"), 0f, 5f);                              // hovering at the autopilot's altitude
+		Assert.InRange(Value(s, "altitude"), 650f, 710f);
 		var tw = Craft<TiltWingPhysics>(r);
 		Assert.Equal(1f, tw.NormalizedCrtThrustAng, 2);
 
 		s = Run(r, "click OnAPToggleHover", "run 15");                         // the nacelles come down as the speed builds
-		Assert.True(Read(s, "speed") > 300f, s);
+		Assert.True(Value(s, "speed") > 300f, s);
 		Assert.Equal(0f, tw.NormalizedCrtThrustAng, 2);
-		Assert.InRange(Read(s, "altitude"), 650f, 710f);
+		Assert.InRange(Value(s, "altitude"), 650f, 710f);
 	}
 
 	[Fact]
 	public void A12_PersonSetsTheVTOLDemosWingsAndBladesWithTheSliders()
 	{
-		Runner r = Start();
-		string screen = Run(r, "click OnActivateMissions", "click OnMissionSelect A-12D", "click OnStartMission", "run 1", "show");
+		Runner r = StartMission(Start(), "A-12D");
+		string screen = Run(r, "run 1", "show");
 		Assert.Contains("WINGS ANGLE", screen);
 		var demo = UnityEngine.Object.FindObjectOfType<VTOLDemo>();
 		Run(r, "slide InteractSlider 0.8", "run 4");
 		Assert.Equal(360f - 72f, demo.WingAxles[0].localEulerAngles.x, 1);
 
-		Assert.Contains("BLADES LENGTH", Run(r, "stick ReceiveRotateInput 0.15 0", "stick ReceiveRotateInput 0 0", "show"));
+		Turn(r, "0.15");
+		Assert.Contains("BLADES LENGTH", r.Execute("show"));
 		Run(r, "slide InteractSlider 0.5", "run 2");
 		Assert.Equal(0.6f, demo.BladesPositive[0].localPosition.x, 2);
 		Assert.Equal(-0.6f, demo.BladesNegative[0].localPosition.x, 2);
 
-		Assert.Contains("BLADES PITCH", Run(r, "stick ReceiveRotateInput -0.3 0", "stick ReceiveRotateInput 0 0", "show"));
+		Turn(r, "-0.3");
+		Assert.Contains("BLADES PITCH", r.Execute("show"));
 		Run(r, "slide InteractSlider 1", "run 2");
 		Assert.Equal(90f, demo.BladesPositive[0].parent.localEulerAngles.x, 1);
 	}

@@ -31,6 +31,47 @@ public class CargoTests
 		return float.Parse(m.Groups[1].Value);
 	}
 
+	// A free flight in the lifter (a tilt-wing with a hold and a hook) on the runway, heading south, its pallets loaded and its hook chosen.
+	[Fact]
+	public void V6_LifterDropsItsPalletsHooksOneCarriesItDropsItAndRetracts()
+	{
+		PlayerPrefs.Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "flightgame-test-" + Guid.NewGuid().ToString("N"));
+		var r = new Runner("tg");
+		foreach (string c in new[] { "click OnPlayFreeFlight", "click OnPlayFreeFlightAnyway", "click OnSelectAircraft LIFTER", "click OnSelectCustomItem CARGO HOOK",
+			"click OnSelectCustomItem PALLETS", "click OnSelectStartLoc AIRPORT", "click OnSelectCustomItem RUNWAY BACK", "click OnStartFreeFlight", "run 1" })
+			r.Execute(c);
+		Controllable lifter = r.Manager.MissionsMng.CrtMission.CrtControllable;
+		var hook = lifter.GetComponent<CargoHook>();
+		Assert.Equal(10, lifter.GetComponent<CargoBay>().Items.Count);
+		Assert.Contains("CAN'T DEPLOY HOOK WHILE LANDED!", r.Execute("click OnExtendRetractShelf Hook") + r.Execute("click OnPrepareHook"));
+		foreach (string c in new[] { "stick ReceiveThrustAngleInput 0 -1", "run 4", "axis Throttle 1", "run 2", "click ReceiveVTOLThrustInput", "axis Throttle 0", "run 2" })
+			r.Execute(c);                                                       // up, holding some 5 m
+		Assert.Contains("CAN'T DEPLOY HOOK! / (cargo bay must be empty)", r.Execute("click OnPrepareHook"));
+		foreach (string c in new[] { "axis Pitch -0.15", "axis Pitch 0", "run 2.5", "axis Pitch 0.15", "axis Pitch 0",    // nose up a little: it drifts back
+			"click OnExtendRetractShelf Cargo", "click OnPrepareAirdrop", "run 2", "click OnAirdrop", "run 6", "click OnExtendRetractShelf Hook", "click OnPrepareHook", "run 3" })
+			r.Execute(c);
+		Assert.Equal(2, hook.RopeExtendedState);
+		Assert.Equal(Interior.DoorState.JammedOpen, lifter.GetComponent<Interior>().FindDoor("HOOK").CrtDoorState);
+		Assert.Contains("HOOK TOO FAR FROM ANY ITEM!", r.Execute("click OnAttachDetachHook"));
+		for (int i = 0; i < 40 && !hook.HasHookedItem; i++) r.Execute("click OnAttachDetachHook");    // pressed again until over a pallet
+		Assert.True(hook.HasHookedItem);
+		CargoItem pallet = UnityEngine.Object.FindObjectOfType<CharacterJoint>().connectedBody.GetComponent<CargoItem>();
+		foreach (string c in new[] { "click ReceiveVTOLThrustInput", "axis Throttle 1", "run 2", "click ReceiveVTOLThrustInput", "axis Throttle 0", "run 2" })
+			r.Execute(c);                                                       // up with the load
+		float ground = Useful.UseWorldContainer.Origin.y;
+		Assert.InRange(pallet.transform.position.y - ground, 2f, 10f);          // carried under the lifter
+		Assert.Equal(1f + 0.5f + 8f, lifter.GetComponent<VTOLPhysics>().AdditionalDragFactor, 2);
+		r.Execute("click OnAttachDetachHook");
+		Assert.False(hook.HasHookedItem);
+		r.Execute("run 1");
+		Assert.InRange(pallet.transform.position.y - ground, 0f, 1.5f);
+		r.Execute("click OnPrepareHook");
+		Assert.Equal(-1, hook.RopeExtendedState);
+		r.Execute("run 4");
+		Assert.Equal(0, hook.RopeExtendedState);
+		Assert.Equal(Interior.DoorState.Closed, lifter.GetComponent<Interior>().FindDoor("HOOK").CrtDoorState);
+	}
+
 	[Fact]
 	public void V7_AirdropsPalletsThenTheJeepUnderParachutes()
 	{
@@ -176,6 +217,56 @@ public class CargoTests
 		Assert.Equal(FuelSystem.RefuelState.None, truck.RefuelStatus);
 	}
 
+	// A supplier busy with one receiver is not taken by another; a moving receiver is refused.
+	[Fact]
+	public void V11_ABusyStationIsNotTakenAndAMovingTruckIsRefused()
+	{
+		Runner r = Start("V-11");
+		FuelSystem truck = Obj<FuelSystem>(r, "Truck"), bowser = Obj<FuelSystem>(r, "Bowser");
+		r.Execute("click OnExtendRetract");
+		r.Execute("click OnRequestRefuel");
+		r.Execute("click OnModeButtonTwo");
+		r.Execute("click OnExtendRetract");
+		Assert.Contains("NO USABLE FUEL SUPPLIER NEARBY!", r.Execute("click OnRequestRefuel"));
+		Assert.Equal(FuelSystem.RefuelState.None, bowser.RefuelStatus);
+		Assert.Equal(FuelSystem.RefuelState.GndTransferring, truck.RefuelStatus);
+		r.Execute("axis Pitch 1");
+		Assert.Contains("CAN'T REFUEL ON THE / GROUND WHILE MOVING!", r.Execute("click OnRequestRefuel"));
+	}
+
+	[Fact]
+	public void V12_CallsATankerInFlightDeploysProbeAndDrogueThenCancelsOnlyWithTheProbeItem()
+	{
+		Runner r = Start("V-12");
+		var fuel = Obj<AircraftFuelSystem>(r, "Refueler");
+		var plane = fuel.GetComponent<AircraftPhysics>();
+		r.Execute("click OnExtendRetract");
+		string s = r.Execute("click OnRequestRefuel");
+		Assert.Contains("TANKER", s);                                           // its marker
+		Assert.Contains("Tanker Available", s);
+		AircraftTanker tanker = Obj<AircraftTanker>(r, "AI-KC-400");
+		Assert.Equal(AircraftPhysics.ModeAutoBrakes.FORM, plane.AutoBrakesMode);  // following it
+		Assert.Equal(1f, fuel.Animation["Probe"].speed);
+		Assert.InRange((tanker.transform.position - plane.transform.position).magnitude, 1000f, 2500f);
+		r.Execute("run 4");
+		Assert.Equal(FuelSystem.RefuelState.AirDisconnected, tanker.RefuelStatus);
+		Assert.Equal(new Vector3(0f, -3f, -25f), tanker.Pods[0].Drogue.localPosition);   // the drogue out on its hose
+		Assert.Equal(FuelSystem.RefuelState.AirDisconnected, fuel.RefuelStatus);
+		Assert.Contains("Finishing", r.Execute("click OnRequestRefuel"));
+		Assert.Equal(-1f, fuel.Animation["Probe"].speed);
+		Assert.Equal(AircraftPhysics.ModeAutoBrakes.None, plane.AutoBrakesMode);
+		r.Execute("run 3");
+		Assert.Equal(FuelSystem.RefuelState.None, fuel.RefuelStatus);
+		Assert.Equal(FuelSystem.RefuelState.None, tanker.RefuelStatus);
+		Assert.True(tanker.Pods[0].IsStowed);
+		r.Execute("click OnRequestRefuel");                                     // the same tanker, called again
+		Assert.Equal(tanker, Obj<AircraftTanker>(r, "AI-KC-400"));
+		Assert.Equal(FuelSystem.RefuelState.AirPreparing, tanker.RefuelStatus);
+		r.Execute("click OnModeButtonTwo");
+		r.Execute("click OnExtendRetract");
+		Assert.Contains("CAN'T REFUEL NOW!", r.Execute("click OnRequestRefuel"));   // no probe fitted
+	}
+
 	[Fact]
 	public void V13_AmphibianSwimsOnItsPropellerAndRudderTheFloatingTrucksEngineDrowns()
 	{
@@ -206,32 +297,5 @@ public class CargoTests
 		Assert.True(truck.InWater);
 		Assert.InRange(truck.transform.position.y - Useful.UseWorldContainer.Origin.y, -1f, -0.5f);   // afloat, low
 		Assert.Equal(VehiclePhysics.EngineState.DEFECTIVE, truck.CrtEngineState);
-	}
-}
-public class CargoExplore
-{
-	readonly Xunit.Abstractions.ITestOutputHelper o;
-	public CargoExplore(Xunit.Abstractions.ITestOutputHelper o) { this.o = o; }
-	[Fact]
-	public void Explore()
-	{
-		PlayerPrefs.Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "flightgame-test-" + Guid.NewGuid().ToString("N"));
-		var r = new Runner("tg");
-		foreach (string c in new[] { "click OnPlayFreeFlight", "click OnPlayFreeFlightAnyway", "click OnSelectAutoSys AUTO SYSTEMS", "click OnSelectCustomItem AUTOPILOT", "click OnUnlockFFItem", "click OnSelectAircraft LIFTER", "click OnSelectCustomItem CARGO HOOK", "click OnSelectCustomItem PALLETS",
-			"click OnSelectStartLoc AIRPORT", "click OnSelectCustomItem RUNWAY BACK", "click OnStartFreeFlight", "run 1" })
-			o.WriteLine(c + " => " + string.Join(" | ", Array.FindAll(r.Execute(c).Split('\n'), l => l.Contains("!") || l.Contains("LIFTER") || l.Contains("PALLET") || l.Contains("HOOK"))));
-		var m = r.Manager.MissionsMng.CrtMission;
-		var c0 = m.CrtControllable; o.WriteLine($"craft {c0?.name}");
-		var bay = c0.GetComponent<CargoBay>(); var hook = c0.GetComponent<CargoHook>();
-		o.WriteLine($"items {bay?.Items.Count} hook {hook?.RopeExtendedState}");
-		var vt = c0.GetComponent<VTOLPhysics>();
-		void P(string t) { var near = 999f; var hookEnd = hook.transform.Find("Hook").position; foreach (var mo in m.MissionObjects) { var it = mo.GameObjReference ? mo.GameObjReference.GetComponent<CargoItem>() : null; if (it != null && it.InsideCargoBay == null) near = Mathf.Min(near, (it.transform.position - hookEnd).magnitude); } CargoItem hi = null; foreach (var mo in m.MissionObjects) { var it = mo.GameObjReference ? mo.GameObjReference.GetComponent<CargoItem>() : null; if (it != null && it.InsideCargoBay == null && (hi == null || it.transform.position.y > hi.transform.position.y)) hi = it; } o.WriteLine($"{t}: top {(hi ? hi.transform.position.y : -1):F1} hk {hook.transform.Find("Hook").position.ToString("F1")} hdg {c0.transform.eulerAngles.ToString("F0")} pos {c0.transform.position.ToString("F1")} gd {vt.GroundDist:F1} v {vt.Velocity.ToString("F1")} items {bay.Items.Count} hook {hook.RopeExtendedState} hooked {hook.HasHookedItem} nearest {near:F1}"); }
-		foreach (string c in new[] { "stick ReceiveThrustAngleInput 0 -1", "run 4", "axis Throttle 1", "run 2", "click ReceiveVTOLThrustInput", "axis Throttle 0", "run 2",
-			"axis Pitch -0.1", "axis Pitch 0", "run 2.5", "axis Pitch 0.1", "axis Pitch 0", "run 1",
-			"click OnExtendRetractShelf Cargo", "click OnPrepareAirdrop", "run 2", "click OnAirdrop", "run 6", "click OnExtendRetractShelf Hook", "click OnPrepareHook", "run 3" })
-		{ string x = r.Execute(c); P(c); foreach (var l in x.Split('\n')) if (l.Contains("!") || l.Contains("HOLD")) o.WriteLine("   " + l); }
-		for (int i = 0; i < 12 && !hook.HasHookedItem; i++) { r.Execute("click OnAttachDetachHook"); P("try"); }
-		foreach (string c in new[] { "click ReceiveVTOLThrustInput", "axis Throttle 1", "run 2", "click ReceiveVTOLThrustInput", "axis Throttle 0", "run 2", "run 2", "click OnAttachDetachHook", "run 2", "click OnPrepareHook", "run 3", "run 3" })
-		{ string x = r.Execute(c); P(c); foreach (var l in x.Split('\n')) if (l.Contains("!") || l.Contains("HOLD")) o.WriteLine("   " + l); }
 	}
 }

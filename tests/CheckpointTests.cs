@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using Xunit;
+using static Play;
 
 // G1-G4, G14-G16: checkpoint missions started from the missions menu and flown, their failures, the in-mission HUD.
 public class CheckpointTests
@@ -8,12 +9,8 @@ public class CheckpointTests
 	// The mission started from the missions menu on a fresh PlayerPrefs folder, with what a previous run saved.
 	static Runner Start(string mission, Action saved = null, bool unlock = false)
 	{
-		PlayerPrefs.Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "flightgame-test-" + Guid.NewGuid().ToString("N"));
-		saved?.Invoke();
-		PlayerPrefs.Save();
-		var r = new Runner("tg");
-		r.Execute("click OnActivateMissions");
-		r.Execute("click OnMissionSelect " + mission);
+		Runner r = Play.Start("tg", saved);
+		Play.Run(r, "click OnActivateMissions", "click OnMissionSelect " + mission);
 		if (unlock) r.Execute("click OnUnlockSkipMission");
 		r.Execute("click OnStartMission");
 		return r;
@@ -87,7 +84,7 @@ public class CheckpointTests
 	public void G4_DamageRingFailsTheEngineWithItsMessage()
 	{
 		Runner r = Start("CP-ROUTE");
-		var craft = (AircraftPhysics)r.Manager.MissionsMng.CrtMission.CrtControllable.PhysSystem;
+		var craft = Plane(r);
 		Assert.True(craft.EnginesActiveRatio > 0f);
 
 		string screen = Run(r, 7f);

@@ -1,29 +1,12 @@
-using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Play;
 
 // A13-A16: the cockpit (its levers and hinged HUD), the HUD, the cockpit screens and the on-screen flight controls, from the start.
 public class CockpitTests
 {
-	static Runner Start(string variant, string mission, Action saved = null)
-	{
-		PlayerPrefs.Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "flightgame-test-" + Guid.NewGuid().ToString("N"));
-		saved?.Invoke();
-		PlayerPrefs.Save();
-		var r = new Runner(variant);
-		if (mission != null) Run(r, "click OnActivateMissions", "click OnMissionSelect " + mission, "click OnStartMission");
-		return r;
-	}
-
-	static string Run(Runner r, params string[] commands)
-	{
-		string screen = "";
-		foreach (string c in commands) screen = r.Execute(c);
-		return screen;
-	}
-
-	static AircraftPhysics Plane(Runner r) => (AircraftPhysics)r.Manager.MissionsMng.CrtMission.CrtControllable.PhysSystem;
+	static Runner Start(string variant, string mission) => StartMission(Play.Start(variant), mission);
 
 	static float Angle(float euler) => Mathf.DeltaAngle(0f, euler);
 
@@ -158,11 +141,10 @@ public class CockpitTests
 	[Fact]
 	public void ModesDrawerOnlyInFreeFlightWithTheAutopilotItem()
 	{
-		Action unlocked = () => PlayerPrefsX.SetByteArray("MissionsStats", Enumerable.Repeat((byte)2, 64).ToArray());
-		Runner r = Start("tg", null, unlocked);
+		Runner r = Play.Start("tg", Unlocked);
 		Assert.DoesNotContain("OnExtendRetractShelf Modes", Run(r, "click OnPlayFreeFlight", "click OnStartFreeFlight", "run 1", "show"));
 
-		r = Start("tg", null, () => { unlocked(); PlayerPrefs.SetInt("FF-AUTOPILOT", 1); });
+		r = Play.Start("tg", () => { Unlocked(); PlayerPrefs.SetInt("FF-AUTOPILOT", 1); });
 		string screen = Run(r, "click OnPlayFreeFlight", "click OnSelectAutoSys AUTO SYSTEMS", "click OnSelectCustomItem AUTOPILOT",
 			"click OnStartFreeFlight", "run 1", "click OnExtendRetractShelf Modes");
 		Assert.Contains("  <OnSwitchToPilotMode>\n  ON\n  <OnSwitchToAutoPilotMode>", screen);

@@ -1,52 +1,26 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Play;
 
 // A6-A9, A17: crashes (into the ground, the sea, below the map), ditching a seaplane low on fuel off the east coast ("A-07"),
 // the sounds of a touchdown on the runway ("A-09") and of a tilt-wing's rotor, a jump with the parachute over the airport ("A-17").
 public class DamageTests
 {
-	static Runner Start(string mission)
-	{
-		PlayerPrefs.Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "flightgame-test-" + Guid.NewGuid().ToString("N"));
-		var r = new Runner("gg");
-		r.Execute("click OnActivateMissions");
-		r.Execute("click OnMissionSelect " + mission);
-		r.Execute("click OnStartMission");
-		return r;
-	}
-
-	static string Run(Runner r, params string[] commands)
-	{
-		string o = "";
-		foreach (string c in commands) o = r.Execute(c);
-		return o;
-	}
-
-	static AircraftPhysics Craft(Runner r) => (AircraftPhysics)r.Manager.MissionsMng.CrtMission.CrtControllable.PhysSystem;
+	static Runner Start(string mission) => StartMission(Play.Start("gg"), mission);
 
 	static bool Broken(AircraftPhysics ap, Damageable.DamageType part) => ap.GetMalfunction(part) < 0f;
 
 	// Runs SECONDS in quarter seconds, gathering the warnings shown meanwhile.
-	static string Watch(Runner r, float seconds)
-	{
-		var seen = new List<string>();
-		for (float t = 0f; t < seconds; t += 0.25f)
-		{
-			r.Execute("run 0.25");
-			seen.AddRange(r.Manager.GamePanel.WarnDisplay.MessageLabels.Select(l => l.text));
-		}
-		return string.Join(" | ", seen.Where(x => x.Length > 0).Distinct());
-	}
+	static string Watch(Runner r, float seconds) => Play.Watch(r, seconds, () => r.Manager.GamePanel.WarnDisplay.MessageLabels.Select(l => l.text));
 
 	// Stick forward into the ground: the wings and tail come off as debris kept by the damaged parts manager, the engine stops.
 	[Fact]
 	public void A6_CrashTearsOffTheWingsAndTail()
 	{
 		Runner r = Start("A-02");
-		AircraftPhysics ap = Craft(r);
+		AircraftPhysics ap = Plane(r);
 		Assert.Contains("LEVEL FAILED", Run(r, "axis Pitch 1", "run 14", "show"));
 
 		Transform wrecks = UnityEngine.Object.FindObjectOfType<DamagedPartsManager>().WrecksParent;
@@ -69,7 +43,7 @@ public class DamageTests
 	public void A7_DitchesFloatsThenSinksWithTheDoorOpen()
 	{
 		Runner r = Start("A-07");
-		AircraftPhysics ap = Craft(r);
+		AircraftPhysics ap = Plane(r);
 		var hull = ap.GetComponent<AircraftFloatable>();
 		Run(r, "run 1", "click ReceiveGearInput", "axis Throttle -1");
 		Assert.Contains("SYSTEMS DAMAGED!", Watch(r, 20f));
@@ -92,7 +66,7 @@ public class DamageTests
 	public void A8_FuelRunsOutAndStopsTheEngine()
 	{
 		Runner r = Start("A-07");
-		AircraftPhysics ap = Craft(r);
+		AircraftPhysics ap = Plane(r);
 		Assert.Contains("fuel 1%", r.Execute("state"));
 		r.Execute("axis Throttle 1");
 		Assert.Contains("OUT OF FUEL!", Watch(r, 6f));
@@ -108,7 +82,7 @@ public class DamageTests
 	public void A9_GearTyresGroundRollAndEngineSound()
 	{
 		Runner r = Start("A-09");
-		AircraftPhysics ap = Craft(r);
+		AircraftPhysics ap = Plane(r);
 		AudioSource Source(string clip) => ap.GetComponents<AudioSource>().Single(a => a.clip.name == clip);
 		Run(r, "run 1", "click ReceiveGearInput");
 		Assert.True(Source("GearMotor").isPlaying);
@@ -137,7 +111,7 @@ public class DamageTests
 	public void A17_PersonJumpsWithTheParachute()
 	{
 		Runner r = Start("A-17");
-		Controllable person = r.Manager.MissionsMng.CrtMission.CrtControllable;
+		Controllable person = Craft(r);
 		Parachute para = person.GetComponent<PersonUserInput>().Parachute;
 		Assert.Contains("<ReceiveParaInput>", Run(r, "run 1", "show"));
 		Run(r, "click ReceiveParaInput", "run 2");
@@ -157,7 +131,7 @@ public class DamageTests
 	public void TiltWingRotorSoundFollowsItsBladesLength()
 	{
 		Runner r = Start("A-12");
-		var tiltWing = (TiltWingPhysics)Craft(r);
+		var tiltWing = (TiltWingPhysics)Plane(r);
 		AudioSource rotor = tiltWing.GetComponents<AudioSource>().Single(a => a.clip.name == "Rotor");
 		Assert.Equal(0f, rotor.volume);
 		Run(r, "axis Throttle 1", "run 3");
@@ -171,8 +145,8 @@ public class DamageTests
 	{
 		Runner r = Start("A-07");
 		Assert.Contains("LEVEL FAILED", Run(r, "axis Pitch 1", "run 6", "show"));
-		Assert.True(Craft(r).IsFullyDestroyed);
-		Assert.True(Craft(r).GetComponent<AircraftFloatable>().Floaters[0].Disabled);
+		Assert.True(Plane(r).IsFullyDestroyed);
+		Assert.True(Plane(r).GetComponent<AircraftFloatable>().Floaters[0].Disabled);
 	}
 
 	// Below the world's origin by more than 100 m (sunk, or fallen off the map), a craft counts as fully destroyed.
@@ -180,7 +154,7 @@ public class DamageTests
 	public void FallingBelowTheMapIsAFullCrash()
 	{
 		Runner r = Start("A-02");
-		AircraftPhysics ap = Craft(r);
+		AircraftPhysics ap = Plane(r);
 		ap.transform.position = new Vector3(ap.transform.position.x, Useful.UseOriginY - 150f, ap.transform.position.z);
 		Assert.Contains("LEVEL FAILED", Run(r, "run 1", "show"));
 		Assert.True(ap.GetComponent<Damageable>().IsFullyDestroyed);

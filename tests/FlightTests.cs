@@ -1,64 +1,27 @@
-using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
+using static Play;
 
 // A1-A5, A18, A19: flying the plane from the start: "A-01" puts it on the runway threshold, "A-02" sets it in flight
 // at 300 km/h, 1 km up, 300 m behind another plane.
 public class FlightTests
 {
-	static Runner Fly(string mission)
-	{
-		PlayerPrefs.Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "flightgame-test-" + Guid.NewGuid().ToString("N"));
-		var r = new Runner("gg");
-		r.Execute("click OnActivateMissions");
-		r.Execute("click OnMissionSelect " + mission);
-		r.Execute("click OnStartMission");
-		return r;
-	}
+	static Runner Fly(string mission) => StartMission(Start("gg"), mission);
 
 	// The start as its own program on a touch device (the platform is read once a program), the joystick preset chosen
 	// in the controls menu, in flight: the craft lines it prints.
-	static string[] TouchFly(params string[] commands)
-	{
-		var psi = new System.Diagnostics.ProcessStartInfo("dotnet", "\"" + System.IO.Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\" gg")
-			{ RedirectStandardInput = true, RedirectStandardOutput = true };
-		psi.Environment["FLIGHTGAME_PREFS"] = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "flightgame-test-" + Guid.NewGuid().ToString("N"));
-		psi.Environment["FLIGHTGAME_PLATFORM"] = "Android";
-		using var p = System.Diagnostics.Process.Start(psi);
-		var output = p.StandardOutput.ReadToEndAsync();
-		p.StandardInput.Write(string.Join("\n", new[] { "click OnActivateControls", "click OnFullJoystickPreset", "click OnActivateMissions",
-			"click OnMissionSelect A-02", "click OnStartMission" }.Concat(commands)) + "\nquit\n");
-		p.StandardInput.Close();
-		p.WaitForExit();
-		return Regex.Matches(output.Result, "craft .*").Select(m => m.Value).ToArray();
-	}
-
-	static AircraftPhysics Plane(Runner r) => (AircraftPhysics)r.Manager.MissionsMng.CrtMission.CrtControllable.PhysSystem;
-
-	// A value of the craft line that "state" prints (speed, altitude, heading).
-	static float Read(string state, string key) => float.Parse(Regex.Match(state, key + " (-?\\d+)").Groups[1].Value);
-
-	static string Run(Runner r, params string[] commands)
-	{
-		string o = "";
-		foreach (string c in commands) o = r.Execute(c);
-		return o;
-	}
+	static string[] TouchFly(params string[] commands) =>
+		Regex.Matches(Touch("gg", NewPrefs(), new[] { "click OnActivateControls", "click OnFullJoystickPreset", "click OnActivateMissions",
+			"click OnMissionSelect A-02", "click OnStartMission" }.Concat(commands)), "craft .*").Select(m => m.Value).ToArray();
 
 	// Runs SECONDS in quarter seconds, gathering the warnings shown and the callouts played meanwhile.
 	static string Watch(Runner r, float seconds)
 	{
-		var seen = new System.Collections.Generic.List<string>();
 		WarningsDisplay display = r.Manager.GamePanel.WarnDisplay;
-		for (float t = 0f; t < seconds; t += 0.25f)
-		{
-			r.Execute("run 0.25");
-			seen.AddRange(display.MessageLabels.Select(l => l.text.Replace("\n", " / ")));
-			seen.AddRange(display.GetComponentsInChildren<AudioSource>().Where(a => a.name == "TempSFX").Select(a => a.clip.name));
-		}
-		return string.Join(" | ", seen.Where(x => x.Length > 0).Distinct());
+		return Play.Watch(r, seconds, () => display.MessageLabels.Select(l => l.text.Replace("\n", " / "))
+			.Concat(display.GetComponentsInChildren<AudioSource>().Where(a => a.name == "TempSFX").Select(a => a.clip.name)));
 	}
 
 	[Fact]
@@ -68,23 +31,23 @@ public class FlightTests
 		string s0 = r.Execute("run 1");
 
 		string s = Run(r, "axis Throttle 1", "run 4", "axis Throttle 0");
-		Assert.True(Read(s, "speed") > Read(s0, "speed") + 40, s);
+		Assert.True(Value(s, "speed") > Value(s0, "speed") + 40, s);
 
 		Run(r, "axis Pitch -1", "run 1.5");
 		Assert.True(Plane(r).PitchAngle * Mathf.Rad2Deg < -15f);              // nose up
 		s = Run(r, "axis Pitch 0", "run 3");
-		Assert.True(Read(s, "altitude") > Read(s0, "altitude") + 80, s);
+		Assert.True(Value(s, "altitude") > Value(s0, "altitude") + 80, s);
 
 		Run(r, "axis Roll 1", "run 1");
 		Assert.True(Plane(r).RollAngle * Mathf.Rad2Deg > 45f);
 		s = Run(r, "axis Roll 0", "run 5");
-		Assert.True(Read(s, "heading") >= 5, s);                              // the banked turn
+		Assert.True(Value(s, "heading") >= 5, s);                              // the banked turn
 
 		string[] c = TouchFly("run 1", "stick ReceiveThrottleInput 0 1", "run 4", "stick ReceiveRollPitchInput 0 -1", "run 2",
 			"stick ReceiveRollPitchInput 0 0", "stick ReceiveYawInput 1 0", "run 3");
-		Assert.True(Read(c[2], "speed") > Read(c[0], "speed") + 40, c[2]);
-		Assert.True(Read(c[5], "altitude") > Read(c[2], "altitude") + 40, c[5]);
-		Assert.True(Read(c[7], "heading") >= 5, c[7]);
+		Assert.True(Value(c[2], "speed") > Value(c[0], "speed") + 40, c[2]);
+		Assert.True(Value(c[5], "altitude") > Value(c[2], "altitude") + 40, c[5]);
+		Assert.True(Value(c[7], "heading") >= 5, c[7]);
 	}
 
 	[Fact]
@@ -93,20 +56,20 @@ public class FlightTests
 		Runner r = Fly("A-01");
 		AircraftPhysics ap = Plane(r);
 		string s = Run(r, "axis Throttle 1", "run 14");
-		Assert.True(Read(s, "speed") > 200 && ap.IsGrounded, s);             // rolling on its wheels
+		Assert.True(Value(s, "speed") > 200 && ap.IsGrounded, s);             // rolling on its wheels
 
 		s = Run(r, "axis Pitch -1", "run 1.5", "axis Pitch 0", "run 1");
 		Assert.False(ap.IsGrounded);
-		Assert.True(Read(s, "altitude") >= 2, s);
+		Assert.True(Value(s, "altitude") >= 2, s);
 
 		s = Run(r, "axis Throttle -1", "axis Brakes 1", "run 14");           // idle, spoilers, then wheel brakes
-		Assert.Equal(0, Read(s, "speed"));
+		Assert.Equal(0, Value(s, "speed"));
 		Assert.True(ap.SteerableWheel.GetGroundHit(out WheelHit hit));
 		Assert.Equal("Runway", hit.collider.name);
 
 		s = Run(r, "axis Brakes 0", "axis Throttle 1", "run 1", "axis Throttle 0", "axis Yaw 1", "run 4");
 		Assert.True(ap.SteerableWheel.steerAngle > 1f);                    // limited with the speed
-		Assert.InRange(Read(s, "heading"), 10, 60);
+		Assert.InRange(Value(s, "heading"), 10, 60);
 	}
 
 	[Fact]
@@ -135,7 +98,7 @@ public class FlightTests
 		Assert.False(legs.activeSelf);
 
 		string s = Run(r, "axis Throttle 1", "axis Pitch 1", "run 4", "axis Pitch 0", "run 6");
-		Assert.True(Read(s, "speed") > 580, s);
+		Assert.True(Value(s, "speed") > 580, s);
 		Assert.Contains("LANDING GEAR SPEED WARNING! / (slow down to deploy gear)", r.Execute("click ReceiveGearInput"));
 		Assert.False(ap.GearDown);
 	}
@@ -147,15 +110,15 @@ public class FlightTests
 		AircraftPhysics ap = Plane(r);
 		string s = Run(r, "key Engine1", "run 3", "axis Throttle 1", "run 2");
 		Assert.True(ap.EnginesAllStopped);
-		Assert.Equal(0, Read(s, "speed"));                                    // no thrust with the engine off
+		Assert.Equal(0, Value(s, "speed"));                                    // no thrust with the engine off
 		s = Run(r, "key Engine1", "run 6", "axis Throttle 0");
 		Assert.Equal(1f, ap.EnginesActiveRatio);
-		Assert.True(Read(s, "speed") > 0 && ap.Throttle < 0.9f, s);
+		Assert.True(Value(s, "speed") > 0 && ap.Throttle < 0.9f, s);
 
 		Assert.Contains("TAXI", r.Execute("click ReceiveAutoBrakesInput"));   // speed hold on the ground
-		Assert.Equal(80, Read(r.Execute("run 10"), "speed"));
+		Assert.Equal(80, Value(r.Execute("run 10"), "speed"));
 		Assert.Contains("Reverse", r.Execute("click ReceiveReverserInput"));
-		Assert.True(Read(r.Execute("run 5"), "speed") < 70);
+		Assert.True(Value(r.Execute("run 5"), "speed") < 70);
 
 		r = Fly("A-02");
 		ap = Plane(r);
@@ -166,7 +129,7 @@ public class FlightTests
 		s = Run(r, "axis Throttle 1", "run 10");
 		AircraftPhysics lead = r.Manager.MissionsMng.CrtMission.Controllables[1].PhysSystem as AircraftPhysics;
 		Assert.Equal(1f, ap.BrakeIntensity);
-		Assert.InRange(Read(s, "speed"), 300, 380);
+		Assert.InRange(Value(s, "speed"), 300, 380);
 		Assert.True(Vector3.Dot(lead.Position - ap.Position, ap.Forward) > 0f);
 	}
 
@@ -199,10 +162,10 @@ public class FlightTests
 		AircraftPhysics ap = Plane(r);
 		string s = r.Execute("state");
 		Assert.Contains("speed 300 km/h", s);
-		Assert.InRange(Read(s, "altitude"), 990, 1000);
+		Assert.InRange(Value(s, "altitude"), 990, 1000);
 		Assert.Equal(ap.ComputeThrottleForSpeed(300f / 3.6f), ap.Throttle, 3);
 		s = r.Execute("run 5");
-		Assert.InRange(Read(s, "speed"), 295, 305);                          // the throttle set for that speed
+		Assert.InRange(Value(s, "speed"), 295, 305);                          // the throttle set for that speed
 		Assert.False(ap.GearDown);
 		Assert.False(ap.transform.Find("GearLegs").gameObject.activeSelf);
 	}
@@ -212,7 +175,7 @@ public class FlightTests
 	{
 		Runner r = Fly("A-02");
 		AircraftPhysics ap = Plane(r);
-		Controllable.AuxCommand[] aux = r.Manager.MissionsMng.CrtMission.CrtControllable.AuxiliaryCommands;
+		Controllable.AuxCommand[] aux = Craft(r).AuxiliaryCommands;
 		Assert.Equal(new[] { "ReceiveGearInput", "ReceiveAutoBrakesInput", "ReceiveReverserInput" },
 			aux.Take(3).Select(a => a.CommandReceiver.ReceiverObject.name));  // linked to the on-screen buttons
 		Assert.Contains("FORM", Run(r, "key AutoBrakes", "show"));

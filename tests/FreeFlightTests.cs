@@ -1,35 +1,11 @@
-using System;
-using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Play;
 
 // S8-S10, G13: TG's free flight set up on its menu, its items bought with wings, the soft lock, and the flight itself with its map.
 public class FreeFlightTests
 {
-	static Runner Start(Action saved = null)
-	{
-		PlayerPrefs.Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "flightgame-test-" + Guid.NewGuid().ToString("N"));
-		saved?.Invoke();
-		PlayerPrefs.Save();
-		return new Runner("tg");
-	}
-
-	// Free flight unlocked by earlier play: the menu opens at once.
-	static void Unlocked()
-	{
-		PlayerPrefsX.SetByteArray("MissionsStats", Enumerable.Repeat((byte)2, 64).ToArray());
-	}
-
-	static string Run(Runner r, params string[] commands)
-	{
-		string screen = "";
-		foreach (string c in commands) screen = r.Execute(c);
-		return screen;
-	}
-
 	static Mission.MsObj Object(Runner r, int idx) => r.Manager.MissionsMng.FindMission(Mission.UniqueIdFreeFlight).MissionObjects[idx];
-
-	static float Value(string state, string name) => float.Parse(System.Text.RegularExpressions.Regex.Match(state, name + " (-?[0-9]+)").Groups[1].Value);
 
 	static string Param(Mission.MsObj o, Mission.MsTypeParam type) => o.Params.Find(p => p.TypeParam == type).Value;
 
@@ -46,14 +22,14 @@ public class FreeFlightTests
 		Assert.Contains("== FreeFlightMenu", screen);
 		Assert.Contains("[x] OnActivateFreeFlight", screen);
 
-		r = Start(Unlocked);
+		r = Start(saved: Unlocked);
 		Assert.Contains("== FreeFlightMenu", r.Execute("click OnPlayFreeFlight"));
 	}
 
 	[Fact]
 	public void S8_SetsUpAndStartsAFreeFlight()
 	{
-		Runner r = Start(Unlocked);
+		Runner r = Start(saved: Unlocked);
 		string screen = Run(r, "click OnPlayFreeFlight", "click OnSelectAircraft GLIDER", "click OnSelectCustomItem SEARCH CAMERA",
 			"click OnModifyColor", "slide OnColorHueChange 0.25");
 		Assert.Contains("'GLIDER' COLOR", screen);
@@ -78,7 +54,7 @@ public class FreeFlightTests
 	[Fact]
 	public void S8_ParkedAircraftAndIslandStart()
 	{
-		Runner r = Start(() => { Unlocked(); PlayerPrefs.SetInt("Trainer", 1); });
+		Runner r = Start(saved: () => { Unlocked(); PlayerPrefs.SetInt("Trainer", 1); });
 		string screen = Run(r, "click OnPlayFreeFlight", "click OnSelectAircraft TRAINER");
 		Assert.Contains("<OnSelectAircraft TRAINER>\n  IN USE\n  STARTS", screen);
 		Assert.Contains("<OnAircraftUsage PARKED>", screen);
@@ -92,7 +68,7 @@ public class FreeFlightTests
 		Assert.InRange(Value(screen, "altitude"), 2880f, 2901f);
 		Assert.Equal(270f, Value(screen, "heading"));
 		Vector3 origin = Useful.UseWorldContainer.Origin;                  // the world may have moved under a far camera
-		Assert.InRange((r.Manager.MissionsMng.CrtMission.CrtControllable.transform.position - origin).x, 17800f, 18000f);
+		Assert.InRange((Craft(r).transform.position - origin).x, 17800f, 18000f);
 		Assert.Equal("80.00; 1.80; -300.00 | 0.00; 270.00; 0.00", Object(r, 2).LocationString);   // the airport's first stand
 
 		Run(r, "click OnPause", "click OnRestart", "run 1");
@@ -105,7 +81,7 @@ public class FreeFlightTests
 	[Fact]
 	public void G13_FreeFlightWithMapEditing()
 	{
-		Runner r = Start(Unlocked);
+		Runner r = Start(saved: Unlocked);
 		MissionsManager mng = r.Manager.MissionsMng;
 		Run(r, "click OnPlayFreeFlight", "click OnSelectStartLoc AIRPORT", "click OnSelectCustomItem APPROACH MAIN", "click OnStartFreeFlight", "run 10");
 		string[] progress = mng.GetMissionProgressInfo(3);
@@ -136,7 +112,7 @@ public class FreeFlightTests
 	[Fact]
 	public void S9_BuysAnItemWithWingsAndKeepsIt()
 	{
-		Runner r = Start(Unlocked);
+		Runner r = Start(saved: Unlocked);
 		string screen = Run(r, "click OnPlayFreeFlight", "click OnSelectAutoSys AUTO SYSTEMS", "click OnSelectCustomItem AUTOPILOT");
 		Assert.Contains("UNLOCK ITEM", screen);
 		Assert.Contains("-150", screen);
@@ -158,7 +134,7 @@ public class FreeFlightTests
 	[Fact]
 	public void S9_TooFewWingsOpenTheShopAndVehiclesNeedTheInPersonUnlock()
 	{
-		Runner r = Start(Unlocked);
+		Runner r = Start(saved: Unlocked);
 		string screen = Run(r, "click OnPlayFreeFlight", "click OnSelectVehicle APC");
 		Assert.Contains("you must first play the 4-th mission called 'IN-PERSON'", screen);
 
@@ -170,7 +146,7 @@ public class FreeFlightTests
 		Assert.StartsWith("mission MENU  wings 200", r.Execute("state"));
 		Assert.False(PlayerPrefs.HasKey("Trainer"));
 
-		r = Start(() => { Unlocked(); PlayerPrefs.SetInt("FREE-FLIGHT-IN-PERSON", 1); });
+		r = Start(saved: () => { Unlocked(); PlayerPrefs.SetInt("FREE-FLIGHT-IN-PERSON", 1); });
 		screen = Run(r, "click OnPlayFreeFlight", "click OnSelectVehicle APC");
 		Assert.DoesNotContain("IN-PERSON MISSION", screen);
 		Assert.Contains("UNLOCK VEHICLE", screen);

@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using Xunit;
+using static Play;
 
 // V1-V5 from the start: the truck driven, the AI pickup on its road, persons walking and riding, person interaction with
 // the truck and a parked glider, doors, ramp and flat.
@@ -8,28 +9,9 @@ public class GroundTests
 {
 	static Runner Start(string variant = "tg", string mission = "V-01")
 	{
-		PlayerPrefs.Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "flightgame-test-" + Guid.NewGuid().ToString("N"));
-		var r = new Runner(variant);
-		r.Execute("click OnActivateMissions");
-		r.Execute("click OnMissionSelect " + mission);
-		r.Execute("click OnStartMission");
+		Runner r = StartMission(Play.Start(variant), mission);
 		r.Execute("run 1");
 		return r;
-	}
-
-	static T Obj<T>(Runner r, string name) where T : Component
-	{
-		foreach (Mission.MsObj o in r.Manager.MissionsMng.CrtMission.MissionObjects)
-			if (o.Description == name) return o.GameObjReference.GetComponent<T>();
-		return null;
-	}
-
-	// A number the screen printed after a word, e.g. Num(state, "speed").
-	static float Num(string text, string word)
-	{
-		var m = System.Text.RegularExpressions.Regex.Match(text, word + @" (-?\d+)");
-		Assert.True(m.Success, word + " not in: " + text);
-		return float.Parse(m.Groups[1].Value);
 	}
 
 	[Fact]
@@ -40,16 +22,16 @@ public class GroundTests
 		Assert.Equal(VehiclePhysics.EngineState.ON, Obj<VehiclePhysics>(r, "Truck").CrtEngineState);   // parked, then handed over
 		r.Execute("axis Pitch 1");
 		string s = r.Execute("run 3");
-		Assert.InRange(Num(s, "speed"), 60, 90);
-		Assert.InRange(Num(s, "fuel"), 80, 97);
-		Assert.Equal(0, Num(s, "heading") % 360);
+		Assert.InRange(Value(s, "speed"), 60, 90);
+		Assert.InRange(Value(s, "fuel"), 80, 97);
+		Assert.Equal(0, Value(s, "heading") % 360);
 		r.Execute("stick ReceiveSteerInput 0.6 0");
 		s = r.Execute("run 2");
-		Assert.InRange(Num(s, "heading"), 10, 90);
+		Assert.InRange(Value(s, "heading"), 10, 90);
 		r.Execute("stick ReceiveSteerInput 0 0");
 		r.Execute("axis Pitch 0");
 		r.Execute("axis Brakes 1");
-		Assert.InRange(Num(r.Execute("run 4"), "speed"), 0, 5);
+		Assert.InRange(Value(r.Execute("run 4"), "speed"), 0, 5);
 		r.Execute("axis Brakes 0");
 		r.Execute("click ReceiveReverseInput");
 		r.Execute("axis Pitch 1");
@@ -102,13 +84,13 @@ public class GroundTests
 	public void V3_PersonTurnsWalksJumpsAndRidesTheMovingDeck()
 	{
 		Runner r = Start();
-		Assert.Equal(59, Num(r.Execute("state"), "heading"));
+		Assert.Equal(59, Value(r.Execute("state"), "heading"));
 		string s = r.Execute("stick ReceiveRotateInput -0.2 0");
-		Assert.Equal(25, Num(s, "heading"));
+		Assert.Equal(25, Value(s, "heading"));
 		r.Execute("stick ReceiveRotateInput 0 0");
 		Vector3 from = Obj<Transform>(r, "Pilot").position;
 		s = r.Execute("axis Pitch 1");
-		Assert.Equal(20, Num(s, "speed"));
+		Assert.Equal(20, Value(s, "speed"));
 		r.Execute("axis Pitch 0");
 		Vector3 walked = Obj<Transform>(r, "Pilot").position - from;
 		Assert.InRange(walked.magnitude, 2f, 4f);
@@ -121,7 +103,7 @@ public class GroundTests
 		Transform deck = Obj<VehiclePhysics>(r, "Pickup").ProxyColl.transform, passenger = Obj<Transform>(r, "Passenger");
 		s = r.Execute("click OnModeButtonThree") + r.Execute("run 1");
 		Assert.Contains("craft Passenger", s);
-		Assert.InRange(Num(s, "speed") - Obj<VehiclePhysics>(r, "Pickup").FwdAndBackSpeed * 3.6f, -1f, 1f);   // carried at the pickup's speed
+		Assert.InRange(Value(s, "speed") - Obj<VehiclePhysics>(r, "Pickup").FwdAndBackSpeed * 3.6f, -1f, 1f);   // carried at the pickup's speed
 		Vector3 onDeck = deck.InverseTransformPoint(passenger.position);
 		r.Execute("axis Pitch 1");
 		r.Execute("axis Pitch 0");
@@ -155,15 +137,14 @@ public class GroundTests
 		Assert.Contains("<ReceiveJumpInput>", s);
 		Vector3 atExit = truck.InverseTransformPoint(Obj<Transform>(r, "Pilot").position);
 		Assert.InRange(atExit.x, -2.4f, -2f);       // by the driver's door, facing out
-		Assert.Equal(Math.Round(truck.eulerAngles.y + 270.0) % 360, Num(s, "heading"));
+		Assert.Equal(Math.Round(truck.eulerAngles.y + 270.0) % 360, Value(s, "heading"));
 	}
 
 	[Fact]
 	public void V4_PersonDrivesFromTheSeatOrSitsAndDrivesFromTheControlsOrGetsOut()
 	{
 		Runner r = Start();
-		r.Execute("stick ReceiveRotateInput 0.18 0");
-		r.Execute("stick ReceiveRotateInput 0 0");
+		Turn(r, "0.18");
 		string s = r.Execute("show");
 		Assert.Contains("DRIVER SEAT", s);
 		s = r.Execute("click Interact2") + r.Execute("state");    // DRIVE from the seat, in the cockpit view
@@ -177,9 +158,10 @@ public class GroundTests
 		s = r.Execute("click Interact3") + r.Execute("state");
 		Assert.Contains("craft Pilot", s);
 		Assert.InRange((Obj<Transform>(r, "Pilot").position - new Vector3(57.8f, 0.25f, 1f)).magnitude, 0f, 0.1f);   // the exit location
-		Assert.Equal(270, Num(s, "heading"));
+		Assert.Equal(270, Value(s, "heading"));
 
-		foreach (string x in new[] { "-1", "0", "-0.06", "0" }) r.Execute("stick ReceiveRotateInput " + x + " 0");   // back to the seat
+		Turn(r, "-1");                                          // back to the seat
+		Turn(r, "-0.06");
 		Assert.Contains("DRIVER SEAT", r.Execute("show"));
 		r.Execute("click Interact1");
 		s = r.Execute("click Interact2") + r.Execute("state");    // DRIVE from the controls, in the cockpit view
@@ -193,8 +175,7 @@ public class GroundTests
 		Runner r = Start(mission: "V-02");
 		var glider = Obj<AircraftPhysics>(r, "Glider");
 		Assert.Contains("PILOT SEAT", r.Execute("show"));
-		r.Execute("stick ReceiveRotateInput -0.15 0");
-		r.Execute("stick ReceiveRotateInput 0 0");
+		Turn(r, "-0.15");
 		Assert.Contains("BLADES PITCH", r.Execute("slide InteractSlider 0.5"));
 		Assert.Equal(0.5f * glider.BladeAngleReverse, glider.Engines[0].BladesAngle, 2);   // set while the engine is stopped
 		r.Execute("click Interact1");                             // STARTED
@@ -202,14 +183,12 @@ public class GroundTests
 		Assert.False(glider.Engines[0].IsStopped);
 		Assert.True(glider.Engines[0].RPM > 0f);
 
-		r.Execute("stick ReceiveRotateInput 0.15 0");
-		r.Execute("stick ReceiveRotateInput 0 0");
+		Turn(r, "0.15");
 		string s = r.Execute("click Interact2") + r.Execute("state"); // PILOT from the seat, in the captain's view
 		Assert.Contains("craft Glider", s);
 		Assert.Equal(CamPivot.Flavour.Cockpit_Captain, Useful.UseFollowCams.CrtCamPivot.Flavo);
 		Assert.Contains("craft Pilot", r.Execute("click OnSwitchAircraftToInPerson") + r.Execute("state"));
-		r.Execute("stick ReceiveRotateInput 0.1 0");
-		Assert.Contains("FLIGHT PANEL", r.Execute("stick ReceiveRotateInput 0 0") + r.Execute("show"));
+		Assert.Contains("FLIGHT PANEL", Turn(r, "0.1") + r.Execute("show"));
 		Assert.Contains("craft Glider", r.Execute("click Interact1") + r.Execute("state"));
 	}
 
@@ -217,8 +196,7 @@ public class GroundTests
 	public void V5_PersonOpensAndClosesTheTrucksDoor()
 	{
 		Runner r = Start();
-		r.Execute("stick ReceiveRotateInput 0.34 0");
-		r.Execute("stick ReceiveRotateInput 0 0");
+		Turn(r, "0.34");
 		Assert.Contains("DOOR", r.Execute("show"));
 		Interior.DoorOperation door = Obj<Interior>(r, "Truck").DoorsOperations[0];
 		r.Execute("click Interact1");                             // OPENED

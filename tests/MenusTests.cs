@@ -1,50 +1,36 @@
 using System;
-using System.Diagnostics;
+using System.Linq;
 using GoogleMobileAds.Api;
 using UnityEngine;
 using Xunit;
+using static Play;
 
 // S11-S16: the aircraft viewer, settings, controls, the wallet and its ads, the privacy / map / info menus, messages and drawers.
 public class MenusTests
 {
-	static string NewPrefs() => System.IO.Path.Combine(System.IO.Path.GetTempPath(), "flightgame-test-" + Guid.NewGuid().ToString("N"));
-
-	// A start on that PlayerPrefs folder, with what a previous run saved.
-	static Runner Start(string prefs, Action saved = null, string variant = "tg")
-	{
-		PlayerPrefs.Folder = prefs;
-		saved?.Invoke();
-		return new Runner(variant);
-	}
-
-	static string Run(Runner r, params string[] commands)
-	{
-		string screen = "";
-		foreach (string c in commands) screen = r.Execute(c);
-		return screen;
-	}
-
 	// The start itself as its own program on a touch device (the platform is read once per program): the screen after each command.
 	static string[] TouchStart(string prefs, params string[] commands)
 	{
-		var psi = new ProcessStartInfo("dotnet", "\"" + System.IO.Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\" tg")
-			{ RedirectStandardInput = true, RedirectStandardOutput = true };
-		psi.Environment["FLIGHTGAME_PREFS"] = prefs;
-		psi.Environment["FLIGHTGAME_PLATFORM"] = "Android";
-		using Process p = Process.Start(psi);
-		foreach (string c in commands) p.StandardInput.Write(c + "\nstate\n");
-		p.StandardInput.Write("quit\n");
-		p.StandardInput.Close();
-		string output = p.StandardOutput.ReadToEnd();
-		p.WaitForExit();
+		string output = Touch("tg", prefs, commands.SelectMany(c => new[] { c, "state" }));
 		PlayerPrefs.Folder = prefs;     // re-read what it saved
 		return output.Split("mission MENU  wings ");
+	}
+
+	// The consent chosen on the privacy menu, the ads given time to load, then the shop: its screen.
+	static string ShopAfterConsent(Runner r, string consent) =>
+		Run(r, "click OnActivatePrivacyPolicy", "click " + consent, "run 10", "click OnActivateCoins");
+
+	// The info menu's sequence that shows the developer's options: the name pressed nine times.
+	static void DeveloperSequence(Runner r)
+	{
+		r.Execute("click OnActivateInfo");
+		for (int i = 0; i < 9; i++) r.Execute("click OnNamePress");
 	}
 
 	[Fact]
 	public void S11_ViewerShowsEachAircraftAndActsOnIt()
 	{
-		Runner r = Start(NewPrefs());
+		Runner r = Start();
 		var viewer = ((UIManagerTG)r.Manager).AircraftViewerMenu;
 		r.Execute("click OnAircraftViewer");
 
@@ -73,7 +59,7 @@ public class MenusTests
 	public void S12_SettingsTakeEffectAndStayAfterARestart()
 	{
 		string prefs = NewPrefs();
-		Runner r = Start(prefs);
+		Runner r = Start(prefs: prefs);
 		MenuSettings s = r.Manager.SettingsMenu;
 		string screen = Run(r, "click OnActivateSettings", "slide OnMasterVolumeChanged 0.3", "slide OnAlarmsVolumeChanged 0.2",
 			"slide OnCollisionWarnTimeChanged 0.5", "slide OnUnitsMeasureChanged 0.5", "slide OnUITransparencyChange 0.6",
@@ -92,7 +78,7 @@ public class MenusTests
 		Assert.False(Useful.BlobSahdows);
 		Assert.Equal(new[] { CamPivot.Flavour.Rearward_Floating, CamPivot.Flavour.Forward_Floating }, r.Manager.Cams.CamFlavours[..2]);
 
-		r = Start(prefs);
+		r = Start(prefs: prefs);
 		screen = r.Execute("click OnActivateSettings");
 		Assert.Contains("OnMasterVolumeChanged = 0.30", screen);
 		Assert.Contains("OnHUDsColorChange = 0.75", screen);
@@ -109,7 +95,7 @@ public class MenusTests
 	[Fact]
 	public void S12_SavedSettingsAreMendedAtStart()
 	{
-		Runner r = Start(NewPrefs(), () =>
+		Runner r = Start(saved: () =>
 		{
 			PlayerPrefs.SetFloat("HUDTransp", 0.8f);
 			PlayerPrefs.SetFloat("UITransp", 0.2f);
@@ -197,7 +183,7 @@ public class MenusTests
 	[Fact]
 	public void S13_GraphDotsFollowTheRollCurve()
 	{
-		Runner r = Start(NewPrefs());
+		Runner r = Start();
 		MenuControls c = r.Manager.ControlsMenu;
 		r.Execute("click OnActivateControls");
 		Useful.MobileControlMethod input = Useful.RollInputType;
@@ -221,7 +207,7 @@ public class MenusTests
 	public void S13_DesktopKeyboardPitchInvertStays()
 	{
 		string prefs = NewPrefs();
-		Runner r = Start(prefs);
+		Runner r = Start(prefs: prefs);
 		string screen = r.Execute("click OnActivateControls");
 		Assert.Contains("[x] OnPitchInvertedKeyboard\n  Pitch / Down\n  Pitch / Up", screen);
 		Assert.DoesNotContain("OnFullTiltPreset", screen);
@@ -229,7 +215,7 @@ public class MenusTests
 		Assert.False(Useful.PitchInvert);
 		Assert.Equal(0, PlayerPrefs.GetInt("PitchInvert"));
 
-		screen = Start(prefs).Execute("click OnActivateControls");
+		screen = Start(prefs: prefs).Execute("click OnActivateControls");
 		Assert.Contains("[ ] OnPitchInvertedKeyboard\n  Pitch / Up\n  Pitch / Down", screen);
 	}
 
@@ -237,8 +223,8 @@ public class MenusTests
 	public void S14_AdsEarnWings()
 	{
 		string prefs = NewPrefs();
-		Runner r = Start(prefs);
-		string screen = Run(r, "click OnActivatePrivacyPolicy", "click OnGDPRConsentFull", "run 10", "click OnActivateCoins");
+		Runner r = Start(prefs: prefs);
+		string screen = ShopAfterConsent(r, "OnGDPRConsentFull");
 		Assert.Contains("ENABLED", screen);
 		Assert.Contains("  200", screen);
 		Assert.Contains("  250", Run(r, "click OnWatchStaticAd", "run 4", "show"));
@@ -250,7 +236,7 @@ public class MenusTests
 		Assert.Contains("DISABLED", r.Execute("click OnShowRegularAds"));
 		Assert.Equal(0, PlayerPrefs.GetInt("RegularAds"));
 
-		r = Start(prefs);
+		r = Start(prefs: prefs);
 		Assert.StartsWith("mission MENU  wings 650", r.Execute("state"));
 		Assert.Contains("DISABLED", r.Execute("click OnActivateCoins"));
 		Assert.False(r.Manager.AdsSystem.CanShowRegularAds);
@@ -263,11 +249,11 @@ public class MenusTests
 	[InlineData("OnGDPRConsentFull", true)]
 	public void S14_NoAdNoWings(string consent, bool networkFails)
 	{
-		Runner r = Start(NewPrefs());
+		Runner r = Start();
 		MobileAds.FailRequests = networkFails;
 		try
 		{
-			string screen = Run(r, "click OnActivatePrivacyPolicy", "click " + consent, "run 10", "click OnActivateCoins");
+			string screen = ShopAfterConsent(r, consent);
 			Assert.Equal(!networkFails, screen.Contains("WARNING! There might be fewer ads"));
 			Assert.False(r.Manager.AdsSystem.IsAnyMobAdReady);
 			Assert.False(r.Manager.RewardedAdBttn.isEnabled);
@@ -284,9 +270,9 @@ public class MenusTests
 	public void S14_AdsPackCreditsThenOwesVideos()
 	{
 		string prefs = NewPrefs();
-		Runner r = Start(prefs);
-		string screen = Run(r, "click OnActivatePrivacyPolicy", "click OnGDPRConsentFull", "run 10", "click OnActivateCoins",
-			"click OnAdsPackSmall");
+		Runner r = Start(prefs: prefs);
+		ShopAfterConsent(r, "OnGDPRConsentFull");
+		string screen = r.Execute("click OnAdsPackSmall");
 		Assert.Contains("  700", screen);
 		Assert.DoesNotContain("OnAdsPackMedium", screen);
 		Assert.DoesNotContain("OnShowRegularAds", screen);
@@ -297,7 +283,7 @@ public class MenusTests
 		Run(r, "run 2", "click OnWatchVideoAd", "run 4");
 		Assert.Equal(3, PlayerPrefs.GetInt("NumRamase"));
 
-		r = Start(prefs);
+		r = Start(prefs: prefs);
 		Assert.Equal(3, r.Manager.AdsSystem.SelPackCrtNumAds);
 		Assert.Equal(500, r.Manager.AdsSystem.SelPackNumWings);
 		Assert.DoesNotContain("OnAdsPackSmall", r.Execute("click OnActivateCoins"));
@@ -306,15 +292,14 @@ public class MenusTests
 	[Fact]
 	public void S15_PrivacyPolicyMapAndInfoMenus()
 	{
-		Runner r = Start(NewPrefs());
+		Runner r = Start();
 		var privacy = (MenuPrivacyPolicy)r.Manager.PrivacyPolicyMenu;
 		Assert.Contains("PRIVACY POLICY: the game keeps its progress", r.Execute("click OnActivatePrivacyPolicy"));
 		Assert.DoesNotContain("PRIVACY POLICY", r.Execute("click OnActivateMain"));
 		Assert.Equal(0, privacy.TextParent.childCount);
 
 		var info = (MenuInfo)r.Manager.InfoMenu;
-		r.Execute("click OnActivateInfo");
-		for (int i = 0; i < 9; i++) r.Execute("click OnNamePress");
+		DeveloperSequence(r);
 		Assert.Equal("ProfilePic", info.LogoSprite.spriteName);
 		Assert.True(r.Manager.CoinsMenu.DevContainer.activeSelf);
 
@@ -332,10 +317,9 @@ public class MenusTests
 	[Fact]
 	public void S16_SwitchSendsItsState()
 	{
-		Runner r = Start(NewPrefs());
+		Runner r = Start();
 		MenuCoins coins = r.Manager.CoinsMenu;
-		r.Execute("click OnActivateInfo");
-		for (int i = 0; i < 9; i++) r.Execute("click OnNamePress");
+		DeveloperSequence(r);
 		r.Execute("click OnActivateCoins");
 		var sw = coins.DevContainer.GetComponentInChildren<UISwitch>();
 		Assert.Equal(sw.LabelRight.transform.localPosition.x, sw.Thumb.transform.localPosition.x);
@@ -355,7 +339,7 @@ public class MenusTests
 	[Fact]
 	public void S16_MessagesShowFadeAndClear()
 	{
-		Runner r = Start(NewPrefs(), null, "gg");
+		Runner r = Start("gg");
 		MessageDisplay msg = r.Manager.GamePanel.MsgDisplay;
 		Run(r, "click OnActivateMissions", "click OnMissionSelect MSG", "click OnActivateMissions", "click OnStartMission");
 		string screen = Run(r, "run 3", "show");
@@ -377,8 +361,8 @@ public class MenusTests
 	[Fact]
 	public void S16_FuelDrawerExtendsAndRetracts()
 	{
-		Runner r = Start(NewPrefs());
-		Run(r, "click OnActivateMissions", "click OnMissionSelect V-01", "click OnStartMission");
+		Runner r = Start();
+		StartMission(r, "V-01");
 		string screen = r.Execute("click OnModeButtonTwo");
 		Assert.Contains("<OnExtendRetract>", screen);
 		Assert.DoesNotContain("ESTIMATED* DRIVE RANGE", screen);

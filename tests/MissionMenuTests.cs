@@ -1,24 +1,21 @@
 using System;
 using UnityEngine;
 using Xunit;
+using static Play;
 
 // S3-S7: the mission chart, unlock and skip, saved progress, start / restart / return, pause and results.
 public class MissionMenuTests
 {
-	// A start on a fresh PlayerPrefs folder, with what a previous run saved.
-	static Runner Start(string variant, Action saved = null)
+	// A start on a fresh PlayerPrefs folder, on the missions menu.
+	static Runner OnMissionsMenu(string variant)
 	{
-		PlayerPrefs.Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "flightgame-test-" + Guid.NewGuid().ToString("N"));
-		saved?.Invoke();
-		return new Runner(variant);
+		Runner r = Start(variant);
+		r.Execute("click OnActivateMissions");
+		return r;
 	}
 
 	// A new start on the same folder, its PlayerPrefs read again from the file.
-	static Runner Restart(string variant)
-	{
-		PlayerPrefs.Folder = PlayerPrefs.Folder;
-		return new Runner(variant);
-	}
+	static Runner Restart(string variant) => Start(variant, prefs: PlayerPrefs.Folder);
 
 	// Selects a mission on the missions menu as a user does; in GG the selection opens the briefing, the missions tab comes back to the list.
 	static string Select(Runner r, string variant, string code)
@@ -38,8 +35,7 @@ public class MissionMenuTests
 	[Fact]
 	public void S3_TG_ChartShowsTheBriefingRewardsAndCosts()
 	{
-		Runner r = Start("tg");
-		r.Execute("click OnActivateMissions");
+		Runner r = OnMissionsMenu("tg");
 
 		string menu = Block(r.Execute("click OnMissionSelect T-02"), "MissionsMenu");
 		Assert.Contains("Landing: fly as briefed.", menu);
@@ -58,8 +54,7 @@ public class MissionMenuTests
 	[Fact]
 	public void S3_GG_SelectionOpensTheBriefing()
 	{
-		Runner r = Start("gg");
-		r.Execute("click OnActivateMissions");
+		Runner r = OnMissionsMenu("gg");
 		Assert.Contains("<OnStartMission>\n  <OnUnlockSkipMission>\n  T-02", r.Execute("click OnMissionSelect T-02"));
 
 		string briefing = Block(r.Execute("click OnMissionSelect T-01"), "BriefingMenu");
@@ -75,8 +70,7 @@ public class MissionMenuTests
 	[InlineData("gg")]
 	public void S4_SkipsWithWingsOrOpensTheShop(string variant)
 	{
-		Runner r = Start(variant);
-		r.Execute("click OnActivateMissions");
+		Runner r = OnMissionsMenu(variant);
 		Select(r, variant, "T-03");
 		string screen = r.Execute("click OnUnlockSkipMission");
 		Assert.Contains("== CoinsMenu", screen);
@@ -98,8 +92,7 @@ public class MissionMenuTests
 	[Fact]
 	public void S5_ProgressAndWingsSurviveARestart()
 	{
-		Runner r = Start("tg");
-		r.Execute("click OnActivateMissions");
+		Runner r = OnMissionsMenu("tg");
 		r.Execute("click OnMissionSelect T-02");
 		r.Execute("click OnUnlockSkipMission");
 		r.Execute("click OnStartMission");
@@ -120,8 +113,7 @@ public class MissionMenuTests
 	[InlineData("gg")]
 	public void S6_StartsRestartsAndReturnsToTheMenu(string variant)
 	{
-		Runner r = Start(variant);
-		r.Execute("click OnActivateMissions");
+		Runner r = OnMissionsMenu(variant);
 		Select(r, variant, "T-02");
 		Select(r, variant, "T-01");
 		Assert.Contains("== PanelGame", r.Execute("click OnStartMission"));
@@ -161,8 +153,7 @@ public class MissionMenuTests
 	[InlineData("gg")]
 	public void S7_PauseAndEndOfMissionResults(string variant)
 	{
-		Runner r = Start(variant);
-		r.Execute("click OnActivateMissions");
+		Runner r = OnMissionsMenu(variant);
 		Select(r, variant, "T-02");
 		Select(r, variant, "CP-FLAGS");
 		r.Execute("click OnStartMission");

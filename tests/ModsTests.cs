@@ -1,27 +1,12 @@
 using System;
-using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Play;
 
 // G5-G12: missions with mods and trainings, started from the missions menu and flown from the start's commands.
 public class ModsTests
 {
-	static Runner Start(string mission, Action saved = null)
-	{
-		PlayerPrefs.Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "flightgame-test-" + Guid.NewGuid().ToString("N"));
-		saved?.Invoke();
-		PlayerPrefs.Save();
-		var r = new Runner("tg");
-		Run(r, "click OnActivateMissions", "click OnMissionSelect " + mission, "click OnStartMission");
-		return r;
-	}
-
-	static string Run(Runner r, params string[] commands)
-	{
-		string o = "";
-		foreach (string c in commands) o = r.Execute(c);
-		return o;
-	}
+	static Runner Start(string mission, Action saved = null) => StartMission(Play.Start("tg", saved), mission);
 
 	static string Screen(Runner r, params string[] commands) => Run(r, commands) + "\n" + r.Execute("show");
 
@@ -105,7 +90,7 @@ public class ModsTests
 		Assert.Equal(0, r.Manager.MissionsMng.MissionOver);
 		Assert.Contains("LEVEL COMPLETED\n  S.O.S. signal source found!", Screen(r, "run 3"));
 		Assert.StartsWith("mission M-SOS  wings 270", r.Execute("state"));
-		Assert.Equal(LimitedControl.AnyBrakes, ((AircraftUserInput)r.Manager.MissionsMng.CrtMission.CrtControllable).Limited);
+		Assert.Equal(LimitedControl.AnyBrakes, ((AircraftUserInput)Craft(r)).Limited);
 	}
 
 	// Through the ring on the runway's approach, the AI takes the craft over (its controls go), lands it and stops it at its
@@ -118,7 +103,7 @@ public class ModsTests
 		string screen = Screen(r, "run 4");
 		Assert.Contains("CHECKPOINT REACHED!", screen);
 		Assert.DoesNotContain("<ReceiveBrakesInput>", screen);
-		Assert.Equal(ControlStatus.ExternalInput, r.Manager.MissionsMng.CrtMission.CrtControllable.State);
+		Assert.Equal(ControlStatus.ExternalInput, Craft(r).State);
 
 		Assert.Contains("LEVEL COMPLETED", Screen(r, "run 80"));
 		Assert.StartsWith("mission M-HANDOFF  wings 240\ncraft Glider  speed 0 km/h  altitude 0 m", r.Execute("state"));
@@ -155,7 +140,7 @@ public class ModsTests
 	public void G8_TaxiAndTakeoffTraining()
 	{
 		Runner r = Start("TR-TAXI");
-		var input = (AircraftUserInput)r.Manager.MissionsMng.CrtMission.CrtControllable;
+		var input = (AircraftUserInput)Craft(r);
 		Assert.Contains("Welcome aboard. Take off from the runway.\n  <OnButtonPress01>", Screen(r, "run 1"));
 		Assert.Equal(0.2f, Time.timeScale);
 
@@ -200,8 +185,9 @@ public class ModsTests
 		Assert.StartsWith("mission TR-PERSON  wings 277", r.Execute("state"));
 		Assert.Equal(1, PlayerPrefs.GetInt("FREE-FLIGHT-IN-PERSON"));
 
-		Run(r, "stick ReceiveRotateInput -0.15 0", "stick ReceiveRotateInput 0 0", "click Interact1", "run 3",
-			"stick ReceiveRotateInput 0.15 0", "stick ReceiveRotateInput 0 0");
+		Turn(r, "-0.15");
+		Run(r, "click Interact1", "run 3");
+		Turn(r, "0.15");
 		Assert.Contains("LEVEL COMPLETED", Screen(r, "click Interact2", "run 1"));
 		Assert.StartsWith("mission TR-PERSON  wings 307\ncraft Glider", r.Execute("state"));
 	}
@@ -215,7 +201,7 @@ public class ModsTests
 		Assert.DoesNotContain("Walk to the glider", screen);
 		Assert.DoesNotContain("Start the engine from outside.", screen);
 		Assert.Equal(1f, Time.timeScale);
-		Run(r, "stick ReceiveRotateInput -0.15 0", "stick ReceiveRotateInput 0 0");
+		Turn(r, "-0.15");
 		Assert.Contains("ENGINE", r.Execute("show"));
 		Assert.StartsWith("mission TR-PERSON  wings 200", r.Execute("state"));
 	}
@@ -226,7 +212,7 @@ public class ModsTests
 	public void G8_BasicControlsTraining()
 	{
 		Runner r = Start("TR-BASIC");
-		var input = (AircraftUserInput)r.Manager.MissionsMng.CrtMission.CrtControllable;
+		var input = (AircraftUserInput)Craft(r);
 		Assert.Equal(LimitedControl.Collective, input.Limited);
 		Assert.Contains("<OnButtonPress03>", r.Execute("show"));
 		string screen = r.Execute("click OnButtonPress03");
@@ -252,16 +238,8 @@ public class ModsTests
 	[Fact]
 	public void BasicTrainingSetsTheMixedPresetOnATouchDevice()
 	{
-		var psi = new System.Diagnostics.ProcessStartInfo("dotnet", "\"" + System.IO.Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\" tg")
-			{ RedirectStandardInput = true, RedirectStandardOutput = true };
-		psi.Environment["FLIGHTGAME_PREFS"] = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "flightgame-test-" + Guid.NewGuid().ToString("N"));
-		psi.Environment["FLIGHTGAME_PLATFORM"] = "Android";
-		using var p = System.Diagnostics.Process.Start(psi);
-		var output = p.StandardOutput.ReadToEndAsync();
-		p.StandardInput.Write("click OnActivateMissions\nclick OnMissionSelect TR-BASIC\nclick OnStartMission\nclick OnButtonPress03\nclick OnButtonPress08\nquit\n");
-		p.StandardInput.Close();
-		p.WaitForExit();
-		string[] screens = output.Result.Split("== PanelGame");
+		string[] screens = Touch("tg", NewPrefs(), new[] { "click OnActivateMissions", "click OnMissionSelect TR-BASIC", "click OnStartMission",
+			"click OnButtonPress03", "click OnButtonPress08" }).Split("== PanelGame");
 		Assert.Contains("TILT ON  |  JOYSTICK OFF", screens[^2]);
 		Assert.Contains("Fly through the ring.", screens[^1]);
 		Assert.Contains("ROLL TILT  |  PITCH JOYSTICK", screens[^1]);

@@ -1,21 +1,12 @@
-using System;
 using UnityEngine;
 using Xunit;
+using static Play;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 // S1, S2: the game starts in each variant and goes between its menus, driven by the start's commands.
 public class StartTests
 {
-	// A start on a fresh PlayerPrefs folder, with what a previous run saved.
-	static Runner Start(string variant, Action saved = null)
-	{
-		PlayerPrefs.Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "flightgame-test-" + Guid.NewGuid().ToString("N"));
-		saved?.Invoke();
-		PlayerPrefs.Save();
-		return new Runner(variant);
-	}
-
 	[Theory]
 	[InlineData("tg")]
 	[InlineData("gg")]

@@ -1,6 +1,6 @@
-using System;
 using UnityEngine;
 using Xunit;
+using static Play;
 
 // W3-W6: GG's gunship ("G-01": in flight at 1 km, its side sight first looking at two trucks): its guns, orbit,
 // forward gun and sight, from the start.
@@ -8,24 +8,15 @@ public class WeaponsTests
 {
 	static Runner Gunship(bool gunshipMode = true)
 	{
-		PlayerPrefs.Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "flightgame-test-" + Guid.NewGuid().ToString("N"));
-		var r = new Runner("gg");
-		Run(r, "click OnActivateMissions", "click OnMissionSelect G-01", "click OnStartMission", "run 1");
+		Runner r = StartMission(Start("gg"), "G-01");
+		r.Execute("run 1");
 		if (gunshipMode) r.Execute("click OnSwitchModes");
 		return r;
 	}
 
-	static string Run(Runner r, params string[] commands)
-	{
-		string o = "";
-		foreach (string c in commands) o = r.Execute(c);
-		return o;
-	}
+	static GunshipFireCtrl Fire(Runner r) => Craft<GunshipFireCtrl>(r);
 
-	static GunshipFireCtrl Fire(Runner r) => r.Manager.MissionsMng.CrtMission.CrtControllable.GetComponent<GunshipFireCtrl>();
-
-	static Damageable Truck(Runner r, string name) =>
-		r.Manager.MissionsMng.CrtMission.MissionObjects.Find(o => o.Description == name).GameObjReference.GetComponent<Damageable>();
+	static Damageable Truck(Runner r, string name) => Obj<Damageable>(r, name);
 
 	static float Taken(Damageable d) => 100f - d.WreckTypes[0].ProjectileDamageCanTake;
 

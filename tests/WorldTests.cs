@@ -1,29 +1,15 @@
-using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Play;
 
 // W1, W2, W7-W16: cameras, floating origin, time and weather, lights, props, detail levels, shadows, captures, far plane, sound.
 public class WorldTests
 {
-	static Runner Start()
-	{
-		PlayerPrefs.Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "flightgame-test-" + Guid.NewGuid().ToString("N"));
-		return new Runner("tg");
-	}
-
 	// A mission started from the missions chart: by default the stormy night in the hangar.
-	static Runner Play(Runner r, string mission = "W-01")
-	{
-		r.Execute("click OnActivateMissions");
-		r.Execute("click OnMissionSelect " + mission);
-		r.Execute("click OnStartMission");
-		return r;
-	}
+	static Runner Play(Runner r, string mission = "W-01") => StartMission(r, mission);
 
 	static GameObject World(string name) => Find(Useful.UseWorldContainer.transform.parent, name);
-
-	static Controllable Craft(Runner r) => r.Manager.MissionsMng.CrtMission.CrtControllable;
 
 	[Fact]
 	public void W7_NightStormMissionSetsSkyFogLightWaterAndWind()
@@ -338,8 +324,7 @@ public class WorldTests
 	public void W16_SeatedInTheTruckCabTheSoundsAreMuffledGradually()
 	{
 		Runner r = Play(Start(), "V-01");
-		r.Execute("stick ReceiveRotateInput 0.18 0");                 // the pilot turns to the truck's driver seat
-		r.Execute("stick ReceiveRotateInput 0 0");
+		Turn(r, "0.18");                                              // the pilot turns to the truck's driver seat
 		r.Execute("click Interact1");                                 // SEATED in the cab
 		Assert.InRange(LowPass(), 1001f, 21999f);                     // on its way down
 		r.Execute("run 1");

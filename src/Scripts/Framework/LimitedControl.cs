@@ -23,8 +23,8 @@ public enum LimitedControl {
 
 	// Combinations
 	RollOnly = NoPitch | NoYaw,
-	Roll = NoRoll,
-	Pitch = NoPitch,
+	Roll = NoRoll | NoYaw,			// training: pitch given back first
+	Pitch = NoYaw,				// training: then roll
 	ThrottleRudderElev = NoRoll,
 	Collective = NoRoll | NoPitch | NoYaw | Throttle,
 	AnyBrakes = Collective,			// only the brakes left to the user

@@ -1,14 +1,13 @@
 using UnityEngine;
 
 // A gun turret: turns its Barrel (traverse, elevation) toward CrtTarget, leading for the own speed its rounds inherit.
-// Driven by its owner (ExplicitUpdate, RotateTurretToward), or by itself if AimByItself (a test gun given a target).
+// Driven by its owner (ExplicitUpdate, RotateTurretToward).
 public class Turret : MonoBehaviour
 {
 	public Gun[] Guns;
 	public Transform Barrel;
 	public float TraverseSpeed = 60f; // degrees per second
 	public float ElevationSpeed = 40f; // degrees per second
-	public bool AimByItself;
 
 	[Space(5f)]
 	public Transform MeshAmmoCurve; // Ammo feed mesh, kept on the barrel of the turret holding it
@@ -29,12 +28,6 @@ public class Turret : MonoBehaviour
 		Vector3 localEulers = this.Barrel.localEulerAngles;
 		this.CrtTraverseAngle = Useful.ClampAngle180(localEulers.y);
 		this.CrtElevationAngle = -Useful.ClampAngle180(localEulers.x);
-	}
-
-	private void Update()
-	{
-		if(this.AimByItself)
-		{ this.ExplicitUpdate(); }
 	}
 
 	public void ExplicitUpdate()
