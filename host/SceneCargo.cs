@@ -1,8 +1,10 @@
 using System.Linq;
 using UnityEngine;
 
-// Cargo and fuel (V6-V13): a fuel station in the world with the fueling manager's hoses, a fuel truck, a tractor with its
-// trailer; the fuel buttons of the vehicle panel; the missions "V-10" (trailer) and "V-11" (fuel stop).
+// Cargo and fuel (V6-V13): a cargo plane (a hold whose floor carries a jeep, pallets with parachutes), cargo trucks, a tractor and
+// its trailer, a fuel truck, an amphibian and a floating truck, the lifter (a tilt-wing with a hold and a hook, in free flight), a
+// plane refuelled in flight and the AI tanker; the world's fuel station and sea quay; the airdrop, hook and aircraft fuel submodules
+// of the game panel; the missions "V-07" to "V-13".
 public static partial class Scene
 {
 	static Mission[] CargoMissions(MissionsManager mng)
@@ -40,76 +42,69 @@ public static partial class Scene
 		Prefab("Aircraft/Lifter", Lifter());
 		Prefab("Aircraft/Refueler", Refueler());
 		Prefab("Aircraft/Tanker", Tanker());
-		int truckIdx = mng.FindPrefabIdx("Truck");
 
-		Mission tow = NewMission(mng.transform, "V-10", "Trailer", LockState.Unlocked, null,
+		Mission Ms(string code, string title) => NewMission(mng.transform, code, title, LockState.Unlocked, null,
 			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "0"));
-		tow.MissionObjects.Add(MsObject(0, "Tractor", first + 1, "-100; 0; 400 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0"));
-		tow.MissionObjects.Add(MsObject(1, "Trailer", first + 2, "-100; 0; 392.2 | 0; 0; 0", Mission.MsTypeParam.NotUnderTempObj, ""));
-
-		Mission fuel = NewMission(mng.transform, "V-11", "Fuel Stop", LockState.Unlocked, null,
-			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "0"));
-		fuel.MissionObjects.Add(MsObject(0, "Truck", truckIdx, "-146; 0; 200 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0",
-			Mission.MsTypeParam.FuelQuantity, "0.2"));
-		fuel.MissionObjects.Add(MsObject(1, "Bowser", first, "-146; 0; 225 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "1",
-			Mission.MsTypeParam.FuelQuantity, "0.5"));
-		Mission drop = NewMission(mng.transform, "V-07", "Airdrop", LockState.Unlocked, null,
-			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "0"));
+		Mission drop = Ms("V-07", "Airdrop");
 		drop.MissionObjects.Add(MsObject(0, "CargoPlane", first + 3, "500; 400; -3000 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0",
 			Mission.MsTypeParam.SetInFlight, "300"));
 		drop.MissionObjects.Add(MsObject(1, "Jeep", first + 4, "", Mission.MsTypeParam.SetInTransport, "0; 1.5", Mission.MsTypeParam.EnableParachute, ""));
 		drop.MissionObjects.Add(MsObject(2, "Pallet1", first + 5, "0; 0; 0 | 0; 0; 0", Mission.MsTypeParam.SetInTransport, "0; -1.5"));
 		drop.MissionObjects.Add(MsObject(3, "Pallet2", first + 5, "0; 0; 0 | 0; 0; 0", Mission.MsTypeParam.SetInTransport, "0; -2.5"));
 
-		Mission unload = NewMission(mng.transform, "V-08", "Unload", LockState.Unlocked, null,
-			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "0"));
+		Mission unload = Ms("V-08", "Unload");          // the jeep in the hold faces the ramp; the pilot stands behind the plane
 		unload.MissionObjects.Add(MsObject(0, "Pilot", mng.FindPrefabIdx("Person"), "-302.5; 0.2; 590 | 0; 28; 0", Mission.MsTypeParam.UserControlled, "0"));
 		unload.MissionObjects.Add(MsObject(1, "CargoPlane", first + 3, "-300; 1.85; 600 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "2",
 			Mission.MsTypeParam.EnginesInitialRPM, "0"));
 		unload.MissionObjects.Add(MsObject(2, "Jeep", first + 4, "", Mission.MsTypeParam.UserControlled, "1", Mission.MsTypeParam.SetInTransport, "1; 0; 0; 1"));
 
-		Mission transfer = NewMission(mng.transform, "V-09", "Transfer", LockState.Unlocked, null,
-			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "0"));
+		Mission transfer = Ms("V-09", "Transfer");      // two cargo trucks back to back, the loader's pallets for the hauler
 		transfer.MissionObjects.Add(MsObject(0, "Hauler", first + 6, "-200; 0; 700 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0"));
 		transfer.MissionObjects.Add(MsObject(1, "Loader", first + 6, "-200; 0; 692 | 0; 180; 0", Mission.MsTypeParam.UserControlled, "1"));
 		for (int i = 0; i < 3; i++)
 			transfer.MissionObjects.Add(MsObject(2 + i, "Pallet" + i, first + 5, "0; 0; 0 | 0; 0; 0", Mission.MsTypeParam.SetInTransport, "1; " + (1 - i)));
-		Mission sea = NewMission(mng.transform, "V-13", "Into the Sea", LockState.Unlocked, null,
-			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "0"));
-		sea.MissionObjects.Add(MsObject(0, "Amphibian", first + 7, "9990; 2; 300 | 0; 90; 0", Mission.MsTypeParam.UserControlled, "0"));
-		sea.MissionObjects.Add(MsObject(1, "FloatTruck", first + 8, "9990; 2; 320 | 0; 90; 0", Mission.MsTypeParam.UserControlled, "1"));
-		Mission air = NewMission(mng.transform, "V-12", "Tanker", LockState.Unlocked, null,
-			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "0"));
+
+		Mission tow = Ms("V-10", "Trailer");            // the trailer's coupling pin right at the tractor's
+		tow.MissionObjects.Add(MsObject(0, "Tractor", first + 1, "-100; 0; 400 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0"));
+		tow.MissionObjects.Add(MsObject(1, "Trailer", first + 2, "-100; 0; 392.2 | 0; 0; 0", Mission.MsTypeParam.NotUnderTempObj, ""));
+
+		Mission fuel = Ms("V-11", "Fuel Stop");         // the truck low on fuel beside the station, the fuel truck 25 m away
+		fuel.MissionObjects.Add(MsObject(0, "Truck", mng.FindPrefabIdx("Truck"), "-146; 0; 200 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0",
+			Mission.MsTypeParam.FuelQuantity, "0.2"));
+		fuel.MissionObjects.Add(MsObject(1, "Bowser", first, "-146; 0; 225 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "1",
+			Mission.MsTypeParam.FuelQuantity, "0.5"));
+
+		Mission air = Ms("V-12", "Tanker");             // at the tanker's altitude, one plane fitted with the probe, one not
 		air.MissionObjects.Add(MsObject(0, "Refueler", first + 10, "0; 2300; -3000 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0",
 			Mission.MsTypeParam.SetInFlight, "350", Mission.MsTypeParam.FuelQuantity, "0.3", Mission.MsTypeParam.RefuelableInFlight, "1"));
 		air.MissionObjects.Add(MsObject(1, "NoProbe", first + 10, "300; 2300; -3000 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "1",
 			Mission.MsTypeParam.SetInFlight, "350", Mission.MsTypeParam.FuelQuantity, "0.3"));
+
+		Mission sea = Ms("V-13", "Into the Sea");       // on the quay, facing the sea
+		sea.MissionObjects.Add(MsObject(0, "Amphibian", first + 7, "9990; 2; 300 | 0; 90; 0", Mission.MsTypeParam.UserControlled, "0"));
+		sea.MissionObjects.Add(MsObject(1, "FloatTruck", first + 8, "9990; 2; 320 | 0; 90; 0", Mission.MsTypeParam.UserControlled, "1"));
 		return new[] { drop, unload, transfer, tow, fuel, sea, air };
 	}
 
-	// The game panel's fuel buttons, the airdrop submodule on the cargo shelf, and the world's fuel station with the hoses the
-	// fueling manager lays.
+	// The aircraft module's airdrop and hook submodules (the multipurpose drawer's cargo and hook shelves send them their buttons) and
+	// fuel drawer; the lifter in the free-flight menu with the pallets it can carry; the world's fuel station with the hoses the
+	// fueling manager lays, its air tanker's slot and marker; the quay.
 	static void CargoPanel(UIManager ui, GameObject world)
 	{
 		PanelGame panel = ui.GamePanel;
 		var common = panel.GetModule<ModuleAircraftCommonUI>();
 		var airdrop = common.gameObject.AddComponent<SubModuleAirdropUI>();
-		MultiDrawerShelves.ShelfData shelf = common.MultipurposeDrawer.FindDrawerShelf(MultiDrawerShelves.ShelfType.Cargo);
-		shelf.FixedBttns = new[] { Generic("OnPrepareAirdrop", common.gameObject, "OnPrepareAirdrop"), Generic("OnAirdrop", common.gameObject, "OnAirdrop") };
-		foreach (ButtonGeneric b in shelf.FixedBttns) b.transform.SetParent(shelf.BttnsContainer, false);
-		airdrop.PrepLightON = Add<UISprite>("PrepLight", shelf.FixedBttns[0].transform);
-		airdrop.DropButton = shelf.FixedBttns[1].gameObject.AddComponent<UIButton>();
-		var drag = Add<AxSimpleDrag>("OnItemsToDrop", shelf.BttnsContainer);
+		ButtonGeneric[] drop = FixedButtons(common, MultiDrawerShelves.ShelfType.Cargo, "OnPrepareAirdrop", "OnAirdrop");
+		airdrop.PrepLightON = Add<UISprite>("PrepLight", drop[0].transform);
+		airdrop.DropButton = drop[1].gameObject.AddComponent<UIButton>();
+		var drag = Add<AxSimpleDrag>("OnItemsToDrop", drop[0].transform.parent);
 		drag.Receiver = new Useful.EventReceivers { ReceiverObject = common.gameObject, CallbackFunction = "OnItemsToDrop" };
 		airdrop.ItemsDropLabel = Label("ItemsToDrop", drag.transform);
 		var hook = common.gameObject.AddComponent<SubModuleHookUI>();
-		shelf = common.MultipurposeDrawer.FindDrawerShelf(MultiDrawerShelves.ShelfType.Hook);
-		shelf.FixedBttns = new[] { Generic("OnPrepareHook", common.gameObject, "OnPrepareHook"), Generic("OnAttachDetachHook", common.gameObject, "OnAttachDetachHook"),
-			Generic("OnSpecialHookView", common.gameObject, "OnSpecialHookView") };
-		foreach (ButtonGeneric b in shelf.FixedBttns) b.transform.SetParent(shelf.BttnsContainer, false);
-		hook.PrepLightON = Add<UISprite>("PrepLight", shelf.FixedBttns[0].transform);
-		hook.AttachedLightON = Add<UISprite>("AttachedLight", shelf.FixedBttns[1].transform);
-		hook.ViewLightON = Add<UISprite>("ViewLight", shelf.FixedBttns[2].transform);
+		ButtonGeneric[] lift = FixedButtons(common, MultiDrawerShelves.ShelfType.Hook, "OnPrepareHook", "OnAttachDetachHook", "OnSpecialHookView");
+		hook.PrepLightON = Add<UISprite>("PrepLight", lift[0].transform);
+		hook.AttachedLightON = Add<UISprite>("AttachedLight", lift[1].transform);
+		hook.ViewLightON = Add<UISprite>("ViewLight", lift[2].transform);
 		common.SubModules = Append(common.SubModules, airdrop, hook, FuelDrawer(common.UIContainers[0].transform));
 		if (ui is UIManagerTG tg)
 		{
@@ -120,7 +115,6 @@ public static partial class Scene
 			f.AircraftItems = Append(f.AircraftItems, lifter);
 			f.CustomItems = Append(f.CustomItems, Custom("PALLETS", "Pallet", FFParamType.ItemPlanePackages, f.ParamsContainers[0].Container.transform, f.gameObject));
 		}
-
 
 		var fm = world.transform.Find("FuelingManager").GetComponent<FuelingManager>();
 		GameObject hose = Asset(Obj("Hose", null));
@@ -142,6 +136,15 @@ public static partial class Scene
 		shore.layer = LayerMask.NameToLayer(Useful.TerrainsLayerName);
 		shore.AddComponent<BoxCollider>().size = new Vector3(100f, 4f, 200f);
 		shore.transform.localPosition = new Vector3(9950f, 0f, 300f);
+	}
+
+	// A drawer shelf's fixed buttons, sending to the module.
+	static ButtonGeneric[] FixedButtons(ModuleAircraftCommonUI module, MultiDrawerShelves.ShelfType type, params string[] functions)
+	{
+		MultiDrawerShelves.ShelfData shelf = module.MultipurposeDrawer.FindDrawerShelf(type);
+		shelf.FixedBttns = System.Array.ConvertAll(functions, f => Generic(f, module.gameObject, f));
+		foreach (ButtonGeneric b in shelf.FixedBttns) b.transform.SetParent(shelf.BttnsContainer, false);
+		return shelf.FixedBttns;
 	}
 
 	// A hose drum, the hose from it and the nozzle (each holding its connection); its transfer rate in litres a second.

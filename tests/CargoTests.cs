@@ -2,19 +2,24 @@ using System;
 using UnityEngine;
 using Xunit;
 
-// V6-V13 from the start: airdrop from the cargo plane, the jeep driven out of its hold, cargo moved between two trucks, the
-// trailer towed, refuelling at the station and from the fuel truck, the amphibian and a floating truck in the sea.
+// V6-V13 from the start: the lifter's hook in free flight, airdrop from the cargo plane, the jeep driven out of its hold, cargo
+// moved between two trucks, the trailer towed, refuelling at the station and from the fuel truck, calling the air tanker, the
+// amphibian and a floating truck in the sea.
 public class CargoTests
 {
-	static Runner Start(string mission)
+	static Runner Start(string mission = null)
 	{
 		PlayerPrefs.Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "flightgame-test-" + Guid.NewGuid().ToString("N"));
 		var r = new Runner("tg");
-		r.Execute("click OnActivateMissions");
-		r.Execute("click OnMissionSelect " + mission);
-		r.Execute("click OnStartMission");
-		r.Execute("run 1");
+		if (mission != null) Run(r, "click OnActivateMissions", "click OnMissionSelect " + mission, "click OnStartMission", "run 1");
 		return r;
+	}
+
+	static string Run(Runner r, params string[] commands)
+	{
+		string s = "";
+		foreach (string c in commands) s += r.Execute(c);
+		return s;
 	}
 
 	static T Obj<T>(Runner r, string name) where T : Component
@@ -35,29 +40,24 @@ public class CargoTests
 	[Fact]
 	public void V6_LifterDropsItsPalletsHooksOneCarriesItDropsItAndRetracts()
 	{
-		PlayerPrefs.Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "flightgame-test-" + Guid.NewGuid().ToString("N"));
-		var r = new Runner("tg");
-		foreach (string c in new[] { "click OnPlayFreeFlight", "click OnPlayFreeFlightAnyway", "click OnSelectAircraft LIFTER", "click OnSelectCustomItem CARGO HOOK",
-			"click OnSelectCustomItem PALLETS", "click OnSelectStartLoc AIRPORT", "click OnSelectCustomItem RUNWAY BACK", "click OnStartFreeFlight", "run 1" })
-			r.Execute(c);
+		Runner r = Start();
+		Run(r, "click OnPlayFreeFlight", "click OnPlayFreeFlightAnyway", "click OnSelectAircraft LIFTER", "click OnSelectCustomItem CARGO HOOK",
+			"click OnSelectCustomItem PALLETS", "click OnSelectStartLoc AIRPORT", "click OnSelectCustomItem RUNWAY BACK", "click OnStartFreeFlight", "run 1");
 		Controllable lifter = r.Manager.MissionsMng.CrtMission.CrtControllable;
 		var hook = lifter.GetComponent<CargoHook>();
 		Assert.Equal(10, lifter.GetComponent<CargoBay>().Items.Count);
-		Assert.Contains("CAN'T DEPLOY HOOK WHILE LANDED!", r.Execute("click OnExtendRetractShelf Hook") + r.Execute("click OnPrepareHook"));
-		foreach (string c in new[] { "stick ReceiveThrustAngleInput 0 -1", "run 4", "axis Throttle 1", "run 2", "click ReceiveVTOLThrustInput", "axis Throttle 0", "run 2" })
-			r.Execute(c);                                                       // up, holding some 5 m
+		Assert.Contains("CAN'T DEPLOY HOOK WHILE LANDED!", Run(r, "click OnExtendRetractShelf Hook", "click OnPrepareHook"));
+		Run(r, "stick ReceiveThrustAngleInput 0 -1", "run 4", "axis Throttle 1", "run 2", "click ReceiveVTOLThrustInput", "axis Throttle 0", "run 2");   // up, holding some 5 m
 		Assert.Contains("CAN'T DEPLOY HOOK! / (cargo bay must be empty)", r.Execute("click OnPrepareHook"));
-		foreach (string c in new[] { "axis Pitch -0.15", "axis Pitch 0", "run 2.5", "axis Pitch 0.15", "axis Pitch 0",    // nose up a little: it drifts back
-			"click OnExtendRetractShelf Cargo", "click OnPrepareAirdrop", "run 2", "click OnAirdrop", "run 6", "click OnExtendRetractShelf Hook", "click OnPrepareHook", "run 3" })
-			r.Execute(c);
+		Run(r, "axis Pitch -0.15", "axis Pitch 0", "run 2.5", "axis Pitch 0.15", "axis Pitch 0",    // nose up a little: it drifts back
+			"click OnExtendRetractShelf Cargo", "click OnPrepareAirdrop", "run 2", "click OnAirdrop", "run 6", "click OnExtendRetractShelf Hook", "click OnPrepareHook", "run 3");
 		Assert.Equal(2, hook.RopeExtendedState);
 		Assert.Equal(Interior.DoorState.JammedOpen, lifter.GetComponent<Interior>().FindDoor("HOOK").CrtDoorState);
 		Assert.Contains("HOOK TOO FAR FROM ANY ITEM!", r.Execute("click OnAttachDetachHook"));
 		for (int i = 0; i < 40 && !hook.HasHookedItem; i++) r.Execute("click OnAttachDetachHook");    // pressed again until over a pallet
 		Assert.True(hook.HasHookedItem);
 		CargoItem pallet = UnityEngine.Object.FindObjectOfType<CharacterJoint>().connectedBody.GetComponent<CargoItem>();
-		foreach (string c in new[] { "click ReceiveVTOLThrustInput", "axis Throttle 1", "run 2", "click ReceiveVTOLThrustInput", "axis Throttle 0", "run 2" })
-			r.Execute(c);                                                       // up with the load
+		Run(r, "click ReceiveVTOLThrustInput", "axis Throttle 1", "run 2", "click ReceiveVTOLThrustInput", "axis Throttle 0", "run 2");   // up with the load
 		float ground = Useful.UseWorldContainer.Origin.y;
 		Assert.InRange(pallet.transform.position.y - ground, 2f, 10f);          // carried under the lifter
 		Assert.Equal(1f + 0.5f + 8f, lifter.GetComponent<VTOLPhysics>().AdditionalDragFactor, 2);
@@ -83,7 +83,7 @@ public class CargoTests
 		r.Execute("click OnPrepareAirdrop");
 		r.Execute("run 2");
 		Assert.Equal(Interior.DoorState.Open, bay.GetFlatDoorStatus().CrtDoorState);
-		Assert.Contains("2 / 3", r.Execute("drag OnItemsToDrop -30 0") + r.Execute("show"));
+		Assert.Contains("2 / 3", Run(r, "drag OnItemsToDrop -30 0", "show"));
 		r.Execute("click OnAirdrop");
 		Assert.Equal(Interior.DoorState.JammedOpen, bay.GetFlatDoorStatus().CrtDoorState);   // while they slide out
 		r.Execute("run 4");
@@ -119,12 +119,12 @@ public class CargoTests
 		Assert.Contains("(must be higher above ground)", r.Execute("click Interact2"));
 		Assert.Contains("CAN'T EXIT CARGO BAY!", r.Execute("click Interact1"));
 		r.Execute("stick ReceiveRotateInput 0.12 0");
-		Assert.Contains("RAMP", r.Execute("stick ReceiveRotateInput 0 0") + r.Execute("show"));
+		Assert.Contains("RAMP", Run(r, "stick ReceiveRotateInput 0 0", "show"));
 		r.Execute("click Interact1");
 		r.Execute("run 3");
 		r.Execute("stick ReceiveRotateInput -0.12 0");
 		r.Execute("stick ReceiveRotateInput 0 0");
-		Assert.Contains("craft Jeep", r.Execute("click Interact1") + r.Execute("state"));
+		Assert.Contains("craft Jeep", Run(r, "click Interact1", "state"));
 		Assert.Equal(PhysSystem.MobilityState.Mobile, jeep.Mobility);
 		Assert.Null(jeep.InsideCargoBay);
 		r.Execute("axis Pitch 0.5");
@@ -195,12 +195,12 @@ public class CargoTests
 		string s = r.Execute("click OnRequestRefuel");
 		Assert.Contains("REFUELING / STATUS", s);
 		Assert.Contains("Preparing", s);
-		Assert.Contains("Receiving Fuel", r.Execute("run 3") + r.Execute("show"));
+		Assert.Contains("Receiving Fuel", Run(r, "run 3", "show"));
 		Assert.InRange(Num(r.Execute("state"), "fuel"), 40, 60);
 		Assert.Equal(RigidbodyConstraints.FreezeAll, truck.PhysSystem.OwnRigid.constraints);
 		r.Execute("click OnRequestRefuel");
 		float stopped = truck.CrtQuantityNormalized;
-		Assert.Contains("REQUEST REFUEL", r.Execute("run 3") + r.Execute("show"));
+		Assert.Contains("REQUEST REFUEL", Run(r, "run 3", "show"));
 		Assert.Equal(stopped, truck.CrtQuantityNormalized, 2);
 		Assert.Equal(RigidbodyConstraints.None, truck.PhysSystem.OwnRigid.constraints);
 
@@ -212,7 +212,7 @@ public class CargoTests
 		Assert.True(bowser.CrtQuantityNormalized < 0.99f);
 		r.Execute("click OnTransferFuel");
 		float transferred = truck.CrtQuantityNormalized;
-		Assert.Contains("TRANSFER FUEL", r.Execute("run 3") + r.Execute("show"));
+		Assert.Contains("TRANSFER FUEL", Run(r, "run 3", "show"));
 		Assert.Equal(transferred, truck.CrtQuantityNormalized, 2);
 		Assert.Equal(FuelSystem.RefuelState.None, truck.RefuelStatus);
 	}
