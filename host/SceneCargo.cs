@@ -74,11 +74,13 @@ public static partial class Scene
 		fuel.MissionObjects.Add(MsObject(1, "Bowser", first, "-146; 0; 225 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "1",
 			Mission.MsTypeParam.FuelQuantity, "0.5"));
 
-		Mission air = Ms("V-12", "Tanker");             // at the tanker's altitude, one plane fitted with the probe, one not
+		Mission air = Ms("V-12", "Tanker");             // at the tanker's altitude, two planes fitted with the probe (the wingman in trail where the tanker comes), one not
 		air.MissionObjects.Add(MsObject(0, "Refueler", first + 10, "0; 2300; -3000 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0",
 			Mission.MsTypeParam.SetInFlight, "350", Mission.MsTypeParam.FuelQuantity, "0.3", Mission.MsTypeParam.RefuelableInFlight, "1"));
 		air.MissionObjects.Add(MsObject(1, "NoProbe", first + 10, "300; 2300; -3000 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "1",
 			Mission.MsTypeParam.SetInFlight, "350", Mission.MsTypeParam.FuelQuantity, "0.3"));
+		air.MissionObjects.Add(MsObject(2, "Wingman", first + 10, "1448.09; 2314.18; -2160 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "2",
+			Mission.MsTypeParam.SetInFlight, "350", Mission.MsTypeParam.FuelQuantity, "0.3", Mission.MsTypeParam.RefuelableInFlight, "1"));
 
 		Mission sea = Ms("V-13", "Into the Sea");       // on the quay, facing the sea
 		sea.MissionObjects.Add(MsObject(0, "Amphibian", first + 7, "9990; 2; 300 | 0; 90; 0", Mission.MsTypeParam.UserControlled, "0"));
@@ -128,6 +130,7 @@ public static partial class Scene
 		Hoses(station, 4f);
 		fm.FuelStations = new[] { station };
 		fm.AirTankers = new[] { new FuelingManager.AirTankerData() };
+		fm.SpeedAirTankerKMH = 350f;                                  // the receivers' cruise
 		MarkersDisplay markers = panel.MarkDisplay;                  // the tanker's marker, with its label
 		while (markers.PrefabsTargetTypes.Length <= 7) markers.PrefabsTargetTypes = Append(markers.PrefabsTargetTypes, (GameObject)null);
 		if (markers.PrefabsTargetTypes[7] == null) markers.PrefabsTargetTypes[7] = Asset(Add<UISprite>("MarkerAircraft", null).gameObject);

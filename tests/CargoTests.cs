@@ -235,7 +235,7 @@ public class CargoTests
 	}
 
 	[Fact]
-	public void V12_CallsATankerInFlightDeploysProbeAndDrogueThenCancelsOnlyWithTheProbeItem()
+	public void V12_CallsATankerInFlightCancelsThenTheWingmanInTrailTakesFuelOnlyWithTheProbeItem()
 	{
 		Runner r = Start("V-12");
 		var fuel = Obj<AircraftFuelSystem>(r, "Refueler");
@@ -259,9 +259,19 @@ public class CargoTests
 		Assert.Equal(FuelSystem.RefuelState.None, fuel.RefuelStatus);
 		Assert.Equal(FuelSystem.RefuelState.None, tanker.RefuelStatus);
 		Assert.True(tanker.Pods[0].IsStowed);
-		r.Execute("click OnRequestRefuel");                                     // the same tanker, called again
+		var wing = Obj<AircraftFuelSystem>(r, "Wingman");                     // in trail behind the tanker's drogue, calls it again
+		Run(r, "click OnModeButtonThree", "click OnExtendRetract", "click OnRequestRefuel", "axis Throttle 1");
 		Assert.Equal(tanker, Obj<AircraftTanker>(r, "AI-KC-400"));
 		Assert.Equal(FuelSystem.RefuelState.AirPreparing, tanker.RefuelStatus);
+		Assert.Contains("Receiving Fuel", Run(r, "run 6", "show"));            // closed up: the probe in the drogue
+		Assert.Equal(FuelSystem.RefuelState.AirTransferring, tanker.RefuelStatus);
+		float before = wing.CrtQuantityNormalized;
+		r.Execute("run 2");
+		Assert.True(wing.CrtQuantityNormalized > before + 0.1f);
+		r.Execute("run 7");                                                     // full: the drogue let go and stowed
+		Assert.True(wing.CrtQuantityNormalized > 0.95f);
+		Assert.Equal(FuelSystem.RefuelState.None, wing.RefuelStatus);
+		Assert.True(tanker.Pods[0].IsStowed);
 		r.Execute("click OnModeButtonTwo");
 		r.Execute("click OnExtendRetract");
 		Assert.Contains("CAN'T REFUEL NOW!", r.Execute("click OnRequestRefuel"));   // no probe fitted
