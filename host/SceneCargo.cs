@@ -24,7 +24,7 @@ public static partial class Scene
 			new MissionsManager.PrefabData { Name = "Refueler", AssetName = "Aircraft/Refueler", TypePrefab = MissionsManager.PrefabType.Aircraft },
 			new MissionsManager.PrefabData { Name = "AI-KC-400", AssetName = "Aircraft/Tanker", TypePrefab = MissionsManager.PrefabType.Aircraft });
 		mng.VehiclesPrep = Append(mng.VehiclesPrep, new MissionsManager.VehiclePrepPrms { NamePrefabData = "Aircraft/CargoPlane", PivotAboveGnd = 1.8f,
-			SetInMotionParams = "300", PivotCargoLocal = new Vector3(0f, -1.7f, -2f), Liveries = new string[0] },
+			SetInMotionParams = "300", PivotCargoLocal = new Vector3(0f, -1.7f, -2f), PivotPersonLocal = new Vector3(0f, -1.5f, -2f), Liveries = new string[0] },
 			new MissionsManager.VehiclePrepPrms { NamePrefabData = "Lifter", PivotAboveGnd = 1.8f, SetInMotionParams = "250", Liveries = new string[0] },
 			new MissionsManager.VehiclePrepPrms { NamePrefabData = "Aircraft/Lifter", PivotCargoLocal = new Vector3(0f, -1.7f, -2f), Liveries = new string[0] });
 		GameObject truck = Resources.Load<GameObject>("Vehicles/Truck");
@@ -48,9 +48,10 @@ public static partial class Scene
 		Mission drop = Ms("V-07", "Airdrop");
 		drop.MissionObjects.Add(MsObject(0, "CargoPlane", first + 3, "500; 400; -3000 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0",
 			Mission.MsTypeParam.SetInFlight, "300"));
-		drop.MissionObjects.Add(MsObject(1, "Jeep", first + 4, "", Mission.MsTypeParam.SetInTransport, "0; 1.5", Mission.MsTypeParam.EnableParachute, ""));
+		drop.MissionObjects.Add(MsObject(1, "Jeep", first + 4, "", Mission.MsTypeParam.SetInTransport, "0; -1", Mission.MsTypeParam.EnableParachute, ""));
 		drop.MissionObjects.Add(MsObject(2, "Pallet1", first + 5, "0; 0; 0 | 0; 0; 0", Mission.MsTypeParam.SetInTransport, "0; -1.5"));
 		drop.MissionObjects.Add(MsObject(3, "Pallet2", first + 5, "0; 0; 0 | 0; 0; 0", Mission.MsTypeParam.SetInTransport, "0; -2.5"));
+		drop.MissionObjects.Add(MsObject(4, "Loadmaster", mng.FindPrefabIdx("Person"), "", Mission.MsTypeParam.UserControlled, "1", Mission.MsTypeParam.SetInTransport, "0; 3.8; 0; 1"));
 
 		Mission unload = Ms("V-08", "Unload");          // the jeep in the hold faces the ramp; the pilot stands behind the plane
 		unload.MissionObjects.Add(MsObject(0, "Pilot", mng.FindPrefabIdx("Person"), "-302.5; 0.2; 590 | 0; 28; 0", Mission.MsTypeParam.UserControlled, "0"));
@@ -242,6 +243,7 @@ public static partial class Scene
 		anim.AddClip(new AnimationClip { name = "Flat", length = 2f }, "Flat");
 		var interior = g.GetComponent<Interior>();
 		interior.DoorsOperations = Append(interior.DoorsOperations, Door("RAMP", "Ramp", t), Door("FLAT", "Flat", t));
+		g.GetComponent<BoxCollider>().center = new Vector3(0f, 1.5f, 0f);     // the hull over the hold
 		var ap = g.GetComponent<AircraftPhysics>();
 		ap.ProxyCollidersName = "Proxies/CargoHold";
 		At("Hold", t, 0f, -1.7f, -2f);

@@ -106,6 +106,21 @@ public class CargoTests
 	}
 
 	[Fact]
+	public void V4_LoadmasterInTheHoldAirdropsTheJeepOnceTheFlatIsDown()
+	{
+		Runner r = Start("V-07");
+		var jeep = Obj<VehiclePhysics>(r, "Jeep");
+		Assert.Contains("AIRDROP", Run(r, "click OnSwitchAircraftToInPerson", "run 0.5", "show"));
+		Assert.Contains("(must set cargo door to flat)", r.Execute("click Interact2"));
+		Run(r, "click OnModeButtonOne", "click OnExtendRetractShelf Cargo", "click OnPrepareAirdrop", "run 2", "click OnSwitchAircraftToInPerson", "run 0.5",
+			"click Interact2", "run 3");
+		Assert.Null(jeep.InsideCargoBay);
+		Assert.False(jeep.OwnRigid.isKinematic);
+		Assert.NotEqual(Parachute.State.Idle, jeep.GetComponent<Parachute>().CrtState);
+		Assert.Empty(Obj<CargoBay>(r, "CargoPlane").Items);                   // the pallets behind it went first
+	}
+
+	[Fact]
 	public void V8_JeepHeldInTheHoldIsDrivenOutOnceTheRampIsOpen()
 	{
 		Runner r = Start("V-08");
