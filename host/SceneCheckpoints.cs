@@ -10,13 +10,8 @@ public static partial class Scene
 		CheckpointDamage damage = Ring<CheckpointDamage>("CheckpointDamage");
 		damage.WarningIcon = Obj("WarningIcon", damage.transform);
 		mng.PrefabCheckpointDamage = Asset(damage.gameObject);
-		var flag = Obj("CheckpointFlag", null).AddComponent<CheckpointFlag>();
+		var flag = Flag<CheckpointFlag>("CheckpointFlag");
 		flag.TypeCheckpoint = Checkpoint.CheckType.Flag;
-		flag.Flag = Obj("Flag", flag.transform).transform;
-		flag.Ring1 = Obj("Ring1", flag.transform).transform;
-		flag.Ring2 = Obj("Ring2", flag.transform).transform;
-		flag.Sectors = new Transform[6];
-		for (int i = 0; i < 6; i++) flag.Sectors[i] = Obj("Sector" + i, flag.transform).transform;
 		mng.PrefabCheckpointFlag = Asset(flag.gameObject);
 		var landing = Obj("CheckpointLanding", null).AddComponent<CheckpointLanding>();
 		landing.TypeCheckpoint = Checkpoint.CheckType.Landing;
@@ -146,5 +141,17 @@ public static partial class Scene
 		cp.Id = id;
 		cp.Previous = previous;
 		return cp;
+	}
+
+	// A flag checkpoint (or a free one, its subclass) with its flag, rings and sectors.
+	static T Flag<T>(string name) where T : CheckpointFlag
+	{
+		var flag = Obj(name, null).AddComponent<T>();
+		flag.Flag = Obj("Flag", flag.transform).transform;
+		flag.Ring1 = Obj("Ring1", flag.transform).transform;
+		flag.Ring2 = Obj("Ring2", flag.transform).transform;
+		flag.Sectors = new Transform[6];
+		for (int i = 0; i < 6; i++) flag.Sectors[i] = Obj("Sector" + i, flag.transform).transform;
+		return flag;
 	}
 }

@@ -113,13 +113,7 @@ public static partial class Scene
 	{
 		MissionsManager mng = m.MissionsMng;
 		MarkerCP(mng);
-		var free = Obj("CheckpointFree", null).AddComponent<CheckpointFree>();
-		free.Flag = Obj("Flag", free.transform).transform;
-		free.Ring1 = Obj("Ring1", free.transform).transform;
-		free.Ring2 = Obj("Ring2", free.transform).transform;
-		free.Sectors = new Transform[6];
-		for (int i = 0; i < 6; i++) free.Sectors[i] = Obj("Sector" + i, free.transform).transform;
-		mng.PrefabCheckpointFree = Asset(free.gameObject);
+		mng.PrefabCheckpointFree = Asset(Flag<CheckpointFree>("CheckpointFree").gameObject);
 		mng.PrefabRouteFinishLandingSlow = Asset(Obj("RouteFinishLandingSlow", null));
 
 		MapDisplay map = ((MenuMap)m.MapMenu).Map;
