@@ -72,6 +72,8 @@ public class MissionMenuTests
 	{
 		Runner r = OnMissionsMenu(variant);
 		Select(r, variant, "T-03");
+		r.Execute("click OnStartMission");
+		Assert.StartsWith("mission MENU  wings 200", r.Execute("state"));   // still locked: not started
 		string screen = r.Execute("click OnUnlockSkipMission");
 		Assert.Contains("== CoinsMenu", screen);
 		Assert.Contains("NOT ENOUGH WINGS", screen);
@@ -85,6 +87,8 @@ public class MissionMenuTests
 		Assert.Equal(LockState.CanGoNext, r.Manager.MissionsMng.FindMission("T-01").LockStatus);
 		Assert.Equal(LockState.Locked, r.Manager.MissionsMng.FindMission("T-02").LockStatus);   // the next one still has its cost
 		if (variant == "tg") Assert.Contains("  SKIPPED\n", screen);
+		r.Execute("click OnUnlockSkipMission");
+		Assert.StartsWith("mission MENU  wings 100", r.Execute("state"));   // passed: not skipped again
 		Assert.Equal(100, PlayerPrefs.GetInt("ValCurenta"));
 	}
 

@@ -674,18 +674,25 @@ public class UIManager : MonoBehaviour
         }
     }
 
+    ///<summary>
+    ///Starts the selected mission once it is unlocked.
+    ///</summary>
     private void OnStartMission()
     {
+        if (MissionsMng.FindMission(MissionsMenu.SelectedMissionCode).LockStatus < LockState.Unlocked)
+            return;
         MissionsMenu.SaveLoadLastPlayedMission(false);
         ExecuteStartMission(MissionsMenu.SelectedMissionCode, true);
     }
 
     ///<summary>
-    ///Unlocks a locked mission, or skips an unlocked one, paying wings.
+    ///Unlocks a locked mission, or skips an unlocked one, paying wings; a passed mission is left as it is.
     ///</summary>
     private void OnUnlockSkipMission()
     {
         Mission mission = MissionsMng.FindMission(MissionsMenu.SelectedMissionCode);
+        if (mission.LockStatus == LockState.CanGoNext)
+            return;
         if (MissionsMng.ChangeMissionLockStatus(mission, 0) > 0)
         {
             MissionsMenu.RefreshMissionStatusInfo(mission, true);
