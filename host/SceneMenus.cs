@@ -214,7 +214,8 @@ public static partial class Scene
 		}
 	}
 
-	// A mission whose damage ring shows a short message (its time runs out, it fades), then whose last ring ends it.
+	// A mission whose damage ring shows a short message (its time runs out, it fades), whose hidden damage ring fails the engine
+	// silently, then whose last ring ends it.
 	static void MessagesMission(MissionsManager mng)
 	{
 		Mission m = NewMission(mng.transform, "MSG", "Messages", LockState.Unlocked, null,
@@ -224,7 +225,10 @@ public static partial class Scene
 		Transform cps = Obj("MSG", null).transform;
 		var cp1 = (CheckpointDamage)Cp(cps, mng.PrefabCheckpointDamage, 1, null, Glide(0f, 0f));
 		cp1.DamageMessage = "TURBULENCE;Hold the wings level.;3";
-		Cp(cps, mng.PrefabCheckpointNormal, 2, cp1, Glide(0f, 600f));
+		var cp2 = (CheckpointDamage)Cp(cps, mng.PrefabCheckpointDamage, 2, cp1, Glide(0f, 300f));
+		cp2.DamageType = Damageable.DamageType.Engine1;
+		cp2.Visible = false;
+		Cp(cps, mng.PrefabCheckpointNormal, 3, cp2, Glide(0f, 600f));
 		Prefab("Missions/MSG", cps.gameObject);
 		mng.Missions = Append(mng.Missions, m);
 	}

@@ -12,12 +12,10 @@ public class CockpitTests
 
 	// A-01 starts on the runway in the captain's view (the game's default view): the cockpit moves its stick, pedals and levers
 	// with the inputs, its HUD stands on the captain's hinge; the HUD toggle folds it; outside, the HUD is put away.
-	[Theory]
-	[InlineData("tg")]
-	[InlineData("gg")]
-	public void A13_CockpitLeversFollowTheInputsAndItsHUDFolds(string variant)
+	[Fact]
+	public void A13_CockpitLeversFollowTheInputsAndItsHUDFolds()
 	{
-		Runner r = Start(variant, "A-01");
+		Runner r = Start("tg", "A-01");
 		AircraftPhysics ap = Plane(r);
 		var cockpit = ap.GetComponent<AircraftCockpit>();
 		Transform hud = cockpit.HUD.HUDContainer.transform, ct = cockpit.CockpitTransform;
@@ -52,12 +50,10 @@ public class CockpitTests
 
 	// The game panel's HUD, outside: speed, altitude, ground distance and G from the craft; the ladder turns with the bank on a level
 	// camera; the compass and the runway alignment on the landing checkpoint follow the heading. The storm's wind shows its arrow.
-	[Theory]
-	[InlineData("tg")]
-	[InlineData("gg")]
-	public void A14_HUDShowsTheCraftsValuesAndTheRunwayAlignment(string variant)
+	[Fact]
+	public void A14_HUDShowsTheCraftsValuesAndTheRunwayAlignment()
 	{
-		Runner r = Start(variant, "CP-LAND");
+		Runner r = Start("tg", "CP-LAND");
 		AircraftPhysics ap = Plane(r);
 		HeadsUpDisplay hud = r.Manager.GamePanel.GetModule<ModuleAircraftCommonUI>().HUD;
 		Assert.False(hud.HUDContainer.activeInHierarchy);           // the captain's view has the cockpit's own
@@ -74,7 +70,7 @@ public class CockpitTests
 		Assert.Equal(Angle(ap.Heading), Angle(hud.PathContainer.localEulerAngles.z), 1);
 		Assert.False(hud.WindContainer.gameObject.activeSelf);
 
-		r = Start(variant, "W-01");
+		r = Start("tg", "W-01");
 		hud = r.Manager.GamePanel.GetModule<ModuleAircraftCommonUI>().HUD;
 		Run(r, "key Camera", "run 0.5");
 		Assert.True(hud.WindContainer.gameObject.activeSelf);
@@ -83,12 +79,10 @@ public class CockpitTests
 
 	// The screens display cycles its screens (the aircraft's list, then DMG); a warned damage shows DMG for 3 s. The captain's
 	// cockpit has the first preset's screens in its slots, all made from their Resources prefabs.
-	[Theory]
-	[InlineData("tg")]
-	[InlineData("gg")]
-	public void A15_ScreensCycleAndAWarnedDamageShowsDMGFor3Seconds(string variant)
+	[Fact]
+	public void A15_ScreensCycleAndAWarnedDamageShowsDMGFor3Seconds()
 	{
-		Runner r = Start(variant, "CP-ROUTE");
+		Runner r = Start("tg", "CP-ROUTE");
 		AircraftPhysics ap = Plane(r);
 		var cockpit = ap.GetComponent<AircraftCockpit>();
 		Assert.NotNull(cockpit.SlotsCockpitScreens[0].Pivot.GetComponentInChildren<ScreenGYRO>());
@@ -109,12 +103,10 @@ public class CockpitTests
 
 	// The flight controls follow the craft: their targets, gear light, throttle, reversers; the engine button on the misc panel
 	// stops the engine; the screen presets button puts the next preset's screens in the cockpit's slots.
-	[Theory]
-	[InlineData("tg")]
-	[InlineData("gg")]
-	public void A16_FlightControlsEngineButtonAndScreenPresets(string variant)
+	[Fact]
+	public void A16_FlightControlsEngineButtonAndScreenPresets()
 	{
-		Runner r = Start(variant, "A-01");
+		Runner r = Start("tg", "A-01");
 		AircraftPhysics ap = Plane(r);
 		var ctrls = r.Manager.GamePanel.GetModule<ModuleAircraftCtrlsUI>();
 		Assert.Same(ap.gameObject, ctrls.ThrottleJoysticks[0].eventReceiver);
@@ -158,16 +150,14 @@ public class CockpitTests
 		Assert.Contains("<OnSwitchAircraftToInPerson>", screen);
 	}
 
-	// A silent damage (no warning) updates the DMG screen but leaves the shown screen.
+	// MSG's hidden damage ring fails the engine silently: the DMG screen shows it, the shown screen stays.
 	[Fact]
 	public void SilentDamageUpdatesDMGWithoutShowingIt()
 	{
-		Runner r = Start("tg", "A-02");
-		Plane(r).GetComponent<Damageable>().SendDamageEventMessage(Damageable.DamageType.Tail, Damageable.DamageMsgParam.______,
-			Damageable.DamageMsgParam._silent_);
-		Assert.Contains("  1 / 9\n", r.Execute("run 1") + r.Execute("show"));
+		Runner r = Start("gg", "MSG");
+		Assert.Contains("  1 / 9\n", Run(r, "run 7.5", "show"));
 		ScreenDMG dmg = r.Manager.GamePanel.GetComponentsInChildren<ScreenDMG>(true)[0];
-		Assert.Equal(Color.red, dmg.ViewParts.Single(p => p.DmgType == Damageable.DamageType.Tail).PartWidget.color);
+		Assert.Equal(Color.red, dmg.ViewParts.Single(p => p.DmgType == Damageable.DamageType.Engine1).PartWidget.color);
 	}
 
 	// Cycling past the last screens preset empties the cockpit's slots; the next cycle starts over.

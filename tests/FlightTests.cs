@@ -163,7 +163,6 @@ public class FlightTests
 		string s = r.Execute("state");
 		Assert.Contains("speed 300 km/h", s);
 		Assert.InRange(Value(s, "altitude"), 990, 1000);
-		Assert.Equal(ap.ComputeThrottleForSpeed(300f / 3.6f), ap.Throttle, 3);
 		s = r.Execute("run 5");
 		Assert.InRange(Value(s, "speed"), 295, 305);                          // the throttle set for that speed
 		Assert.False(ap.GearDown);

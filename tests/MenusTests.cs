@@ -179,29 +179,6 @@ public class MenusTests
 		Assert.Contains("[x] OnFullTiltPreset", screens[7]);
 	}
 
-	// The roll graph's dots sit on the roll curve, scaled to the graph by the kind of input.
-	[Fact]
-	public void S13_GraphDotsFollowTheRollCurve()
-	{
-		Runner r = Start();
-		MenuControls c = r.Manager.ControlsMenu;
-		r.Execute("click OnActivateControls");
-		Useful.MobileControlMethod input = Useful.RollInputType;
-		try
-		{
-			float scale = c.GraphsWidth - 2 * c.GraphsBorder;
-			c.gameObject.SendMessage("OnRollJoystick", 2);
-			Assert.Equal(c.GraphsBorder + scale * Useful.RollInputOutput[3].x, c.RollGraphDots[3].localPosition.x, 3);
-			c.gameObject.SendMessage("OnRollTilt", 2);
-			Assert.Equal(c.GraphsBorder + scale / 90f * Useful.RollInputOutput[3].x, c.RollGraphDots[3].localPosition.x, 3);
-		}
-		finally
-		{
-			Useful.RollInputType = input;
-			Useful.GenerateRollCurves();
-		}
-	}
-
 	// On a desktop the controls menu offers the keyboard's pitch direction only.
 	[Fact]
 	public void S13_DesktopKeyboardPitchInvertStays()

@@ -334,10 +334,12 @@ public class WorldTests
 		Assert.Equal(22000f, LowPass());
 	}
 
-	// The mixer's low-pass frequency the game sets (the stand-in mixer keeps it).
-	static float LowPass() => ((System.Collections.Generic.Dictionary<string, float>)typeof(UnityEngine.Audio.AudioMixer)
-		.GetField("parameters", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-		.GetValue(Useful.UseSFXManager.InsideAttenuationMixer))["LowPassFreq"];
+	// The mixer's low-pass frequency the game sets.
+	static float LowPass()
+	{
+		Assert.True(Useful.UseSFXManager.InsideAttenuationMixer.GetFloat("LowPassFreq", out float freq));
+		return freq;
+	}
 
 	static GameObject Find(Transform t, string name)
 	{

@@ -13,6 +13,7 @@ namespace UnityEngine.Audio
 
 		public AudioMixerGroup[] FindMatchingGroups(string subPath) { return groups.FindAll(g => g.name.Contains(subPath)).ToArray(); }
 		public bool SetFloat(string name, float value) { parameters[name] = value; return true; }
+		public bool GetFloat(string name, out float value) { return parameters.TryGetValue(name, out value); }
 	}
 }
 
