@@ -242,6 +242,10 @@ public class UIManager : MonoBehaviour
             GamePanel.SetActive(true);
             GamePanel.EnableDisableGameUI(PanelGame.UIMode.Play);
             GamePanel.EnableDisableGameplay(true);
+            if (Useful.AutoCalibrate)
+            {
+                Useful.CalibrateTiltControl();  // the device as held now is level
+            }
         }
         else
         {
