@@ -12,7 +12,7 @@ public static class Program
 		string variant = args.Length > 0 ? args[0].ToLowerInvariant() : "";
 		if (variant != "tg" && variant != "gg")
 		{
-			Console.Error.WriteLine("usage: host tg|gg   (then commands on stdin: click, slide, stick, drag, axis, key, run, show, state, quit)");
+			Console.Error.WriteLine("usage: host tg|gg   (then commands on stdin: click, slide, stick, drag, hold, axis, key, tilt, run, show, state, quit)");
 			return 2;
 		}
 		var runner = new Runner(variant);
@@ -61,12 +61,18 @@ public sealed class Runner
 				case "drag":
 					Drag(Find(Rest(w, 1, 2)), Num(w[w.Length - 2]), Num(w[w.Length - 1]));
 					return Settle(State);
+				case "hold":
+					Hold(Find(Rest(w, 1, 1)), Num(w[w.Length - 1]));
+					return Settle(State);
 				case "axis":
 					Input.SetAxis(Rest(w, 1, 1), Num(w[w.Length - 1]));
 					return Settle(State);
 				case "key":
 					if (Enum.TryParse(w[1], true, out KeyCode key)) Input.PressKey(key);
 					else Input.PressButton(w[1]);
+					return Settle(State);
+				case "tilt":
+					Input.SetAcceleration(new Vector3(Num(w[1]), Num(w[2]), Num(w[3])));
 					return Settle(State);
 				case "run":
 					Engine.Run(Num(w[1]));
@@ -119,6 +125,14 @@ public sealed class Runner
 		area.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
 		if (dx != 0f || dy != 0f) area.SendMessage("OnDrag", new Vector2(dx, dy), SendMessageOptions.DontRequireReceiver);
 		area.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+	}
+
+	// A press on a button held for SECONDS of game time, then released.
+	static void Hold(GameObject button, float seconds)
+	{
+		button.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+		Engine.Run(seconds);
+		button.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
 	}
 
 	// The active object of that name on the screen.
@@ -191,7 +205,7 @@ public sealed class Runner
 		{
 			PhysSystem ps = c.PhysSystem;
 			var ap = ps as AircraftPhysics;
-			float altitude = ap != null ? ap.Altitude : ps.transform.position.y;
+			float altitude = ap != null ? ap.Altitude : ps.transform.position.y - Useful.UseOriginY;
 			FuelSystem fuel = ps.GetComponent<FuelSystem>();
 			sb.Append("\ncraft ").Append(c.name).Append("  speed ").Append(Round(ps.ForwardSpeed * 3.6f)).Append(" km/h  altitude ")
 				.Append(Round(altitude)).Append(" m  heading ").Append(Round(ps.Heading))

@@ -110,7 +110,9 @@ public class CargoTests
 	{
 		Runner r = Start("V-07");
 		var jeep = Obj<VehiclePhysics>(r, "Jeep");
-		Assert.Contains("AIRDROP", Run(r, "click OnSwitchAircraftToInPerson", "run 0.5", "show"));
+		string s = Run(r, "click OnSwitchAircraftToInPerson", "run 0.5", "show");
+		Assert.Contains("AIRDROP", s);
+		Assert.InRange(Num(s, "altitude") - Obj<AircraftPhysics>(r, "CargoPlane").Altitude, -3f, 3f);   // the plane's height
 		Assert.Contains("(must set cargo door to flat)", r.Execute("click Interact2"));
 		Run(r, "click OnModeButtonOne", "click OnExtendRetractShelf Cargo", "click OnPrepareAirdrop", "run 2", "click OnSwitchAircraftToInPerson", "run 0.5",
 			"click Interact2", "run 3");
@@ -307,7 +309,7 @@ public class CargoTests
 		string s = r.Execute("run 3");
 		Assert.NotEqual(angle, prop.localEulerAngles.z);
 		Assert.InRange(Num(s, "speed"), 50, 110);
-		Assert.InRange(amph.transform.position.y - Useful.UseWorldContainer.Origin.y, -1f, 0f);   // afloat
+		Assert.InRange(Num(s, "altitude"), -1, 0);   // afloat, at sea level
 		r.Execute("stick ReceiveSteerInput 0.8 0");
 		s = r.Execute("run 2");
 		Assert.Equal(340f, rudder.localEulerAngles.y, 0);

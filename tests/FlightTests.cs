@@ -11,10 +11,11 @@ public class FlightTests
 	static Runner Fly(string mission) => StartMission(Start("gg"), mission);
 
 	// The start as its own program on a touch device (the platform is read once a program), the joystick preset chosen
-	// in the controls menu, in flight: the craft lines it prints.
-	static string[] TouchFly(params string[] commands) =>
-		Regex.Matches(Touch("gg", NewPrefs(), new[] { "click OnActivateControls", "click OnFullJoystickPreset", "click OnActivateMissions",
-			"click OnMissionSelect A-02", "click OnStartMission" }.Concat(commands)), "craft .*").Select(m => m.Value).ToArray();
+	// in the controls menu or the default (tilt) one kept, in flight: the craft lines it prints.
+	static string[] TouchFly(bool joystick, params string[] commands) =>
+		Regex.Matches(Touch("gg", NewPrefs(), (joystick ? new[] { "click OnActivateControls", "click OnFullJoystickPreset" } : new string[0])
+			.Concat(new[] { "click OnActivateMissions", "click OnMissionSelect A-02", "click OnStartMission" }).Concat(commands)), "craft .*")
+			.Select(m => m.Value).ToArray();
 
 	// Runs SECONDS in quarter seconds, gathering the warnings shown and the callouts played meanwhile.
 	static string Watch(Runner r, float seconds)
@@ -43,11 +44,15 @@ public class FlightTests
 		s = Run(r, "axis Roll 0", "run 5");
 		Assert.True(Value(s, "heading") >= 5, s);                              // the banked turn
 
-		string[] c = TouchFly("run 1", "stick ReceiveThrottleInput 0 1", "run 4", "stick ReceiveRollPitchInput 0 -1", "run 2",
+		string[] c = TouchFly(true, "run 1", "stick ReceiveThrottleInput 0 1", "run 4", "stick ReceiveRollPitchInput 0 -1", "run 2",
 			"stick ReceiveRollPitchInput 0 0", "stick ReceiveYawInput 1 0", "run 3");
 		Assert.True(Value(c[2], "speed") > Value(c[0], "speed") + 40, c[2]);
 		Assert.True(Value(c[5], "altitude") > Value(c[2], "altitude") + 40, c[5]);
 		Assert.True(Value(c[7], "heading") >= 5, c[7]);
+
+		c = TouchFly(false, "run 1", "tilt 0.6 -0.4 -0.69", "run 4");                 // tilted right and towards the user
+		Assert.True(Value(c[2], "altitude") > Value(c[0], "altitude") + 30, c[2]);
+		Assert.True(Value(c[2], "heading") >= 10, c[2]);
 	}
 
 	[Fact]

@@ -103,12 +103,7 @@ public class WeaponsTests
 	{
 		Runner r = Gunship();
 		GunshipFireCtrl fire = Fire(r);
-		GameObject cannon = r.Find("ReceiveFire03Input");
-		cannon.SendMessage("OnPress", true);
-		r.Execute("run 2.5");
-		Assert.True(fire.WeaponsData[2].Gun.Shooting);
-		cannon.SendMessage("OnPress", false);
-		r.Execute("run 2");
+		Run(r, "hold ReceiveFire03Input 2.5", "run 2");
 		Assert.InRange(fire.WeaponsData[2].Gun.AmmoCount, 37, 38);
 
 		Run(r, "key NextWeapon", "axis Fire 1", "run 0.5", "axis Fire 0");
