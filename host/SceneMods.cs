@@ -62,7 +62,7 @@ public static partial class Scene
 		Cp(cps, mng.PrefabCheckpointTrigger, 2, Cp(cps, mng.PrefabCheckpointNormal, 1, null, new Vector3(0f, 236f, -4300f)), new Vector3(0f, 0f, -200f));
 		Prefab("Missions/M-HANDOFF", cps.gameObject);
 
-		// the lead flies its 2 km route by AI, the player 250 m behind it
+		// the lead flies its 2 km route by AI (the path listed before it, to be there when it spawns), the player 250 m behind it
 		var follow = Obj("ModFollowTraining", null).AddComponent<ModFollowTraining>();
 		follow.PrefabTutorial = TutorialPrefab("FollowTutorial");
 		GameObject line = Obj("FollowLine", null);
@@ -70,9 +70,9 @@ public static partial class Scene
 		Seg(points[0], points[1], PathSegment.ParamKind.Flight).Params[0].Value = "300";
 		Mission fm = Level(mng, "M-FOLLOW", "Wingman", "60", NewReward("Fly close for 90% of the route", Mission.Reward.TypeCondition.Special1, "90", "30"));
 		fm.MissionObjects.Add(MsObject(0, "Glider", 0, "0; 600; -3250 | 0; 0; 0", MP.UserControlled, "0", MP.SetInFlight, "300"));
-		fm.MissionObjects.Add(MsObject(1, "Lead", 0, "0; 600; -3000 | 0; 0; 0", MP.UserControlled, "1", MP.SetInFlight, "300", MP.RoutePoints, FollowPathId + " Start"));
 		fm.MissionObjects.Add(MsObject(2, "FollowLine", Listed(mng, "Paths/FollowLine", line, MissionsManager.PrefabType.Path), "0; 0; 0 | 0; 0; 0",
 			MP.None, FollowPathId.ToString()));
+		fm.MissionObjects.Add(MsObject(1, "Lead", 0, "0; 600; -3000 | 0; 0; 0", MP.UserControlled, "1", MP.SetInFlight, "300", MP.RoutePoints, FollowPathId + " Start"));
 		fm.MissionObjects.Add(Mod(3, Listed(mng, "Mods/FollowTraining", follow), "0; 1; 400; 2; 80"));
 
 		// two series of a ring to chase into the stall and a vector to recover along, then a last trigger

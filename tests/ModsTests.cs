@@ -37,16 +37,18 @@ public class ModsTests
 		Assert.Equal("621 m", r.Manager.MissionsMng.GetMissionProgressInfo(3)[1]);
 	}
 
-	// Set in flight 250 m behind the lead, which the AI flies along its 2 km route: its marker tells the distance and its speed;
-	// flown close all the way, the route's end completes the mission with both rewards.
+	// Set in flight 250 m behind the lead, which the AI flies along its 2 km route 600 m up: its marker tells the distance and
+	// its speed; flown close all the way, the route's end completes the mission with both rewards.
 	[Fact]
 	public void G6_FollowsTheLeadToTheRoutesEnd()
 	{
 		Runner r = Start("M-FOLLOW");
-		Assert.Contains("  0 km / [00FF00]300 km/h\n", Screen(r, "run 2"));
+		Assert.Contains("  0 km / [00FF00]305 km/h\n", Screen(r, "run 2"));
 		Assert.Equal("00:02 | 10% | 10%", Progress(r));
+		r.Execute("run 20");
+		Assert.InRange(Obj<AircraftPhysics>(r, "Lead").Altitude, 590f, 610f);  // the AI holds the lead on its path
 
-		string screen = Screen(r, "run 23");
+		string screen = Screen(r, "run 3");
 		Assert.Contains("LEVEL COMPLETED\n  You managed to follow the other aircraft", screen);
 		Assert.Equal("100% | 100%", string.Join(" | ", r.Manager.MissionsMng.GetMissionProgressInfo(3)[1..]));
 		Assert.StartsWith("mission M-FOLLOW  wings 290", r.Execute("state"));
@@ -59,7 +61,7 @@ public class ModsTests
 		Runner r = Start("M-FOLLOW");
 		string screen = Screen(r, "axis Roll 1", "run 1", "axis Roll 0", "axis Pitch -0.5", "run 24");
 		Assert.Contains("LEVEL FAILED\n  CAUSE: Not flown close to the other aircraft for the minimum required length of the route", screen);
-		Assert.Equal("100% | 51%", string.Join(" | ", r.Manager.MissionsMng.GetMissionProgressInfo(3)[1..]));
+		Assert.Equal("100% | 50%", string.Join(" | ", r.Manager.MissionsMng.GetMissionProgressInfo(3)[1..]));
 	}
 
 	// Two series: pulled up slowly into the stall that the ring ahead leads to, then nose down along the recovery vector until
