@@ -1,8 +1,8 @@
 using UnityEngine;
 
 // AI flight (A10-A12, V14): the AI input of the aircraft prefabs, the runway's paths for the agents (ids, kinds, approaches),
-// the circuit path the AI flies ("A-10"), the tilt-wing ("A-12") and the VTOL demo model ("A-12D"); in TG the autopilot module
-// of the game panel, the tilt-wing and the auto return in the free-flight menu.
+// the circuit path the AI flies ("A-10"), the tilt-wing and its pad ("A-12") and the VTOL demo model ("A-12D"); in TG the
+// autopilot module of the game panel, the tilt-wing and the auto return in the free-flight menu.
 public static partial class Scene
 {
 	public const int CircuitPathId = 4010, RunwayMainPathId = 4100, RunwayBackPathId = 4101;
@@ -41,6 +41,11 @@ public static partial class Scene
 		Mission v = NewMission(mng.transform, "A-12", "Tilt-wing", LockState.Unlocked, null,
 			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "0"));
 		v.MissionObjects.Add(MsObject(0, "TiltWing", first + 1, "60; 1.85; -600 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0"));
+		Transform cps = Obj("A-12", null).transform;             // a small pad 50 m ahead, to hop onto
+		var pad = (CheckpointLanding)Cp(cps, mng.PrefabCheckpointLanding, 1, null, new Vector3(60f, 0f, -550f));
+		pad.SetLength(20f);
+		pad.SetWidth(20f);
+		Prefab("Missions/A-12", cps.gameObject);
 
 		mng.Prefabs = Append(mng.Prefabs, new MissionsManager.PrefabData { Name = "VTOLDemo", AssetName = "Structures/VTOLDemo", TypePrefab = MissionsManager.PrefabType.Misc });
 		Prefab("Structures/VTOLDemo", VTOLDemoModel());

@@ -52,6 +52,12 @@ public static partial class Scene
 		drop.MissionObjects.Add(MsObject(2, "Pallet1", first + 5, "0; 0; 0 | 0; 0; 0", Mission.MsTypeParam.SetInTransport, "0; -1.5"));
 		drop.MissionObjects.Add(MsObject(3, "Pallet2", first + 5, "0; 0; 0 | 0; 0; 0", Mission.MsTypeParam.SetInTransport, "0; -2.5"));
 		drop.MissionObjects.Add(MsObject(4, "Loadmaster", mng.FindPrefabIdx("Person"), "", Mission.MsTypeParam.UserControlled, "1", Mission.MsTypeParam.SetInTransport, "0; 3.8; 0; 1"));
+		Transform cps = Obj("V-07", null).transform;             // the drop zone, a pad for cargo 100 m long, 500 m ahead
+		var zone = (CheckpointLanding)Cp(cps, mng.PrefabCheckpointLanding, 1, null, new Vector3(500f, 0f, -2440f));
+		zone.RestrictedTo = PhysTypeSystem.CargoItem;
+		zone.SetLength(100f);
+		zone.SetWidth(40f);
+		Prefab("Missions/V-07", cps.gameObject);
 
 		Mission unload = Ms("V-08", "Unload");          // the jeep in the hold faces the ramp; the pilot stands behind the plane
 		unload.MissionObjects.Add(MsObject(0, "Pilot", mng.FindPrefabIdx("Person"), "-302.5; 0.2; 590 | 0; 28; 0", Mission.MsTypeParam.UserControlled, "0"));

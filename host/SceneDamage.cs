@@ -2,8 +2,8 @@ using System.Linq;
 using UnityEngine;
 
 // The plane's damage parts, fuel tank and sounds (A6, A8, A9); a seaplane that floats and sinks (A7) in the sea beyond the
-// ground's eastern edge (x 10 km); the person's parachute (A17); the missions "A-07" (the seaplane low on fuel, ditching),
-// "A-09" (the plane on a short final to the runway) and "A-17" (a person jumping over the airport).
+// ground's eastern edge (x 10 km); the person's parachute (A17); the missions "A-07" (the seaplane low on fuel, ditching: landed
+// on the water), "A-09" (the plane on a short final to the runway) and "A-17" (a person jumping over the airport).
 public static partial class Scene
 {
 	// Wings and tail torn off as debris in a crash, gear legs broken by a hard touchdown, the fuel tank, the engine, gear,
@@ -100,6 +100,9 @@ public static partial class Scene
 			return m;
 		}
 		const Mission.MsTypeParam player = Mission.MsTypeParam.UserControlled, inFlight = Mission.MsTypeParam.SetInFlight;
+		Transform cps = Obj("A-07", null).transform;             // ditching: landed on the water, slowed down
+		((CheckpointTrigger)Cp(cps, mng.PrefabCheckpointTrigger, 1, null, new Vector3(11000f, 0f, 0f))).Trigger = CheckpointTrigger.TriggerType.LandedWater;
+		Prefab("Missions/A-07", cps.gameObject);
 		return new[] {
 			With("A-07", "Ditching", MsObject(0, "Seaplane", mng.Prefabs.Length - 1, "10500; 60; 0 | 0; 90; 0", player, "0", inFlight, "250",
 				Mission.MsTypeParam.FuelQuantity, "0.01")),

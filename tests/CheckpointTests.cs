@@ -79,6 +79,40 @@ public class CheckpointTests
 		Assert.StartsWith("mission CP-LAND  wings 300", r.Execute("state"));
 	}
 
+	// Ditching, engine at idle: on the water, still faster than 10 m/s, it has not landed yet; slowed down, it has.
+	[Fact]
+	public void G3_LandsOnTheWater()
+	{
+		Runner r = Start("A-07");
+		r.Execute("axis Throttle -1");
+		Assert.DoesNotContain("LEVEL COMPLETED", Run(r, 20f));
+		Assert.True(Plane(r).InWater && Plane(r).ForwardSpeed > 10f);
+		Assert.Contains("LEVEL COMPLETED\n  Landed safely.", Run(r, 5f));
+	}
+
+	// The tilt-wing stopped 50 m short of the small pad has not landed on it; up, holding its height, it drifts north
+	// over the pad, comes down and brakes on it.
+	[Fact]
+	public void G3_HopsOntoTheSmallPad()
+	{
+		Runner r = Start("A-12");
+		r.Execute("run 1");
+		Assert.Equal(Checkpoint.Collected.TBD, r.Manager.MissionsMng.CrtMission.GetCheckpoint(1).IsCollected);
+		Play.Run(r, "stick ReceiveThrustAngleInput 0 -1", "run 5", "axis Throttle 1", "run 4", "click ReceiveVTOLThrustInput", "axis Throttle 0", "run 12",
+			"click ReceiveVTOLThrustInput", "axis Throttle -1", "axis Brakes 1");
+		Assert.Contains("LEVEL COMPLETED", Run(r, 6f));
+	}
+
+	// Two pallets airdropped (V-07) 200 m short of the drop zone fall onto its pad under their parachutes: the drop is done.
+	[Fact]
+	public void G3_AirdropsTheCargoOntoThePad()
+	{
+		Runner r = Start("V-07");
+		Play.Run(r, "run 1", "click OnExtendRetractShelf Cargo", "click OnPrepareAirdrop", "run 2", "drag OnItemsToDrop -30 0", "click OnAirdrop");
+		Assert.DoesNotContain("LEVEL COMPLETED", Run(r, 25f));                  // still under their canopies
+		Assert.Contains("LEVEL COMPLETED", Run(r, 8f));
+	}
+
 	// Ring 4 is a damage checkpoint: passing it fails the engine, the craft warns of the damage, the ring's message shows.
 	[Fact]
 	public void G4_DamageRingFailsTheEngineWithItsMessage()
@@ -208,41 +242,5 @@ public class CheckpointTests
 		Assert.Equal(Checkpoint.Collected.TBD, mm.CrtMission.GetCheckpoint(5).IsCollected);
 		Assert.Equal(0, mm.MissionOver);
 		Assert.Equal(new[] { "3 / 6", "0" }, mm.GetMissionProgressInfo(3)[1..]);
-	}
-
-	// Stopped on the ground: landed anywhere, not on water, not on a pad beside; a cargo pad is only for cargo falling in.
-	[Fact]
-	public void LandingCheckpointRules()
-	{
-		Runner r = Start("CP-LAND");
-		MissionsManager mm = r.Manager.MissionsMng;
-		r.Execute("axis Throttle -1");
-		r.Execute("axis Brakes 1");
-		Assert.Contains("speed 0 km/h", r.Execute("run 10"));
-		PhysSystem[] craft = { mm.CrtMission.CrtControllable.PhysSystem };
-		Vector3 pos = craft[0].Position;
-
-		var anywhere = UnityEngine.Object.Instantiate(mm.PrefabCheckpointTrigger).GetComponent<CheckpointTrigger>();
-		anywhere.Trigger = CheckpointTrigger.TriggerType.LandedAnywhere;
-		var water = UnityEngine.Object.Instantiate(mm.PrefabCheckpointTrigger).GetComponent<CheckpointTrigger>();
-		water.Trigger = CheckpointTrigger.TriggerType.LandedWater;
-		var beside = ((GameObject)UnityEngine.Object.Instantiate(mm.PrefabCheckpointLanding, new Vector3(100f, 0f, pos.z), Quaternion.identity)).GetComponent<CheckpointLanding>();
-		var cargoPad = ((GameObject)UnityEngine.Object.Instantiate(mm.PrefabCheckpointLanding, new Vector3(pos.x, 0f, pos.z + 50f), Quaternion.identity)).GetComponent<CheckpointLanding>();
-		cargoPad.RestrictedTo = PhysTypeSystem.CargoItem;
-		cargoPad.SetWidth(20f);
-		cargoPad.SetLength(20f);
-		r.Execute("run 0.1");
-		Assert.Equal(Checkpoint.Collected.Yes, anywhere.CheckCollected(craft, 0));
-		Assert.Equal(Checkpoint.Collected.TBD, water.CheckCollected(craft, 0));
-		Assert.Equal(Checkpoint.Collected.TBD, beside.CheckCollected(craft, 0));
-		Assert.Equal(Checkpoint.Collected.TBD, cargoPad.CheckCollected(craft, 0));
-
-		var cargo = new GameObject("Cargo");
-		cargo.layer = Useful.CargoItemsLayer;
-		cargo.transform.position = new Vector3(pos.x, 30f, pos.z + 50f);
-		cargo.AddComponent<Rigidbody>();
-		cargo.AddComponent<BoxCollider>();
-		r.Execute("run 3");
-		Assert.Equal(Checkpoint.Collected.Yes, cargoPad.IsCollected);
 	}
 }
