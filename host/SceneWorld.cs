@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.Audio;
 
-// The world: cameras, sound, the world container with its ground, time and weather, the managers.
+// The world: cameras, sound, the world container with its ground (and a ridge the AI climbs over), time and weather, the managers.
 public static partial class Scene
 {
 	static GameObject World()
@@ -29,6 +29,10 @@ public static partial class Scene
 		ground.layer = LayerMask.NameToLayer(Useful.TerrainsLayerName);
 		ground.AddComponent<BoxCollider>().size = new Vector3(20000f, 10f, 20000f);
 		ground.transform.localPosition = new Vector3(0f, -5f, 0f);
+		GameObject ridge = Obj("Ridge", container.transform);     // 1200 m high, 7 km long, 6 km west, across the way west from the approach
+		ridge.layer = ground.layer;
+		ridge.AddComponent<BoxCollider>().size = new Vector3(200f, 1200f, 7000f);
+		ridge.transform.localPosition = new Vector3(-6000f, 600f, -1000f);
 		RunwayStrip(container.transform);
 		Island(container, camGo.GetComponent<Camera>());
 

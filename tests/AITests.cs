@@ -200,21 +200,25 @@ public class AITests
 		Assert.True((entry.Position - approach).magnitude < 1f);
 	}
 
+	// Heading west from the approach toward the 1200 m ridge 6 km off, 680 m up: too high to climb straight over, the autopilot
+	// spirals up to the right, then resumes its way, crosses the ridge above its top and comes back down to its altitude.
 	[Fact]
-	public void V14_SpiralAndOrbitPathsCircleTheirCentre()
+	public void V14_AutopilotSpiralsUpOverTheRidge()
 	{
-		Start();
-		PathsManager pm = Useful.UsePathsManager;
-		Path spiral = pm.GenerateSpiralPath(8101, new Vector3(0f, 500f, 0f), Vector3.forward, 900f, 1f, 400f, 100f, -1f);
-		PathPoint last = spiral.LastSegment.PointEnd;                           // round, up to the end altitude, back over the start
-		Assert.True((last.Position - new Vector3(0f, 900f, 0f)).magnitude < 1f);
-		Assert.True(Vector3.Dot(last.Forward, Vector3.forward) > 0.99f);
+		Runner r = AutoPilot();
+		Run(r, "drag OnAPHeading -66 0", "run 57");
+		Path spiral = TransitPath();
+		PathPoint start = spiral.FirstPoint, end = spiral.LastSegment.PointStart;
+		Assert.Equal(270f, Useful.GetVectorHeading(start.Forward), 0);
+		Assert.InRange(Useful.GetVectorHeading(end.Forward), 320f, 340f);      // turned off the ridge, climbing, then resumed
+		Assert.True(end.Position.y - start.Position.y > 250f);
+		Assert.True(spiral.LastSegment.PrmsIsOfKind(PathSegment.ParamKind.ResumePath));
 
-		Vector3 centre = new Vector3(3000f, 500f, 0f);
-		Path orbit = pm.GenerateOrbitPathEx(8102, new Vector3(0f, 500f, 0f), Vector3.forward, centre, 1000f, 1500f, 0f, 300f);
-		PathPoint loop = orbit.LastSegment.PointEnd.SegmentsOut[0].PointEnd;     // the last point links back onto the circle
-		Assert.Equal(2, loop.SegmentsIn.Length);
-		Assert.Equal(1000f, (loop.Position - centre).magnitude, 0);
-		Assert.Equal(300f * 0.2777778f, loop.SegmentsOut[0].PrmsSpeedLimitMS(0.5f), 2);
+		string s = r.Execute("run 28");
+		Assert.True(Position(r).x < -6100f);                                   // past the ridge, over it
+		Assert.InRange(Value(s, "altitude"), 1200f, 1300f);
+		s = r.Execute("run 28");
+		Assert.InRange(Value(s, "altitude"), 660f, 700f);
+		Assert.InRange(Value(s, "heading"), 265f, 275f);
 	}
 }
