@@ -1,7 +1,7 @@
 using UnityEngine;
 
 // The missions manager and its missions: "MENU" (first), "VIEWER", "FREE-FLIGHT" and three tutorials
-// with rewards (wings and the unlock of the next one) and unlock costs.
+// with rewards (wings and the unlock of the next one) and unlock costs; those a reward unlocks start NotSet, as the game moves them.
 public static partial class Scene
 {
 	static MissionsManager Missions()
@@ -21,19 +21,19 @@ public static partial class Scene
 		mng.Missions = new[] {
 			NewMission(t, Mission.UniqueIdMenuMission, "Menu", LockState.Unlocked),
 			NewMission(t, Mission.UniqueIdViewer, "Aircraft viewer", LockState.Unlocked),
-			NewMission(t, Mission.UniqueIdFreeFlight, "Free flight", LockState.Locked),
+			NewMission(t, Mission.UniqueIdFreeFlight, "Free flight", LockState.NotSet),
 			NewMission(t, "T-01", "First Take-off", LockState.Unlocked, null,
 				NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "100; T-02"),
 				NewReward("Complete in 3 minutes", Mission.Reward.TypeCondition.Complete_In, "180", "50"),
 				NewReward("Reach all checkpoints", Mission.Reward.TypeCondition.Reach_All_Checkpoints, "", "50")),
-			NewMission(t, "T-02", "Landing", LockState.Locked, "UNLOCK-T-02",
+			NewMission(t, "T-02", "Landing", LockState.NotSet, "UNLOCK-T-02",
 				NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "150; T-03"),
 				NewReward("Complete in 4 minutes", Mission.Reward.TypeCondition.Complete_In, "240", "75")),
-			NewMission(t, "T-03", "Round the Island", LockState.Locked, "UNLOCK-T-03",
+			NewMission(t, "T-03", "Round the Island", LockState.NotSet, "UNLOCK-T-03",
 				NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "200; " + Mission.UniqueIdFreeFlight)) };
 		mng.Missions[0].MissionObjects.Add(MsObject(0, "MenuAircraft", 0, "0; 1.8; 0 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0"));
 		mng.Missions[1].MissionObjects.Add(MsObject(0, "Glider", 0, "0; 1.8; 0 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0"));
-		for (int i = 3; i < 6; i++) mng.Missions[i].MissionObjects.Add(MsObject(0, "Glider", 0, "0; 1.8; 0 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0"));
+		for (int i = 3; i < 6; i++) mng.Missions[i].MissionObjects.Add(MsObject(0, "Glider", 0, "0; 1.8; -950 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0"));
 		mng.Missions = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(mng.Missions, CheckpointMissions(mng)));
 		mng.Missions = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(mng.Missions, FlightMissions(mng)));
 		mng.Missions = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(mng.Missions, WorldMissions(mng)));
@@ -42,7 +42,19 @@ public static partial class Scene
 		mng.Missions = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(mng.Missions, AIMissions(mng)));
 		mng.Missions = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(mng.Missions, CargoMissions(mng)));
 		mng.Missions = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(mng.Missions, ModMissions(mng)));
+		TutorialCheckpoints(mng);
 		return mng;
+	}
+
+	// The tutorials' plan, from the runway threshold: take off, fly through two rings over the runway, land and stop on its far half.
+	static void TutorialCheckpoints(MissionsManager mng)
+	{
+		Transform cps = Obj("Tutorial", null).transform;
+		Checkpoint ring = Cp(cps, mng.PrefabCheckpointNormal, 2, Cp(cps, mng.PrefabCheckpointNormal, 1, null, new Vector3(0f, 13f, -150f)), new Vector3(0f, 15f, 0f));
+		var runway = (CheckpointLanding)Cp(cps, mng.PrefabCheckpointLanding, 3, ring, new Vector3(0f, 0f, 500f));
+		runway.SetLength(1000f);
+		runway.SetWidth(40f);
+		foreach (string code in new[] { "T-01", "T-02", "T-03" }) Prefab("Missions/" + code, cps.gameObject);
 	}
 
 	// A mission object: an instance of manager.Prefabs[prefab] at a location, with parameters (type, value pairs).

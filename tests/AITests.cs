@@ -90,13 +90,13 @@ public class AITests
 		Assert.InRange(Value(r.Execute("state"), "heading"), 235f, 255f);         // then on, straight, as it came
 	}
 
-	// Free flight unlocked by earlier play (its pilot too); the auto return bought (50 wings): the glider left in flight, when the
+	// Free flight played anyway (its pilot there too); the auto return bought (50 wings): the glider left in flight, when the
 	// player switches to the pilot on the ground, lands itself at the nearest airport.
 	[Fact]
 	public void A11_AutoReturnLandsTheAircraftLeftInFlight()
 	{
-		Runner r = Start(saved: Unlocked);
-		Run(r, "click OnPlayFreeFlight", "click OnSelectAutoSys AUTO SYSTEMS", "click OnSelectCustomItem AUTO RETURN", "click OnUnlockFFItem",
+		Runner r = Start();
+		Run(r, "click OnPlayFreeFlight", "click OnPlayFreeFlightAnyway", "click OnSelectAutoSys AUTO SYSTEMS", "click OnSelectCustomItem AUTO RETURN", "click OnUnlockFFItem",
 			"click OnSelectStartLoc AIRPORT", "click OnSelectCustomItem APPROACH MAIN", "click OnStartFreeFlight", "run 1");
 		Assert.StartsWith("mission FREE-FLIGHT  wings 150", r.Execute("state"));
 		Assert.Contains("craft Pilot", Run(r, "click OnModeButtonTwo", "state"));

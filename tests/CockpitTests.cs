@@ -141,11 +141,11 @@ public class CockpitTests
 	[Fact]
 	public void ModesDrawerOnlyInFreeFlightWithTheAutopilotItem()
 	{
-		Runner r = Play.Start("tg", Unlocked);
-		Assert.DoesNotContain("OnExtendRetractShelf Modes", Run(r, "click OnPlayFreeFlight", "click OnStartFreeFlight", "run 1", "show"));
+		Runner r = Play.Start("tg");
+		Assert.DoesNotContain("OnExtendRetractShelf Modes", Run(r, "click OnPlayFreeFlight", "click OnPlayFreeFlightAnyway", "click OnStartFreeFlight", "run 1", "show"));
 
-		r = Play.Start("tg", () => { Unlocked(); PlayerPrefs.SetInt("FF-AUTOPILOT", 1); });
-		string screen = Run(r, "click OnPlayFreeFlight", "click OnSelectAutoSys AUTO SYSTEMS", "click OnSelectCustomItem AUTOPILOT",
+		r = Play.Start("tg", () => PlayerPrefs.SetInt("FF-AUTOPILOT", 1));
+		string screen = Run(r, "click OnPlayFreeFlight", "click OnPlayFreeFlightAnyway", "click OnSelectAutoSys AUTO SYSTEMS", "click OnSelectCustomItem AUTOPILOT",
 			"click OnStartFreeFlight", "run 1", "click OnExtendRetractShelf Modes");
 		Assert.Contains("  <OnSwitchToPilotMode>\n  ON\n  <OnSwitchToAutoPilotMode>", screen);
 		Assert.Contains("<OnSwitchAircraftToInPerson>", screen);

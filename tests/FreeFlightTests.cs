@@ -9,6 +9,8 @@ public class FreeFlightTests
 
 	static string Param(Mission.MsObj o, Mission.MsTypeParam type) => o.Params.Find(p => p.TypeParam == type).Value;
 
+	// Locked, free flight asks first and can be played anyway; the tutorials won (T-03's reward unlocks it), it opens straight away,
+	// and after a restart too.
 	[Fact]
 	public void S10_LockedFreeFlightAsksFirst()
 	{
@@ -22,15 +24,20 @@ public class FreeFlightTests
 		Assert.Contains("== FreeFlightMenu", screen);
 		Assert.Contains("[x] OnActivateFreeFlight", screen);
 
-		r = Start(saved: Unlocked);
-		Assert.Contains("== FreeFlightMenu", r.Execute("click OnPlayFreeFlight"));
+		r = Start();
+		Tutorials(r);
+		screen = Run(r, "click OnExitMission", "click OnPlayFreeFlight");
+		Assert.DoesNotContain("FREE-FLIGHT IS LOCKED", screen);
+		Assert.Contains("== FreeFlightMenu", screen);
+		Assert.StartsWith("mission MENU  wings 275", r.Execute("state"));   // 200 + 200 - 150 + 225 - 400 + 200
+		Assert.Contains("== FreeFlightMenu", new Runner("tg").Execute("click OnPlayFreeFlight"));
 	}
 
 	[Fact]
 	public void S8_SetsUpAndStartsAFreeFlight()
 	{
-		Runner r = Start(saved: Unlocked);
-		string screen = Run(r, "click OnPlayFreeFlight", "click OnSelectAircraft GLIDER", "click OnSelectCustomItem SEARCH CAMERA",
+		Runner r = Start();
+		string screen = Run(r, "click OnPlayFreeFlight", "click OnPlayFreeFlightAnyway", "click OnSelectAircraft GLIDER", "click OnSelectCustomItem SEARCH CAMERA",
 			"click OnModifyColor", "slide OnColorHueChange 0.25");
 		Assert.Contains("'GLIDER' COLOR", screen);
 		screen = Run(r, "click OnSelectStartLoc AIRPORT", "click OnSelectCustomItem APPROACH MAIN");
@@ -54,8 +61,8 @@ public class FreeFlightTests
 	[Fact]
 	public void S8_ParkedAircraftAndIslandStart()
 	{
-		Runner r = Start(saved: () => { Unlocked(); PlayerPrefs.SetInt("Trainer", 1); });
-		string screen = Run(r, "click OnPlayFreeFlight", "click OnSelectAircraft TRAINER");
+		Runner r = Start(saved: () => PlayerPrefs.SetInt("Trainer", 1));
+		string screen = Run(r, "click OnPlayFreeFlight", "click OnPlayFreeFlightAnyway", "click OnSelectAircraft TRAINER");
 		Assert.Contains("<OnSelectAircraft TRAINER>\n  IN USE\n  STARTS", screen);
 		Assert.Contains("<OnAircraftUsage PARKED>", screen);
 		screen = Run(r, "click OnAircraftUsage PARKED", "click OnAircraftUsage PARKED");
@@ -81,9 +88,9 @@ public class FreeFlightTests
 	[Fact]
 	public void G13_FreeFlightWithMapEditing()
 	{
-		Runner r = Start(saved: Unlocked);
+		Runner r = Start();
 		MissionsManager mng = r.Manager.MissionsMng;
-		Run(r, "click OnPlayFreeFlight", "click OnSelectStartLoc AIRPORT", "click OnSelectCustomItem APPROACH MAIN", "click OnStartFreeFlight", "run 10");
+		Run(r, "click OnPlayFreeFlight", "click OnPlayFreeFlightAnyway", "click OnSelectStartLoc AIRPORT", "click OnSelectCustomItem APPROACH MAIN", "click OnStartFreeFlight", "run 10");
 		string[] progress = mng.GetMissionProgressInfo(3);
 		Assert.Equal("00:10", progress[0]);
 		Assert.Equal("0.7 km", progress[1]);
@@ -112,8 +119,8 @@ public class FreeFlightTests
 	[Fact]
 	public void S9_BuysAnItemWithWingsAndKeepsIt()
 	{
-		Runner r = Start(saved: Unlocked);
-		string screen = Run(r, "click OnPlayFreeFlight", "click OnSelectAutoSys AUTO SYSTEMS", "click OnSelectCustomItem AUTOPILOT");
+		Runner r = Start();
+		string screen = Run(r, "click OnPlayFreeFlight", "click OnPlayFreeFlightAnyway", "click OnSelectAutoSys AUTO SYSTEMS", "click OnSelectCustomItem AUTOPILOT");
 		Assert.Contains("UNLOCK ITEM", screen);
 		Assert.Contains("-150", screen);
 		Run(r, "click OnUnlockFFItem");
@@ -122,7 +129,7 @@ public class FreeFlightTests
 		Assert.True(r.Manager.UseCustomItem(FFParamType.ItemAutoPilot, null));   // bought, then chosen
 
 		r = new Runner("tg");                                                     // a restart keeps it bought
-		Run(r, "click OnPlayFreeFlight", "click OnSelectAutoSys AUTO SYSTEMS");
+		Run(r, "click OnPlayFreeFlight", "click OnPlayFreeFlightAnyway", "click OnSelectAutoSys AUTO SYSTEMS");
 		screen = r.Execute("click OnSelectCustomItem AUTOPILOT");
 		Assert.DoesNotContain("UNLOCK ITEM", screen);
 		Assert.Contains("<OnSelectCustomItem AUTOPILOT>\n  AUTOPILOT\n  ON", screen);   // no lock; chosen
@@ -134,8 +141,8 @@ public class FreeFlightTests
 	[Fact]
 	public void S9_TooFewWingsOpenTheShopAndVehiclesNeedTheInPersonUnlock()
 	{
-		Runner r = Start(saved: Unlocked);
-		string screen = Run(r, "click OnPlayFreeFlight", "click OnSelectVehicle APC");
+		Runner r = Start();
+		string screen = Run(r, "click OnPlayFreeFlight", "click OnPlayFreeFlightAnyway", "click OnSelectVehicle APC");
 		Assert.Contains("you must first play the 4-th mission called 'IN-PERSON'", screen);
 
 		screen = Run(r, "click OnCloseMessage", "click OnSelectAircraft TRAINER");
@@ -146,8 +153,8 @@ public class FreeFlightTests
 		Assert.StartsWith("mission MENU  wings 200", r.Execute("state"));
 		Assert.False(PlayerPrefs.HasKey("Trainer"));
 
-		r = Start(saved: () => { Unlocked(); PlayerPrefs.SetInt("FREE-FLIGHT-IN-PERSON", 1); });
-		screen = Run(r, "click OnPlayFreeFlight", "click OnSelectVehicle APC");
+		r = Start(saved: () => PlayerPrefs.SetInt("FREE-FLIGHT-IN-PERSON", 1));
+		screen = Run(r, "click OnPlayFreeFlight", "click OnPlayFreeFlightAnyway", "click OnSelectVehicle APC");
 		Assert.DoesNotContain("IN-PERSON MISSION", screen);
 		Assert.Contains("UNLOCK VEHICLE", screen);
 	}

@@ -43,7 +43,6 @@ public class MissionMenuTests
 		Assert.Contains("  +75\n", menu);
 		Assert.Contains("  UNLOCK\n  -150\n", menu);
 		Assert.Contains("<OnStartMission (disabled)>", menu);
-		Assert.True(((MenuLevelsTG)r.Manager.MissionsMenu).UnlockArrow.activeSelf);
 
 		menu = Block(r.Execute("click OnMissionSelect T-01"), "MissionsMenu");
 		Assert.Contains("First Take-off: fly as briefed.", menu);
@@ -65,49 +64,49 @@ public class MissionMenuTests
 		Assert.Contains("[x] OnActivateBriefing", r.Execute("show"));
 	}
 
+	// T-01 skipped for 100 wings: T-02, which its reward unlocks, keeps its cost of 150, too many wings for what is left.
 	[Theory]
 	[InlineData("tg")]
 	[InlineData("gg")]
 	public void S4_SkipsWithWingsOrOpensTheShop(string variant)
 	{
 		Runner r = OnMissionsMenu(variant);
-		Select(r, variant, "T-03");
-		string screen = r.Execute("click OnUnlockSkipMission");
-		Assert.Contains("== CoinsMenu", screen);
-		Assert.Contains("NOT ENOUGH WINGS", screen);
-		Assert.StartsWith("mission MENU  wings 200", r.Execute("state"));
-
-		r.Execute("click OnActivateMissions");
 		Select(r, variant, "T-02");
 		Select(r, variant, "T-01");
-		screen = r.Execute("click OnUnlockSkipMission");
+		string screen = r.Execute("click OnUnlockSkipMission");
 		Assert.StartsWith("mission MENU  wings 100", r.Execute("state"));
 		Assert.Equal(LockState.CanGoNext, r.Manager.MissionsMng.FindMission("T-01").LockStatus);
-		Assert.Equal(LockState.Locked, r.Manager.MissionsMng.FindMission("T-02").LockStatus);   // the next one still has its cost
+		Assert.Equal(LockState.Locked, r.Manager.MissionsMng.FindMission("T-02").LockStatus);
 		if (variant == "tg") Assert.Contains("  SKIPPED\n", screen);
 		Assert.Equal(100, PlayerPrefs.GetInt("ValCurenta"));
+
+		Select(r, variant, "T-02");
+		screen = r.Execute("click OnUnlockSkipMission");
+		Assert.Contains("== CoinsMenu", screen);
+		Assert.Contains("NOT ENOUGH WINGS", screen);
+		Assert.StartsWith("mission MENU  wings 100", r.Execute("state"));
 	}
 
-	// The unlock and the wings are saved as they change, the last started mission when started: a new start finds them.
+	// The win, the unlock and the wings are saved as they change, the last started mission when started: a new start finds them.
 	[Fact]
 	public void S5_ProgressAndWingsSurviveARestart()
 	{
-		Runner r = OnMissionsMenu("tg");
-		r.Execute("click OnMissionSelect T-02");
-		r.Execute("click OnUnlockSkipMission");
-		r.Execute("click OnStartMission");
-		Assert.StartsWith("mission T-02  wings 50", r.Execute("state"));
+		Runner r = Start("tg");
+		Tutorial(StartMission(r, "T-01"));
+		Run(r, "click OnNextMission", "click OnMissionSelect T-02", "click OnUnlockSkipMission", "click OnStartMission");
+		Assert.StartsWith("mission T-02  wings 250", r.Execute("state"));
 
 		r = Restart("tg");
-		Assert.StartsWith("mission MENU  wings 50", r.Execute("state"));
+		Assert.StartsWith("mission MENU  wings 250", r.Execute("state"));
 		string menu = Block(r.Execute("click OnActivateMissions"), "MissionsMenu");
 		Assert.Contains("Landing: fly as briefed.", menu);   // the last played one is selected
 		Assert.Contains("  SKIP\n  -100\n", menu);
+		Assert.Contains("<OnMissionSelect T-01>\n  First Take-off\n  FULL\n", menu);
 		Assert.Contains("<OnMissionSelect T-02>\n  Landing\n  +225\n", menu);
-		Assert.Contains("<OnMissionSelect T-03>\n  -400\n", menu);
 	}
 
-	// Started, restarted from the pause menu, left for the menu mission.
+	// T-01 started, restarted from the pause menu, won as its plan says; back on the chart T-02 shows its unlock cost, is unlocked
+	// with the wings won and started; left for the menu mission.
 	[Theory]
 	[InlineData("tg")]
 	[InlineData("gg")]
@@ -117,14 +116,19 @@ public class MissionMenuTests
 		Select(r, variant, "T-02");
 		Select(r, variant, "T-01");
 		Assert.Contains("== PanelGame", r.Execute("click OnStartMission"));
-		Assert.StartsWith("mission T-01  wings 200\ncraft Glider", r.Execute("run 3"));
-		Assert.Contains("  LEVEL TIME\n  00:03\n", Block(r.Execute("click OnPause"), "PauseMenu"));
+		Assert.StartsWith("mission T-01  wings 200\ncraft Glider  speed 39 km/h", Run(r, "axis Throttle 1", "run 3"));
+		Assert.Contains("  00:03\n  0 / 3\n", Block(r.Execute("click OnPause"), "PauseMenu"));
 
-		r.Execute("click OnRestart");
-		r.Execute("run 1");
-		Assert.Contains("  00:01\n", Block(r.Execute("click OnPause"), "PauseMenu"));
+		Assert.Contains("craft Glider  speed 0 km/h", Run(r, "axis Throttle 0", "click OnRestart", "state"));   // on the threshold again
+		Assert.Contains("  3 / 3\n  0\n  +200\n", Block(Tutorial(r), "EndMissionMenu"));   // all rings and the runway reached
+		Assert.Contains("<OnMissionSelect T-02>\n  -150\n", Block(r.Execute("click OnNextMission"), "MissionsMenu"));
+		Select(r, variant, "T-02");
+		if (variant == "tg") Assert.True(((MenuLevelsTG)r.Manager.MissionsMenu).UnlockArrow.activeSelf);
+		r.Execute("click OnUnlockSkipMission");
+		Assert.Contains("== PanelGame", r.Execute("click OnStartMission"));
+		Assert.StartsWith("mission T-02  wings 250", r.Execute("state"));
 
-		string screen = r.Execute("click OnExitMission");
+		string screen = Run(r, "click OnPause", "click OnExitMission");
 		Assert.Contains("[x] OnActivateMain", screen);
 		Assert.DoesNotContain("== PanelGame", screen);
 		Assert.StartsWith("mission MENU", r.Execute("state"));

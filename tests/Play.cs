@@ -22,8 +22,21 @@ public static class Play
 		return new Runner(variant);
 	}
 
-	// Free flight unlocked by earlier play (every mission passed): saved before a start.
-	public static void Unlocked() => PlayerPrefsX.SetByteArray("MissionsStats", Enumerable.Repeat((byte)2, 64).ToArray());
+	// A tutorial started, flown as its plan says, from the runway threshold: full throttle, lift-off through its two rings, idle and
+	// brakes to a stop on the runway; the end-of-mission menu.
+	public static string Tutorial(Runner r) => Run(r, "axis Brakes 0", "axis Throttle 1", "run 14", "axis Pitch -1", "run 1.5", "axis Pitch 0",
+		"run 1", "axis Throttle -1", "axis Brakes 1", "run 20", "click OnPause");
+
+	// The tutorials won in turn from the main menu, T-02 and T-03 unlocked with their button, paid with the wings won.
+	public static void Tutorials(Runner r)
+	{
+		Tutorial(StartMission(r, "T-01"));
+		foreach (string code in new[] { "T-02", "T-03" })
+		{
+			Run(r, "click OnNextMission", "click OnMissionSelect " + code, "click OnUnlockSkipMission", "click OnStartMission");
+			Tutorial(r);
+		}
+	}
 
 	// The mission started from the missions menu as a user does.
 	public static Runner StartMission(Runner r, string mission)
