@@ -64,10 +64,10 @@ public static partial class Scene
 
 		Mission zone = NewMission(t, "CP-ZONE", "Restricted Island", LockState.NotSet, null,
 			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "50"));
-		zone.MissionObjects.Add(MsObject(0, "Glider", 0, "0; 300; 3000 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0",
+		zone.MissionObjects.Add(MsObject(0, "Glider", 0, "0; 300; 6600 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0",
 			Mission.MsTypeParam.SetInFlight, "300"));
 		cps = Obj("CP-ZONE", null).transform;
-		((CheckpointTrigger)Cp(cps, mng.PrefabCheckpointTrigger, 1, null, new Vector3(0f, 0f, 3500f))).Trigger = CheckpointTrigger.TriggerType.LandedAnywhere;
+		((CheckpointTrigger)Cp(cps, mng.PrefabCheckpointTrigger, 1, null, new Vector3(0f, 0f, 7100f))).Trigger = CheckpointTrigger.TriggerType.LandedAnywhere;
 		Prefab("Missions/CP-ZONE", cps.gameObject);
 		mng.Unlocks = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Append(mng.Unlocks,
 			new UnlockAcquisition { Description = "Northern island", UniqueId = "ISLAND-NORTH", Cost = 300 }));
@@ -75,14 +75,16 @@ public static partial class Scene
 		return new[] { route, flags, land, zone };
 	}
 
-	// A locked island with its exclusion zone, north of the airport; the in-mission HUD parts the checkpoint missions use:
+	// A locked island with its exclusion zone, north of the airport: its warning ring (2 km past its shore) clear of the home island's
+	// missions; a free flight started over it parks other aircraft at the airport. The in-mission HUD parts the checkpoint missions use:
 	// markers moved by the camera, warnings with their sounds.
 	static void MissionHud(PanelGame panel, FollowCams cams, GameObject world)
 	{
 		var container = world.transform.Find("WorldContainer").GetComponent<WorldContainer>();
 		var island = Add<IslandGrid>("NorthIsland", container.transform);
-		island.transform.localPosition = new Vector3(0f, 0f, 5400f);
+		island.transform.localPosition = new Vector3(0f, 0f, 9000f);
 		island.UnlockId = "ISLAND-NORTH";
+		island.DefaultAirportUnlockId = "AIRPORT";
 		island.ApproxTotalRadius = 2000f;
 		island.MainCamera = cams.GetComponent<Camera>();
 		island.TerrainObjects = new[] { Add<MeshRenderer>("Terrain", island.transform).gameObject };

@@ -1,8 +1,8 @@
 using UnityEngine;
 using static MenuFreeFlight;
 
-// TG's free flight: the menu's items (aircraft, the five vehicles, island and airport start, the time-of-day preset, the autopilot system,
-// custom items), each a button with its highlight and lock; the parameters panel with a container per kind and the colour editor.
+// TG's free flight: the menu's items (aircraft, the five vehicles, island, airport and northern island start, the time-of-day preset,
+// the autopilot system, custom items), each a button with its highlight and lock; the parameters panel with a container per kind and the colour editor.
 // Locked items have their unlock and price; the mission keeps the aircraft and the pilot in person; a weather preset the flight fills.
 public static partial class Scene
 {
@@ -40,8 +40,9 @@ public static partial class Scene
 		for (int i = 0; i < 5; i++) f.VehicleItems[i] = FFItem<VehicleItem>("OnSelectVehicle", names[i], vehicles[i], vh, r, true, P(FFParamType.LocationDefault));
 		f.InPersonNote = Label("InPersonNote", vh, "PLAY THE IN-PERSON MISSION TO USE VEHICLES").gameObject;
 		f.StartLocItems = new[] { FFItem<StartLocItem>("OnSelectStartLoc", "ISLAND", "ISLAND", loc, r, false, P(FFParamType.LocationInFlight, "999")),
-			FFItem<StartLocItem>("OnSelectStartLoc", "AIRPORT", "AIRPORT", loc, r, false, P(FFParamType.LocationRunway, "1")) };
-		f.StartLocItems[0].LocType = StartLocType.Island;
+			FFItem<StartLocItem>("OnSelectStartLoc", "AIRPORT", "AIRPORT", loc, r, false, P(FFParamType.LocationRunway, "1")),
+			FFItem<StartLocItem>("OnSelectStartLoc", "NORTH ISLAND", "ISLAND-NORTH", loc, r, true, P(FFParamType.LocationInFlight, "999")) };
+		f.StartLocItems[0].LocType = f.StartLocItems[2].LocType = StartLocType.Island;
 		f.HighlightStartLoc = Label("HighlightStartLoc", loc, "CHOSEN").transform;
 		f.TimeOfDayItems = new[] { FFItem<TimeOfDayItem>("OnSelectTimeOfDay", "DAY", "", t, r, false,
 			P(FFParamType.PresetWindStrength), P(FFParamType.PresetWindDirection), P(FFParamType.PresetLightningFrequency, "0")) };

@@ -127,14 +127,21 @@ public class CheckpointTests
 		Assert.DoesNotContain("== PanelGame", screen);
 	}
 
-	// The island's unlock, bought before (saved), removes its exclusion zone.
+	// The island, bought as the warning says with the wings T-01 won, has no exclusion zone: a free flight starts above it and flies on.
 	[Fact]
-	public void UnlockedIslandHasNoExclusionZone()
+	public void G15_BoughtIslandHasNoExclusionZone()
 	{
-		Runner r = Start("CP-ZONE", () => PlayerPrefs.SetInt("ISLAND-NORTH", 1), true);
+		Runner r = Play.StartMission(Play.Start(), "T-01");
+		Tutorial(r);
+		string screen = Play.Run(r, "click OnExitMission", "click OnPlayFreeFlight", "click OnPlayFreeFlightAnyway", "click OnSelectStartLoc NORTH ISLAND");
+		Assert.Contains("UNLOCK START LOCATION\n  NORTH ISLAND\n  -300\n", screen);
+		Play.Run(r, "click OnUnlockFFItem", "click OnStartFreeFlight");
+		Assert.StartsWith("mission FREE-FLIGHT  wings 100", r.Execute("state"));
 
-		Assert.DoesNotContain("RESTRICTED AREA", Run(r, 5f));
+		Assert.DoesNotContain("RESTRICTED AREA", Run(r, 10f));
 		Assert.Equal(0, r.Manager.MissionsMng.MissionOver);
+		Vector3 north = Useful.UseWorldContainer.Islands[1].Centroid - Craft(r).transform.position;
+		Assert.InRange(new Vector2(north.x, north.z).magnitude, 0f, 2000f);   // over the island
 	}
 
 	// In a mission: a warning shows with its sound, the arrow to the ring off the way follows the camera (the ring ahead has
