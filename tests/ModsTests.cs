@@ -12,19 +12,19 @@ public class ModsTests
 
 	static string Progress(Runner r) => string.Join(" | ", r.Manager.MissionsMng.GetMissionProgressInfo(3));
 
-	// Gliding in 6 m over the runway: the distance to the field is shown; the craft lands, taxis on, and stops 405 m short
+	// Gliding in 6 m over the runway: the distance to the field is shown; the craft lands, taxis on, and stops 404 m short
 	// of the field, within the 500 m the second reward asks.
 	[Fact]
 	public void G5_EmergencyLandingNearTheField()
 	{
 		Runner r = Start("M-EMERG");
-		Assert.Contains("  DISTANCE TO LOCATION\n  00:00\n  876 m\n", r.Execute("click OnPause"));
+		Assert.Contains("  DISTANCE TO LOCATION\n  00:00\n  877 m\n", r.Execute("click OnPause"));
 		r.Execute("click OnResume");
 
 		string screen = Screen(r, "run 3", "axis Throttle 1", "run 6", "axis Throttle -1", "axis Brakes 1", "run 8");
 		Assert.Contains("LEVEL COMPLETED\n  Landed safely.", screen);
 		Assert.StartsWith("mission M-EMERG  wings 300", r.Execute("state"));
-		Assert.Equal("405 m", r.Manager.MissionsMng.GetMissionProgressInfo(3)[1]);
+		Assert.Equal("404 m", r.Manager.MissionsMng.GetMissionProgressInfo(3)[1]);
 	}
 
 	// Braking at once stops the craft too far from the field for the second reward.
@@ -34,7 +34,7 @@ public class ModsTests
 		Runner r = Start("M-EMERG");
 		Assert.Contains("LEVEL COMPLETED", Screen(r, "axis Throttle -1", "axis Brakes 1", "run 12"));
 		Assert.StartsWith("mission M-EMERG  wings 260", r.Execute("state"));
-		Assert.Equal("621 m", r.Manager.MissionsMng.GetMissionProgressInfo(3)[1]);
+		Assert.Equal("622 m", r.Manager.MissionsMng.GetMissionProgressInfo(3)[1]);
 	}
 
 	// Set in flight 250 m behind the lead, which the AI flies along its 2 km route: its marker tells the distance and its speed;

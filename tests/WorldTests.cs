@@ -128,7 +128,7 @@ public class WorldTests
 	{
 		Runner r = Play(Start(), "W-02");
 		ObjectLights lights = Craft(r).GetComponent<ObjectLights>();
-		r.Execute("run 1");
+		r.Execute("run 1.02");
 		r.Execute("click ReceiveGearInput");                          // gear down, engine idle: it drops onto the runway
 		r.Execute("run 1");
 		r.Execute("axis Throttle -1");

@@ -27,13 +27,13 @@ public partial class UIButtonMessage : MonoBehaviour
 	// NGUI events, sent to the button's GameObject (the host's click sends OnClick).
 	void OnClick()
 	{
-		if (trigger == Trigger.OnClick) Send(Trigger.OnClick);
+		if (trigger == Trigger.OnClick && !Engine.DeferUIEvent(OnClick)) Send(Trigger.OnClick);
 	}
 
 	// A button with trigger OnPress sends on press and on release (the handler reads which); OnRelease sends on release only.
 	void OnPress(bool isPressed)
 	{
-		if (trigger == Trigger.OnPress || (trigger == Trigger.OnRelease && !isPressed))
+		if ((trigger == Trigger.OnPress || (trigger == Trigger.OnRelease && !isPressed)) && !Engine.DeferUIEvent(() => OnPress(isPressed)))
 			Send(isPressed ? Trigger.OnPress : Trigger.OnRelease);
 	}
 

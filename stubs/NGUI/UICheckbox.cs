@@ -40,7 +40,7 @@ public partial class UICheckbox : MonoBehaviour
 
 	void OnClick()
 	{
-		if (!enabled || UIButton.IsDisabled(gameObject)) return;
+		if (!enabled || UIButton.IsDisabled(gameObject) || Engine.DeferUIEvent(OnClick)) return;
 		isClicked = true;
 		isChecked = !isChecked;
 	}

@@ -14,6 +14,8 @@ namespace UnityEngine
         internal static readonly List<MonoBehaviour> pendingStart = new List<MonoBehaviour>();
         internal static readonly List<(Object obj, double time)> pendingDestroy = new List<(Object, double)>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
+        static readonly List<Action> uiEvents = new List<Action>();
+        static bool inFrame;
         internal static int frame;
         static readonly HashSet<string> reported = new HashSet<string>();
 
@@ -22,8 +24,17 @@ namespace UnityEngine
             for (int n = (int)Math.Ceiling(seconds / FrameDelta - 1e-4); n > 0; n--) Frame();
         }
 
+        // A UI event the user made between frames (the host's click or press) reaches the scripts as NGUI's UICamera sends it: in
+        // the next frame's Update, after its physics step. False inside a frame: the caller sends it now.
+        internal static bool DeferUIEvent(Action send)
+        {
+            if (!inFrame) uiEvents.Add(send);
+            return !inFrame;
+        }
+
         public static void Frame()
         {
+            inFrame = true;
             frame++;
             Time.Advance(FrameDelta);
             RunStarts();
@@ -39,6 +50,8 @@ namespace UnityEngine
                 try { Physics.Simulate(Time.fixedDeltaTime); } catch (Exception e) { Report("Physics.Simulate", e); }
                 Time.inFixed = false;
             }
+            foreach (var send in uiEvents.ToArray()) send();
+            uiEvents.Clear();
             RunStarts();
             foreach (var b in behaviours.ToArray())
                 if (b.active && b.started) Invoke(b, b.msgs.Update, null);
@@ -63,6 +76,7 @@ namespace UnityEngine
             pendingDestroy.RemoveAll(p => p.time <= Time.timeD + 1e-9);
             foreach (var p in due) DestroyNow(p.obj);
             Input.EndFrame();
+            inFrame = false;
         }
 
         // A fresh scene: every object destroyed (after OnApplicationQuit), registries emptied, Time back to zero.
@@ -77,6 +91,7 @@ namespace UnityEngine
             pendingStart.Clear();
             pendingDestroy.Clear();
             coroutines.Clear();
+            uiEvents.Clear();
             reported.Clear();
             frame = 0;
             Time.Reset();

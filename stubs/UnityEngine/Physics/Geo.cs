@@ -201,12 +201,13 @@ namespace UnityEngine
         }
 
         // Ray (unit dir) against shape inflated by radius rad. Returns the entry distance, or -1.
-        // Rays starting inside are not hits (as the engine).
+        // Rays starting inside are not hits (as the engine); a box tests its inside exactly (its nearest point rounds off far
+        // from its centre).
         public static float Cast(Shape s, Vector3 o, Vector3 dir, float rad, float maxDist, out Vector3 point, out Vector3 normal)
         {
             point = normal = Vector3.zero;
             Vector3 q;
-            if (Distance(s, o, out q) <= rad) return -1f;
+            if ((s.box && s.Inside(o, 0f)) || Distance(s, o, out q) <= rad) return -1f;
             float t;
             if (!s.box)
             {
