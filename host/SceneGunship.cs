@@ -104,7 +104,7 @@ public static partial class Scene
 				MinElevationAngle = -40f, MaxElevationAngle = 10f, DefaultElevationAngle = -10f, MaxMagnification = 4f,
 				MinZoomRotFactor = 40f, MaxZoomRotFactor = 10f } };
 		fire.AimPoint = Add<AimPoint>("AimPoint", t);
-		fire.DistMaintainPoint = 0f;    // the fire control places the aim point on what its ray hits
+		fire.DistMaintainPoint = 0f;    // the fire control's own ray places the aim point, from the sight past the own colliders
 		fire.Turrets = new[] { gatling, gun, cannon };
 		fire.TurretsAimPoints = new[] { AimMark("AimGatling", t, AimPoint.TypeAim.Weapon01), AimMark("AimGun", t, AimPoint.TypeAim.Weapon02),
 			AimMark("AimCannon", t, AimPoint.TypeAim.Weapon03) };

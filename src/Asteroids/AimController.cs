@@ -204,7 +204,7 @@ public class AimController : ExplicitInitBehaviour
 		{
 			pivot.transform.localEulerAngles = new Vector3(-crtElevationAngle, crtTraverseAngle, 0.0f);
 			aimTransf.rotation = pivot.Rotation;
-			aimTransf.position = pivot.GetPositionWithDistHeight(false) + aimTransf.forward * 1000.0f;
+			aimTransf.position = pivot.GetPositionWithDistHeight(false) + aimTransf.forward * 0.5f;
 		}
 		float fieldOfView = pivot.FieldOfView;
 		cams.SetCamerasFOV(fieldOfView / Mathf.Lerp(1.0f, crtMode.MaxMagnification, crtZoomLevel * crtZoomLevel));
