@@ -219,13 +219,17 @@ public static partial class Scene
 		return c;
 	}
 
-	// GG's flight controls: the gunship mode and forward gun switches, outside the controls they hide.
+	// GG's flight controls: the gunship mode and forward gun switches, outside the controls they hide; the forward gun's fire
+	// button and aim stick.
 	static ModuleAircraftCtrlsUIGG AircraftCtrlsGG(Transform parent)
 	{
 		var c = AircraftCtrls<ModuleAircraftCtrlsUIGG>(parent);
 		c.FwdGunFireButton = Button("ReceiveFire01Input", Obj("FwdGun", c.transform).transform, null);
 		c.FwdGunFireButton.trigger = UIButtonMessage.Trigger.OnPress;
 		c.FwdGunAmmoLabel = Label("FwdGunAmmo", c.FwdGunFireButton.transform);
+		c.FwdGunAimJoystick = Joystick<AxJoystick>("ReceiveFwdGunAimInput", c.FwdGunFireButton.transform.parent);
+		c.FwdGunAimJoystick.maxValue = Vector2.zero;    // it aims over the mode's angles from -1 to 0 (GunshipFireCtrl lerps by input + 1)
+		c.FwdGunAimJoystick.returnToCenter = false;
 		Button("OnSwitchModes", c.transform, c.gameObject);
 		Button("OnSwitchFwdGun", c.transform, c.gameObject);
 		Blanks(c);

@@ -70,6 +70,8 @@ public class WeaponsTests
 
 		Run(r, "drag OnPaning 200 -100", "run 1");
 		Assert.True(fwd.TurretForward.CrtTraverseAngle > 5f && fwd.TurretForward.CrtElevationAngle < -12f);
+		Run(r, "stick ReceiveFwdGunAimInput -1 0", "run 1");                   // its stick's corner: the left and top ends
+		Assert.True(fwd.TurretForward.CrtTraverseAngle < -25f && fwd.TurretForward.CrtElevationAngle > 5f);
 		string screen = Run(r, "axis Fire 1", "run 1", "axis Fire 0", "show");
 		Assert.Contains("<ReceiveFire01Input>\n  14", screen.Replace("\r", ""));        // its ammo label, from 1500
 
@@ -126,18 +128,16 @@ public class WeaponsTests
 		Assert.False(Fire(r).IsInOrbit);
 	}
 
-	// The forward gun's aim input: the joystick's centre aims at the middle of the mode's ranges.
+	// The forward gun's stick spans the mode's angles over its travel, from -1 to 0; it is ignored while the gun turns forward.
 	[Fact]
-	public void ForwardGunAimInputCentreAimsMidRange()
+	public void ForwardGunStickSpansTheModesAnglesOnceTheGunIsForward()
 	{
 		Runner r = Gunship(false);
 		GunshipFireCtrl fire = Fire(r);
-		Run(r, "click OnSwitchFwdGun", "run 4");
-		fire.SendMessage("ReceiveFwdGunAimInput", new Vector2(0f, 0f));
-		Assert.Equal(0.5f, fire.NextTraverseNormalized, 3);
+		Run(r, "click OnSwitchFwdGun", "stick ReceiveFwdGunAimInput -1 0");
+		Assert.Equal(0.5f, fire.NextTraverseNormalized, 3);                     // still the default, straight ahead
+		Run(r, "run 4", "stick ReceiveFwdGunAimInput -0.25 -0.5");
+		Assert.Equal(0.75f, fire.NextTraverseNormalized, 3);
 		Assert.Equal(0.5f, fire.NextElevationNormalized, 3);
-		fire.SendMessage("ReceiveFwdGunAimInput", new Vector2(1f, -1f));
-		Assert.Equal(1f, fire.NextTraverseNormalized, 3);
-		Assert.Equal(0f, fire.NextElevationNormalized, 3);
 	}
 }

@@ -14,6 +14,7 @@ public class ModuleAircraftCtrlsUIGG : ModuleAircraftCtrlsUI
 	public UISprite MainCtrlsLight;               // display
 	public UISprite FwdGunLight;                  // display
 	public UIButtonMessage FwdGunFireButton;      // linking
+	public AxJoystick FwdGunAimJoystick;          // linking
 	public UILabel FwdGunAmmoLabel;               // display
 	#endregion
 	#region Other fields
@@ -44,6 +45,7 @@ public class ModuleAircraftCtrlsUIGG : ModuleAircraftCtrlsUI
 		}
 
 		FwdGunFireButton.target = ctrlObj;
+		FwdGunAimJoystick.eventReceiver = ctrlObj;
 	}
 
 	public override void AfterLinkToMission()

@@ -461,8 +461,8 @@ public sealed class GunshipFireCtrl : AimController
 		if(this.IsGunFwdInTransition)
 		{ return; }
 		
-		this.nextTraverseAngle = Mathf.Lerp(this.crtMode.MinTraverseAngle, this.crtMode.MaxTraverseAngle, (input.x+1f)*0.5f);
-		this.nextElevationAngle = Mathf.Lerp(this.crtMode.MinElevationAngle, this.crtMode.MaxElevationAngle, (input.y+1f)*0.5f);
+		this.nextTraverseAngle = Mathf.Lerp(this.crtMode.MinTraverseAngle, this.crtMode.MaxTraverseAngle, input.x+1f);
+		this.nextElevationAngle = Mathf.Lerp(this.crtMode.MinElevationAngle, this.crtMode.MaxElevationAngle, input.y+1f);
 	}
 
 	private void ReceiveSetLinearInput()
