@@ -104,7 +104,7 @@ public static partial class Scene
 				MinElevationAngle = -40f, MaxElevationAngle = 10f, DefaultElevationAngle = -10f, MaxMagnification = 4f,
 				MinZoomRotFactor = 40f, MaxZoomRotFactor = 10f } };
 		fire.AimPoint = Add<AimPoint>("AimPoint", t);
-		fire.DistMaintainPoint = 0f;    // the fire control places the aim point on what its ray hits
+		fire.DistMaintainPoint = 0f;    // the fire control's own ray places the aim point, from the sight past the own colliders
 		fire.Turrets = new[] { gatling, gun, cannon };
 		fire.TurretsAimPoints = new[] { AimMark("AimGatling", t, AimPoint.TypeAim.Weapon01), AimMark("AimGun", t, AimPoint.TypeAim.Weapon02),
 			AimMark("AimCannon", t, AimPoint.TypeAim.Weapon03) };
@@ -219,13 +219,17 @@ public static partial class Scene
 		return c;
 	}
 
-	// GG's flight controls: the gunship mode and forward gun switches, outside the controls they hide.
+	// GG's flight controls: the gunship mode and forward gun switches, outside the controls they hide; the forward gun's fire
+	// button and aim stick.
 	static ModuleAircraftCtrlsUIGG AircraftCtrlsGG(Transform parent)
 	{
 		var c = AircraftCtrls<ModuleAircraftCtrlsUIGG>(parent);
 		c.FwdGunFireButton = Button("ReceiveFire01Input", Obj("FwdGun", c.transform).transform, null);
 		c.FwdGunFireButton.trigger = UIButtonMessage.Trigger.OnPress;
 		c.FwdGunAmmoLabel = Label("FwdGunAmmo", c.FwdGunFireButton.transform);
+		c.FwdGunAimJoystick = Joystick<AxJoystick>("ReceiveFwdGunAimInput", c.FwdGunFireButton.transform.parent);
+		c.FwdGunAimJoystick.maxValue = Vector2.zero;    // it aims over the mode's angles from -1 to 0 (GunshipFireCtrl lerps by input + 1)
+		c.FwdGunAimJoystick.returnToCenter = false;
 		Button("OnSwitchModes", c.transform, c.gameObject);
 		Button("OnSwitchFwdGun", c.transform, c.gameObject);
 		Blanks(c);
