@@ -141,8 +141,8 @@ public static partial class Scene
 		Mission approach = NewMission(mng.transform, "W-02", "Night Approach", LockState.Unlocked, null,
 			NewReward("Complete the mission", Mission.Reward.TypeCondition.Complete_Mission, "", "50"));
 		approach.TimeOfDayPreset = 1;
-		approach.MissionObjects.Add(MsObject(0, "NightGlider", mng.Prefabs.Length - 1, "0; 40; -1000 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0",
-			Mission.MsTypeParam.SetInFlight, "220"));
+		approach.MissionObjects.Add(MsObject(0, "NightGlider", mng.Prefabs.Length - 1, "0; 30; -1000 | 0; 0; 0", Mission.MsTypeParam.UserControlled, "0",
+			Mission.MsTypeParam.SetInFlight, "270"));
 		return new[] { m, approach };
 	}
 
@@ -163,7 +163,7 @@ public static partial class Scene
 		lights.StartEnabledAtNight = true;
 		lights.BulbsParticles = Add<ParticleSystem>("Bulbs", t);
 		lights.Bulbs = new[] {
-			new ObjectLights.BulbLight { Location = new Vector3(0f, -0.5f, 6f), Placement = Damageable.DamageType.LeftGear, Color = Color.white },
+			new ObjectLights.BulbLight { Location = new Vector3(0f, -0.5f, 6f), Placement = Damageable.DamageType.NoseGear, Color = Color.white },
 			new ObjectLights.BulbLight { Location = new Vector3(-7f, 0f, 0f), Placement = Damageable.DamageType.LeftWingTip },
 			new ObjectLights.BulbLight { Location = new Vector3(7f, 0f, 0f), Placement = Damageable.DamageType.RightWingTip, Color = Color.green },
 			new ObjectLights.BulbLight { Location = new Vector3(0f, 1.5f, -5f), Placement = Damageable.DamageType.Tail, IdxFlashSequence = 0 } };

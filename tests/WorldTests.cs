@@ -128,13 +128,13 @@ public class WorldTests
 	{
 		Runner r = Play(Start(), "W-02");
 		ObjectLights lights = Craft(r).GetComponent<ObjectLights>();
-		r.Execute("run 1.02");
-		r.Execute("click ReceiveGearInput");                          // gear down, engine idle: it drops onto the runway
 		r.Execute("run 1");
+		r.Execute("click ReceiveGearInput");                          // gear down, then engine idle and stick held forward:
+		r.Execute("run 3");
 		r.Execute("axis Throttle -1");
-		r.Execute("run 2.5");
-		r.Execute("axis Throttle 0");
-		Assert.True(lights.Bulbs[0].IsBroken);                        // on the left gear leg, broken with it
+		r.Execute("axis Pitch 1");                                    // it lands nose first and runs on the nose wheel, pushed down
+		r.Execute("run 4");
+		Assert.True(lights.Bulbs[0].IsBroken);                        // on the nose gear leg, broken with it
 		Assert.False(lights.Bulbs[1].IsBroken || lights.Bulbs[3].IsBroken);
 		Assert.False(lights.LightSource.enabled);
 		Assert.True(lights.AreBulbsOn);
